@@ -1,0 +1,1 @@
+public delegate bool GetComponentDele<T>(T comp) where T : UnityEngine.Component;

@@ -1,0 +1,69 @@
+using Baidu.Meta.MCK.BeginnerGuide;
+using Baidu.Meta.MCK.MainUI;
+using Baidu.Meta.MCK.UI;
+using Baidu.VR;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.ResourceManagement.AsyncOperations;
+using Baidu.APPFramework.Native;
+
+namespace Hotfix.Standard
+{
+    /// <summary>
+    /// Wait step for the voice assistant guide; it finishes whether the user accepts or declines
+    /// the system permission.
+    /// </summary>
+    public class CheckGuideXiaoduComplete : CheckMainProcess
+    {
+        public CheckGuideXiaoduComplete()
+        {
+            // Course is always forced to 0 here, so the window is always shown.
+            UnityEngine.PlayerPrefs.SetInt("Course", 0);
+            var course = UnityEngine.PlayerPrefs.GetInt("Course", 0);
+            if (course == 0)//Loading
+            {
+                string path = Singleton2<AssetsCenter>.Instance.GetAssetsPath("UI/XiaoduGuideWindow.prefab");
+                var handle = InternalAddressable.InstantiateAsync(path, null, false, true);
+                handle.Completed += OnWindowLoadComplete;
+                return;
+            }
+            m_isDone = true;
+        }
+
+        private void OnWindowLoadComplete(AsyncOperationHandle<GameObject> obj)
+        {
+            GameObject go = obj.Result;
+            BeginnerGuideXiaodu script = go.GetComponent<BeginnerGuideXiaodu>();
+            Singleton2<UIManager>.Instance.Open(go);
+            script.OnAgreeOpenSysPermissions += () => 
+            {
+                m_isDone = true;
+                UnityEngine.PlayerPrefs.SetInt("Course", 1);
+                Singleton2<UIManager>.Instance.Close(go);
+                InternalAddressable.ReleaseInstance(go);
+
+
+                // The window is released before the microphone permission is requested. The
+                // assistant starts only if permission is already granted when this check runs
+                // right after the request.
+                Singleton2<DeviceInterface>.Instance.RequestPemission(new PermissionType[] { PermissionType.RECORD_AUDIO });
+                if (Singleton2<DeviceInterface>.Instance.HasUserAuthorizedPermission(PermissionType.RECORD_AUDIO))
+                {
+                    if(Singleton2<VoiceCheck>.Instance)
+                    {
+                        Singleton2<VoiceCheck>.Instance.StartXiaodu();
+                    }
+                }
+
+            };
+
+            script.OnNotAgreeOpenSysPermissions += () =>
+            {
+                m_isDone = true;
+                UnityEngine.PlayerPrefs.SetInt("Course", 1);
+                Singleton2<UIManager>.Instance.Close(go);
+                InternalAddressable.ReleaseInstance(go);
+            };
+        }
+    }
+}

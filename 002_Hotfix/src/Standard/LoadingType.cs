@@ -1,0 +1,9 @@
+namespace Hotfix.Standard
+{
+	public enum LoadingType
+	{
+        Normal = 0,
+
+        Lerp = 1
+    }
+}

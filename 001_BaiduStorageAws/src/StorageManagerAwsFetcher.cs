@@ -1,5 +1,4 @@
 using Baidu.APPFramework.Core;
-using Baidu.APPFramework.Utility;
 using Baidu.StorageAws.Protocol;
 using UnityEngine;
 

@@ -22,7 +22,7 @@ using Hotfix.Standard.Friend.FriendList;
 using Hotfix.Standard.UI.ActivityCenter;
 using Hotfix.Standard.AICharacter;
 
-namespace Hotfix.Custom
+namespace Hotfix
 {
     /// <summary>
     /// Global start-up state. Main must run before anything reads curPlatform or curChannel; both

@@ -28,6 +28,21 @@ namespace Baidu.APPFramework
             }
         }
 
+        public static bool TryGet<T>(out T service) where T : class
+        {
+            service = Get<T>();
+            return service != null;
+        }
+
+        /// <summary>Binds the interface to the given fetcher, in place of any provider found by name pair.</summary>
+        public static void RegisterService<T>(CachedServiceFetcher<T> fetcher) where T : class
+        {
+            lock (fetchers)
+            {
+                fetchers[typeof(T)] = fetcher;
+            }
+        }
+
         private static IEnumerable<Type> Types(Assembly assembly)
         {
             try { return assembly.GetTypes(); }

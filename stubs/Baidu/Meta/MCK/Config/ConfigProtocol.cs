@@ -1,0 +1,74 @@
+// Stand-in of the app's configuration tables (Baidu.Meta.MCK.Config, Config.Protocol): a manager that keeps one object per table type.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Baidu.Meta.MCK.Config.Protocol
+{
+    /// <summary>One row or table of configuration data.</summary>
+    public class ZData
+    {
+        public virtual List<ZData> GetList() => new List<ZData>();
+    }
+
+    /// <summary>Loading all tables: the stand-in has nothing to read, so it is done at once.</summary>
+    public class LoadAllConfigOperation : CustomYieldInstruction
+    {
+        public string Path;
+        public List<string> Delays;
+        public override bool keepWaiting => false;
+        public bool isDone => true;
+    }
+
+    public interface IConfigManager
+    {
+        T GetConfig<T>() where T : ZData;
+        LoadAllConfigOperation LoadAllConfig(string path, List<string> delays = null);
+    }
+
+    /// <summary>Keeps one object per table type; a table never set is created blank on first use.</summary>
+    public class ConfigManager : IConfigManager
+    {
+        private readonly Dictionary<Type, ZData> tables = new Dictionary<Type, ZData>();
+
+        public T GetConfig<T>() where T : ZData
+        {
+            if (!tables.TryGetValue(typeof(T), out var table))
+            {
+                table = typeof(T).GetConstructor(Type.EmptyTypes) == null ? null : (ZData)Activator.CreateInstance(typeof(T));
+                tables[typeof(T)] = table;
+            }
+            return (T)table;
+        }
+
+        public void SetConfig<T>(T table) where T : ZData => tables[typeof(T)] = table;
+
+        public LoadAllConfigOperation LoadAllConfig(string path, List<string> delays = null) => new LoadAllConfigOperation { Path = path, Delays = delays };
+    }
+
+    /// <summary>A list control filled from configuration rows.</summary>
+    public class ListDataRender : MonoBehaviour
+    {
+        public ZData Data { get; private set; }
+        public GameObject SelectedItem { get; private set; }
+        public void setData(ZData data) => Data = data;
+        public void SetSelectedItem(GameObject item) => SelectedItem = item;
+    }
+}
+
+namespace Baidu.Meta.MCK.Config
+{
+    using Baidu.Meta.MCK.Config.Protocol;
+
+    public static class ConfigManagerFactory
+    {
+        public static IConfigManager Create() => new ConfigManager();
+    }
+
+    /// <summary>A module's configuration: its own table manager, loaded with LoadAllConfig.</summary>
+    public class ModuleConfigManager
+    {
+        public IConfigManager MainConfig { get; set; } = new ConfigManager();
+        public LoadAllConfigOperation LoadAllConfig() => MainConfig.LoadAllConfig(null);
+    }
+}

@@ -1,0 +1,188 @@
+// Stand-in of the app's hosting of hot-update behaviours: the shared glue of both XRBehaviourUnity hosts.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Baidu.APPFramework;
+using Baidu.APPFramework.Protocol;
+using UnityEngine;
+
+namespace Baidu.VR.Zion
+{
+    // What a host keeps about its hosted script; both hosts and both XRBehaviour classes go through here.
+    internal sealed class ScriptState
+    {
+        internal bool hostAwake, hostOn, awake, on, started, destroyed;
+        internal readonly List<(string name, Coroutine routine)> invokes = new List<(string, Coroutine)>();
+    }
+
+    internal interface IHostedScript
+    {
+        void Attach(MonoBehaviour host);
+        void Awake();
+        void OnEnable();
+        void Start();
+        void Update();
+        void LateUpdate();
+        void OnDisable();
+        void OnDestroy();
+    }
+
+    internal static class ScriptHostGlue
+    {
+        internal const int PlaceholderSlots = 32;
+
+        [ModuleInitializer]
+        internal static void Install()
+        {
+            ScriptHosting.Add = AddScript;
+        }
+
+        // AddComponent<SomeHotfixBehaviour>(): adds the host of the script's family and returns the script.
+        static object AddScript(GameObject go, Type type)
+        {
+            if (typeof(Internal.ILRuntimeAddition.XRBehaviour).IsAssignableFrom(type))
+            {
+                var host = go.AddComponent<Internal.ILRuntimeAddition.XRBehaviourUnity>();
+                host.scriptClassName = type.FullName;
+                host.Create(type);
+                return host.DllClass;
+            }
+            if (typeof(DeveloperTool.ILRuntimeAddition.XRBehaviour).IsAssignableFrom(type))
+            {
+                var host = go.AddComponent<DeveloperTool.ILRuntimeAddition.XRBehaviourUnity>();
+                host.scriptClassName = type.FullName;
+                host.Create(type);
+                return host.DllClass;
+            }
+            Debug.LogError($"AddComponent: {type.FullName} is not a hot-update behaviour");
+            return null;
+        }
+
+        internal static Type Resolve(string className)
+        {
+            Type type = ServiceManager.Get<IInternalAssetsManager>()?.GetHotfixType(className);
+            if (type == null)
+            {
+                Debug.LogError($"XRBehaviourUnity: no hot-update class {className}");
+            }
+            return type;
+        }
+
+        internal static object Instantiate(Type type, MonoBehaviour host)
+        {
+            object script = Activator.CreateInstance(type, true);
+            ((IHostedScript)script).Attach(host);
+            return script;
+        }
+
+        // The blank slots a host on a placeholder object offers (children of the host's object).
+        internal static void FillSlots<TParam>(GameObject go, List<TParam> list, Func<Transform, TParam> make)
+        {
+            if (list.Count > 0 || !go.IsPlaceholder)
+            {
+                return;
+            }
+            for (int i = 0; i < PlaceholderSlots; i++)
+            {
+                GameObject slot = GameObject.Placeholder("ExtralData" + i);
+                slot.transform.SetParent(go.transform, false);
+                list.Add(make(slot.transform));
+            }
+        }
+
+        // Brings the script up to the host's state (Awake, OnEnable once each).
+        internal static void CatchUp(IHostedScript script, ScriptState s)
+        {
+            if (script == null || s.destroyed)
+            {
+                return;
+            }
+            if (s.hostAwake && !s.awake)
+            {
+                s.awake = true;
+                script.Awake();
+            }
+            if (s.hostOn && s.awake && !s.on)
+            {
+                s.on = true;
+                script.OnEnable();
+            }
+        }
+
+        internal static void Started(IHostedScript script, ScriptState s)
+        {
+            CatchUp(script, s);
+            if (script != null && s.on && !s.started)
+            {
+                s.started = true;
+                script.Start();
+            }
+        }
+
+        internal static void Disabled(IHostedScript script, ScriptState s)
+        {
+            s.hostOn = false;
+            if (script != null && s.on)
+            {
+                s.on = false;
+                script.OnDisable();
+            }
+        }
+
+        internal static void Destroyed(IHostedScript script, ScriptState s)
+        {
+            if (script != null && s.awake && !s.destroyed)
+            {
+                s.destroyed = true;
+                script.OnDestroy();
+            }
+        }
+
+        // Invoke/InvokeRepeating of a hosted script: the named method of the script, run by a coroutine of its host.
+        internal static void Invoke(object script, ScriptState s, MonoBehaviour host, string method, float time, float repeat)
+        {
+            MethodInfo m = null;
+            for (Type t = script.GetType(); t != null && m == null; t = t.BaseType)
+            {
+                m = t.GetMethod(method, BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+            }
+            if (m == null || host == null)
+            {
+                Debug.LogError($"Trying to Invoke method: {script.GetType().Name}.{method} couldn't be called.");
+                return;
+            }
+            s.invokes.Add((method, host.StartCoroutine(Invoking(script, m, time, repeat))));
+        }
+
+        static IEnumerator Invoking(object script, MethodInfo m, float time, float repeat)
+        {
+            if (time > 0)
+            {
+                yield return new WaitForSeconds(time);
+            }
+            do
+            {
+                m.Invoke(script, null);
+                if (repeat > 0)
+                {
+                    yield return new WaitForSeconds(repeat);
+                }
+            }
+            while (repeat > 0);
+        }
+
+        internal static void CancelInvoke(ScriptState s, MonoBehaviour host, string method)
+        {
+            foreach (var (name, routine) in s.invokes.ToArray())
+            {
+                if (method == null || name == method)
+                {
+                    host?.StopCoroutine(routine);
+                    s.invokes.Remove((name, routine));
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,15 @@
+// Stand-in of the engine's XR tracking settings.
+using System;
+
+namespace UnityEngine.XR
+{
+    [Flags]
+    public enum TrackingOriginModeFlags
+    {
+        Unknown = 0,
+        Device = 1,
+        Floor = 2,
+        TrackingReference = 4,
+        Unbounded = 8,
+    }
+}

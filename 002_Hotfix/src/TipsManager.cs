@@ -63,7 +63,7 @@ namespace Hotfix
             }
             // Queued through TipsQueManager, unlike the friend request tip, which is shown right
             // away.
-            Singleton<TipsQueManager>.Instance.Enqueue(() =>
+            Baidu.VR.Singleton<Standard.UI.TipsQueManager>.Instance.Enqueue(() =>
             {
                 AsyncOperationHandle<GameObject> operation = Addressables.InstantiateAsync(Singleton2<AssetsCenter>.Instance.GetAssetsPath("UI/BraceletVerifyPanel.prefab"));
                 operation.Completed += (AsyncOperationHandle<GameObject> handle) =>
@@ -101,7 +101,7 @@ namespace Hotfix
 
         public bool IsShowOnVehicleTips()
         {
-            var me = Singleton<GlobalData>.Instance.Me;
+            var me = Baidu.VR.Singleton<GlobalData>.Instance.Me;
             if (me == null)
             {
                 return false;

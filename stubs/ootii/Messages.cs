@@ -4,6 +4,14 @@ using UnityEngine;
 
 namespace com.ootii.Messages
 {
+    /// <summary>Message names the app sends through the dispatcher.</summary>
+    public enum MessageType
+    {
+        OnStartTransNpc,
+        OnStopTransNpc,
+        NewOpenWeb,
+    }
+
     public delegate void MessageHandler(IMessage rMessage);
 
     public interface IMessage

@@ -3,7 +3,6 @@ using Baidu.Meta.Utils;
 using Baidu.VR.LitJson;
 using System;
 using Baidu.APPFramework.Utility;
-using Baidu.ClientGlobal;
 using com.ootii.Messages;
 using Baidu.VR.Zion.Internal.Message;
 

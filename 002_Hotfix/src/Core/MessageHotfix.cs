@@ -2,9 +2,6 @@ namespace Hotfix.Core
 {
     using System;
     using Baidu.VR.Zion.Global.Message;
-    using Baidu.VR.Zion.Scene;
-    using Baidu.VR.Zion.Space;
-    using Ootii.Messages;
     using UnityEngine;
 
     public static class MessageHotfix

@@ -1,26 +1,9 @@
 using Hotfix.Standard;
 using Hotfix.Standard.Event;
-using Hotfix.Standard.LuckyRadio;
-using Hotfix.Standard.StateAnim.Setter;
-using Hotfix.Standard.Custom.WorldMap;
 using Baidu.Meta.MCK.Settings;
-using Hotfix.Standard.MessageBox;
-using Hotfix.Standard.Utility;
 using Baidu.Meta.MCK.Config.Define;
-using Hotfix.Standard.MainUI;
 using Baidu.VR.Zion;
-using Hotfix.Standard.InCallDialog;
-using Hotfix.Standard.Friend;
 
-using Hotfix.Standard.Friend.FriendGroup;
-using Hotfix.Standard.Friend.FriendInfomation;
-using Hotfix.Standard.Friend.Modify;
-using Hotfix.Standard.Friend.QRcode;
-using Hotfix.Standard.Friend.SelectAvatar;
-using Hotfix.Standard.Friend.FriendApply;
-using Hotfix.Standard.Friend.FriendList;
-using Hotfix.Standard.UI.ActivityCenter;
-using Hotfix.Standard.AICharacter;
 
 namespace Hotfix
 {

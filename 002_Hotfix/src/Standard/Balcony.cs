@@ -17,9 +17,9 @@ using com.ootii.Messages;
 using System;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
-using UnityEngine.AI;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using Baidu.Meta.MCK.Loading;
+using UIManager = Baidu.Meta.MCK.UI.UIManager;
 
 namespace Hotfix.Standard
 {

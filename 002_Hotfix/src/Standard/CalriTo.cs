@@ -38,18 +38,15 @@ namespace Hotfix.Standard
 	
 	public class Singleton<T> where T : new()
 	{
-		public static T Inst => Instance();
+		public static T Inst => Instance;
 
 		// 将实例的赋值封装到一个静态方法之中
-		public static T Instance()
-		{
-			return SingletonCreator.instance;
-		}
+		public static T Instance => SingletonCreator.instance;
 
 		private class SingletonCreator
 		{
 			static SingletonCreator() { }
-			internal static readonly T instance = new T();
+			internal static readonly T instance = Baidu.VR.Singleton<T>.Instance;
 		}
 	}
 

@@ -4,7 +4,6 @@ using UnityEngine.AddressableAssets;
 using Baidu.VR;
 using Baidu.Meta.MCK.UI;
 using com.ootii.Messages;
-using Baidu.Bi;
 using Baidu.Meta.MCK.MetaCore;
 using Baidu.Meta.MCK.MetaCore.Message;
 using Baidu.APPFramework.Utility;

@@ -1,4 +1,3 @@
-using Baidu.Meta.MCK.MainUI;
 using Baidu.VR;
 using UnityEngine;
 using UnityEngine.ResourceManagement.AsyncOperations;
@@ -6,6 +5,7 @@ using Baidu.Meta.MCK.UI;
 using com.ootii.Messages;
 using baidu.VR.SpeechAsistant;
 using UnityEngine.AddressableAssets;
+using Baidu.Meta.MCK.MetaCore.Message;
 
 namespace Hotfix.Standard
 {

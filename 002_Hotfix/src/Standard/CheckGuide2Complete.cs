@@ -1,5 +1,4 @@
 using Baidu.Meta.MCK.BeginnerGuide;
-using Baidu.Meta.MCK.MainUI;
 using Baidu.Meta.MCK.UI;
 using Baidu.VR;
 using UnityEngine;

@@ -2,7 +2,6 @@ using Baidu.APPFramework.Utility;
 using Baidu.Meta.MCK.Config;
 using Baidu.Meta.MCK.MetaCore;
 using Baidu.VR;
-using Baidu.VR.HttpClient;
 using Baidu.VR.LitJson;
 using UnityEngine;
 

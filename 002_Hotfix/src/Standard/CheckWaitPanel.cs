@@ -1,9 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.AddressableAssets;
-using Baidu.Bi;
 using Baidu.Meta.MCK.Login;
-using Baidu.VR.HttpClient;
 using Baidu.VR;
 using Baidu.VR.LitJson;
 using Baidu.VR.Zion.Global;
@@ -13,6 +11,7 @@ using Baidu.Meta.MCK.UI;
 using System;
 using Baidu.Meta.MCK.UI.Protocol;
 using Hotfix.Standard.UI;
+using Baidu.Bi;
 
 namespace Hotfix.Standard
 {

@@ -13,25 +13,14 @@ using com.ootii.Messages;
 using Baidu.APPFramework;
 using Baidu.Meta.MCK.MetaCore;
 using Baidu.Meta.MCK.MetaEntrance;
-using Baidu.Meta.MCK.CommonCache.Protocol;
 using Baidu.VR;
-using Baidu.VR.InputSDK;
 using Baidu.VR.IME;
 using Baidu.APPFramework.Protocol;
-using Baidu.AppFramework.VR;
 using Baidu.APPFramework.Utility;
-using Baidu.Meta.MCK.MetaCore.BaseMonoService;
-using Baidu.Meta.MCK.Avatar.Createav;
 using Baidu.VR.LitJson;
 using Baidu.VR.Zion.Internal.ILRuntimeAddition;
-using HotfixSDK;
-using HotfixSDK.ILRuntimeAction;
-using ILRuntime.Runtime.Adaptors;
-using ILRuntime.Runtime.Intepreter;
-using ILRuntime.Runtime.Extend;
 using Baidu.Meta.MCK.CloudController.Protocol;
 using Baidu.Meta.MCK.MainUI;
-using Hotfix.MainUI;
 
 namespace Hotfix.Standard {
     /// <summary>

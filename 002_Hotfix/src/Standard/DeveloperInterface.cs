@@ -13,6 +13,7 @@ using Hotfix.Standard.UI;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
+using UIManager = Baidu.Meta.MCK.UI.UIManager;
 
 namespace Hotfix.Standard
 {

@@ -3,7 +3,6 @@ using System.Collections;
 using Baidu.APPFramework.Utility;
 using Baidu.Meta.MCK.AvatarLogic;
 using Baidu.Meta.MCK.Friend;
-using Baidu.Meta.MCK.MetaCore.Event;
 using Baidu.VR;
 using Baidu.VR.Zion.Internal.ILRuntimeAddition;
 using UnityEngine;

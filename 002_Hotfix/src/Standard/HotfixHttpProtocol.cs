@@ -1,11 +1,9 @@
-using ootii.AssetLoader;
 using Baidu.Meta.MCK.RestApi.Protocol;
 using VR = Baidu.VR;
 using Baidu.Meta.MCK.Environment.Protocol;
 using Baidu.Meta.MCK.RestApi.Request;
 using Baidu.Meta.MCK.MetaEntrance;
 using UnityEngine;
-using Baidu.Meta.MCK.AvatarCustomization;
 using Baidu.Meta.MCK.MetaCore;
 using Baidu.Meta.MCK.BackPack;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ootii.Messages;
 using Baidu.Meta.MCK.UI;
 using UnityEngine;
 

@@ -4,33 +4,24 @@ using Hotfix.Standard.SCComponent;
 using Hotfix.Standard.UI;
 using com.ootii.Messages;
 using System;
-using Baidu.Meta.MCK.Config.Datas;
 using UnityEngine.UI;
-using BackPackConstants = Baidu.Meta.MCK.BackPack.Constants;
-using static Baidu.Meta.MCK.BackPack.Constants;
 using Baidu.Meta.MCK.MainUI;
 using Baidu.VR.Zion;
 using Baidu.Meta.MCK.MetaCore;
 using Baidu.Meta.MCK.Avatar;
 using Baidu.Meta.MCK.NavMap;
-using Hotfix.Scripts.UI;
 
 using UnityEngine;
 using Baidu.Meta.MCK.Config.Define.BackPack;
-using Baidu.Meta.MCK.Envi;
 using Baidu.Meta.MCK.BackPack;
 using Baidu.Meta.MCK.Config.Define.Task;
 using Baidu.Meta.MCK.AvatarEmoji;
 
-using Config = Baidu.Meta.MCK.Config.Manager.Config;
-using TaskManager = Baidu.Meta.MCK.Task.TaskManager;
 using Baidu.Meta.MCK.UI;
 using Baidu.Meta.MCK.MetaCore.Message;
 using Baidu.VR.LitJson;
 using System.Collections;
-using Baidu.Meta.MCK.Scene.Manager;
 using Baidu.Meta.MCK.BeginnerGuide;
-using Baidu.Meta.MCK.BackPack.Define;
 using Baidu.Meta.MCK.Share;
 using Baidu.Meta.MCK.Login;
 

@@ -1,7 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Baidu.Bi;
-using Baidu.Vrd.Privacy;
 using Baidu.Meta.MCK.MetaCore;
 using Baidu.VR;
 using UnityEngine;

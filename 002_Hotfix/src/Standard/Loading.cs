@@ -1,6 +1,5 @@
 using UnityEngine;
 using Baidu.VR;
-using Baidu.Vrd;
 using Baidu.Meta.MCK.Loading;
 
 namespace Hotfix.Standard

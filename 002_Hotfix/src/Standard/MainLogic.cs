@@ -11,7 +11,6 @@ using Baidu.Meta.MCK.Friend;
 using Baidu.Meta.MCK.MetaCore.Message;
 using Baidu.Meta.MCK.AvatarLogic;
 using Baidu.Meta.MCK.Avatar;
-using Baidu.Meta.MCK.Cloud;
 using Baidu.Meta.MCK.UI;
 using System.Collections.Generic;
 using Baidu.Meta.MCK.NavMap;
@@ -26,6 +25,8 @@ using Baidu.Meta.MCK.Settings;
 using Hotfix.Standard.UI;
 using Baidu.Meta.MCK.MetaEntrance;
 using Baidu.Meta.MCK.Loading;
+using Player = Baidu.VR.Player;
+using UIManager = Baidu.Meta.MCK.UI.UIManager;
 
 namespace Hotfix.Standard
 {

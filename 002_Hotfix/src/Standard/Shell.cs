@@ -10,18 +10,12 @@ using Baidu.APPFramework.InputSDK;
 using System;
 using Teleport;
 using BaiduVR.HighlightRendering;
-using Baidu.VR.Zion.Global.Event;
 using com.ootii.Messages;
-using Baidu.VR.SpeechAsistant;
 using Baidu.VR.Zion;
-using Teleport.TeleportSDK;
-using Teleport.UITeleport;
 using Baidu.Meta.MCK.Config.Define;
 using Baidu.Meta.MCK.UI;
-using Baidu.APPFramework.Utility.RPC.MessageBody;
 using Baidu.Meta.MCK.Avatar;
 using DG.Tweening;
-using BuiltinAvatar;
 using Baidu.Meta.MCK.BackPack;
 using Baidu.Meta.MCK.AvatarLogic;
 

@@ -4,7 +4,6 @@ using Baidu.VR.Zion.Internal.ILRuntimeAddition;
 using BaiduVR.HighlightRendering;
 using com.ootii.Messages;
 using Teleport;
-using Teleport.UITeleport;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,9 +1,6 @@
 using Teleport;
-using Teleport.TeleportSDK;
-using Teleport.UITeleport;
 using UnityEngine;
 using UnityEngine.UI;
-using Baidu.Vuplex;
 using System;
 using com.ootii.Messages;
 using Baidu.VR;

@@ -4,28 +4,19 @@ using System.Collections.Generic;
 using UnityEngine;
 using Baidu.VR;
 using UnityEngine.UI;
-using Hotfix.Standard.Define;
 using Baidu.VR.Zion.Internal.ILRuntimeAddition;
-using Teleport.UITeleport;
-using Baidu.VR.SpeechAsistant;
 using Teleport;
 using Object = UnityEngine.Object;
 using Baidu.Meta.MCK.MetaCore;
 using Baidu.Meta.MCK.Avatar;
 using DG.Tweening;
-using ootii.Graphics;
 using com.ootii.Messages;
 using Baidu.APPFramework.Utility;
 using Baidu.Meta.MCK.AvatarLogic;
-using Baidu.Meta.MCK.Login.HttpProtocol;
-using Plugin;
-using BuiltinAvatar;
 using Baidu.Meta.MCK.World.Protocol.Defines;
 using TMPro;
 using System.Timers;
 using System.Linq;
-using AOT;
-using Baidu.Vuplex.ThirdParty.MiniJSON;
 using Baidu.Meta.MCK.BackPack;
 
 namespace Hotfix.Standard

@@ -31,6 +31,11 @@ namespace Baidu.APPFramework.Utility
 
     public static class Utils
     {
+        public static void SetActive(UnityEngine.GameObject go, bool active)
+        {
+            if (go != null) go.SetActive(active);
+        }
+
         public static bool IsNullOrEmpty(this string value) => string.IsNullOrEmpty(value);
     }
 

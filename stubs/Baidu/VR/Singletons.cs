@@ -48,7 +48,7 @@ namespace Baidu.VR
         }
     }
 
-    public class Singleton<T> where T : class
+    public class Singleton<T>
     {
         public static T Instance => (T)SingletonStore.Get(typeof(T), false);
     }

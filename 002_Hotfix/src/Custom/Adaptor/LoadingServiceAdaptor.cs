@@ -9,7 +9,6 @@ using Baidu.Meta.MCK.MainUI;
 using Baidu.Meta.MCK.MainUI.Meeting;
 using Baidu.Meta.MCK.MetaCore;
 using Baidu.Meta.MCK.MetaCore.Adaptor;
-using Baidu.Meta.MCK.SCSceneLoader.Adaptors;
 using Hotfix.Standard;
 using Hotfix.Standard.UI;
 using Baidu.Meta.MCK.Loading.UI;

@@ -1,27 +1,17 @@
 using UnityEngine;
 using com.ootii.Messages;
 using UnityEngine.UI;
-using Baidu.Meta.MCK.UI.AssetsCenter;
 using Baidu.Meta.MCK.MetaCore;
 using Baidu.VR;
-using Baidu.Meta.MCK.NavMap.SceneNav;
-using Baidu.Meta.MCK.MetaCore.Pet;
 using Baidu.Meta.MCK.NavMap.TinyMap;
-using Baidu.Meta.MCK.World.Puddle;
 using Baidu.Meta.MCK.NavMap;
-using Baidu.Meta.MCK.NavMap.TransportSystem.Elevator;
 using Baidu.Meta.MCK.NavMap.TransportSystem;
-using Baidu.Meta.MCK.NavMap.AutoWalk;
 using UnityEngine.AddressableAssets;
 using Baidu.Meta.MCK.NavMap.TransportSystem.Metro;
-using Baidu.Meta.MCK.MetaCore.SpaceConfig;
-using Baidu.Meta.MCK.NavMap.TransportSystem.Aircraft;
 using Baidu.Meta.MCK.MainUI.Bracelet;
-using Baidu.Meta.MCK.Map.Poi;
-using Baidu.Meta.MCK.World.Poi;
-using Baidu.Meta.MCK.MetaCore.Shortcut;
 using Baidu.Meta.MCK.Share;
 using Hotfix.Standard;
+using Baidu.Meta.MCK.NavMap.Adaptor;
 
 namespace Hotfix.Custom.Adaptor
 {

@@ -1,5 +1,4 @@
 using Baidu.Meta.MCK.MetaCore;
-using Baidu.Meta.MCK.MetaCore.SpaceConfig;
 using Baidu.Meta.MCK.Config.Define.Task;
 using Baidu.Meta.MCK.Task;
 using Baidu.Meta.MCK.NavMap.UI;
@@ -8,6 +7,7 @@ using Hotfix.Standard;
 using Hotfix.Standard.UI;
 using UnityEngine;
 using UnityEngine.UI;
+using Baidu.Meta.MCK.NavMap.Adaptor;
 
 namespace Hotfix.Custom.Adaptor
 {

@@ -3,19 +3,14 @@ using UnityEngine;
 using Baidu.Meta.MCK.MetaCore;
 using Baidu.VR;
 
-using Baidu.Meta.MCK.World.Poi;
 using com.ootii.Messages;
-using Baidu.Meta.MCK.Map.Poi;
 using Baidu.Meta.MCK.Task;
-using Baidu.Meta.MCK.NavMap.Path;
 using Baidu.Meta.MCK.NavMap.UI;
 using Baidu.Meta.MCK.NavMap;
 using Baidu.Meta.MCK.NavMap.Adaptor;
 using Baidu.Meta.MCK.MetaCore.Adaptor;
 
 using UnityEngine.AddressableAssets;
-using Baidu.Meta.MCK.NavMap.AutoWalk;
-using Baidu.JsonWrapper;
 using Baidu.VR.Zion.Utils;
 using Hotfix.Standard.UI;
 

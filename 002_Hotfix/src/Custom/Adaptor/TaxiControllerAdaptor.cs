@@ -1,9 +1,6 @@
 using com.ootii.Messages;
-using Baidu.JsonWrapper;
 using Baidu.Meta.MCK.MetaCore;
 using Baidu.Meta.MCK.NavMap.Taxi;
-using Baidu.Meta.MCK.Utility;
-using Baidu.Meta.MCK.MetaCore.Character;
 using Baidu.Meta.MCK.NavMap;
 using Baidu.Meta.MCK.NavMap.Adaptor;
 using Baidu.Meta.MCK.MetaCore.Adaptor;

@@ -13,7 +13,6 @@ using Baidu.APPFramework;
 using Baidu.StorageAws.Protocol;
 using Baidu.VR;
 using Baidu.VR.LitJson;
-using Baidu.VR.Internal.Utils;
 using Baidu.VR.Zion.Global.Message;
 using Baidu.VR.Zion.Internal.ILRuntimeAddition;
 using com.ootii.Messages;
@@ -22,6 +21,7 @@ using Baidu.Meta.MCK.MetaCore;
 using Baidu.Meta.MCK.MetaCore.Message;
 using Baidu.Meta.MCK.MetaEntrance;
 using Baidu.Meta.MCK.RestApi.Protocol;
+using JsonType = Baidu.VR.LitJson.JsonType;
 
 namespace Hotfix.Standard.Event
 {

@@ -1,4 +1,3 @@
-using Baidu.APPFramework.InputSDK;
 using Baidu.VR;
 using com.ootii.Messages;
 using UnityEngine;

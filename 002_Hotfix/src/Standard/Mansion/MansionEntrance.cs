@@ -4,7 +4,6 @@ using XRBehaviour = Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviour;
 
 using Baidu.VR.LitJson;
 using Baidu.VR;
-using Baidu.VR.Space;
 using Baidu.VR.Zion;
 
 using Baidu.Meta.MCK.MetaCore;
@@ -12,7 +11,6 @@ using Baidu.Meta.MCK.MetaEntrance;
 using Hotfix.Core;
 using Baidu.Meta.MCK.UI;
 using Hotfix.Standard.NPC;
-using Hotfix.Standard.Handlers.Photo;
 using Baidu.Meta.MCK.Config.Define;
 using Baidu.Meta.MCK.Config.Protocol;
 using UnityEngine.AddressableAssets;

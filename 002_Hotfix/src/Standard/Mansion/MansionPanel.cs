@@ -7,7 +7,6 @@ using XRBehaviour = Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviour;
 
 using Baidu.VR.LitJson;
 using Baidu.VR;
-using Baidu.VR.Space;
 using Baidu.VR.Zion;
 
 using Baidu.Meta.MCK.MetaCore;

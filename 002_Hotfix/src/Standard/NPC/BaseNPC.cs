@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Baidu.Meta.MCK.MetaCore;
-using Baidu.Meta.MCK.MetaCore.Event;
 using Baidu.Meta.MCK.World.Protocol.Defines;
 using Baidu.VR.Zion;
 using UnityEngine;

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using Baidu.Meta.MCK.World.Protocol.Defines;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
-using SimpleJson;
 using UnityEngine;
 using Baidu.Meta.MCK.MetaCore;
 using Baidu.VR.LitJson;
-using UnityEngine.UIElements;
 using Hotfix.Core;
 using LoggerUtils = Baidu.APPFramework.Utility.LoggerUtils;
 

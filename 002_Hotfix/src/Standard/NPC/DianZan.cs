@@ -1,4 +1,3 @@
-using Baidu.Meta.MCK.MetaCore.Event;
 using Baidu.Meta.MCK.MetaCore.Message;
 using com.ootii.Messages;
 

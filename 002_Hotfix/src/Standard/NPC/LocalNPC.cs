@@ -1,6 +1,5 @@
 using Baidu.Meta.MCK.Config.Define.Npc;
 using Baidu.Meta.MCK.MetaCore;
-using Baidu.Meta.MCK.World.Protocol.Response;
 using Baidu.VR;
 using Baidu.VR.Zion.Internal.ILRuntimeAddition;
 using Hotfix.Core;

@@ -6,7 +6,6 @@ using Baidu.APPFramework.Utility;
 using Baidu.VR;
 using UnityEngine;
 using UnityEngine.Networking;
-using UnityEngine.Video;
 
 namespace Hotfix.Standard.NPC
 {

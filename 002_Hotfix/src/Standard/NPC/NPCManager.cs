@@ -9,7 +9,6 @@ using Baidu.Meta.MCK.MetaCore;
 using Baidu.Meta.MCK.MetaCore.Message;
 using Baidu.Meta.MCK.MetaCore.Utils;
 using Baidu.Meta.MCK.World.Protocol.Defines;
-using Baidu.Meta.MCK.World.Protocol.Clientdata;
 using Baidu.Meta.MCK.UI;
 using Baidu.Meta.MCK.World;
 using Baidu.Meta.MCK.Friend;
@@ -20,10 +19,7 @@ using Baidu.VR.Zion;
 using Baidu.VR.Zion.Internal.ILRuntimeAddition;
 using Hotfix.Standard.NPC.Core;
 using Hotfix.Standard.NPC.Data;
-using Hotfix.Standard.Task.BehaviorTree;
 using Hotfix.Standard.UI.NPCTrans;
-using Hotfix.Standard.UI.Task;
-using Baidu.Meta.MCK.Task.Data;
 using System.Linq;
 using Baidu.Meta.MCK.InfiniteMap;
 

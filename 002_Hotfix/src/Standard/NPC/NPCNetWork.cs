@@ -6,7 +6,6 @@ using UnityEngine.XR;
 using Baidu.Meta.MCK.MetaCore;
 using Baidu.Meta.MCK.UI;
 using Baidu.Meta.MCK.World.Protocol.Defines;
-using static Baidu.Meta.MCK.World.Loader.MapObjectGroup;
 using Baidu.VR;
 using Baidu.VR.Zion.Internal.ILRuntimeAddition;
 

@@ -1,10 +1,8 @@
 using Baidu.APPFramework.Utility;
 using Baidu.Meta.MCK.MetaCore;
-using Baidu.Meta.MCK.MetaCore.Event;
 using Baidu.Meta.MCK.MetaCore.Message;
 using Baidu.Meta.MCK.World.Protocol.Defines;
 using Baidu.VR;
-using Hotfix.NPC;
 using Hotfix.Standard.NPC.Behavior;
 using Hotfix.Standard.NPC.Data;
 using Hotfix.Standard.UI.NPCTrans;
@@ -17,7 +15,6 @@ using UnityEngine.XR;
 using com.ootii.Messages;
 using Random = UnityEngine.Random;
 using Hotfix.Standard.Utils;
-using Baidu.Meta.MCK.AvatarLogic.Menu;
 using Baidu.VR.Zion.Internal.ILRuntimeAddition;
 
 namespace Hotfix.Standard.NPC

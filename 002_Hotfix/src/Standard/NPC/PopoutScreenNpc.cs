@@ -1,5 +1,4 @@
 using Baidu.Meta.MCK;
-using Baidu.Meta.MCK.MetaCore.Event;
 using com.ootii.Messages;
 using UnityEngine;
 using Baidu.Meta.MCK.MetaCore;

@@ -10,7 +10,6 @@ using Baidu.Meta.MCK.RestApi.Protocol;
 using Unsafe.Standard;
 using Baidu.Meta.MCK.MetaCore.Message;
 using com.ootii.Messages;
-using Baidu.Meta.MCK.MetaCore.Event;
 using Baidu.VR.Zion.Internal.ILRuntimeAddition;
 
 namespace Hotfix.Standard.NPC

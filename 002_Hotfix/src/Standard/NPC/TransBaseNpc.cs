@@ -10,6 +10,7 @@ using Baidu.Meta.MCK.SCSceneLoader;
 using Baidu.APPFramework.InputSDK;
 using Baidu.Meta.MCK.NavMap;
 using com.ootii.Messages;
+using Baidu.Meta.MCK.MetaCore;
 
 namespace Hotfix.Standard.NPC
 {

@@ -9,13 +9,13 @@ namespace Hotfix.Standard.NPC
     using Baidu.Meta.MCK.World.Protocol.Defines;
     using com.ootii.Messages;
     using Hotfix.Standard.UI;
-    using Hotfix.Standard.UI.zonedownload;
     using System;
     using System.Collections;
     using System.Collections.Generic;
     using UnityEngine;
     using UnityEngine.AddressableAssets;
     using UnityEngine.ResourceManagement.AsyncOperations;
+    using Utils = Hotfix.Standard.Utils;
 
     /// <summary>
     /// Single-target transfer NPC: checks the whitelist, checks whether the space content needs

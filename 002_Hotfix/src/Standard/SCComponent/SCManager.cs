@@ -2,17 +2,14 @@ using System;
 using Baidu.APPFramework;
 using Baidu.VR;
 using Baidu.Meta.MCK.Config.Define;
-using Baidu.Meta.MCK.InputSDK;
 using Hotfix.Core;
 using Baidu.VR.LitJson;
 using Baidu.Meta.MCK.Settings;
 using Baidu.APPFramework.Utility;
 using Baidu.Meta.MCK.MetaCore;
 using Baidu.Meta.MCK.UI;
-using Baidu.Vuplex;
 using Baidu.VR.Zion.Internal.ILRuntimeAddition;
 using Baidu.VR.Zion.Global.Message;
-using Baidu.Meta.MCK.MetaCore.Protocol.Enum.Input;
 using Hotfix.Standard.UI;
 using Baidu.Meta.MCK.RestApi;
 using Baidu.Meta.MCK.BackPack;
@@ -21,9 +18,7 @@ using Baidu.Meta.MCK.SCSceneLoader.Protocol;
 using Baidu.Meta.MCK.MetaCore.Message;
 using System.Collections.Generic;
 using Baidu.Meta.MCK.SCSceneLoader;
-using Baidu.Meta.MCK.Avatar.Protocol.Enums;
-using Baidu.Meta.MCK.MetaCore.Protocol;
-using JalvoNor;
+using UnityEngine;
 
 namespace Hotfix.Standard.SCComponent
 {

@@ -2,6 +2,7 @@ using Baidu.VR.Zion;
 using Baidu.VR.Zion.Internal.ILRuntimeAddition;
 using Hotfix.Custom.Adaptor.Compatible;
 using Baidu.Meta.MCK.NavMap.Taxi;
+using Baidu.Meta.MCK.MetaCore;
 
 namespace Hotfix.Standard.Taxi
 {

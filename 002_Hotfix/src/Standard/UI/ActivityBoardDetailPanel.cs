@@ -1,4 +1,3 @@
-using Baidu.Meta.MCK.MetaCore.Event;
 using Baidu.Meta.MCK.NavMap;
 using Baidu.Meta.MCK.UI;
 using Baidu.Meta.MCK.MetaCore;

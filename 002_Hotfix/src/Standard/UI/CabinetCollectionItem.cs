@@ -1,4 +1,3 @@
-using Baidu.VR.Singleton2Internal;
 using Baidu.VR.Zion.Internal.ILRuntimeAddition;
 using Baidu.VR.Zion.Utils;
 using Baidu.Meta.MCK.BackPack;

@@ -5,7 +5,6 @@ using Baidu.Meta.MCK.Config.Define.BackPack;
 using Baidu.Meta.MCK.MetaCore;
 using Baidu.Meta.MCK.UI;
 using com.ootii.Messages;
-using Baidu.VR.Singleton2Internal;
 using Baidu.VR.Zion.Internal.ILRuntimeAddition;
 using Baidu.VR.Zion.Utils;
 using DG.Tweening;

@@ -1,6 +1,5 @@
 using Baidu.Meta.MCK.BackPack;
 using Baidu.Meta.MCK.Config.Define.BackPack;
-using Baidu.VR.Singleton2Internal;
 using Baidu.VR.Zion.Utils;
 
 namespace Hotfix.Standard.UI

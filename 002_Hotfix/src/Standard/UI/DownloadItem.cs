@@ -1,10 +1,6 @@
 using Baidu.APPFramework.Utility;
 using Baidu.VR;
-using Baidu.VR.Scenes;
-using Baidu.VR.Services;
-using Baidu.VR.Services.Protocol;
 using Baidu.VR.Zion.Internal.ILRuntimeAddition;
-using Baidu.VR.SingletonMono;
 using UnityEngine.UI;
 using UnityEngine;
 using Baidu.Meta.MCK.MetaCore;
@@ -13,8 +9,6 @@ using Baidu.Meta.MCK.AvatarEmoji;
 using Baidu.Meta.MCK.BeginnerGuide;
 using Baidu.Meta.MCK;
 using Baidu.Meta.MCK.MainUI;
-using Baidu.VR.UI;
-using Baidu.Meta.MCK.Platform;
 
 namespace Hotfix.Standard.UI
 {

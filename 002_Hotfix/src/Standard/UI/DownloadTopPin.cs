@@ -1,17 +1,12 @@
 using Baidu.APPFramework.Utility;
 using Baidu.Meta.MCK.MetaCore;
 using Baidu.VR;
-using Baidu.VR.Scenes;
-using Baidu.VR.Services;
-using Baidu.VR.Services.Protocol;
-using Baidu.VR.SingletonMono;
 using Baidu.VR.Zion.Internal.ILRuntimeAddition;
 using Baidu.Meta.MCK.UI;
 
 using UnityEngine;
 using UnityEngine.UI;
 using Baidu.Meta.MCK.AvatarLogic;
-using Baidu.Meta.MCK.Platform;
 
 namespace Hotfix.Standard.UI
 {

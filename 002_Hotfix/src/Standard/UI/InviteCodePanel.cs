@@ -2,34 +2,23 @@ using UnityEngine;
 using UnityEngine.UI;
 using Baidu.Meta.MCK.MetaCore;
 using Baidu.Meta.MCK.MainUI;
-using Baidu.Meta.MCK.Voice;
 using Baidu.VR;
-using ILogger = Baidu.VR.Zion.System.Logger.v10.ILogger;
-using IScreen = Baidu.VR.UI.Management.v10.IScreen;
-using IPanel = Baidu.VR.UI.Management.v10.IPanel;
 using Baidu.VR.Zion.Internal.ILRuntimeAddition;
 using UnityEngine.EventSystems;
 using Hotfix.Standard;
-using ILApplication = Baidu.VR.Zion.Internal.ILRuntimeAddition.ILApplication;
-using Baidu.SDK.BaiduInput;
 using TMPro;
 using DG.Tweening;
 using static Baidu.Meta.MCK.MainUI.UIManager;
 using Baidu.Meta.MCK.Login;
-using Baidu.Meta.MCK.Login.Handle.v10;
-using Baidu.Meta.MCK.Config.Define.Loading;
 using Baidu.Meta.MCK.UI;
 using Baidu.Meta.MCK.Loading;
 using Baidu.Meta.MCK.Config;
 using Baidu.APPFramework.Utility;
-using Baidu.Meta.MCK.Config.Define.Login;
 using Baidu.Meta.MCK.Config.Define.MetaMsg;
 using com.ootii.Messages;
 using Baidu.Meta.MCK.SCSceneLoader;
-using Baidu.Meta.MCK.UI.Login;
-using Baidu.Meta.MCK.UI.MetaModel.Common;
-using Baidu.BaiduInput.VR;
 using Baidu.VR.IME;
+using Baidu.BaiduInput.VR;
 
 namespace Hotfix.Standard.UI
 {

@@ -3,7 +3,6 @@ using Baidu.VR;
 using Baidu.Meta.MCK.UI;
 using System;
 using Baidu.APPFramework.Utility;
-using Baidu.Meta.MCK.MetaCore.Extensions;
 
 
 namespace Hotfix.Standard.UI

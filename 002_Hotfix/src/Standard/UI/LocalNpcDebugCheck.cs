@@ -1,7 +1,6 @@
 using Baidu.APPFramework.InputSDK;
 using Baidu.APPFramework.Utility;
 using Baidu.Meta.MCK.UI;
-using Baidu.SDK.BaiduInput;
 using Baidu.VR;
 using System.Linq;
 using UnityEngine;

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using Baidu.Meta.MCK.MetaCore;
 
 namespace Hotfix.Standard.UI
 {

@@ -3,8 +3,6 @@ using System.Text.RegularExpressions;
 # if !NET_4_6
 using Regex = System.Text.RegularExpressions.Regex;
 #endif //!NET_4_6
-using FairyGUI;
-using UI.PlatformUI.PersonalSpace;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;

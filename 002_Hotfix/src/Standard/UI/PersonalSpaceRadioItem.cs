@@ -1,8 +1,5 @@
 using System;
 using System.IO.Compression;
-using FairyGUI;
-using Baidu.MUGE.Avatar;
-using UI.PlatformUI.PersonalSpace;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using Baidu.Meta.MCK.Config.RedConfig;
 using Baidu.Meta.MCK.MetaCore;
 using Baidu.VR.Zion.Internal.ILRuntimeAddition;
 using Baidu.VR.Zion.Utils;

@@ -2,7 +2,6 @@ using System;
 using Baidu.Meta.MCK.MetaCore;
 using Baidu.Meta.MCK.UI;
 using Baidu.VR;
-using Client;
 using com.ootii.Messages;
 using Hotfix.Standard.UI;
 using UnityEngine;

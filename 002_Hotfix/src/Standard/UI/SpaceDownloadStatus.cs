@@ -14,7 +14,7 @@ namespace Hotfix.Standard.UI
     /// <summary>
     /// 空间下载状态，目前为NPC服务，修改时注意更改
     /// </summary>
-    public class SpaceDownloadStatus : ILRuntimeAddition.XRBehaviour
+    public class SpaceDownloadStatus : Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviour
     {
         private GameObject _fail;
         private GameObject _pause;

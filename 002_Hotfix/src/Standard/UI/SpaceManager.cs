@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using Baidu.APPFramework.Utility;
 using Baidu.VR.LitJson;
-using Hotfix.Core.Schema;
-using MCK.ZoneDownload;
 using UnityEngine;
 
 namespace Hotfix.Standard.UI

@@ -1,5 +1,4 @@
 using Baidu.VR.Zion.Internal.ILRuntimeAddition;
-using Baidu.VR.Zion.Zip;
 using com.ootii.Messages;
 using UnityEngine;
 using Baidu.Meta.MCK.UI;

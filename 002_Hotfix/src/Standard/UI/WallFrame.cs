@@ -14,9 +14,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
-using ILogger = Baidu.VR.Zion.System.Logger.v10.ILogger;
-using IScreen = Baidu.VR.UI.Management.v10.IScreen;
-using IPanel = Baidu.VR.UI.Management.v10.IPanel;
 
 namespace Hotfix.Standard.UI
 {

@@ -3,7 +3,6 @@ using UnityEngine;
 using Hotfix.Core;
 using UnityEngine.UI;
 using UnityEngine.ResourceManagement.AsyncOperations;
-using Baidu.Meta.MCK.MetaCore.Event;
 using Hotfix.Standard.UI.Interactive;
 using Baidu.Meta.MCK.MetaCore;
 using Baidu.Meta.MCK.UI;
@@ -12,7 +11,6 @@ using Baidu.VR.LitJson;
 using System.Collections;
 using System;
 using Hotfix.Standard.UI;
-using Baidu.Meta.MCK.Environment.Gameobjects;
 using Baidu.APPFramework.Utility;
 using Baidu.APPFramework.InputSDK;
 

@@ -4,7 +4,7 @@ namespace Hotfix.Standard.NPC.Conference
     using Baidu.VR.Zion;
     using Baidu.VR.Zion.Internal.ILRuntimeAddition;
     using com.ootii.Messages;
-    using Hotfix.Standard.Protocol;
+    using Baidu.Meta.MCK.MetaCore;
 
     /// <summary>
     /// Forwards every var-pool update of the network object given in the first extra data slot to

@@ -1,23 +1,10 @@
-using Baidu.VR.Zion.CodeEvent;
-using Baidu.VR.Zion.CodeEvent.Commands;
-using Baidu.VR.Zion.Core;
-using Baidu.VR.UI;
 using Baidu.VR.Zion.Internal;
-using Baidu.VR.Zion.Internal.EventsFrame;
-using Baidu.VR.Zion.Internal.LogUtils;
-using Baidu.VR.Zion.Internal.PointEvent;
-using Baidu.VR.Zion.Internal.ToolUtils;
-using Baidu.VR.Zion.SDK;
-using Baidu.VR.Zion.UI;
-using Baidu.VR.Zion.UI.Event;
-using Baidu.VR.Zion.UI.View;
 using System;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using Baidu.VR.Zion.Internal.ILRuntimeAddition;
 using UnityEngine;
 using System.Collections;
-using static Hotfix.Standard.ConstructionLogic;
 
 namespace Hotfix.Standard.UI.Bracelet
 {

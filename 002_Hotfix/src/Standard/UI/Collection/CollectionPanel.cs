@@ -8,7 +8,6 @@ using Baidu.Meta.MCK.UI;
 using Baidu.VR.Zion.Internal.ILRuntimeAddition;
 using UnityEngine;
 using UnityEngine.UI;
-using Utils = Hotfix.Standard.UI.GeneralUIPanel.Utils;
 
 namespace Hotfix.Standard.UI.Collection
 {

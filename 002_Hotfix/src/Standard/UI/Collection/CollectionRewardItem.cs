@@ -5,7 +5,6 @@ using Baidu.Meta.MCK.Config.Define.BackPack;
 using Baidu.VR.Zion.Internal.ILRuntimeAddition;
 using UnityEngine;
 using UnityEngine.UI;
-using Utils = Hotfix.Standard.UI.GeneralUIPanel.Utils;
 
 namespace Hotfix.Standard.UI.Collection
 {

@@ -1,7 +1,6 @@
 using Baidu.VR.Zion.Internal.ILRuntimeAddition;
 using UnityEngine;
 using UnityEngine.UI;
-using Utils = Hotfix.Standard.UI.GeneralUIPanel.Utils;
 
 namespace Hotfix.Standard.UI.Collection
 {

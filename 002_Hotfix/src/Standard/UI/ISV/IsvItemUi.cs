@@ -1,10 +1,7 @@
 using Baidu.Meta.MCK.Config.Define.ISV;
-using Baidu.Meta.MCK.Camera;
-using Baidu.Meta.MCK.Config.Define.Town;
 using Baidu.Meta.MCK.MetaCore;
 using DG.Tweening;
 using Baidu.Meta.MCK.MetaCore.Message;
-using Baidu.VR.Singleton2;
 using com.ootii.Messages;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,7 +1,5 @@
-using ET;
 using Baidu.VR.Zion.Internal.ILRuntimeAddition;
 using Baidu.Meta.MCK.MetaCore;
-using Baidu.Meta.MCK.UI.Loading;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,9 +1,7 @@
 using UnityEngine;
 using Baidu.Meta.MCK.UI;
 using UnityEngine.UI;
-using ET;
 using Baidu.Meta.MCK.MetaCore;
-using Baidu.Meta.MCK.UI.Loading;
 using Baidu.Meta.MCK.Config.Define.ISV;
 using Baidu.Meta.MCK.MainUI;
 using Baidu.Meta.MCK.MetaCore.Message;

@@ -5,7 +5,6 @@ using Baidu.APPFramework.Utility;
 using UnityEngine;
 using UnityEngine.UI;
 using Baidu.Meta.MCK.MetaCore;
-using Baidu.Meta.MCK.UI.Loading;
 
 namespace Hotfix.Standard.UI.Interactive
 {

@@ -1,7 +1,6 @@
 using Hotfix.Standard.NPC;
 using Baidu.VR.Zion.Internal.ILRuntimeAddition;
 using DG.Tweening;
-using Baidu.Meta.MCK.Audio;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -1,11 +1,9 @@
-using Baidu.Meta.MCK.AvatarLogic.UI;
 using Baidu.Meta.MCK.MetaCore;
 using Baidu.Meta.MCK.MetaEntrance;
 using Baidu.Meta.MCK.UI;
 using Baidu.VR.Zion.Internal.ILRuntimeAddition;
 using UnityEngine;
 using UnityEngine.UI;
-using Baidu.Meta.MCK.NpcSystem;
 using TMPro;
 using UnityEngine.Events;
 

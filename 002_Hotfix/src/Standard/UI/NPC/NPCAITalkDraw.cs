@@ -1,7 +1,6 @@
 using System.IO;
 using System.Collections;
 using Baidu.Meta.MCK;
-using Baidu.Meta.MCK.AvatarLogic.UI;
 using Baidu.Meta.MCK.CameraShoot;
 using Baidu.Meta.MCK.MetaCore;
 using Baidu.Meta.MCK.MetaCore.Message;

@@ -4,14 +4,10 @@ using DG.Tweening;
 using Baidu.APPFramework.Native;
 using Baidu.APPFramework.ServiceManager;
 using Baidu.APPFramework.Utility;
-using Baidu.Meta.MCK.AvatarEmojiDefines;
-using Baidu.Meta.MCK.BatchDefines;
 using Baidu.Meta.MCK.Friend;
 using Baidu.Meta.MCK.MetaCore;
 using Baidu.Meta.MCK.NavMap;
-using Baidu.Meta.MCK.NavWalk;
 using Baidu.Meta.MCK.RestApi;
-using Baidu.Meta.MCK.SimCloudUnit;
 using Baidu.Meta.MCK.UI;
 using Baidu.Meta.MCK.UI.Protocol;
 using Baidu.Meta.MCK.World;
@@ -26,7 +22,6 @@ using Slider = UnityEngine.UI.Slider;
 using Text = UnityEngine.UI.Text;
 using Hotfix.Standard.NPC;
 using Hotfix.Standard.NPC.Data;
-using Baidu.Meta.MCK.NPCWindow;
 /// <summary>
 /// NPC的AI聊天窗口
 /// </summary>

@@ -1,5 +1,4 @@
 using Baidu.APPFramework.Utility;
-using Baidu.Meta.MCK.MetaCore.Event;
 using DG.Tweening;
 using System;
 using UnityEngine;

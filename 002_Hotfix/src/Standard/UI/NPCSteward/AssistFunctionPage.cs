@@ -1,5 +1,4 @@
 using System;
-using Baidu.Meta.MCK.MCKAvatar;
 using Baidu.Meta.MCK.MetaCore;
 using com.ootii.Messages;
 using DG.Tweening;
@@ -7,7 +6,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-using Hotfix.Standard.UI.ContentBrowsingAvatarCustomizationUI;
 using Baidu.Meta.MCK.UI;
 using Baidu.VR;
 using Baidu.VR.Zion.Internal.ILRuntimeAddition;

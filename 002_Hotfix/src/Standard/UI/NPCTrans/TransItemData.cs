@@ -1,5 +1,4 @@
 using System;
-using Hotfix.Standard.CreatorHub;
 
 namespace Hotfix.Standard.UI.NPCTrans
 {

@@ -7,7 +7,6 @@ using com.ootii.Messages;
 using Baidu.VR;
 using Hotfix.Standard.NPC;
 using Baidu.Meta.MCK.World.Protocol.Defines;
-using Hotfix.Standard.CreatorHub;
 using UnityEngine;
 using Baidu.VR.Zion.Internal.ILRuntimeAddition;
 using Baidu.VR.LitJson;

@@ -11,12 +11,10 @@ namespace Hotfix.Standard.UI.Role
     using UnityEngine.AddressableAssets;
     using UnityEngine.ResourceManagement.AsyncOperations;
     using Baidu.VR;
-    using Baidu.VR.Internal;
     using Baidu.Meta.MCK.UI;
     using Baidu.APPFramework.Utility;
     using Baidu.Meta.MCK.Config.Define;
     using Baidu.APPFramework.Native;
-    using Baidu.Meta.MCK.EngineTemplate;
     using Baidu.Meta.MCK.MetaCore;
     using Baidu.Meta.MCK.MetaCore.Message;
     using com.ootii.Messages;

@@ -10,7 +10,6 @@ namespace Hotfix.Standard.UI.Settings
     using Baidu.VR.Zion.Internal.ILRuntimeAddition;
     using Baidu.VR.LitJson;
     using Baidu.VR;
-    using Baidu.VR.Internal;
     using Baidu.APPFramework.Utility;
 
     /// <summary>

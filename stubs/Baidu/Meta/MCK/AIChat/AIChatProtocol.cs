@@ -201,4 +201,40 @@ namespace Baidu.Meta.MCK.AIChat.Protocol
     {
         protected override int CountSamples() => -1;
     }
+
+    public enum RecordDataType
+    {
+        OriginData,
+    }
+
+    public enum RecordSourceType
+    {
+        NPCRecorder,
+    }
+
+    /// <summary>The microphone recorder: records who listens and which sources record; a test feeds audio with Deliver.</summary>
+    public class AudioRecordManager
+    {
+        private readonly Dictionary<RecordDataType, Action<byte[]>> listeners = new Dictionary<RecordDataType, Action<byte[]>>();
+        public readonly HashSet<RecordSourceType> Recording = new HashSet<RecordSourceType>();
+
+        public void Subscribe(RecordDataType type, Action<byte[]> callback)
+        {
+            listeners.TryGetValue(type, out var old);
+            listeners[type] = old + callback;
+        }
+
+        public void Unsubscribe(RecordDataType type, Action<byte[]> callback)
+        {
+            if (listeners.TryGetValue(type, out var old)) listeners[type] = old - callback;
+        }
+
+        public void StartRecord(RecordSourceType source) => Recording.Add(source);
+        public void StopRecord(RecordSourceType source) => Recording.Remove(source);
+
+        public void Deliver(RecordDataType type, byte[] data)
+        {
+            if (listeners.TryGetValue(type, out var l)) l?.Invoke(data);
+        }
+    }
 }

@@ -7,25 +7,10 @@ using UnityEngine;
 
 namespace Baidu.Meta.MCK.MetaCore
 {
-    /// <summary>One lazily created instance per type; a component type gets its own object.</summary>
+    /// <summary>One instance per type, shared with the app's other singletons.</summary>
     public class Singleton<T> where T : class
     {
-        private static T inst;
-
-        public static T Inst
-        {
-            get
-            {
-                if (inst == null || (inst is UnityEngine.Object o && o == null))
-                {
-                    inst = typeof(Component).IsAssignableFrom(typeof(T))
-                        ? (T)(object)new GameObject(typeof(T).Name).AddComponent(typeof(T))
-                        : (T)Activator.CreateInstance(typeof(T), true);
-                }
-                return inst;
-            }
-        }
-
+        public static T Inst => (T)Baidu.VR.SingletonStore.Get(typeof(T), false);
         public static T Instance() => Inst;
     }
 
@@ -82,6 +67,32 @@ namespace Baidu.Meta.MCK.MetaCore
         public static Dictionary<string, string> Texts { get; } = new Dictionary<string, string>();
         public static bool Exists(string key) => Texts.ContainsKey(key);
         public static string Get(string key) => Texts.TryGetValue(key, out var t) ? t : key;
+    }
+
+    /// <summary>An account role as the game server lists it.</summary>
+    public class Role
+    {
+        public string name;
+        public int gender;
+        public ulong staticid;
+        public bool expire;
+    }
+
+    public class RoleList
+    {
+        public Role[] list;
+    }
+
+    /// <summary>The app's voice assistant: its window and listening state are held; no microphone.</summary>
+    public class VoiceCheck
+    {
+        public bool Listening { get; set; }
+        public bool WindowOpen { get; set; }
+        public bool IsListening() => Listening;
+        public void StartXiaodu() => Listening = true;
+        public void CloseXiaoDu() => Listening = false;
+        public void CloseXiaoDuAI() => Listening = false;
+        public void OpenWindow() => WindowOpen = true;
     }
 
     /// <summary>The keys of the app's cloud control settings.</summary>

@@ -71,7 +71,7 @@ namespace Baidu.Meta.MCK.MetaEntrance
         public static void Login(bool anonymous, Action onSuccess, Action<string> onFail)
         {
             string body = "{\"anonymous\":" + (anonymous ? "true" : "false") + ",\"bduss\":\"" + global::Baidu.Meta.MCK.MetaEntrance.Login.bduss + "\"}";
-            HttpRequests.Post(LOGIN_URL, body, _ => onSuccess?.Invoke(), e => onFail?.Invoke(e));
+            HttpClient.Post(LOGIN_URL, body, _ => onSuccess?.Invoke(), e => onFail?.Invoke(e));
         }
     }
 

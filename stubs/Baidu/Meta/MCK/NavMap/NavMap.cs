@@ -8,6 +8,10 @@ using TaskData = Baidu.Meta.MCK.Config.Define.Task.TaskData;
 
 namespace Baidu.Meta.MCK.NavMap
 {
+    public class NavMapConfigManager : Baidu.Meta.MCK.Config.ModuleConfigManager
+    {
+    }
+
     public static class PlatformPath
     {
         public const int PC = 0;

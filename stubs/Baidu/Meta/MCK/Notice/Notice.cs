@@ -7,6 +7,6 @@ namespace Baidu.Meta.MCK.Notice
     public static class NoticeMessage
     {
         public static string NOTICE_URL => HttpProtocol.GAME_SERVER + "/notice";
-        public static void GetNotice(Action<string> onSuccess, Action<string> onError) => HttpRequests.Get(NOTICE_URL, null, onSuccess, onError);
+        public static void GetNotice(Action<string> onSuccess, Action<string> onError) => HttpClient.Get(NOTICE_URL, null, onSuccess, onError);
     }
 }

@@ -50,11 +50,12 @@ namespace Baidu.Meta.MCK.RestApi.Protocol
     public delegate void HttpCallBack(string message);
 
     /// <summary>The HTTP requests of these stand-ins: real requests with System.Net.Http; callbacks run on the frame loop.</summary>
-    internal static class HttpRequests
+    /// <summary>The app's HTTP client: real requests, results handed back on the frame loop.</summary>
+    public static class HttpClient
     {
         internal static readonly System.Net.Http.HttpClient Client = new System.Net.Http.HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 
-        internal static void Get(string url, Dictionary<string, string> query, Action<string> onSuccess, Action<string> onError)
+        public static void Get(string url, Dictionary<string, string> query, Action<string> onSuccess, Action<string> onError)
         {
             if (query != null && query.Count > 0)
             {
@@ -63,7 +64,7 @@ namespace Baidu.Meta.MCK.RestApi.Protocol
             Request(url, "GET", null, null, (code, text) => (code >= 200 && code < 300 ? onSuccess : onError)?.Invoke(text));
         }
 
-        internal static void Post(string url, string body, Action<string> onSuccess, Action<string> onError, int retry = 0) =>
+        public static void Post(string url, string body, Action<string> onSuccess, Action<string> onError, int retry = 0) =>
             Request(url, "POST", body, null, (code, text) => (code >= 200 && code < 300 ? onSuccess : onError)?.Invoke(text));
 
         /// <summary>Sends the request in the background and hands (status, body or error) to the frame loop.</summary>
@@ -125,7 +126,7 @@ namespace Baidu.Meta.MCK.RestApi.Protocol
             int status = 0;
             string text = null;
             Dictionary<string, string> got = null;
-            HttpRequests.Request(url, method, param, headers, (c, t) =>
+            HttpClient.Request(url, method, param, headers, (c, t) =>
             {
                 status = c;
                 text = t;

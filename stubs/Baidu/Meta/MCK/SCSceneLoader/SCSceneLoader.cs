@@ -76,7 +76,7 @@ namespace Baidu.Meta.MCK.SCSceneLoader
         public void Http(string url, string method, string param, Action<int, string> callback)
         {
             Requests.Add(method + " " + url);
-            Baidu.Meta.MCK.RestApi.Protocol.HttpRequests.Request(url, method, param, null, (code, text) => callback?.Invoke(code, text));
+            Baidu.Meta.MCK.RestApi.Protocol.HttpClient.Request(url, method, param, null, (code, text) => callback?.Invoke(code, text));
         }
     }
 

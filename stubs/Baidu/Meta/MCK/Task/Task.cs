@@ -5,6 +5,10 @@ using TaskData = Baidu.Meta.MCK.Config.Define.Task.TaskData;
 
 namespace Baidu.Meta.MCK.Task
 {
+    public class TaskConfigManager : Baidu.Meta.MCK.Config.ModuleConfigManager
+    {
+    }
+
     /// <summary>The tasks that can be navigated to, with their positions.</summary>
     public class TaskUIManager
     {

@@ -1,6 +1,5 @@
 using com.ootii.Messages;
 using Baidu.VR;
-using Baidu.APPFramework.InputSDK;
 using UnityEngine;
 using Baidu.Meta.MCK.MetaCore;
 

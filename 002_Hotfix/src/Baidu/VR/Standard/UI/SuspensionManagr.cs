@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
+using Utils = Baidu.APPFramework.Utility.Utils;
 
 namespace Baidu.VR.Standard.UI
 {

@@ -9,6 +9,7 @@ using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityEngine.UI;
+using Utils = Baidu.APPFramework.Utility.Utils;
 
 namespace Baidu.VR.Standard.UI
 {

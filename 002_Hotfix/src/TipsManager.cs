@@ -99,6 +99,54 @@ namespace Hotfix
             }
         }
 
+        public void ShowVRTips(GameObject go, float time)
+        {
+            if (DllMain.curPlatform != 1)
+            {
+                return;
+            }
+            Singleton2<UIManager>.Instance.braceletUI.AddMessage(go);
+            // A time of zero or less leaves the tip up until its owner removes it.
+            if (time > 0)
+            {
+                Timer.DelayInvoke(time, () =>
+                {
+                    if (go != null)
+                    {
+                        UnityEngine.Object.Destroy(go);
+                    }
+                });
+            }
+        }
+
+        public void ShowCustomTips(string prefab, bool autoDestroy, Action<GameObject> onShow)
+        {
+            Addressables.InstantiateAsync(prefab).Completed += (AsyncOperationHandle<GameObject> handle) =>
+            {
+                GameObject go = handle.Result;
+                // On VR the tip goes to the bracelet like the other tips; elsewhere it opens as UI.
+                if (DllMain.curPlatform == 1)
+                {
+                    Singleton2<UIManager>.Instance.braceletUI.AddMessage(go);
+                }
+                else
+                {
+                    Singleton2<UIManager>.Instance.Open(go);
+                }
+                onShow?.Invoke(go);
+                if (autoDestroy)
+                {
+                    Timer.DelayInvoke(10f, () =>
+                    {
+                        if (go != null)
+                        {
+                            UnityEngine.Object.Destroy(go);
+                        }
+                    });
+                }
+            };
+        }
+
         public bool IsShowOnVehicleTips()
         {
             var me = Baidu.VR.Singleton<GlobalData>.Instance.Me;

@@ -115,7 +115,7 @@ namespace UnityEngine
 
         // ---- adding ----
         public T AddComponent<T>() => (T)AddAny(typeof(T));
-        public Component AddComponent(Type componentType) => AddAny(componentType) as Component;
+        public object AddComponent(Type componentType) => AddAny(componentType);
 
         internal object AddAny(Type type)
         {

@@ -10,9 +10,10 @@ namespace Hotfix.Core
 {
     /// <summary>
     /// Request/reply bridge to the native app. Each request gets an increasing id, and a reply
-    /// carrying that id calls back the stored callback.
+    /// carrying that id calls back the stored callback. Not static only so that
+    /// Hotfix.Standard.Core.InternalRpc can name this same class.
     /// </summary>
-    public static class InternalRpc
+    public class InternalRpc
     {
         public static string messageSender = "InternalRpc";
         public static string messageListener = "RpcCallback";
@@ -47,9 +48,13 @@ namespace Hotfix.Core
             });
         }
 
+        /// <summary>
+        /// Every request goes over the internal channel to the native side, so forceinternal is
+        /// always met.
+        /// </summary>
         public static void Http(string url, string method, 
             string param, Action<int, string> callback, 
-            bool vrCookie = true, bool needSignature = false)
+            bool vrCookie = true, bool needSignature = false, bool forceinternal = false)
         {
             JsonData data = new JsonData();
             data["url"] = url;
@@ -68,7 +73,7 @@ namespace Hotfix.Core
             });
         }
 
-        public static bool Send(Type type, string param, Action<int, string> callback)
+        public static bool Send(Type type, string param, Action<int, string> callback = null)
         {
             bool isSend = false;
             // Accepts only Type values whose name matches an RpcType value with the same number.

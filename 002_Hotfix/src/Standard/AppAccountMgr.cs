@@ -12,6 +12,7 @@ using Newtonsoft.Json;
 using Baidu.VR.LitJson;
 using Baidu.Meta.MCK.MetaEntrance;
 using EventType = Baidu.Meta.MCK.Login.EventType;
+using Args3 = Baidu.VR.Zion.Global.Message.Args3;
 
 namespace Hotfix.Standard
 {

@@ -8,7 +8,6 @@ using Baidu.Meta.MCK.MetaCore;
 using Baidu.Meta.MCK.MetaEntrance;
 using Baidu.Meta.MCK.SCSceneLoader;
 using Baidu.Meta.MCK.UI;
-using Baidu.Meta.MCK.MetaCore.Utils;
 using Baidu.VR;
 using Baidu.VR.Zion.Internal.ILRuntimeAddition;
 using System.Collections;

@@ -30,7 +30,7 @@ namespace Hotfix.Standard
             return String.Format(lang,args);
         }
 
-        public string FormatErrorString(string name, string defaultTips, params string[] args)
+        public string FormatErrorString(string name, string defaultTips = null, params string[] args)
         {
             if (!_error_langs.ContainsKey(name))
             {

@@ -24,6 +24,7 @@ using System.Collections;
 using Baidu.Meta.MCK.BeginnerGuide;
 using Baidu.Meta.MCK.Share;
 using Baidu.Meta.MCK.Login;
+using Baidu.VR.Zion.Global.Message;
 
 namespace Hotfix.Standard
 {

@@ -4,6 +4,8 @@ namespace Hotfix.Standard
 	{
         Normal = 0,
 
-        Lerp = 1
+        Lerp = 1,
+
+        QUADRATIC = Lerp
     }
 }

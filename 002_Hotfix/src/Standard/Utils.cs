@@ -152,6 +152,10 @@ namespace Hotfix.Standard
      
            
         }
+        public static void SetActive(this XRBehaviour target, bool active)
+        {
+            SetActive(target.BaseMono, active);
+        }
         public static void SetAllChildsActive<T>(this T target, bool active) where T : Component
         {
             var trans = target.transform;
@@ -389,6 +393,11 @@ namespace Hotfix.Standard
             return s.Split(';');
         }
 
+        public static bool IsNullOrEmpty(string s)
+        {
+            return Baidu.APPFramework.Utility.Utils.IsNullOrEmpty(s);
+        }
+
         public static string GetText(string key, params object[] args)
         {
             if (key == null || args == null)
@@ -438,6 +447,14 @@ namespace Hotfix.Standard
             });
         }
 
+        /// <summary>
+        /// Toast through the app's tips; a localisation key is shown as its text, any other text as is.
+        /// </summary>
+        public static void ShowTips(string key)
+        {
+            Baidu.Meta.MCK.UI.Utils.ShowTips(Localization.Get(key));
+        }
+
         public static long TIMERequest
         {
             get
@@ -470,6 +487,14 @@ namespace Hotfix.Standard
             repeatSequence.AppendCallback(() => { callback.Invoke(); }).SetDelay(delayedTimer).SetLoops(loopTimes);
             repeatSequence.SetRecyclable(true);
             return repeatSequence;
+        }
+
+        /// <summary>
+        /// Repeats without end (loops -1) until the returned sequence is killed.
+        /// </summary>
+        public static Sequence InvokeRepeat(float delayedTimer, System.Action callback)
+        {
+            return InvokeRepeat(delayedTimer, callback, -1);
         }
 
         public static Tvalue GetValue<Tkey, Tvalue>(this Dictionary<Tkey, Tvalue> dict, Tkey key)
@@ -520,6 +545,25 @@ namespace Hotfix.Standard
             {
                 Baidu.Meta.MCK.MetaCore.Utils.BeRemoved(name, rImmediate);
             }
+        }
+
+        /// <summary>
+        /// Message helpers on the message name, handed on to the app's MetaCore dispatcher helpers:
+        /// "name".Send(data) and Utils.Send("name", data) are the same call.
+        /// </summary>
+        public static void OnReceive(this string name, MessageHandler handler, bool immediate = false)
+        {
+            Baidu.Meta.MCK.MetaCore.Utils.OnReceive(name, handler, immediate);
+        }
+
+        public static void BeRemoved(this string name, MessageHandler handler, bool immediate = false)
+        {
+            Baidu.Meta.MCK.MetaCore.Utils.BeRemoved(name, handler, immediate);
+        }
+
+        public static void Send(this string name, object data = null, float delay = 0f)
+        {
+            Baidu.Meta.MCK.MetaCore.Utils.Send(name, data, delay);
         }
 
         /// <summary>
@@ -596,6 +640,25 @@ namespace Hotfix.Standard
             return null;
         }
         
+        /// <summary>
+        /// The object bound to the behaviour's host under this name (the paramaName of an
+        /// ExtralDatas entry); null, with an error logged, when there is none.
+        /// </summary>
+        public static GameObject Get(this XRBehaviour behavior, string name)
+        {
+            foreach (var data in behavior.BaseMono.ExtralDatas)
+            {
+                if (data.paramaName == name)
+                {
+                    return data.parama.gameObject;
+                }
+            }
+
+            LoggerUtils.LogError(string.Format(
+                "@Hotfix.Standard.Utils Get, name {0} invalid", name));
+            return null;
+        }
+
         public static Transform GetT(this int index, XRBehaviour behavior)
         {
             if (index < behavior.BaseMono.ExtralDatas.Count)

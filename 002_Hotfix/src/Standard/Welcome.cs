@@ -27,5 +27,16 @@ namespace Hotfix.Standard
             // set.
             DllMain.StepFinished = true;
         }
+
+        /// <summary>
+        /// Shows or hides the logo: the "Logo" object under the welcome canvas.
+        /// </summary>
+        public void SetLogoActive(bool active)
+        {
+            GameObject canvas = GameObject.Find("Canvas");
+            Transform logo = canvas == null ? null : canvas.transform.Find("Logo");
+            if (logo != null)
+                logo.gameObject.SetActive(active);
+        }
     }
 }

@@ -78,6 +78,9 @@ namespace Baidu.APPFramework.InputSDK
     {
         public static MotionController Instance => Baidu.VR.Singleton2<MotionController>.Instance;
 
+        /// <summary>The layer the hands' rays hit.</summary>
+        public int HandLayer { get; set; }
+
         public System.Collections.Generic.HashSet<Baidu.VR.KeyEnums> Down { get; } = new System.Collections.Generic.HashSet<Baidu.VR.KeyEnums>();
         public System.Collections.Generic.HashSet<Baidu.VR.KeyEnums> Up { get; } = new System.Collections.Generic.HashSet<Baidu.VR.KeyEnums>();
 

@@ -15,11 +15,11 @@ namespace Baidu.APPFramework.Utility
         /// <summary>The platform numbers the app starts the hot-update layer with.</summary>
         public static class RuntimePlatform
         {
-            public const int Win = 0;
+            public const int Win = 4;
             public const int VR = 1;
             public const int Andorid = 2;
             public const int IOS = 3;
-            public const int OSX = 4;
+            public const int OSX = 5;
         }
 
         public static void Log(object message, string tag = null, Colour colour = Colour.white) => Debug.Log(Format(message, tag));
@@ -31,9 +31,9 @@ namespace Baidu.APPFramework.Utility
 
     public static class Utils
     {
-        public static void SetActive(UnityEngine.GameObject go, bool active)
+        public static void SetActive(UnityEngine.Component target, bool active)
         {
-            if (go != null) go.SetActive(active);
+            if (target != null) target.gameObject.SetActive(active);
         }
 
         public static bool IsNullOrEmpty(this string value) => string.IsNullOrEmpty(value);
@@ -48,6 +48,10 @@ namespace Baidu.APPFramework.Utility
         public static int Platform { get; set; } = LoggerUtils.RuntimePlatform.Win;
         public static bool IsVR => Platform == LoggerUtils.RuntimePlatform.VR;
         public static bool IsMobile => Platform == LoggerUtils.RuntimePlatform.Andorid || Platform == LoggerUtils.RuntimePlatform.IOS;
+
+        /// <summary>The restarts asked for (recorded; the app reloads itself).</summary>
+        public static System.Collections.Generic.List<(bool relogin, bool reload)> Restarts { get; } = new System.Collections.Generic.List<(bool, bool)>();
+        public static void Restart(bool relogin, bool reload) => Restarts.Add((relogin, reload));
     }
 }
 

@@ -7,7 +7,6 @@ using UnityEngine.ResourceManagement.AsyncOperations;
 using Baidu.APPFramework.Utility;
 using Baidu.Meta.MCK.MetaCore;
 using Baidu.Meta.MCK.MetaCore.Message;
-using Baidu.Meta.MCK.MetaCore.Utils;
 using Baidu.Meta.MCK.World.Protocol.Defines;
 using Baidu.Meta.MCK.UI;
 using Baidu.Meta.MCK.World;

@@ -23,6 +23,7 @@ namespace Hotfix.Standard.NPC
         protected VarPool varPool;
         protected List<ClientFunction> functionList;
         public NetworkObject NetObj => ye;
+        public ulong StaticId => ye.StaticId;
 
         public override void Awake()
         {
@@ -226,7 +227,7 @@ namespace Hotfix.Standard.NPC
             {
                 // Out of range shows a tip and sends nothing, so the callback of the overload
                 // below is never called in that case.
-                Baidu.Meta.MCK.UI.Utils.ShowTips(global::Utils.GetText(NetworkErrorCode.NetworkErrorCode_MSG_NPCInteractive.ToString()));
+                Baidu.Meta.MCK.UI.Utils.ShowTips(Utils.GetText(NetworkErrorCode.NetworkErrorCode_MSG_NPCInteractive.ToString()));
                 return;
             }
             else
@@ -244,7 +245,7 @@ namespace Hotfix.Standard.NPC
         {
             if (!IsValidInteractArea)
             {
-                Baidu.Meta.MCK.UI.Utils.ShowTips(global::Utils.GetText(NetworkErrorCode.NetworkErrorCode_MSG_NPCInteractive.ToString()));
+                Baidu.Meta.MCK.UI.Utils.ShowTips(Utils.GetText(NetworkErrorCode.NetworkErrorCode_MSG_NPCInteractive.ToString()));
                 return;
             }
             else
@@ -290,7 +291,7 @@ namespace Hotfix.Standard.NPC
             {
                 case NetworkErrorCode.NetworkErrorCode_MSG_NPCInteractive:
                     //区域
-                    Baidu.Meta.MCK.UI.Utils.ShowTips(global::Utils.GetText(errorCode.ToString()));
+                    Baidu.Meta.MCK.UI.Utils.ShowTips(Utils.GetText(errorCode.ToString()));
                     break;
             }
         }

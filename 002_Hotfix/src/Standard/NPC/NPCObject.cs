@@ -14,7 +14,6 @@ using UnityEngine;
 using UnityEngine.XR;
 using com.ootii.Messages;
 using Random = UnityEngine.Random;
-using Hotfix.Standard.Utils;
 using Baidu.VR.Zion.Internal.ILRuntimeAddition;
 
 namespace Hotfix.Standard.NPC
@@ -235,7 +234,7 @@ namespace Hotfix.Standard.NPC
             npcBehavior.ParsingFunction(ParseInfo(CheckNpcInfo.AllFunctionType.ClickCFunction));
 
             // UWP
-            if (DllMain.curPlatform == TrackingOriginModeFlags.Device)
+            if (DllMain.curPlatform == (int)TrackingOriginModeFlags.Device)
             {
                 if (isInTrigger)
                 {

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using Baidu.APPFramework.InputSDK;
-using Baidu.APPFramework.ServiceManager;
 using Baidu.APPFramework.Utility;
 using Baidu.Meta.MCK.MetaCore;
 using Baidu.Meta.MCK.UI;
@@ -479,7 +478,7 @@ namespace Hotfix.Standard.NPC
                     // other value, including "True", hides it.
                     if(npc.Info.show_name== "true")
                     {
-                        if (npc) ShowDialog(npc, EnDialogType.CharacterAttributes, null);
+                        if (npc.BaseMono) ShowDialog(npc, EnDialogType.CharacterAttributes, null);
                     }
                     break;
                 // npc气泡语

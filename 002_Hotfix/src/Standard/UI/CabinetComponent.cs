@@ -11,7 +11,6 @@ using Hotfix.Standard.UI.Interactive;
 using Hotfix.Standard.SCComponent;
 using System;
 using Baidu.APPFramework.Utility;
-using Baidu.APPFramework.ServiceManager;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using Baidu.Meta.MCK.Avatar;
 using com.ootii.Messages;

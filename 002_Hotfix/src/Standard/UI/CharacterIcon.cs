@@ -1,4 +1,3 @@
-using Baidu.APPFramework.ServiceManager;
 using Baidu.Meta.MCK.Config.Define.Avatar;
 using Baidu.Meta.MCK.Config.Protocol;
 using Baidu.VR.Zion.Internal.ILRuntimeAddition;

@@ -119,7 +119,7 @@ namespace Hotfix.Standard.UI
             LayoutRebuilder.ForceRebuildLayoutImmediate(layoutSpaceIDRTrans);
             
             SetPlayerInfo();
-            SpaceManager.GetProjectInfo(DllMain.curSpaceId, (err, item) =>
+            SpaceManager.GetProjectInfo((long)DllMain.curSpaceId, (err, item) =>
             {
                 // The callback may arrive after the window has been destroyed, so BaseMono is
                 // checked before the text is written.

@@ -10,6 +10,11 @@ namespace Hotfix.Standard.UI
         UserDefinedUI_RightTop,
         UserDefinedUI_RightMiddle,
         UserDefinedUI_RightBottom,
+        // The places of the left main UI, as the developer interface names them.
+        LeftMainUIUp = UserDefinedUI_LeftTop,
+        LeftMainUICenter = UserDefinedUI_LeftMiddle,
+        LeftMainUIDown = UserDefinedUI_LeftBottom,
+        LeftMainUIBottom = UserDefinedUI_LeftBottom,
     }
 
 

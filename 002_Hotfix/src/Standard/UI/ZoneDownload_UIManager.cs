@@ -18,6 +18,7 @@ using UnityEngine.ResourceManagement.AsyncOperations;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
 using Utils = Baidu.Meta.MCK.UI.Utils;
+using Baidu.VR.Zion.Global.Message;
 
 namespace Hotfix.Standard.UI
 {

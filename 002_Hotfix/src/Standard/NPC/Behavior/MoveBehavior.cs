@@ -30,7 +30,7 @@ namespace Hotfix.Standard.NPC.Behavior
             }
             else
             {
-                this.player = Singleton2<Player>.Instance.GetComponent<Zion.PlayerThirdCamera>().GetThirdCamera().transform;
+                this.player = Singleton2<Player>.Instance.GetComponent<Baidu.Meta.MCK.MetaCore.PlayerThirdCamera>().GetThirdCamera().transform;
             }
             this.self = g;
             // The starting local rotation is kept so NPCChangeEulerAngles(false) can restore it.

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using DG.Tweening;
 using Baidu.APPFramework.Native;
-using Baidu.APPFramework.ServiceManager;
 using Baidu.APPFramework.Utility;
 using Baidu.Meta.MCK.Friend;
 using Baidu.Meta.MCK.MetaCore;

@@ -1,4 +1,3 @@
-using Baidu.APPFramework.ServiceManager;
 using Baidu.APPFramework.Utility;
 using Baidu.Meta.MCK.BackPack;
 using Baidu.Meta.MCK.Config.Define;

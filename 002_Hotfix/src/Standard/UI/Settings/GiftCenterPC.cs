@@ -11,6 +11,7 @@ namespace Hotfix.Standard.UI.Settings
     using Baidu.VR.LitJson;
     using Baidu.VR;
     using Baidu.APPFramework.Utility;
+    using Utils = Hotfix.Standard.Utils;
 
     /// <summary>
     /// Gift-centre window that fetches a QR code image once and caches it for the life of this

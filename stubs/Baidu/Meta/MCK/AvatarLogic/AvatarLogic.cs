@@ -76,6 +76,17 @@ namespace Baidu.Meta.MCK.AvatarLogic
         public AvatarStyle Style;
         public AvatarGender Gender;
         public ulong itemStaticID;
+        public AvatarModelBase Model;
+
+        public CurAvatarModel() { }
+
+        /// <summary>The record of a shown model with its style and gender.</summary>
+        public CurAvatarModel(AvatarModelBase model, AvatarStyle style, AvatarGender gender)
+        {
+            Model = model;
+            Style = style;
+            Gender = gender;
+        }
     }
 
     /// <summary>The network identity of the local player's avatar.</summary>

@@ -1,4 +1,4 @@
-// Stand-in of the app's friend module (Baidu.Meta.MCK.Friend): the logic message names, friend request answers and the VR friend request panel.
+// Stand-in of the app's friend module (Baidu.Meta.MCK.Friend): the logic message names, friend request answers and the VR panels of a request and of its answer.
 using UnityEngine;
 
 namespace Baidu.Meta.MCK.Friend
@@ -25,5 +25,11 @@ namespace Baidu.Meta.MCK.Friend
     public class VRFriendRequestPanel : MonoBehaviour
     {
         public Baidu.Meta.MCK.MetaCore.Friend friend;
+    }
+
+    /// <summary>The VR panel showing the answer to a friend request.</summary>
+    public class VRFriendApplyResultPanel : MonoBehaviour
+    {
+        public FriendApplyAnswer apply;
     }
 }

@@ -166,5 +166,13 @@ namespace Baidu.Meta.MCK.MainUI.Meeting
     {
         public static MeetingManager Inst => Baidu.Meta.MCK.MetaCore.Singleton<MeetingManager>.Inst;
         public int MeetId { get; set; }
+        public List<int> Requested { get; } = new List<int>();
+
+        /// <summary>Asks to go to the conference hall of the meeting (recorded; the switch follows as core events).</summary>
+        public void GotoConferenceHall(int meetId)
+        {
+            MeetId = meetId;
+            Requested.Add(meetId);
+        }
     }
 }

@@ -69,32 +69,6 @@ namespace Baidu.Meta.MCK.MetaCore
         public static string Get(string key) => Texts.TryGetValue(key, out var t) ? t : key;
     }
 
-    /// <summary>An account role as the game server lists it.</summary>
-    public class Role
-    {
-        public string name;
-        public int gender;
-        public ulong staticid;
-        public bool expire;
-    }
-
-    public class RoleList
-    {
-        public Role[] list;
-    }
-
-    /// <summary>The app's voice assistant: its window and listening state are held; no microphone.</summary>
-    public class VoiceCheck
-    {
-        public bool Listening { get; set; }
-        public bool WindowOpen { get; set; }
-        public bool IsListening() => Listening;
-        public void StartXiaodu() => Listening = true;
-        public void CloseXiaoDu() => Listening = false;
-        public void CloseXiaoDuAI() => Listening = false;
-        public void OpenWindow() => WindowOpen = true;
-    }
-
     /// <summary>The keys of the app's cloud control settings.</summary>
     public static class GlobalConfig
     {
@@ -114,7 +88,7 @@ namespace Baidu.Meta.MCK.MetaCore
 
     public class GlobalData
     {
-        public static GlobalData Instance { get; } = new GlobalData();
+        public static GlobalData Instance => Baidu.VR.Singleton<GlobalData>.Instance;
 
         public AccountInfo AccountInfo { get; set; } = new AccountInfo();
         public PlayerInfo Me { get; set; } = new PlayerInfo();
@@ -175,12 +149,18 @@ namespace Baidu.Meta.MCK.MetaCore
     {
         public ulong id;
         public string name = "";
+        public bool isInternal;
+        public bool isPersonal;
+        /// <summary>The legacy content format of the space ("" for the current one).</summary>
+        public string content = "";
     }
 
     public class WorldInfo
     {
         public ulong id;
         public string name = "";
+        public ulong bigWorldSpaceId;
+        public Space[] spaces = new Space[0];
     }
 
     /// <summary>An entrance of the start page (title, icon, state).</summary>
@@ -222,6 +202,7 @@ namespace Baidu.Meta.MCK.MetaCore
         public float moveJoystickLimit = 0.1f;
         public bool UiPlayerMoveEnabled { get; set; } = true;
         public bool CanRefreshRot { get; set; }
+        public bool CanAlongWall { get; set; }
         public Vector3 TargetRotForward { get; set; } = Vector3.forward;
         public HashSet<UserInteractionOperationSet> OperationSets { get; } = new HashSet<UserInteractionOperationSet> { UserInteractionOperationSet.Ui };
 
@@ -396,7 +377,7 @@ namespace Baidu.Meta.MCK.MetaCore
     /// <summary>The reporting client: records what is reported.</summary>
     public class Report
     {
-        public static Report Instance { get; } = new Report();
+        public static Report Instance => Baidu.VR.Singleton2<Report>.Instance;
         public List<string> Records { get; } = new List<string>();
         public void RecordTaskRisk(string cmd, string message) => Records.Add("risk " + cmd + " " + message);
         public void ReportQueueLogin(string step, string result, string message) => Records.Add("login " + step + " " + result + " " + message);
@@ -507,14 +488,4 @@ namespace Baidu.Meta.MCK.MetaCore
 
         public void Reset() => pools.Clear();
     }
-
-    /// <summary>Message arguments with one to eight slots.</summary>
-    public class Args1 { public object arg1; }
-    public class Args2 : Args1 { public object arg2; }
-    public class Args3 : Args2 { public object arg3; }
-    public class Args4 : Args3 { public object arg4; }
-    public class Args5 : Args4 { public object arg5; }
-    public class Args6 : Args5 { public object arg6; }
-    public class Args7 : Args6 { public object arg7; }
-    public class Args8 : Args7 { public object arg8; }
 }

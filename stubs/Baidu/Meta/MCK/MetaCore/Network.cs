@@ -41,7 +41,7 @@ namespace Baidu.Meta.MCK.MetaCore
     /// <summary>The game server connection. Every request is recorded in <see cref="Sent"/>; a test answers through <see cref="NetworkCall.Reply"/>.</summary>
     public class NetworkManager
     {
-        public static NetworkManager Instance { get; } = new NetworkManager();
+        public static NetworkManager Instance => Baidu.VR.Singleton2<NetworkManager>.Instance;
 
         public List<NetworkCall> Sent { get; } = new List<NetworkCall>();
         public bool bExpire { get; set; }
@@ -66,6 +66,9 @@ namespace Baidu.Meta.MCK.MetaCore
         public void CreateRole(string name, ulong staticId, int gender, int faceModeId, string faces, string equipment, string strSurfaceEx, Action<NetworkErrorCode, string> response) => Record(nameof(CreateRole), response, name, staticId, gender, faceModeId, faces, equipment, strSurfaceEx);
         public void CheckUserName(string name, Action<NetworkErrorCode, string> response) => Record(nameof(CheckUserName), response, name);
         public void GetRoleList(Action<NetworkErrorCode, string> response) => Record(nameof(GetRoleList), response);
+        /// <summary>The spaces of the world to enter; the reply is a <see cref="WorldInfo"/> as JSON.</summary>
+        public void GetWorldSpaceList(Action<NetworkErrorCode, string> response) => Record(nameof(GetWorldSpaceList), response);
+        public void ApplyEnterWorldSpace(ulong spaceId, Action<NetworkErrorCode, string> response) => Record(nameof(ApplyEnterWorldSpace), response, spaceId);
         public void GetCion(Action<NetworkErrorCode, string> response) => Record(nameof(GetCion), response);
         public void PackItemDelNew(ulong id, Action<NetworkErrorCode, string> response) => Record(nameof(PackItemDelNew), response, id);
         public void PackItemsDelNew(List<ulong> ids, Action<NetworkErrorCode, string> response) => Record(nameof(PackItemsDelNew), response, ids);

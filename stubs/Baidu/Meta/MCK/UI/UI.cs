@@ -143,6 +143,12 @@ namespace Baidu.Meta.MCK.UI
         public static void ShowTips(string text) => Utils.ShowTips(text);
     }
 
+    /// <summary>Prop tips: the text around the prop's icon, shown as a tip.</summary>
+    public static class PropTips
+    {
+        public static void ShowTips(string left, Sprite icon, string right) => Utils.ShowTips(left + right);
+    }
+
     public enum RemindWindowType
     {
         Confirm, DoubleBtn, Dual, Full, One, OneButton, OneChoose, OnlyConfirm, SigleBtn, TextWithTwoButtons, Two, TwoChoose,

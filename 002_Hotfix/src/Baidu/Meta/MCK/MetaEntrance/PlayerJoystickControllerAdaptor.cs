@@ -10,7 +10,7 @@ namespace Baidu.Meta.MCK.MetaEntrance
     /// </summary>
     public class PlayerJoystickControllerAdaptor : MonoBehaviour
     {
-        public enum MoveMode { Soft, Hard}
+        public enum MoveMode { Soft, Hard, Continuous = Soft, Once = Hard }
         MoveMode curMoveMode = MoveMode.Soft;
         /// <summary>
         /// Changing mode re-syncs the stored forward with this transform. The controller may

@@ -102,6 +102,10 @@ namespace Hotfix
             {
                 roles = (Baidu.Meta.MCK.MetaCore.Message.Role[])coreEvent.data;
             }
+            if (coreEvent.type == "EnterSpace")
+            {
+                Coroutines.StartCoroutine(CheckSpace(curSpaceId.ToString()));
+            }
             if (coreEvent.type == "GetRoleListSuccessed" || coreEvent.type == "GetRoleListFailed")
             {
                 roleListAnswers++;
@@ -307,11 +311,88 @@ namespace Hotfix
         {
             curPlatform = platform;
             curChannel = channel;
+            StartUp();
+        }
+
+        private static InterLayerBCH interLayer;
+
+        /// <summary>
+        /// The layer's own start: the event listeners and managers, then Zion (the UI canvas and the
+        /// configs), then the start-up steps in the order their data needs.
+        /// </summary>
+        private static void StartUp()
+        {
+            ConfigDataEvent.RegisterListener();
+            DeveloperEvent.RegisterListener();
+            InternalRpcEvent.RegisterListener();
+            MaterialEvent.RegisterListener();
+            NetworkObjectEvent.RegisterListener();
+            NpcEvent.RegisterListener();
+            PlayerEvent.RegisterListener();
+            RoleEvent.RegisterListener();
+            AppAccountMgr.Init();
+            _ = Standard.Singleton<HotfixUtilsMngr>.Inst;
+            _ = Standard.Singleton<DeveloperInterface>.Inst;
+            _ = Standard.Singleton<ReconnectManager>.Inst;
+            interLayer = new InterLayerBCH();
+            Coroutines.StartCoroutine(UpdateInterLayer());
+            Zion.Instance.InitAsync(() => Coroutines.StartCoroutine(StartSteps()));
+        }
+
+        private static Baidu.VR.Zion.Internal.ILRuntimeAddition.CoroutineZion Coroutines => Baidu.VR.Zion.Internal.ILRuntimeAddition.CoroutineZion.Instance;
+
+        private static IEnumerator UpdateInterLayer()
+        {
+            while (interLayer != null)
+            {
+                interLayer.Update();
+                yield return null;
+            }
+        }
+
+        /// <summary>
+        /// Debug console first (it rewrites the environment), the permissions after the intro's
+        /// protocol, the bulletin board (the first report), the cloud-control switches, then, once
+        /// logged in, the PC wait panel, the last gate before the world.
+        /// </summary>
+        private static IEnumerator StartSteps()
+        {
+            if (isDevelopVersion)
+            {
+                yield return new CheckDebugWindow();
+            }
+            while (!StepFinished)
+            {
+                yield return null;
+            }
+            yield return new CheckRequestPemission();
+            yield return new CheckBulletinBoard();
+            yield return new CheckPlayerWhiteDomains();
+            yield return new CheckAllowSmartProgram();
+            while (!GlobalData.Instance.IsLogin)
+            {
+                yield return null;
+            }
+            if (IsPC)
+            {
+                yield return new CheckWaitPanel();
+            }
+        }
+
+        /// <summary>Per space entered: its NPCs, its config, then the entrances its config names.</summary>
+        private static IEnumerator CheckSpace(string spaceId)
+        {
+            yield return new Standard.NPC.CheckNpcInfo(spaceId);
+            yield return new CheckSpaceConfig(spaceId);
+            yield return new CheckEntrance(CheckSpaceConfig.curInfo.trans.cloudControl);
         }
 
         public static void DllUnLoaded()
         {
             MessageDispatcher.RemoveListener("NewCoreEvent", OnCoreEvent, true);
+            interLayer?.OnDestroy();
+            interLayer = null;
+            AppAccountMgr.UnInit();
         }
     }
 }

@@ -369,6 +369,9 @@ namespace Hotfix.Standard
             {
                 yield return null;
             }
+            yield return new CheckGuide1Complete();
+            yield return new CheckGuide2Complete();
+            yield return new CheckGuideXiaoduComplete();
             MainLogic.allGuideCompleted = false;
             MessageDispatcher.SendMessage("AllGuideComplete", 0f);
             Destroy(BaseMono.gameObject);

@@ -1,0 +1,42 @@
+// The app's part and no more: binds the services, loads the hot-update layer, registers its adaptors,
+// creates the behaviours of the first scene by class name and turns the frame loop.
+//   dotnet run --project host -- --frames 300 [--platform 4] [--channel 0]
+using System;
+using Baidu.APPFramework;
+using Baidu.StorageAws;
+using Baidu.StorageAws.Protocol;
+using Baidu.VR.Zion.Internal.ILRuntimeAddition;
+using Hotfix;
+using Hotfix.Custom.Adaptor;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+int Option(string name, int fallback) => Array.IndexOf(args, name) is var i and >= 0 && i + 1 < args.Length ? int.Parse(args[i + 1]) : fallback;
+
+Start(Option("--platform", LoggerUtilsPlatform()), Option("--channel", 0));
+EngineLoop.RunFrames(Option("--frames", 300));
+DllMain.DllUnLoaded();
+
+static int LoggerUtilsPlatform() => Baidu.APPFramework.Utility.LoggerUtils.RuntimePlatform.Win;
+
+static void Start(int platform, int channel)
+{
+    ServiceManager.RegisterService<IStorageManagerAws>(new StorageManagerAwsFetcher());
+    DllMain.DllLoaded();
+    DllMain.SetConfig("");
+    DllMain.Main(platform, channel);
+    var adaptors = Hotfix.Standard.Singleton<ComAdaptorMgr>.Inst;
+    adaptors.Init_NavMap();
+    adaptors.Init_Loading();
+    adaptors.Init_Settings();
+    adaptors.Init_AvatarCreate();
+    adaptors.Init_AvatarCustomizationLogic();
+    adaptors.Init_MainUI();
+    Object.Instantiate(Resources.Load<GameObject>("Canvas")).name = "Canvas";
+    foreach (string name in new[] { "Welcome", "Initialize", "Loading", "Balcony", "MainLogic" })
+    {
+        GameObject scene = Object.Instantiate(Resources.Load<GameObject>(name));
+        scene.name = name;
+        scene.AddComponent<XRBehaviourUnity>().scriptClassName = "Hotfix.Standard." + name;
+    }
+}

@@ -3,6 +3,7 @@
 //   dotnet run --project host -- --frames 300 [--platform 4] [--channel 0]
 using System;
 using Baidu.APPFramework;
+using Baidu.APPFramework.Utility;
 using Baidu.StorageAws;
 using Baidu.StorageAws.Protocol;
 using Baidu.VR.Zion.Internal.ILRuntimeAddition;
@@ -13,30 +14,35 @@ using Object = UnityEngine.Object;
 
 int Option(string name, int fallback) => Array.IndexOf(args, name) is var i and >= 0 && i + 1 < args.Length ? int.Parse(args[i + 1]) : fallback;
 
-Start(Option("--platform", LoggerUtilsPlatform()), Option("--channel", 0));
+HostApp.Start(Option("--platform", LoggerUtils.RuntimePlatform.Win), Option("--channel", 0));
 EngineLoop.RunFrames(Option("--frames", 300));
 DllMain.DllUnLoaded();
 
-static int LoggerUtilsPlatform() => Baidu.APPFramework.Utility.LoggerUtils.RuntimePlatform.Win;
-
-static void Start(int platform, int channel)
+public static class HostApp
 {
-    ServiceManager.RegisterService<IStorageManagerAws>(new StorageManagerAwsFetcher());
-    DllMain.DllLoaded();
-    DllMain.SetConfig("");
-    DllMain.Main(platform, channel);
-    var adaptors = Hotfix.Standard.Singleton<ComAdaptorMgr>.Inst;
-    adaptors.Init_NavMap();
-    adaptors.Init_Loading();
-    adaptors.Init_Settings();
-    adaptors.Init_AvatarCreate();
-    adaptors.Init_AvatarCustomizationLogic();
-    adaptors.Init_MainUI();
-    Object.Instantiate(Resources.Load<GameObject>("Canvas")).name = "Canvas";
-    foreach (string name in new[] { "Welcome", "Initialize", "Loading", "Balcony", "MainLogic" })
+    /// <summary>The scene-level behaviours of the app's first scene, which nothing in the layer creates.</summary>
+    public static readonly string[] SceneBehaviours = { "Welcome", "Initialize", "Loading", "Balcony", "MainLogic" };
+
+    public static void Start(int platform, int channel)
     {
-        GameObject scene = Object.Instantiate(Resources.Load<GameObject>(name));
-        scene.name = name;
-        scene.AddComponent<XRBehaviourUnity>().scriptClassName = "Hotfix.Standard." + name;
+        App.Platform = platform;
+        ServiceManager.RegisterService<IStorageManagerAws>(new StorageManagerAwsFetcher());
+        DllMain.DllLoaded();
+        DllMain.SetConfig("");
+        DllMain.Main(platform, channel);
+        var adaptors = Hotfix.Standard.Singleton<ComAdaptorMgr>.Inst;
+        adaptors.Init_NavMap();
+        adaptors.Init_Loading();
+        adaptors.Init_Settings();
+        adaptors.Init_AvatarCreate();
+        adaptors.Init_AvatarCustomizationLogic();
+        adaptors.Init_MainUI();
+        Object.Instantiate(Resources.Load<GameObject>("Canvas")).name = "Canvas";
+        foreach (string name in SceneBehaviours)
+        {
+            GameObject scene = Object.Instantiate(Resources.Load<GameObject>(name));
+            scene.name = name;
+            scene.AddComponent<XRBehaviourUnity>().scriptClassName = "Hotfix.Standard." + name;
+        }
     }
 }

@@ -28,8 +28,35 @@ namespace UnityEngine
             }
         }
 
+        // Work on other threads (HTTP requests, file reads) that the next frame waits for, so a run does
+        // not outpace it and repeats the same way.
+        static readonly List<System.Threading.Tasks.Task> s_background = new List<System.Threading.Tasks.Task>();
+
+        internal static System.Threading.Tasks.Task Background(Func<System.Threading.Tasks.Task> work)
+        {
+            var task = System.Threading.Tasks.Task.Run(work);
+            lock (s_background)
+            {
+                s_background.Add(task);
+            }
+            return task;
+        }
+
         public static void RunFrame()
         {
+            System.Threading.Tasks.Task[] pending;
+            lock (s_background)
+            {
+                pending = s_background.ToArray();
+                s_background.Clear();
+            }
+            try
+            {
+                System.Threading.Tasks.Task.WaitAll(pending, TimeSpan.FromSeconds(60));
+            }
+            catch (AggregateException)
+            {
+            }
             Time.Advance();
             for (int n = s_posts.Count; n > 0 && s_posts.TryDequeue(out Action a); n--)
             {

@@ -359,32 +359,38 @@ namespace Hotfix
         {
             if (isDevelopVersion)
             {
-                yield return new CheckDebugWindow();
+                yield return Step(new CheckDebugWindow());
             }
             while (!StepFinished)
             {
                 yield return null;
             }
-            yield return new CheckRequestPemission();
-            yield return new CheckBulletinBoard();
-            yield return new CheckPlayerWhiteDomains();
-            yield return new CheckAllowSmartProgram();
+            yield return Step(new CheckRequestPemission());
+            yield return Step(new CheckBulletinBoard());
+            yield return Step(new CheckPlayerWhiteDomains());
+            yield return Step(new CheckAllowSmartProgram());
             while (!GlobalData.Instance.IsLogin)
             {
                 yield return null;
             }
             if (IsPC)
             {
-                yield return new CheckWaitPanel();
+                yield return Step(new CheckWaitPanel());
             }
+        }
+
+        private static CheckMainProcess Step(CheckMainProcess step)
+        {
+            LoggerUtils.Log("start-up step: " + step.GetType().Name, "DllMain");
+            return step;
         }
 
         /// <summary>Per space entered: its NPCs, its config, then the entrances its config names.</summary>
         private static IEnumerator CheckSpace(string spaceId)
         {
-            yield return new Standard.NPC.CheckNpcInfo(spaceId);
-            yield return new CheckSpaceConfig(spaceId);
-            yield return new CheckEntrance(CheckSpaceConfig.curInfo.trans.cloudControl);
+            yield return Step(new Standard.NPC.CheckNpcInfo(spaceId));
+            yield return Step(new CheckSpaceConfig(spaceId));
+            yield return Step(new CheckEntrance(CheckSpaceConfig.curInfo.trans.cloudControl));
         }
 
         public static void DllUnLoaded()

@@ -56,7 +56,7 @@ namespace UnityEngine.Networking
                 throw new InvalidOperationException("UnityWebRequest has already been sent");
             }
             operation = new UnityWebRequestAsyncOperation();
-            Task.Run(Run);
+            EngineLoop.Background(Run);
             return operation;
         }
 

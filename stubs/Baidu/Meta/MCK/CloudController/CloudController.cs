@@ -37,6 +37,7 @@ namespace Baidu.Meta.MCK.CloudController.Protocol
         public void Subscribe(string key, Action<string> callback)
         {
             Requests.Add(key);
+            UnityEngine.Debug.Log($"[app] cloud control subscribe: {key}");
             Add(subscribers, key, callback);
         }
 

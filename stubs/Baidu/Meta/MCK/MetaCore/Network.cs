@@ -55,6 +55,7 @@ namespace Baidu.Meta.MCK.MetaCore
         {
             var call = new NetworkCall { Name = name, Args = args, Callback = callback };
             Sent.Add(call);
+            Debug.Log($"[app] game server call: {name}");
             return call;
         }
 

@@ -70,7 +70,8 @@ namespace Baidu.Meta.MCK.RestApi.Protocol
         /// <summary>Sends the request in the background and hands (status, body or error) to the frame loop.</summary>
         internal static System.Threading.Tasks.Task Request(string url, string method, string body, Dictionary<string, string> headers, Action<int, string> done, Action<Dictionary<string, string>> responseHeaders = null)
         {
-            return System.Threading.Tasks.Task.Run(async () =>
+            Debug.Log($"[app] http {method} {url}");
+            return EngineLoop.Background(async () =>
             {
                 int code;
                 string text;

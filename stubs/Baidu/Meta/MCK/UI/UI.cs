@@ -43,6 +43,7 @@ namespace Baidu.Meta.MCK.UI
             go.SetActive(true);
             if (!Opened.Contains(go))
             {
+                Debug.Log($"[app] window open: {go.name}");
                 Opened.Add(go);
             }
         }

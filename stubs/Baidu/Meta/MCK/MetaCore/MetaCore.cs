@@ -64,7 +64,8 @@ namespace Baidu.Meta.MCK.MetaCore
 
     public class Localization
     {
-        public static Dictionary<string, string> Texts { get; } = new Dictionary<string, string>();
+        // The app's text table; the one text here is the version label the start-up steps format.
+        public static Dictionary<string, string> Texts { get; } = new Dictionary<string, string> { ["WaitPanelVersion"] = "版本号:{0}" };
         public static bool Exists(string key) => Texts.ContainsKey(key);
         public static string Get(string key) => Texts.TryGetValue(key, out var t) ? t : key;
     }

@@ -98,6 +98,8 @@ namespace Hotfix
         private static void OnCoreEvent(IMessage rMessage)
         {
             CoreEvent coreEvent = (CoreEvent)rMessage.Data;
+            // The app's replies to InternalRpc requests (InternalRpcEvent answers with this core event).
+            Core.InternalRpc.ProcRpcCallback(coreEvent.type, coreEvent.data);
             if (coreEvent.type == "GetRoleListSuccessed")
             {
                 roles = (Baidu.Meta.MCK.MetaCore.Message.Role[])coreEvent.data;

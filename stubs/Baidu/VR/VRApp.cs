@@ -43,7 +43,7 @@ namespace Baidu.VR.Define
     /// <summary>The run modes, compared with the platform number the app starts with.</summary>
     public static class RuntimeMode
     {
-        public const int Desktop = 0;
+        public const int Desktop = 4; // the PC platform number (LoggerUtils.RuntimePlatform.Win), as VRPlayer is the VR one
         public const int VRPlayer = 1;
         public const int Vive = 10;
         public const int Rift = 11;
@@ -87,6 +87,8 @@ namespace Baidu.VR.Zion.DeveloperTool
         public event Action<int, string> onClick;
 
         public System.Collections.Generic.List<(int index, string name)> Items { get; } = new System.Collections.Generic.List<(int, string)>();
+
+        private void Awake() => btnClose ??= transform.Find("BtnClose")?.GetComponent<Button>() ?? new GameObject("BtnClose").AddComponent<Button>();
 
         public void Clear() => Items.Clear();
         public void Add(int index, string name) => Items.Add((index, name));

@@ -177,6 +177,9 @@ namespace Baidu.Meta.MCK.UI
         {
             confirmBtn ??= transform.Find("ConfirmBtn")?.GetComponent<Button>() ?? new GameObject("ConfirmBtn").AddComponent<Button>();
             cancelBtn ??= transform.Find("CancelBtn")?.GetComponent<Button>() ?? new GameObject("CancelBtn").AddComponent<Button>();
+            titleText ??= transform.Find("Title")?.GetComponent<Text>();
+            content ??= transform.Find("Content")?.GetComponent<Text>();
+            confirmBtnTxt ??= confirmBtn.transform.Find("Text")?.GetComponent<Text>();
             confirmBtn.onClick.AddListener(() => onConfirmClick.Invoke());
             cancelBtn.onClick.AddListener(() => onCancelClick.Invoke());
         }
@@ -223,6 +226,19 @@ namespace Baidu.Meta.MCK.UI
         public GameObject musicMute;
         public GameObject musicUnmute;
         public Text version;
+
+        private void Awake()
+        {
+            T Part<T>(string name) where T : Component => transform.Find(name)?.GetComponent<T>() ?? new GameObject(name).AddComponent<T>();
+            audioSource ??= GetComponent<AudioSource>() ?? gameObject.AddComponent<AudioSource>();
+            continueBtn ??= Part<Button>("ContinueBtn");
+            logOutBtn ??= Part<Button>("LogOutBtn");
+            muteBtn ??= Part<Button>("MuteBtn");
+            noticeBtn ??= Part<Button>("NoticeBtn");
+            musicMute ??= transform.Find("MusicMute")?.gameObject ?? new GameObject("MusicMute");
+            musicUnmute ??= transform.Find("MusicUnmute")?.gameObject ?? new GameObject("MusicUnmute");
+            version ??= Part<Text>("Version");
+        }
     }
 
     /// <summary>A notice window: a title and a text.</summary>

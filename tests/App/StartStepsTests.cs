@@ -766,5 +766,114 @@ namespace Tests.App
             }
             Assert.Equal(1, got);
         }
+        [Fact]
+        public void DeveloperDiy_AButtonGoesToTheUserDefinedBar()
+        {
+            var bar = Hotfix.Standard.Singleton<Hotfix.Standard.UI.UserDefinedBarMngr>.Inst;
+            var button = new GameObject("diy button");
+            try
+            {
+                MessageDispatcher.SendMessageData("Type_MainUIDIY", Diy("DeveloperDIY_Button", button, ",\"Index\":0,\"UserDefinedUI\":" + (int)Hotfix.Standard.UI.UserDefinedUI.UserDefinedUI_RightTop));
+                EngineLoop.RunFrames(2);
+                if ((bool)Field(bar, "_ini"))
+                {
+                    Assert.NotNull(button.transform.parent);
+                }
+                else
+                {
+                    var queued = ((IEnumerable<Hotfix.Standard.UI.UserDefinedBtnData>)Field(bar, "DataQue")).Last();
+                    Assert.Equal((button, Hotfix.Standard.UI.UserDefinedUI.UserDefinedUI_RightTop, 0), (queued.obj, queued.type, queued.index));
+                }
+            }
+            finally
+            {
+                UnityEngine.Object.Destroy(button);
+            }
+        }
+
+        [Fact]
+        public void DeveloperTopNameBrand_AddsTheObjectToTheTopNameList()
+        {
+            var brand = new GameObject("brand");
+            try
+            {
+                Hotfix.Standard.Singleton<DeveloperInterface>.Inst.TopNameBrandDIY(new Message { Data = new Args1 { arg1 = brand } });
+                Assert.Contains(brand, Hotfix.Standard.Singleton<Hotfix.Standard.UI.UserDefinedTopNameMgr>.Inst.ObjList);
+            }
+            finally
+            {
+                Hotfix.Standard.Singleton<Hotfix.Standard.UI.UserDefinedTopNameMgr>.Inst.ObjList.Remove(brand);
+                UnityEngine.Object.Destroy(brand);
+            }
+        }
+
+        // ---- J31 meeting-hall transfer stage ----
+
+        private static XRBehaviour Transfer() =>
+            (XRBehaviour)Field(Hotfix.Standard.BigWorld.Scene.SceneMeetingTransfer.Get(), "transfer");
+
+        private static GameObject StartHallLoading()
+        {
+            var stage = new GameObject("ConferenceHallLoading");
+            stage.AddComponent<XRBehaviourUnity>().scriptClassName = "Hotfix.Standard.ConferenceHallLoading";
+            Assert.True(AppFixture.RunUntil(() => Transfer() != null, 30));
+            return stage;
+        }
+
+        private static UnityEngine.Playables.PlayableDirector Director(XRBehaviour timeline) =>
+            (UnityEngine.Playables.PlayableDirector)Field(timeline, "director");
+
+        [Fact]
+        public void HallLoading_EnterPlaysTheEnterShotUntilTheSceneHasLoaded()
+        {
+            DllMain.isExitWigwam = false;
+            GameObject stage = StartHallLoading();
+            XRBehaviour timeline = Transfer();
+            Assert.True((bool)Field(timeline, "isTransferring"));
+            Assert.Equal(0d, Director(timeline).initialTime);
+
+            GlobalData.SendCoreEvent("SceneLoading", new SceneLoading { status = SceneLoadingStatus.LoadSceneAsync });
+            EngineLoop.RunFrames(2);
+            Assert.Same(timeline, Transfer());
+
+            GlobalData.SendCoreEvent("SceneLoading", new SceneLoading { status = SceneLoadingStatus.Finish });
+            EngineLoop.RunFrames(2);
+            Assert.Null(Transfer());
+            Assert.True(timeline.gameObject == null);
+            UnityEngine.Object.Destroy(stage);
+        }
+
+        [Fact]
+        public void HallLoading_ExitPlaysTheExitShotOnceBackInTheBigWorld()
+        {
+            WorldInfo world = GlobalData.Instance.CurWorld;
+            ulong space = GlobalData.Instance.CurSpace.id;
+            GlobalData.Instance.CurWorld = new WorldInfo { bigWorldSpaceId = 900 };
+            GlobalData.Instance.CurSpace.id = 31;
+            DllMain.isExitWigwam = true;
+            try
+            {
+                GameObject stage = StartHallLoading();
+                XRBehaviour timeline = Transfer();
+                Assert.Equal(1d, Director(timeline).initialTime);
+
+                GlobalData.SendCoreEvent("SceneLoading", new SceneLoading { status = SceneLoadingStatus.Finish });
+                EngineLoop.RunFrames(2);
+                Assert.False(DllMain.isExitWigwam);
+                GlobalData.Instance.CurSpace.id = 900;
+                EngineLoop.RunFrames(60);
+
+                Assert.Equal(4.5d, Director(timeline).initialTime);
+                Assert.True(AppFixture.RunUntil(() => timeline.gameObject == null, 60));
+                Assert.Null(Transfer());
+                UnityEngine.Object.Destroy(stage);
+            }
+            finally
+            {
+                GlobalData.Instance.CurWorld = world;
+                GlobalData.Instance.CurSpace.id = space;
+                DllMain.isExitWigwam = false;
+            }
+        }
     }
 }

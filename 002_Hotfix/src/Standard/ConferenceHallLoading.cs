@@ -80,9 +80,10 @@ namespace Hotfix.Standard
                 SceneMeetingTransfer.Get().CompleteExit();
                 DllMain.isExitWigwam = false;
             }
-            // CompleteEnter runs on both paths, after CompleteExit when leaving, because it sits
-            // outside the branch.
-            SceneMeetingTransfer.Get().CompleteEnter();
+            else
+            {
+                SceneMeetingTransfer.Get().CompleteEnter();
+            }
             MessageDispatcher.RemoveListener("NewCoreEvent", OnCoreEvent, true);
         }
     }

@@ -103,7 +103,7 @@ namespace Baidu.Meta.MCK.MetaCore
         public long CoinXirang { get; set; }
         public object CurSpaceConfig { get; set; }
         public object MainConfig { get; set; }
-        public UnityEngine.Rendering.RenderPipelineAsset Urp { get; set; }
+        public UnityEngine.Rendering.RenderPipelineAsset Urp { get; set; } = ScriptableObject.CreateInstance<UnityEngine.Rendering.RenderPipelineAsset>();
         public string[] PlayerWhiteDomains { get; set; } = new string[0];
         public List<Entrance> EntranceList { get; } = new List<Entrance>();
         public Dictionary<string, object> Role { get; } = new Dictionary<string, object>();

@@ -47,7 +47,7 @@ namespace Baidu.Meta.MCK.MetaEntrance
         public static void OnLogout()
         {
             Steps.Add(nameof(OnLogout));
-            Events?.Send(Baidu.Meta.MCK.Login.EventType.Logout);
+            Events?.Send(Baidu.Meta.MCK.Login.EventType.LOGOUT_SUCCESSED);
         }
 
         public static void OnLoginFail(int code, string message)
@@ -59,7 +59,6 @@ namespace Baidu.Meta.MCK.MetaEntrance
         public static void OnLoginSucceed(string accountId, string token)
         {
             Steps.Add(nameof(OnLoginSucceed) + " " + accountId);
-            Events?.Send(Baidu.Meta.MCK.Login.EventType.LoginSucceed);
         }
     }
 

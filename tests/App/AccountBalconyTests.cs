@@ -31,7 +31,8 @@ namespace Tests.App
         private readonly AppFixture app;
         private readonly int requests, sent, steps, avatarCalls, loginCalls, reports;
         private readonly (AccountInfo, bool, bool, bool, bool, string, string, string, bool, VerifyResult, bool, int, WorldInfo, Space, Role[], bool) saved;
-        private readonly (RenderPipelineAsset, RenderPipelineAsset, LoadingService, bool, LoadingMode, OpenExtra, object, object) shown;
+        private readonly (RenderPipelineAsset Graphics, RenderPipelineAsset Quality, LoadingService Loading, bool IsLoading, LoadingMode Mode, OpenExtra Extra, object WaitInitMainUI, object AllGuideCompleted) shown;
+        private readonly Func<string, string, (int, string)> reply;
         private static readonly Type MainLogic = typeof(DllMain).Assembly.GetType("Hotfix.Standard.MainLogic");
 
         public AccountScene(AppFixture app)
@@ -43,6 +44,7 @@ namespace Tests.App
             var loading = (LoadingService)ILoadingService.Service;
             shown = (GraphicsSettings.defaultRenderPipeline, QualitySettings.renderPipeline, loading, loading.IsLoading, loading.Mode, loading.Extra,
                 MainLogic.GetField("waitInitMainUI").GetValue(null), MainLogic.GetField("allGuideCompleted").GetValue(null));
+            reply = app.Server.Reply;
             g.AccountInfo = new AccountInfo();
             requests = app.Server.Requests.Count;
             sent = NetworkManager.Instance.Sent.Count;
@@ -83,14 +85,14 @@ namespace Tests.App
             (g.AccountInfo, g.IsLogin, g.IsAnonymousLogin, g.MetaStack, g.CloudPhone, g.vr_account_id, g.vr_token, Login.bduss,
                 Service.IsLogin, Service.VerifyResult, Login.isWebViewLogin, DllMain.curPlatform, g.CurWorld, g.CurSpace, DllMain.roles, DllMain.forceBalcony) = saved;
             g.IsRestartFromAnonymous = false;
-            (GraphicsSettings.defaultRenderPipeline, QualitySettings.renderPipeline) = (shown.Item1, shown.Item2);
-            if (shown.Item4 && !shown.Item3.IsLoading)
+            (GraphicsSettings.defaultRenderPipeline, QualitySettings.renderPipeline) = (shown.Graphics, shown.Quality);
+            if (shown.IsLoading && !shown.Loading.IsLoading)
             {
-                shown.Item3.Open(shown.Item5, 0, 100, shown.Item6);
+                shown.Loading.Open(shown.Mode, 0, 100, shown.Extra);
             }
-            MainLogic.GetField("waitInitMainUI").SetValue(null, shown.Item7);
-            MainLogic.GetField("allGuideCompleted").SetValue(null, shown.Item8);
-            app.Server.Reply = (path, body) => (200, "{\"code\":0,\"data\":{}}");
+            MainLogic.GetField("waitInitMainUI").SetValue(null, shown.WaitInitMainUI);
+            MainLogic.GetField("allGuideCompleted").SetValue(null, shown.AllGuideCompleted);
+            app.Server.Reply = reply;
         }
     }
 
@@ -319,7 +321,7 @@ namespace Tests.App
             }
             finally
             {
-                (entrance.DirectConnectIP, entrance.DirectConnectPort, entrance.choose_develop_id) = (before.Item1, before.Item2, before.Item3);
+                (entrance.DirectConnectIP, entrance.DirectConnectPort, entrance.choose_develop_id) = (before.DirectConnectIP, before.DirectConnectPort, before.choose_develop_id);
             }
         }
     }

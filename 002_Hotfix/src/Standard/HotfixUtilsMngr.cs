@@ -58,7 +58,6 @@ namespace Hotfix.Standard
             MessageDispatcher.AddListener("ShowVRMainPanel", ShowVRMainPanel);
             MessageDispatcher.AddListener("TinyMapOnTaskComplete", TinyMapOnTaskComplete);
             MessageDispatcher.AddListener("TaskToDrawLine", TaskToDrawLine);
-            MessageDispatcher.AddListener("TaskToDrawLine", TaskToDrawLine);
             MessageDispatcher.AddListener("TinyMapSelectTaskIconSetNull", TinyMapSelectTaskIconSetNull);
             MessageDispatcher.AddListener("SCManagerUseProp", SCManagerUseProp);
             MessageDispatcher.AddListener("HandlePlayerAction", HandlePlayerAction);
@@ -251,7 +250,7 @@ namespace Hotfix.Standard
             var pos = (Vector3)args.arg2;
             if (Baidu.Meta.MCK.MetaCore.Singleton<TinyMapManager>.Inst.GoToDestination(pos, null))
             {
-                Baidu.Meta.MCK.MetaCore.Singleton<TinyMapManager>.Inst.navigatingTaskId = taskData.id;  //记录下经过此方式寻路的任务ID
+                if (taskData != null) Baidu.Meta.MCK.MetaCore.Singleton<TinyMapManager>.Inst.navigatingTaskId = taskData.id;  //记录下经过此方式寻路的任务ID
                 // Closes the map page as soon as a route has been drawn, with no delay.
                 MessageDispatcher.SendMessage("OnCloseMapPage", 0f);
 

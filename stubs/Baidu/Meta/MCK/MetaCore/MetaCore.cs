@@ -380,11 +380,13 @@ namespace Baidu.Meta.MCK.MetaCore
     {
         public static Report Instance => Baidu.VR.Singleton2<Report>.Instance;
         public List<string> Records { get; } = new List<string>();
+        public List<System.Collections.Hashtable> Uploads { get; } = new List<System.Collections.Hashtable>();
         public void RecordTaskRisk(string cmd, string message) => Records.Add("risk " + cmd + " " + message);
         public void ReportQueueLogin(string step, string result, string message) => Records.Add("login " + step + " " + result + " " + message);
         public System.Collections.IEnumerator _DataAnalysisUpload(Message.DataAnalysisUpload msg)
         {
             Records.Add("upload " + msg?.table?.Count);
+            Uploads.Add(msg?.table);
             yield break;
         }
     }

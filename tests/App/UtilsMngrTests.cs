@@ -56,6 +56,35 @@ namespace Tests.App
         }
 
         private static void Send(string type, object data) => MessageDispatcher.SendMessageData(type, data);
+
+        /// <summary>Collects the exceptions that the engine logs (from frames, coroutines, callbacks) for the span of a test.</summary>
+        internal sealed class Exceptions : IDisposable
+        {
+            public List<string> Logged { get; } = new List<string>();
+            public Exceptions() => Application.logMessageReceived += Got;
+            private void Got(string text, string trace, LogType type)
+            {
+                if (type == LogType.Exception)
+                {
+                    Logged.Add(text);
+                }
+            }
+            public void Dispose() => Application.logMessageReceived -= Got;
+        }
+
+        /// <summary>Plays the app's part of the internal RPC for a test: its "RpcCallback" core events go back to InternalRpc.</summary>
+        internal sealed class RpcReplies : IDisposable
+        {
+            public RpcReplies() => MessageDispatcher.AddListener("NewCoreEvent", Route);
+
+            private static void Route(IMessage m)
+            {
+                var e = (Baidu.Meta.MCK.MetaCore.Message.CoreEvent)m.Data;
+                Hotfix.Core.InternalRpc.ProcRpcCallback(e.type, e.data);
+            }
+
+            public void Dispose() => MessageDispatcher.RemoveListener("NewCoreEvent", Route);
+        }
         private static TinyMapManager Map => Baidu.Meta.MCK.MetaCore.Singleton<TinyMapManager>.Inst;
 
         // J42
@@ -116,6 +145,7 @@ namespace Tests.App
         {
             var saved = app.Server.Reply;
             app.Server.Reply = (path, body) => path.EndsWith("/project/get") ? (status, reply) : saved(path, body);
+            using var replies = new RpcReplies();
             try
             {
                 int before = Map.Destinations.Count;
@@ -137,6 +167,8 @@ namespace Tests.App
         {
             var saved = app.Server.Reply;
             app.Server.Reply = (path, body) => path.EndsWith("/project/get") ? (500, "down") : saved(path, body);
+            using var replies = new RpcReplies();
+            using var exceptions = new Exceptions();
             try
             {
                 int before = Map.Destinations.Count;
@@ -145,6 +177,7 @@ namespace Tests.App
                 Assert.True(AppFixture.RunUntil(() => app.Server.Requests.Count(r => r.Path.EndsWith("/project/get")) > asked, 200));
                 AppFixture.RunUntil(() => false, 20);
                 Assert.Equal(before, Map.Destinations.Count);
+                Assert.Empty(exceptions.Logged);
             }
             finally
             {

@@ -253,15 +253,27 @@ namespace Tests.App
             Assert.Empty(web.Data);
         }
 
-        // J46
-        [Fact]
-        public void OpenGiftCenter_OnPC_OpensTheGiftCenterWindow()
+        // J46 (the PC window is left out: its GiftCenterPC posts to a fixed outside address, qrcode.example, on a thread)
+        [Theory]
+        [InlineData(Baidu.APPFramework.Utility.LoggerUtils.RuntimePlatform.VR, true, false)]
+        [InlineData(Baidu.APPFramework.Utility.LoggerUtils.RuntimePlatform.Andorid, false, true)]
+        [InlineData(Baidu.APPFramework.Utility.LoggerUtils.RuntimePlatform.IOS, false, true)]
+        public void OpenGiftCenter_TipsOnVR_AndGoesToTheAppsGiftCenterOnPhones(int platform, bool tip, bool message)
         {
-            Send("OpenGiftCenter", null);
-            GameObject window = null;
-            Assert.True(AppFixture.RunUntil(() => (window = AppFixture.Window("UI/GiftCenter.prefab")) != null, 30));
-            Baidu.VR.Singleton<Baidu.Meta.MCK.UI.UIManager>.Instance.Close(window);
-            Object.Destroy(window);
+            int tips = Tips.Shown.Count;
+            using var gift = new Catch(SceneEvents.GotoGiftCenter.ToString());
+            int was = DllMain.curPlatform;
+            DllMain.curPlatform = platform;
+            try
+            {
+                Send("OpenGiftCenter", null);
+            }
+            finally
+            {
+                DllMain.curPlatform = was;
+            }
+            Assert.Equal(tip, Tips.Shown.Count == tips + 1 && Tips.Shown.Last() == "ShellGift_SafeTip");
+            Assert.Equal(message, gift.Data.Count == 1);
         }
 
         // J47

@@ -665,6 +665,60 @@ namespace Tests.App
             }
         }
 
+        [Fact]
+        public void HeadTopManager_AnEffectSitsAboveItsTarget_GoesBackToThePool_AndCloseAllHidesIt()
+        {
+            var heads = (HeadTopManager)GameObject.Find("NameManager(Clone)").GetComponent<XRBehaviourUnity>().DllClass;
+            var target = new GameObject("UtilsMngr_Head").transform;
+            var pooled = new GameObject("UtilsMngr_Effect1");
+            heads.Show(target, pooled, HeadTopShowType.Effect);
+            Assert.Same(target, pooled.transform.parent);
+            Assert.Equal(new Vector3(0, 0.4f, 0), pooled.transform.localPosition);
+            Assert.True(AppFixture.RunUntil(() => PoolManager.Released.Contains(pooled), 300));
+            Assert.Null(pooled.transform.parent);
+
+            var shown = new GameObject("UtilsMngr_Effect2");
+            heads.Show(target, shown, HeadTopShowType.Effect);
+            pooled.SetActive(true);
+            heads.CloseAll();
+            Assert.False(shown.activeSelf);
+            Assert.True(pooled.activeSelf);
+            Object.Destroy(target.gameObject);
+            Object.Destroy(pooled);
+        }
+
+        // J38: on VR the bracelet (MainUIServiceAdaptor.TrySetCallBack) is told the height of a customised avatar
+        [Fact]
+        public void FriendMutual_OnVR_TellsTheBraceletTheAvatarsHeight()
+        {
+            GameObject avatar = Object.Instantiate(Resources.Load<GameObject>("OtherAvatar"));
+            var model = avatar.AddComponent<AvatarModelBase>();
+            model.StaticId = 100;
+            model.avatarHeight = 1.82f;
+            new GameObject("Body").AddComponent<CapsuleCollider>().transform.SetParent(avatar.transform, false);
+            var arm = new GameObject("Arm").transform;
+            arm.SetParent(avatar.transform, false);
+            var bracelet = new GameObject("Bracelet").transform;
+            bracelet.SetParent(arm, false);
+            avatar.AddComponent<TeleportEventListener>();
+            var told = new List<float>();
+            var adaptor = (Hotfix.Custom.Adaptor.MainUIServiceAdaptor)Baidu.Meta.MCK.MetaCore.Singleton<Baidu.Meta.MCK.MetaCore.Adaptor.AdaptorMgr>.Inst.Get<Baidu.Meta.MCK.MainUI.Adaptor.IMainUIServiceAdaptor>();
+            int was = DllMain.curPlatform;
+            DllMain.curPlatform = Baidu.APPFramework.Utility.LoggerUtils.RuntimePlatform.VR;
+            try
+            {
+                avatar.AddComponent<XRBehaviourUnity>().scriptClassName = "Hotfix.Standard.FriendMutualComponent";
+                CoroutineZion.Instance.StartCoroutine(adaptor.TrySetCallBack(bracelet, told.Add));
+                Assert.True(AppFixture.RunUntil(() => told.Count > 0, 20));
+            }
+            finally
+            {
+                DllMain.curPlatform = was;
+                Object.Destroy(avatar);
+            }
+            Assert.Equal(new[] { 1.82f }, told);
+        }
+
         // J41
         [Theory]
         [InlineData("LocalNpcCreatMaxNumErr", null, "创建NPC数量已达到上限")]

@@ -94,7 +94,9 @@ namespace Hotfix.Standard
                 go.transform.SetParent(WorldPosition);
                 // Puts the effect 0.4 units above the target's origin in the target's local space.
                 go.transform.transform.localPosition = new Vector3(0, 0.4f, 0);
+                EffectLis.Add(go);
                 Baidu.Meta.MCK.MetaCore.Utils.InvokeDelay(5f, () => { 
+                    EffectLis.Remove(go);
                     go.transform.SetParent(null);
                     PoolManager.ReleaseObject(go);
                 });

@@ -620,8 +620,10 @@ namespace Tests.App
         }
 
         // J39
-        [Fact]
-        public void HeadTopManager_FromTheStart_PlacesAndTurnsALabel_AndHidesItOutOfRange()
+        [Theory]
+        [InlineData(HeadTopShowType.Firend, 0.63f, 1.51f, 1f)]
+        [InlineData(HeadTopShowType.Name, 0f, 0f, 2f)]
+        public void HeadTopManager_FromTheStart_PlacesAndTurnsALabel_AndHidesItOutOfRange(HeadTopShowType type, float dx, float dy, float scale)
         {
             GameObject manager = GameObject.Find("NameManager(Clone)");
             Assert.NotNull(manager);
@@ -639,10 +641,12 @@ namespace Tests.App
             var label = new GameObject("UtilsMngr_Label");
             try
             {
-                heads.Show(target, label, HeadTopShowType.Firend);
+                heads.SetInitValue(15, Vector3.one * 2);
+                heads.Show(target, label, type);
                 EngineLoop.RunFrame();
                 Assert.True(label.activeSelf);
-                Assert.Equal(new Vector3(0.63f, 1.51f, 5f), label.transform.position);
+                Assert.Equal(new Vector3(dx, dy, 5f), label.transform.position);
+                Assert.Equal(Vector3.one * scale, label.transform.localScale);
                 Vector3 facing = label.transform.rotation * Vector3.forward;
                 Assert.Equal((label.transform.position - camera.position).normalized.z, facing.z, 3);
 
@@ -717,6 +721,30 @@ namespace Tests.App
                 Object.Destroy(avatar);
             }
             Assert.Equal(new[] { 1.82f }, told);
+        }
+
+        // J41: the debug window's "create NPC" told the server's limit (code 1290) in the local text
+        [Theory]
+        [InlineData(1290, true)]
+        [InlineData(7, false)]
+        public void CreatNpc_AtTheServersLimit_TipsTheLocalText(int code, bool tipped)
+        {
+            var me = GlobalData.Instance.Me;
+            var avatarWas = me.Avatar;
+            me.Avatar = new GameObject("UtilsMngr_Me").AddComponent<NetworkAvatar>();
+            try
+            {
+                Hotfix.Standard.Singleton<Hotfix.Standard.UI.LocalNpcDebug>.Inst.CreatNpc();
+                var call = NetworkManager.Instance.Sent.Last(c => c.Name == "SendInteractionRequest");
+                Assert.Equal("#server_command create_local_npc 1", call.Args[1]);
+                int tips = Tips.Shown.Count;
+                call.Reply((NetworkErrorCode)code, "");
+                Assert.Equal(tipped, Tips.Shown.Count == tips + 1 && Tips.Shown.Last() == "创建NPC数量已达到上限");
+            }
+            finally
+            {
+                me.Avatar = avatarWas;
+            }
         }
 
         // J41

@@ -162,6 +162,34 @@ namespace Tests.App
             }
         }
 
+        // J40: the share link's host switches on the run environment (the app's CopyShareLink RPC asks the key first)
+        [Theory]
+        [InlineData(Baidu.Meta.MCK.Environment.Protocol.RunEnvironment.TEST, "https://vrfe.example/xirang/app/share/vr?shareKey=k-1")]
+        [InlineData(Baidu.Meta.MCK.Environment.Protocol.RunEnvironment.AUDIT, "https://vr.example/xirang/app/share/vr?shareKey=k-1")]
+        public void CopyShareLink_PostsForTheKey_ThenCopiesTheEnvironmentsLink(Baidu.Meta.MCK.Environment.Protocol.RunEnvironment environment, string link)
+        {
+            var entrance = Baidu.VR.Singleton2<Baidu.Meta.MCK.MetaEntrance.MetaEntrance>.Instance;
+            var device = Baidu.VR.Singleton2<Baidu.APPFramework.Native.DeviceInterface>.Instance;
+            var environmentWas = entrance.environment;
+            var saved = app.Server.Reply;
+            app.Server.Reply = (path, body) => path.EndsWith("/sharekey/getKey") ? (200, "{\"code\":0,\"data\":{\"space_key\":\"k-1\"}}") : saved(path, body);
+            using var replies = new RpcReplies();
+            entrance.environment = environment;
+            device.CopyTextToClipboard(null);
+            try
+            {
+                Hotfix.Core.RpcHandler.OnRpcHandler(new Message { Data = "{\"id\":990001,\"type\":\"CopyShareLink\",\"param\":\"{\\\"tn\\\":\\\"wx\\\"}\"}" });
+                Assert.True(AppFixture.RunUntil(() => device.Clipboard != null, 200));
+                Assert.Equal(link, device.Clipboard);
+                Assert.Contains("\"channel_id\":\"wx\"", app.Server.Last("/sharekey/getKey").Body);
+            }
+            finally
+            {
+                entrance.environment = environmentWas;
+                app.Server.Reply = saved;
+            }
+        }
+
         [Fact]
         public void GetProjInfoAndGoToDestination_FailedReply_GoesNowhere()
         {

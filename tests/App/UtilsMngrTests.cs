@@ -226,6 +226,31 @@ namespace Tests.App
             Assert.False(task.isPosOk);
         }
 
+        [Theory]
+        [InlineData("TaskGoToDestination")]
+        [InlineData("TaskToDrawLine")]
+        public void TaskNavigation_WithoutARoute_TipsTheFailureAndSendsNoTask(string message)
+        {
+            var task = new TaskData { id = 34, isPosOk = true };
+            using var sent = new Catch(((TaskMsg)2).ToString());
+            using var closed = new Catch("OnCloseMapPage");
+            ulong navigating = Map.navigatingTaskId;
+            Map.Reachable = false;
+            try
+            {
+                Send(message, new Args2 { arg1 = task, arg2 = new Vector3(9, 9, 9) });
+            }
+            finally
+            {
+                Map.Reachable = true;
+            }
+            Assert.Equal("Map_Navigation_Fail", Baidu.Meta.MCK.BackPack.Utils.Tips.Last());
+            Assert.Empty(sent.Data);
+            Assert.Empty(closed.Data);
+            Assert.True(task.isPosOk);
+            Assert.Equal(navigating, Map.navigatingTaskId);
+        }
+
         [Fact]
         public void TaskToDrawLine_DrawsOnce_RecordsTheTask_ClosesTheMap()
         {

@@ -59,8 +59,14 @@ namespace Baidu.Meta.MCK.NavMap
         public bool NavigatingTaskShown { get; private set; }
 
         public MapState getTinyMapState() => State;
+        /// <summary>Whether a route can be found; when not, GoToDestination starts nothing and gives false.</summary>
+        public bool Reachable { get; set; } = true;
         public bool GoToDestination(Vector3 position, Action onArrived = null)
         {
+            if (!Reachable)
+            {
+                return false;
+            }
             Destinations.Add(position);
             return true;
         }

@@ -28,7 +28,7 @@ using GlobalData = Baidu.Meta.MCK.MetaCore.GlobalData;
 
 namespace Tests.App
 {
-    /// <summary>HotfixUtilsMngr's handlers (J42–J58), as the app sends their messages to the layer started by DllMain.Main.</summary>
+    /// <summary>HotfixUtilsMngr's handlers (J42–J58) as the app sends their messages to the layer started by DllMain.Main, and the URLs they and the app's RPCs build (J40).</summary>
     [Collection("App")]
     public class UtilsMngrTests
     {
@@ -720,6 +720,23 @@ namespace Tests.App
                 Object.Destroy(target.gameObject);
                 Object.Destroy(label);
             }
+        }
+
+        [Fact]
+        public void HeadTopManager_ALabelWhoseTargetIsDestroyed_IsDroppedWithoutFault()
+        {
+            var heads = (HeadTopManager)GameObject.Find("NameManager(Clone)").GetComponent<XRBehaviourUnity>().DllClass;
+            var target = new GameObject("UtilsMngr_Gone").transform;
+            var label = new GameObject("UtilsMngr_Orphan");
+            using var exceptions = new UtilsMngrTests.Exceptions();
+            heads.Show(target, label, HeadTopShowType.Firend);
+            Object.Destroy(target.gameObject);
+            EngineLoop.RunFrames(2);
+            label.transform.position = new Vector3(50, 50, 50);
+            EngineLoop.RunFrame();
+            Assert.Equal(new Vector3(50, 50, 50), label.transform.position);
+            Assert.Empty(exceptions.Logged);
+            Object.Destroy(label);
         }
 
         [Fact]

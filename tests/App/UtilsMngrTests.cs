@@ -72,19 +72,6 @@ namespace Tests.App
             public void Dispose() => Application.logMessageReceived -= Got;
         }
 
-        /// <summary>Plays the app's part of the internal RPC for a test: its "RpcCallback" core events go back to InternalRpc.</summary>
-        internal sealed class RpcReplies : IDisposable
-        {
-            public RpcReplies() => MessageDispatcher.AddListener("NewCoreEvent", Route);
-
-            private static void Route(IMessage m)
-            {
-                var e = (Baidu.Meta.MCK.MetaCore.Message.CoreEvent)m.Data;
-                Hotfix.Core.InternalRpc.ProcRpcCallback(e.type, e.data);
-            }
-
-            public void Dispose() => MessageDispatcher.RemoveListener("NewCoreEvent", Route);
-        }
         private static TinyMapManager Map => Baidu.Meta.MCK.MetaCore.Singleton<TinyMapManager>.Inst;
 
         // J42
@@ -145,7 +132,6 @@ namespace Tests.App
         {
             var saved = app.Server.Reply;
             app.Server.Reply = (path, body) => path.EndsWith("/project/get") ? (status, reply) : saved(path, body);
-            using var replies = new RpcReplies();
             try
             {
                 int before = Map.Destinations.Count;
@@ -173,7 +159,6 @@ namespace Tests.App
             var environmentWas = entrance.environment;
             var saved = app.Server.Reply;
             app.Server.Reply = (path, body) => path.EndsWith("/sharekey/getKey") ? (200, "{\"code\":0,\"data\":{\"space_key\":\"k-1\"}}") : saved(path, body);
-            using var replies = new RpcReplies();
             entrance.environment = environment;
             device.CopyTextToClipboard(null);
             try
@@ -195,7 +180,6 @@ namespace Tests.App
         {
             var saved = app.Server.Reply;
             app.Server.Reply = (path, body) => path.EndsWith("/project/get") ? (500, "down") : saved(path, body);
-            using var replies = new RpcReplies();
             using var exceptions = new Exceptions();
             try
             {

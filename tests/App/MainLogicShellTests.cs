@@ -49,6 +49,7 @@ namespace Tests.App
             go.name = asset ?? className;
             var host = go.AddComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>();
             host.scriptClassName = className;
+            EngineLoop.RunFrame(); // the host creates the named class on its first frame, as the app's scene objects do
             return new XRBehaviourHost(host);
         }
     }
@@ -290,4 +291,217 @@ namespace Tests.App
             Object.Destroy(laser.gameObject);
         }
     }
+    /// <summary>Shell pick-ups and their windows (J70–J76).</summary>
+    [Collection("App")]
+    public class ShellTests
+    {
+        private readonly AppFixture app;
+
+        public ShellTests(AppFixture app)
+        {
+            this.app = app;
+        }
+
+        /// <summary>The flying shells now shown (the pool's active objects).</summary>
+        private static Transform[] FlyingShells() =>
+            Object.FindObjectsOfType<Transform>().Where(t => t != null && t.gameObject.activeInHierarchy && t.name == "Common/Baidu_Ani.prefab(Clone)").ToArray();
+
+        /// <summary>J70: the shell appears at the origin, arcs 0.8 high at half time, lands and goes back to the pool.</summary>
+        private static void AssertFlight(Transform origin, Transform target)
+        {
+            Transform shell = null;
+            Assert.True(AppFixture.RunUntil(() => (shell = FlyingShells().SingleOrDefault()) != null, 5));
+            Assert.True(Vector3.Distance(origin.position, shell.position) < 0.05f * Vector3.Distance(origin.position, target.position) + 0.1f);
+            Vector3 apex = (origin.position + target.position) / 2 + Vector3.up * 0.8f;
+            Assert.True(AppFixture.RunUntil(() => Vector3.Distance(shell.position, apex) < 0.05f, 40));
+            Assert.True(AppFixture.RunUntil(() => !shell.gameObject.activeSelf, 40));
+            Assert.True(Vector3.Distance(shell.position, target.position) < 0.01f);
+        }
+
+        private static (XRBehaviourHost host, NetworkObject net, TeleportEventListener click) Shell()
+        {
+            XRBehaviourHost host = Layer.Host("Hotfix.Standard.Shell", "Shell");
+            host.Go.transform.position = new Vector3(10, 0, 10);
+            var net = host.Go.GetComponent<NetworkObject>();
+            net.Id = 4242;
+            net.ReceiveClientFunctions(new List<Baidu.Meta.MCK.World.Protocol.Defines.ClientFunction>
+            {
+                new Baidu.Meta.MCK.World.Protocol.Defines.ClientFunction { Type = "add_currency", TriggerType = "click", Name = "pick_shell" },
+            });
+            return (host, net, host.Slot(1).GetComponent<TeleportEventListener>());
+        }
+
+        [Fact]
+        public void J73_J70_ClickAShell_SendsThePickRequest_OnSuccessCountsReportsAndFliesTheShellToTheHead()
+        {
+            var (host, _, click) = Shell();
+            var shell = (Hotfix.Standard.Shell)host.Unity.DllClass;
+            PlayerPrefs.SetInt(shell.FirstPickUp, 0);
+            using var count = new Heard("UpdateShellCount");
+            using var tip = new Heard("openPickShellTip");
+
+            click.onTriggerClick(Teleport.GazeType.RightHand);
+            NetworkCall call = NetworkManager.Instance.Sent.Last();
+            Assert.Equal("SendInteractionRequest", call.Name);
+            Assert.Equal(4242UL, call.Args[0]);
+            Assert.Equal("#click pick_shell", call.Args[1]);
+
+            call.Reply(NetworkErrorCode.SUCCESS, "");
+            Assert.Equal("first_pick_up", AudioEffectPlayer.Instance.Played.Last());
+            Assert.Single(tip.Messages);
+            Assert.Single(count.Messages);
+            Assert.Equal("Shell_Get", Baidu.Meta.MCK.UI.Utils.Shown.Last());
+            AssertFlight(host.Go.transform, Baidu.VR.Player.Instance.hmdTransform);
+
+            // The next pick of the same account plays the normal sound and no first-pick tip.
+            click.onTriggerClick(Teleport.GazeType.RightHand);
+            NetworkManager.Instance.Sent.Last().Reply(NetworkErrorCode.SUCCESS, "");
+            Assert.Equal("pick_up_shell", AudioEffectPlayer.Instance.Played.Last());
+            Assert.Single(tip.Messages);
+            EngineLoop.RunFrames(60);
+            Object.Destroy(host.Go);
+        }
+
+        [Fact]
+        public void J73_AShellPickedTwice_TellsPickOnce_AndCountsNothing()
+        {
+            var (host, _, click) = Shell();
+            using var count = new Heard("UpdateShellCount");
+            click.onTriggerClick(Teleport.GazeType.GazeLeft);
+            NetworkManager.Instance.Sent.Last().Reply(NetworkErrorCode.PICK_UP_EXCEPTION, "picked");
+            Assert.Equal("pick_once", Baidu.Meta.MCK.UI.Utils.Shown.Last());
+            Assert.Empty(count.Messages);
+            EngineLoop.RunFrames(3);
+            Assert.Empty(FlyingShells());
+            Object.Destroy(host.Go);
+        }
+
+        [Fact]
+        public void J73_WithoutClientFunctions_AClickSendsNothing_HoverTipsAtMostEveryThreeSeconds()
+        {
+            XRBehaviourHost host = Layer.Host("Hotfix.Standard.Shell", "Shell");
+            var listener = host.Slot(1).GetComponent<TeleportEventListener>();
+            int sent = NetworkManager.Instance.Sent.Count;
+            listener.onTriggerClick(Teleport.GazeType.GazeLeft);
+            Assert.Equal(sent, NetworkManager.Instance.Sent.Count);
+
+            int tips = Baidu.Meta.MCK.UI.Utils.Shown.Count;
+            listener.onHoverEnter(Teleport.GazeType.GazeLeft);
+            listener.onHoverEnter(Teleport.GazeType.GazeLeft);
+            Assert.Equal(tips + 1, Baidu.Meta.MCK.UI.Utils.Shown.Count);
+            EngineLoop.RunFrames(151);
+            listener.onHoverEnter(Teleport.GazeType.GazeLeft);
+            Assert.Equal(tips + 2, Baidu.Meta.MCK.UI.Utils.Shown.Count);
+            Object.Destroy(host.Go);
+        }
+
+        [Theory]
+        [InlineData("$pick_success 9001", 1)]
+        [InlineData("$pick_fail 9001", 0)]
+        public void J71_AnotherPlayersPickup_FliesTheShellToThatAvatarsChest(string push, int flights)
+        {
+            var shellObject = new GameObject("NetShell").AddComponent<NetworkObject>();
+            shellObject.transform.position = new Vector3(-5, 0, 2);
+            NetworkSetting.Instance.Objects[9001] = shellObject;
+            XRBehaviourHost avatar = Layer.Host("Hotfix.Standard.PickShellNetwork", "Avatar");
+            avatar.Go.transform.position = new Vector3(1, 0, 1);
+            try
+            {
+                avatar.Go.GetComponent<NetworkAvatar>().ReceiveInteractionUpd(push);
+                if (flights == 1)
+                {
+                    AssertFlight(shellObject.transform, avatar.Go.GetComponent<Baidu.Meta.MCK.AvatarLogic.AvatarModelBase>().GetChestTransform());
+                }
+                else
+                {
+                    EngineLoop.RunFrames(3);
+                    Assert.Empty(FlyingShells());
+                }
+            }
+            finally
+            {
+                NetworkSetting.Instance.Objects.Remove(9001);
+                Object.Destroy(avatar.Go);
+                Object.Destroy(shellObject.gameObject);
+            }
+        }
+
+        [Fact]
+        public void J74_ShellActivity_ShowsItsTexts_RulesOpenTheShellActivePage_CloseDestroysIt()
+        {
+            XRBehaviourHost window = Layer.Host("Hotfix.Standard.ShellActive", "UI/ShellActive.prefab");
+            Assert.Equal(Lang.Instance.FormatString("shell_active_title"), window.Slot(2).GetComponent<UnityEngine.UI.Text>().text);
+            Assert.Equal(Lang.Instance.FormatString("confirmBtn"), window.Slot(4).GetComponent<UnityEngine.UI.Text>().text);
+
+            window.Slot(1).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            GameObject page = null;
+            Assert.True(AppFixture.RunUntil(() => (page = AppFixture.Window("UI/ProtocolWebView.prefab")) != null, 5));
+            var web = page.GetComponent<Baidu.Vuplex.CommonWebView>();
+            Assert.Equal(Baidu.Meta.MCK.RestApi.Protocol.HttpProtocol.SHELL_ACTIVE, web.url);
+            web.closeClickEvent();
+            EngineLoop.RunFrame();
+            Assert.True(page == null);
+
+            window.Slot(0).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            EngineLoop.RunFrame();
+            Assert.True(window.Go == null);
+        }
+
+        [Fact]
+        public void J75_HandCounter_ShowsTheCoins_OnChange_AndHidesTenSecondsAfterTheLastChange()
+        {
+            long coins = GlobalData.Instance.CoinXirang;
+            GlobalData.Instance.CoinXirang = 120;
+            XRBehaviourHost hand = Layer.Host("Hotfix.Standard.ShellHandUI", "ShellHandUI");
+            var text = hand.Slot(0).GetComponent<UnityEngine.UI.Text>();
+            var ani = hand.Slot(1).GetComponent<Animation>();
+            try
+            {
+                EngineLoop.RunFrame();
+                Assert.Equal("120", text.text);
+                Assert.Equal(new[] { "PickShellHandUI" }, ani.Played);
+
+                EngineLoop.RunFrames(400);
+                GlobalData.Instance.CoinXirang = 130;
+                MessageDispatcher.SendMessage("UpdateShellCount");
+                Assert.Equal("130", text.text);
+                Assert.Equal(new[] { "PickShellHandUI" }, ani.Played);
+
+                EngineLoop.RunFrames(480);
+                Assert.Single(ani.Played);
+                Assert.True(AppFixture.RunUntil(() => ani.Played.Count == 2, 40));
+                Assert.Equal("PickShellHandHide", ani.Played[1]);
+
+                GlobalData.Instance.CoinXirang = 131;
+                EngineLoop.RunFrame();
+                Assert.Equal("PickShellHandUI", ani.Played.Last());
+            }
+            finally
+            {
+                GlobalData.Instance.CoinXirang = coins;
+                Object.Destroy(hand.Go);
+            }
+        }
+
+        [Fact]
+        public void J76_CountdownEnd_CapturesTheView_SendsItAsJpeg_AndShowsIt()
+        {
+            XRBehaviourHost camera = Layer.Host("Hotfix.Standard.TakePhoto", "TakePhoto");
+            Assert.False(camera.Slot(4).gameObject.activeSelf);
+            camera.Slot(2).GetComponent<UnityEngine.UI.RawImage>().texture = new RenderTexture(8, 6, 24);
+            using var upload = new Heard("UploadPhoto");
+
+            camera.Slot(1).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.Equal(new[] { "" }, camera.Slot(0).GetComponent<Animation>().Played);
+            Assert.False(camera.Unity.DllClass.OnUIEventListener("CountDownComplete", camera.Go));
+
+            byte[] jpg = Convert.FromBase64String(((UploadPhoto)upload.Messages.Single().Data).photo);
+            Assert.Equal(new byte[] { 0xFF, 0xD8 }, jpg.Take(2).ToArray());
+            var stored = (Texture2D)camera.Slot(3).GetComponent<UnityEngine.UI.RawImage>().texture;
+            Assert.Equal((8, 6), (stored.width, stored.height));
+            Assert.True(camera.Unity.DllClass.OnUIEventListener("Other", camera.Go));
+            Object.Destroy(camera.Go);
+        }
+    }
 }
+

@@ -109,7 +109,7 @@ namespace Hotfix.Standard
                         {
                             PlayerPrefs.SetInt(FirstPickUp, 1);
                             PickOnlyOnce();
-                            // True for any platform outside iOS, Android and Windows, and for OSX.
+                            // True on iOS, Android, Windows and OSX: every platform but VR.
                             if (!(DllMain.curPlatform != PlatformPath.IOS && DllMain.curPlatform != PlatformPath.ANDROID && DllMain.curPlatform != PlatformPath.WINDOWS) || DllMain.curPlatform == PlatformPath.OSX)
                             {
                                 MessageDispatcher.SendMessage("openPickShellTip");

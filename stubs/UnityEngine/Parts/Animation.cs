@@ -109,12 +109,22 @@ namespace UnityEngine
         public void ResetTrigger(string name) => parameters.Remove(name);
     }
 
-    /// <summary>The legacy animation component. It holds no clips, so Play finds nothing and returns false.</summary>
+    /// <summary>The legacy animation component. It holds no clips, so Play finds nothing and returns false; the clips asked for are recorded ("" for the default clip).</summary>
     public class Animation : Behaviour
     {
-        public bool Play() => false;
+        public List<string> Played { get; } = new List<string>();
 
-        public bool Play(string animation) => false;
+        public bool Play()
+        {
+            Played.Add("");
+            return false;
+        }
+
+        public bool Play(string animation)
+        {
+            Played.Add(animation);
+            return false;
+        }
     }
 
     public class ParticleSystem : Component

@@ -503,5 +503,145 @@ namespace Tests.App
             Object.Destroy(camera.Go);
         }
     }
+    /// <summary>ReconnectManager (J72), Welcome (J88) and Zion (J89, J90).</summary>
+    [Collection("App")]
+    public class ConnectionAndBootTests
+    {
+        private readonly AppFixture app;
+
+        public ConnectionAndBootTests(AppFixture app)
+        {
+            this.app = app;
+        }
+
+        private static Hotfix.Standard.ReconnectManager Reconnect => Hotfix.Standard.Singleton<Hotfix.Standard.ReconnectManager>.Inst;
+
+        private static CommonRemindWindow RetryWindow(string text)
+        {
+            CommonRemindWindow window = null;
+            Assert.True(AppFixture.RunUntil(() => (window = UIManager.Instance.Opened
+                .Where(w => w != null && w.activeSelf && w.name.StartsWith("UI/ServiceRetaining.prefab", StringComparison.Ordinal))
+                .Select(w => w.GetComponent<CommonRemindWindow>())
+                .LastOrDefault(c => c.content.text == Lang.Instance.FormatString(text))) != null, 5));
+            return window;
+        }
+
+        [Fact]
+        public void J72_Reconnecting_ShowsTheWindow_SuccessClosesItWithATip()
+        {
+            Reconnect.OnConnected();
+            Reconnect.OnReconnecting();
+            GameObject window = null;
+            Assert.True(AppFixture.RunUntil(() => (window = AppFixture.Window("UI/ReconnectingWindow.prefab")) != null, 5));
+
+            Reconnect.OnReconnectSussess();
+            Assert.Equal("重新连接到服务器", Baidu.Meta.MCK.UI.Utils.Shown.Last());
+            EngineLoop.RunFrame();
+            Assert.True(window == null);
+            Assert.Null(AppFixture.Window("UI/ReconnectingWindow.prefab"));
+        }
+
+        [Fact]
+        public void J72_ReconnectedBeforeTheWindowLoads_OpensNoWindow()
+        {
+            Reconnect.OnConnected();
+            Reconnect.OnReconnecting();
+            Reconnect.OnReconnectSussess();
+            EngineLoop.RunFrames(3);
+            Assert.Null(AppFixture.Window("UI/ReconnectingWindow.prefab"));
+        }
+
+        [Fact]
+        public void J72_Disconnected_ShowsOneRetryWindowThatBlocksTheJoystick_RetryRestartsTheApp()
+        {
+            var joystick = Baidu.VR.Player.Instance.GetComponent<PlayerJoystickController>();
+            Reconnect.OnConnected();
+            Reconnect.OnReconnecting();
+            EngineLoop.RunFrames(2);
+            Reconnect.OnDisconnected();
+            Reconnect.OnDisconnected();
+            CommonRemindWindow window = RetryWindow("network_exception");
+            Assert.Null(AppFixture.Window("UI/ReconnectingWindow.prefab"));
+            Assert.Single(UIManager.Instance.Opened.Where(w => w != null && w.activeSelf && w.GetComponent<CommonRemindWindow>()?.content?.text == "network_exception"));
+            Assert.Equal("", window.remainTimeTxt.text);
+            Assert.False(joystick.UiPlayerMoveEnabled);
+
+            window.confirmBtn.onClick.Invoke();
+            Assert.Equal((true, true), Baidu.APPFramework.Utility.App.Restarts.Last());
+            joystick.UiPlayerMoveEnabled = true;
+            Reconnect.OnConnected();
+        }
+
+        [Fact]
+        public void J72_LoginFailed_ShowsTheRetryWindowWithTheLoginMessage()
+        {
+            int restarts = Baidu.APPFramework.Utility.App.Restarts.Count;
+            CommonRemindWindow window;
+            Reconnect.OnLoginFailed();
+            window = RetryWindow("login_failed");
+            window.confirmBtn.onClick.Invoke();
+            Assert.Equal(restarts + 1, Baidu.APPFramework.Utility.App.Restarts.Count);
+            Baidu.VR.Player.Instance.GetComponent<PlayerJoystickController>().UiPlayerMoveEnabled = true;
+        }
+
+        [Theory]
+        [InlineData(Baidu.APPFramework.Utility.LoggerUtils.RuntimePlatform.Win, RenderMode.WorldSpace)]
+        [InlineData(Baidu.VR.Unity.staticPlatform.PC_WIN_EDITOR, RenderMode.ScreenSpaceOverlay)]
+        public void J88_Welcome_ResetsThePose_TurnsHandsOff_OverlaysTheCanvasOnEditors_ThenFinishesTheStep(int platform, RenderMode mode)
+        {
+            int was = DllMain.curPlatform;
+            var canvas = GameObject.Find("Canvas").GetComponent<Canvas>();
+            RenderMode before = canvas.renderMode;
+            canvas.renderMode = RenderMode.WorldSpace;
+            Singleton2<PlayerSetting>.Instance.position = new Vector3(5, 5, 5);
+            PlayerSetting.inputMode(true);
+            DllMain.StepFinished = false;
+            DllMain.curPlatform = platform;
+            try
+            {
+                XRBehaviourHost welcome = Layer.Host("Hotfix.Standard.Welcome", "Welcome");
+                EngineLoop.RunFrame();
+                Assert.True(DllMain.StepFinished);
+                Assert.Equal(Vector3.zero, Singleton2<PlayerSetting>.Instance.position);
+                Assert.False(PlayerSetting.NeedHand);
+                Assert.Equal(mode, canvas.renderMode);
+                Object.Destroy(welcome.Go);
+            }
+            finally
+            {
+                DllMain.curPlatform = was;
+                DllMain.StepFinished = true;
+                canvas.renderMode = before;
+            }
+        }
+
+        [Theory]
+        [InlineData("7", 7)]
+        [InlineData("seven", 0)]
+        [InlineData(null, 0)]
+        public void J89_J90_ZionInit_LoadsTheCanvasAndLabels_ReadsTheChannel_PublishesMainConfig_ThenCallsBack(string channel, int id)
+        {
+            string folder = System.IO.Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
+            string file = System.IO.Path.Combine(folder, "channel.txt");
+            System.IO.Directory.CreateDirectory(folder);
+            if (channel == null) System.IO.File.Delete(file); else System.IO.File.WriteAllText(file, channel);
+            var zion = Hotfix.Standard.Zion.Instance;
+            zion.ChannelID = -1;
+            bool called = false;
+            try
+            {
+                zion.InitAsync(() => called = true);
+                Assert.True(AppFixture.RunUntil(() => called, 60));
+                Assert.Equal(id, zion.ChannelID);
+                Assert.NotNull(zion.uiCanvas);
+                Assert.NotNull(GameObject.Find("NameManager(Clone)"));
+                Assert.Same(zion.MainConfig, GlobalData.Instance.MainConfig);
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+            }
+        }
+    }
 }
 

@@ -177,6 +177,9 @@ namespace Baidu.Meta.MCK.UI
         {
             confirmBtn ??= transform.Find("ConfirmBtn")?.GetComponent<Button>() ?? new GameObject("ConfirmBtn").AddComponent<Button>();
             cancelBtn ??= transform.Find("CancelBtn")?.GetComponent<Button>() ?? new GameObject("CancelBtn").AddComponent<Button>();
+            titleText ??= transform.Find("Title")?.GetComponent<Text>();
+            content ??= transform.Find("Content")?.GetComponent<Text>();
+            remainTimeTxt ??= transform.Find("RemainTime")?.GetComponent<Text>();
             confirmBtn.onClick.AddListener(() => onConfirmClick.Invoke());
             cancelBtn.onClick.AddListener(() => onCancelClick.Invoke());
         }

@@ -99,12 +99,13 @@ namespace UnityEngine
         Mouse0 = 323, Mouse1, Mouse2,
     }
 
-    // No keyboard, mouse or touch: nothing is ever pressed.
+    // No keyboard, mouse or touch: nothing is pressed but the keys that whoever plays the user holds (Held).
     public static class Input
     {
+        public static HashSet<KeyCode> Held { get; } = new HashSet<KeyCode>();
         public static Vector3 mousePosition => Vector3.zero;
         public static string inputString => "";
-        public static bool GetKey(KeyCode key) => false;
+        public static bool GetKey(KeyCode key) => Held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => false;
         public static bool GetMouseButtonDown(int button) => false;
     }

@@ -643,5 +643,252 @@ namespace Tests.App
             }
         }
     }
+    /// <summary>TemplateTool's common info and the Utils helpers that jobs use (J77–J87).</summary>
+    [Collection("App")]
+    public class UtilsTests
+    {
+        private readonly AppFixture app;
+
+        public UtilsTests(AppFixture app)
+        {
+            this.app = app;
+        }
+
+        private static CommonRemindWindow MessageBox(string content)
+        {
+            CommonRemindWindow box = null;
+            AppFixture.RunUntil(() => (box = UIManager.Instance.Opened
+                .Where(w => w != null && w.activeSelf && w.name.StartsWith("UI/ServiceRetaining.prefab", StringComparison.Ordinal))
+                .Select(w => w.GetComponent<CommonRemindWindow>())
+                .LastOrDefault(c => c.content.text.StartsWith(content, StringComparison.Ordinal))) != null, 5);
+            return box;
+        }
+
+        private static string Url(IMessage m) => (string)m.Data.GetType().GetField("url").GetValue(m.Data);
+
+        [Fact]
+        public void J78_J77_OpenUrl_SendsTheWebPageStampedWithTheCurrentUnixMilliseconds()
+        {
+            using var web = new Heard("NewOpenWeb");
+            long before = DateTimeOffset.Now.ToUnixTimeMilliseconds();
+            Hotfix.Standard.Utils.OpenUrl("https://example.test/page", true);
+            long after = DateTimeOffset.Now.ToUnixTimeMilliseconds();
+            string url = Url(web.Messages.Single());
+            Assert.StartsWith("https://example.test/page?timestamp=", url);
+            long stamp = long.Parse(url.Substring(url.IndexOf('=') + 1));
+            Assert.InRange(stamp, before - 1, after + 1);
+        }
+
+        [Theory]
+        [InlineData("", false, false, 0)]
+        [InlineData("https://example.test", true, false, 0)]
+        [InlineData("https://example.test", true, true, 1)]
+        public void J78_OpenUrl_RefusesAnEmptyUrl_AndWhileNavigatingUnlessAllowed(string url, bool naving, bool allow, int sent)
+        {
+            var navi = Baidu.VR.Player.Instance.GetComponent<Baidu.Meta.MCK.NavMap.PlayerNaviController>();
+            navi.Target = naving ? Vector3.one : (Vector3?)null;
+            using var web = new Heard("NewOpenWeb");
+            Hotfix.Standard.Utils.OpenUrl(url, false, allow);
+            navi.Target = null;
+            Assert.Equal(sent, web.Messages.Count);
+        }
+
+        [Fact]
+        public void J77_CurrentSpaceName_IsEmptyWithoutASpace()
+        {
+            Space space = GlobalData.Instance.CurSpace;
+            GlobalData.Instance.CurSpace = null;
+            Assert.Equal("", Hotfix.Standard.CommonInfo.currentSpaceName);
+            GlobalData.Instance.CurSpace = space;
+        }
+
+        [Fact]
+        public void J79_TransNPC_MovesThePlayersTrackingOrigin()
+        {
+            Transform origin = Baidu.VR.Player.Instance.trackingOriginTransform;
+            Vector3 was = origin.position;
+            Hotfix.Standard.Utils.TransNPC(new Vector3(12, 0, -7));
+            Assert.Equal(new Vector3(12, 0, -7), origin.position);
+            origin.position = was;
+        }
+
+        [Theory]
+        [InlineData(0L, 100L, 100L, 1L, NetworkReachability.ReachableViaCarrierDataNetwork, null)]
+        [InlineData(31L, 100L, 100L, 50L, NetworkReachability.ReachableViaLocalAreaNetwork, "存储空间不足")]
+        [InlineData(32L, 100L, 100L, 1L << 30, NetworkReachability.ReachableViaLocalAreaNetwork, null)]
+        [InlineData(33L, 2048L, 2048L, 1L << 30, NetworkReachability.ReachableViaCarrierDataNetwork, "检测到该区域新资源")]
+        [InlineData(34L, 10L, 2048L, 1L << 30, NetworkReachability.ReachableViaCarrierDataNetwork, null)]
+        public void J80_SpaceDownload_AsksOnlyWhenSpaceIsShortOrAFullDownloadGoesOverMobileData(long project, long update, long total, long freeKb, NetworkReachability net, string prompt)
+        {
+            var device = Singleton2<DeviceInterface>.Instance;
+            long free = device.FreeDiskSpace;
+            NetworkReachability reach = Application.internetReachability;
+            device.FreeDiskSpace = freeKb * 1024;
+            Application.internetReachability = net;
+            int windows = UIManager.Instance.Opened.Count(w => w != null && w.activeSelf);
+            try
+            {
+                Hotfix.Standard.Utils.SpaceDownload(project, update, total);
+                if (prompt == null)
+                {
+                    EngineLoop.RunFrames(3);
+                    Assert.Equal(windows, UIManager.Instance.Opened.Count(w => w != null && w.activeSelf));
+                    return;
+                }
+                CommonRemindWindow box = MessageBox(prompt);
+                Assert.NotNull(box);
+                (box.Type == RemindWindowType.TwoChoose ? box.cancelBtn : box.confirmBtn).onClick.Invoke();
+                EngineLoop.RunFrame();
+                Assert.True(box == null);
+            }
+            finally
+            {
+                device.FreeDiskSpace = free;
+                Application.internetReachability = reach;
+            }
+        }
+
+        [Theory]
+        [InlineData(200, "{\"code\":0,\"data\":{\"avatar\":\"https://cdn.test/head.png\"}}", "https://cdn.test/head.png")]
+        [InlineData(200, "{\"code\":0,\"data\":{}}", null)]
+        [InlineData(500, "oops", "user_icon")]
+        public void J81_AvatarHeadIcon_AsksTheServerForTheUser_ThenLoadsTheImage_OrFallsBackToTheDefaultIcon(int status, string reply, string sprite)
+        {
+            var head = new GameObject("Head").AddComponent<UnityEngine.UI.Image>();
+            var saved = app.Server.Reply;
+            app.Server.Reply = (path, body) => path.EndsWith("/avatar/query", StringComparison.Ordinal) ? (status, reply) : saved(path, body);
+            try
+            {
+                Hotfix.Standard.Utils.GetAvartarHeadIcon(head, "u-42");
+                if (sprite == null)
+                {
+                    AppFixture.RunUntil(() => app.Server.Last("/avatar/query").Query == "?user_id=u-42", 200);
+                    EngineLoop.RunFrames(5);
+                    Assert.Null(head.sprite);
+                }
+                else
+                {
+                    Assert.True(AppFixture.RunUntil(() => head.sprite != null, 200));
+                    Assert.Equal(sprite, head.sprite.name);
+                }
+                var request = app.Server.Last("/avatar/query");
+                Assert.Equal(("GET", "?user_id=u-42"), (request.Method, request.Query));
+            }
+            finally
+            {
+                app.Server.Reply = saved;
+                Object.Destroy(head.gameObject);
+            }
+        }
+
+        [Theory]
+        [InlineData(Baidu.Meta.MCK.Config.Define.BackPack.PropConfigSrc.InnerCfg, "inner_icon")]
+        [InlineData(Baidu.Meta.MCK.Config.Define.BackPack.PropConfigSrc.PdcCfg, "https://cdn.test/prop.png")]
+        public void J82_PropIcon_UsesTheAtlasForBuiltInProps_AndTheCacheForServerProps(Baidu.Meta.MCK.Config.Define.BackPack.PropConfigSrc src, string icon)
+        {
+            var cfg = new Baidu.Meta.MCK.Config.Define.BackPack.BackpackItemsDetailsConfig { CfgSrc = src, ItemIconBig = icon };
+            var img = new GameObject("Prop").AddComponent<UnityEngine.UI.Image>();
+            Sprite got = null;
+            Hotfix.Standard.Utils.SetPropIcon(img, cfg);
+            Hotfix.Standard.Utils.GetPropIcon(cfg, s => got = s);
+            Assert.True(AppFixture.RunUntil(() => img.sprite != null && got != null, 3));
+            Assert.Equal((icon, icon), (img.sprite.name, got.name));
+            Object.Destroy(img.gameObject);
+        }
+
+        [Fact]
+        public void J83_ModalPrompts_CallTheChosenActionAndClose()
+        {
+            var chosen = new List<string>();
+            Hotfix.Standard.Utils.ShowTwoChooseWindow("t", "two-choice", "no", () => chosen.Add("no"), "yes", () => chosen.Add("yes"));
+            MessageBox("two-choice").confirmBtn.onClick.Invoke();
+            Hotfix.Standard.Utils.ShowTwoChooseWindow("t", "two-choice", "no", () => chosen.Add("no"), "yes", () => chosen.Add("yes"));
+            MessageBox("two-choice").cancelBtn.onClick.Invoke();
+            Hotfix.Standard.Utils.ShowOneChooseWindow("t", "one-choice", "ok", () => chosen.Add("ok"));
+            MessageBox("one-choice").confirmBtn.onClick.Invoke();
+            Hotfix.Standard.Utils.ShowTipWindow("tip-window");
+            CommonRemindWindow tip = MessageBox("tip-window");
+            Assert.Equal(RemindWindowType.OneChoose, tip.Type);
+            tip.onConfirmClick.Invoke();
+            EngineLoop.RunFrame();
+
+            Assert.Equal(new[] { "yes", "no", "ok" }, chosen);
+            Assert.Null(MessageBox("two-choice"));
+            Assert.Null(MessageBox("one-choice"));
+            Assert.Null(MessageBox("tip-window"));
+        }
+
+        [Fact]
+        public void J84_TimedTip_ShowsOnceWithinItsTime_ThenAgain_PropTipsJoinTheQueue()
+        {
+            var shown = Baidu.Meta.MCK.UI.Utils.Shown;
+            EngineLoop.RunFrames(60); // let an earlier timed tip's time run out
+            Hotfix.Standard.Utils.ShowTipsOnlyOnceWithTime("timed_tip", 1f);
+            Hotfix.Standard.Utils.ShowTipsOnlyOnceWithTime("timed_tip", 1f);
+            Hotfix.Standard.Utils.ShowPropTips("got ", null, " x1");
+            EngineLoop.RunFrames(49);
+            Assert.Single(shown.Where(t => t == "timed_tip").Skip(shown.Count(t => t == "timed_tip") - 1));
+            int timed = shown.Count(t => t == "timed_tip");
+            Assert.Contains("got  x1", shown);
+            EngineLoop.RunFrames(3);
+            Hotfix.Standard.Utils.ShowTipsOnlyOnceWithTime("timed_tip", 1f);
+            Assert.True(AppFixture.RunUntil(() => shown.Count(t => t == "timed_tip") == timed + 1, 30));
+            Assert.Throws<ArgumentNullException>(() => Hotfix.Standard.Utils.ShowTipsOnlyOnceWithTime(null, 1f));
+        }
+
+        [Theory]
+        [InlineData(KeyCode.W, true, true)]
+        [InlineData(KeyCode.D, true, true)]
+        [InlineData(KeyCode.None, true, false)]
+        [InlineData(KeyCode.W, false, false)]
+        public void J85_JoystickInUse_OnPcWhenAMoveKeyIsHeldAndUiMoveIsOn(KeyCode key, bool moveEnabled, bool inUse)
+        {
+            var joystick = Baidu.VR.Player.Instance.GetComponent<PlayerJoystickController>();
+            Hotfix.Standard.Utils.JoyCtrl = joystick;
+            joystick.UiPlayerMoveEnabled = moveEnabled;
+            Input.Held.Add(key);
+            try
+            {
+                Assert.Equal(inUse, Hotfix.Standard.Utils.CheckJoystickMove());
+            }
+            finally
+            {
+                Input.Held.Clear();
+                joystick.UiPlayerMoveEnabled = true;
+            }
+        }
+
+        [Fact]
+        public void J86_GetFixComponent_AttachesTheNamedBehaviourToTheHost()
+        {
+            GameObject go = Object.Instantiate(Resources.Load<GameObject>("Npc"));
+            var host = go.AddComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>();
+            var behaviour = Hotfix.Standard.Utils.GetFixComponent(host, "Hotfix.Standard.ShellHandUI");
+            Assert.IsType<Hotfix.Standard.ShellHandUI>(behaviour);
+            Assert.Same(host, behaviour.BaseMono);
+            Object.Destroy(go);
+        }
+
+        [Fact]
+        public void J87_Helpers_Text_Md5_Layers_AndIntParsingWithADefault()
+        {
+            Assert.Equal("a 1 b", Hotfix.Standard.Utils.GetText("a {0} b", 1));
+            Assert.Throws<ArgumentNullException>(() => Hotfix.Standard.Utils.GetText(null));
+            Assert.Equal("900150983cd24fb0d6963f7d28e17f72", Hotfix.Standard.Utils.MD5("abc"));
+            Assert.Equal(12, Hotfix.Standard.Utils.TryParseIntDefault("12", 5));
+            Assert.Equal(5, Hotfix.Standard.Utils.TryParseIntDefault("x", 5));
+
+            var root = new GameObject("Root");
+            var child = new GameObject("Child");
+            child.transform.SetParent(root.transform);
+            child.layer = 3;
+            var old = new Dictionary<GameObject, int>();
+            Hotfix.Standard.Utils.SetGameObjectLayer(root, 9, old);
+            Assert.Equal((9, 9), (root.layer, child.layer));
+            Hotfix.Standard.Utils.RecoverGameObjectLayer(root, old);
+            Assert.Equal((0, 3), (root.layer, child.layer));
+            Object.Destroy(root);
+        }
+    }
 }
 

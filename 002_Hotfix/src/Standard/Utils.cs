@@ -190,9 +190,12 @@ namespace Hotfix.Standard
 
         public static int TryParseIntDefault(this string target, int defualt = 0)
         {
-            int ret = defualt;
+            int ret;
             if (!int.TryParse(target, out ret))
+            {
                 LoggerUtils.LogError("@WARNING ParseIntError:" + target);
+                ret = defualt;
+            }
 
             return ret;
         }

@@ -189,7 +189,12 @@ namespace Baidu.Meta.MCK.MetaCore
         public static LocalCacheTools Instance { get; } = new LocalCacheTools();
 
         /// <summary>Calls back next frame with a blank sprite named after the URL.</summary>
-        public void LoadSprite(string url, Action<int, Sprite> callback) => EngineLoop.Post(() => callback?.Invoke(0, Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero)));
+        public void LoadSprite(string url, Action<int, Sprite> callback) => EngineLoop.Post(() =>
+        {
+            Sprite sprite = Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero);
+            sprite.name = url;
+            callback?.Invoke(0, sprite);
+        });
         public void LoadTexture2D(string url, Action<int, Texture2D> callback) => EngineLoop.Post(() => callback?.Invoke(0, new Texture2D(2, 2)));
         public void LoadFilePath(string url, Action<int, string> callback) => EngineLoop.Post(() => callback?.Invoke(0, url));
         public void ReleaseSprite(string url) { }
@@ -252,7 +257,12 @@ namespace Baidu.Meta.MCK.MetaCore
 
         public static AtlasManager Instance { get; } = new AtlasManager();
         public Sprite GetIconSprite(IconSprite icon) => GetIconSprite(icon.ToString());
-        public Sprite GetIconSprite(string name) => Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero);
+        public Sprite GetIconSprite(string name)
+        {
+            Sprite sprite = Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero);
+            sprite.name = name;
+            return sprite;
+        }
         public Texture2D GetIconTexture(IconSprite icon) => new Texture2D(2, 2);
         public void SetIconSprite(UnityEngine.UI.Image img, IconSprite icon) => SetIconSprite(img, icon.ToString());
         public void SetIconSprite(UnityEngine.UI.Image img, string name)

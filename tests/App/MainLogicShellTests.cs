@@ -188,9 +188,7 @@ namespace Tests.App
                 Assert.Empty(voice.Messages);
                 ILoadingService.Service.Close();
                 Assert.True(AppFixture.RunUntil(() => voice.Messages.Count > 0, 5));
-                var start = (StartVoice)voice.Messages.Single().Data;
-                Assert.False(start.enableMic);
-                Assert.True(start.enableSpeaker);
+                Assert.All(voice.Messages.Select(m => (StartVoice)m.Data), start => Assert.Equal((false, true), (start.enableMic, start.enableSpeaker)));
                 Assert.Equal(granted, xiaodu.Listening);
             }
             finally

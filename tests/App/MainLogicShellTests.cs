@@ -278,6 +278,60 @@ namespace Tests.App
             Hotfix.Standard.UI.ShortcutKeysManager.SetIsWorking(before);
         }
 
+        private static Transform Child(Transform parent, string name)
+        {
+            foreach (Transform child in parent)
+            {
+                if (child != null && child.name == name) return child;
+            }
+            return null;
+        }
+
+        [Fact]
+        public void J61_J69_OnTheHeadset_EnterWorldLoadsHandsAndBracelet_ButtonsOpenTheMenuAndSwitchWalkRun()
+        {
+            int was = DllMain.curPlatform;
+            var player = Baidu.VR.Player.Instance;
+            var motion = Singleton2<Baidu.APPFramework.InputSDK.MotionController>.Instance;
+            var self = Baidu.Meta.MCK.AvatarLogic.SelfAvatarModel.Model;
+            if (self == null) Baidu.Meta.MCK.AvatarLogic.SelfAvatarModel.Model = new GameObject("Self").AddComponent<Baidu.Meta.MCK.AvatarLogic.SelfAvatarModel>();
+            DllMain.curPlatform = Hotfix.Standard.PlatformPath.Phone;
+            try
+            {
+                GlobalData.SendCoreEvent("EnterWorld");
+                Assert.True(AppFixture.RunUntil(() => Child(player.leftHand, "LeftHand") != null && Child(player.rightHand, "RightHand") != null && Child(player.leftHand, "Bracelet") != null, 10));
+                Assert.Null(AppFixture.Window("UI/MainUIPanel.prefab"));
+                var stick = Hotfix.Standard.Utils.JoyCtrl.moveJoystick;
+                Assert.IsType<VrPhysicalJoystick>(stick);
+
+                // While loading, the collider message also stops the headset's stick.
+                MessageDispatcher.SendMessageData("ControlPlayerCollider", false);
+                Assert.False(stick.enabled);
+                MessageDispatcher.SendMessageData("ControlPlayerCollider", true);
+                Assert.True(stick.enabled);
+
+                using var menu = new Heard("activateMenu");
+                motion.Down.Add(KeyEnums.OculusTouch_Button_X);
+                EngineLoop.RunFrame();
+                motion.Down.Clear();
+                Assert.Single(menu.Messages);
+
+                bool running = Baidu.Meta.MCK.AvatarLogic.SelfAvatarModel.Model.Running;
+                motion.Up.Add(KeyEnums.Axis2DRightDown);
+                EngineLoop.RunFrame();
+                motion.Up.Clear();
+                Assert.NotEqual(running, Baidu.Meta.MCK.AvatarLogic.SelfAvatarModel.Model.Running);
+            }
+            finally
+            {
+                motion.Down.Clear();
+                motion.Up.Clear();
+                LeaveWorld();
+                DllMain.curPlatform = was;
+                if (self == null) Baidu.Meta.MCK.AvatarLogic.SelfAvatarModel.Model = null;
+            }
+        }
+
         [Fact]
         public void J69_SceneLoaded_HidesTheTeleportLaser()
         {

@@ -252,6 +252,12 @@ namespace Tests.App
             EngineLoop.RunFrames(3);
             Assert.True(notice == null);
             Assert.Single(UIManager.Instance.Opened.Where(w => w != null && w.activeSelf && w.name.StartsWith("UI/ViolationNoticeWindow.prefab")));
+
+            // Without forbid only the countdown changes.
+            GlobalData.SendCoreEvent("VoiceForbid", new VoiceForbid { forbid = false, countdown = 5, num = 4 }, true);
+            EngineLoop.RunFrames(3);
+            Assert.Equal(5, bar.MuteCountDown);
+            Assert.Single(UIManager.Instance.Opened.Where(w => w != null && w.activeSelf && w.name.StartsWith("UI/ViolationNoticeWindow.prefab")));
             UIManager.Instance.Close(AppFixture.Window("UI/ViolationNoticeWindow.prefab"));
             LeaveWorld();
         }
@@ -875,16 +881,20 @@ namespace Tests.App
         {
             var shown = Baidu.Meta.MCK.UI.Utils.Shown;
             EngineLoop.RunFrames(60); // let an earlier timed tip's time run out
+            int timed = shown.Count(t => t == "timed_tip");
             Hotfix.Standard.Utils.ShowTipsOnlyOnceWithTime("timed_tip", 1f);
             Hotfix.Standard.Utils.ShowTipsOnlyOnceWithTime("timed_tip", 1f);
             Hotfix.Standard.Utils.ShowPropTips("got ", null, " x1");
-            EngineLoop.RunFrames(49);
-            Assert.Single(shown.Where(t => t == "timed_tip").Skip(shown.Count(t => t == "timed_tip") - 1));
-            int timed = shown.Count(t => t == "timed_tip");
+            EngineLoop.RunFrames(45);
+            Assert.Equal(timed + 1, shown.Count(t => t == "timed_tip"));
             Assert.Contains("got  x1", shown);
-            EngineLoop.RunFrames(3);
+
             Hotfix.Standard.Utils.ShowTipsOnlyOnceWithTime("timed_tip", 1f);
-            Assert.True(AppFixture.RunUntil(() => shown.Count(t => t == "timed_tip") == timed + 1, 30));
+            EngineLoop.RunFrames(30);
+            Assert.Equal(timed + 1, shown.Count(t => t == "timed_tip"));
+            EngineLoop.RunFrames(30);
+            Hotfix.Standard.Utils.ShowTipsOnlyOnceWithTime("timed_tip", 1f);
+            Assert.True(AppFixture.RunUntil(() => shown.Count(t => t == "timed_tip") == timed + 2, 30));
             Assert.Throws<ArgumentNullException>(() => Hotfix.Standard.Utils.ShowTipsOnlyOnceWithTime(null, 1f));
         }
 

@@ -200,6 +200,31 @@ namespace Tests.App
         }
 
         [Theory]
+        [InlineData(true, Baidu.Meta.MCK.MetaEntrance.PlayerJoystickControllerAdaptor.MoveMode.Once)]
+        [InlineData(false, Baidu.Meta.MCK.MetaEntrance.PlayerJoystickControllerAdaptor.MoveMode.Continuous)]
+        public void J64_EnterSpace_MovesStepwiseAlongWallsInInternalSpaces_ContinuouslyElsewhere(bool isInternal, Baidu.Meta.MCK.MetaEntrance.PlayerJoystickControllerAdaptor.MoveMode mode)
+        {
+            var player = Baidu.VR.Player.Instance;
+            Space space = GlobalData.Instance.CurSpace;
+            GlobalData.Instance.CurSpace = new Space { isInternal = isInternal };
+            try
+            {
+                ILoadingService.Service.Open(LoadingMode.SceneSwitch, 0, 100);
+                GlobalData.SendCoreEvent("EnterSpace");
+                ILoadingService.Service.Close();
+                EngineLoop.RunFrames(2);
+                var joystick = player.GetComponent<PlayerJoystickController>();
+                Assert.Equal(mode, joystick.GetComponent<Baidu.Meta.MCK.MetaEntrance.PlayerJoystickControllerAdaptor>().CurMoveMode);
+                Assert.Equal(isInternal, joystick.CanAlongWall);
+                Assert.Equal(isInternal, player.GetComponent<PlayerThirdCamera>().RotLerp);
+            }
+            finally
+            {
+                GlobalData.Instance.CurSpace = space;
+            }
+        }
+
+        [Theory]
         [InlineData(PermissionType.Audio, true, 1, true)]
         [InlineData(PermissionType.Audio, false, 1, false)]
         [InlineData(PermissionType.CAMERA, true, 0, false)]

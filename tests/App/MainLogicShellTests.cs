@@ -14,52 +14,57 @@ using UnityEngine;
 using Xunit;
 using DllMain = Hotfix.DllMain;
 using Object = UnityEngine.Object;
+using static Tests.App.MainLogicShellKit;
 
 namespace Tests.App
 {
-    /// <summary>Records the messages of one type while in scope.</summary>
-    internal sealed class Heard : IDisposable
+    /// <summary>The helpers of these job tests.</summary>
+    internal static class MainLogicShellKit
     {
-        private readonly string type;
-        private readonly MessageHandler handler;
-        public List<IMessage> Messages { get; } = new List<IMessage>();
-
-        public Heard(string type)
+        /// <summary>Records the messages of one type while in scope.</summary>
+        public sealed class Heard : IDisposable
         {
-            this.type = type;
-            handler = m => Messages.Add(m);
-            MessageDispatcher.AddListener(type, handler);
+            private readonly string type;
+            private readonly MessageHandler handler;
+            public List<IMessage> Messages { get; } = new List<IMessage>();
+
+            public Heard(string type)
+            {
+                this.type = type;
+                handler = m => Messages.Add(m);
+                MessageDispatcher.AddListener(type, handler);
+            }
+
+            public void Dispose() => MessageDispatcher.RemoveListener(type, handler);
         }
 
-        public void Dispose() => MessageDispatcher.RemoveListener(type, handler);
-    }
-
-    internal static class Layer
-    {
-        private static Type Type(string name) => typeof(DllMain).Assembly.GetType(name, true);
-
-        /// <summary>Sets a static field of a layer class that the tests cannot name (internal classes).</summary>
-        public static void SetStatic(string type, string field, object value) =>
-            Type(type).GetField(field, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
-
-        /// <summary>A placeholder object hosting the named layer behaviour, as a scene or prefab of the app holds it.</summary>
-        public static XRBehaviourHost Host(string className, string asset = null)
+        public static class Layer
         {
-            GameObject go = Object.Instantiate(Resources.Load<GameObject>(asset ?? className));
-            go.name = asset ?? className;
-            var host = go.AddComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>();
-            host.scriptClassName = className;
-            EngineLoop.RunFrame(); // the host creates the named class on its first frame, as the app's scene objects do
-            return new XRBehaviourHost(host);
-        }
-    }
+            private static Type Type(string name) => typeof(DllMain).Assembly.GetType(name, true);
 
-    internal sealed class XRBehaviourHost
-    {
-        public Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity Unity { get; }
-        public XRBehaviourHost(Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity unity) => Unity = unity;
-        public GameObject Go => Unity.gameObject;
-        public Transform Slot(int i) => Unity.ExtralDatas[i].parama;
+            /// <summary>Sets a static field of a layer class that the tests cannot name (internal classes).</summary>
+            public static void SetStatic(string type, string field, object value) =>
+                Type(type).GetField(field, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
+
+            /// <summary>A placeholder object hosting the named layer behaviour, as a scene or prefab of the app holds it.</summary>
+            public static XRBehaviourHost Host(string className, string asset = null)
+            {
+                GameObject go = Object.Instantiate(Resources.Load<GameObject>(asset ?? className));
+                go.name = asset ?? className;
+                var host = go.AddComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>();
+                host.scriptClassName = className;
+                EngineLoop.RunFrame(); // the host creates the named class on its first frame, as the app's scene objects do
+                return new XRBehaviourHost(host);
+            }
+        }
+
+        public sealed class XRBehaviourHost
+        {
+            public Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity Unity { get; }
+            public XRBehaviourHost(Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity unity) => Unity = unity;
+            public GameObject Go => Unity.gameObject;
+            public Transform Slot(int i) => Unity.ExtralDatas[i].parama;
+        }
     }
 
     /// <summary>MainLogic's world events (J61–J69).</summary>
@@ -728,11 +733,11 @@ namespace Tests.App
     }
     /// <summary>TemplateTool's common info and the Utils helpers that jobs use (J77–J87).</summary>
     [Collection("App")]
-    public class UtilsTests
+    public class UtilsHelperTests
     {
         private readonly AppFixture app;
 
-        public UtilsTests(AppFixture app)
+        public UtilsHelperTests(AppFixture app)
         {
             this.app = app;
         }

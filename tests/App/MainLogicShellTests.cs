@@ -704,11 +704,13 @@ namespace Tests.App
         }
 
         [Theory]
-        [InlineData("7", 7)]
-        [InlineData("seven", 0)]
-        [InlineData(null, 0)]
-        public void J89_J90_ZionInit_LoadsTheCanvasAndLabels_ReadsTheChannel_PublishesMainConfig_ThenCallsBack(string channel, int id)
+        [InlineData("7", 7, 0, 10)]
+        [InlineData("seven", 0, 1, 12)]
+        [InlineData(null, 0, 0, 10)]
+        public void J89_J90_ZionInit_LoadsTheCanvasAndLabels_ReadsTheChannel_LoadsTheConfigsLessTheDeferred_ThenCallsBack(string channel, int id, int protocol, int deferred)
         {
+            int wasProtocol = PlayerPrefs.GetInt("protocol", 0);
+            PlayerPrefs.SetInt("protocol", protocol);
             string folder = System.IO.Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
             string file = System.IO.Path.Combine(folder, "channel.txt");
             System.IO.Directory.CreateDirectory(folder);
@@ -724,9 +726,14 @@ namespace Tests.App
                 Assert.NotNull(zion.uiCanvas);
                 Assert.NotNull(GameObject.Find("NameManager(Clone)"));
                 Assert.Same(zion.MainConfig, GlobalData.Instance.MainConfig);
+                var load = ((Baidu.Meta.MCK.Config.Protocol.ConfigManager)zion.MainConfig).Loads.Last();
+                Assert.Equal("pc/configs.json", load.Path);
+                Assert.Equal(deferred, load.Delays.Count);
+                Assert.Equal(protocol == 1, load.Delays.Contains("Baidu.Meta.MCK.Config.Define.Avatar.CustomizationAvatarControlData"));
             }
             finally
             {
+                PlayerPrefs.SetInt("protocol", wasProtocol);
                 System.IO.File.Delete(file);
             }
         }

@@ -43,7 +43,15 @@ namespace Baidu.Meta.MCK.Config.Protocol
 
         public void SetConfig<T>(T table) where T : ZData => tables[typeof(T)] = table;
 
-        public LoadAllConfigOperation LoadAllConfig(string path, List<string> delays = null) => new LoadAllConfigOperation { Path = path, Delays = delays };
+        /// <summary>The loads asked for, newest last.</summary>
+        public List<LoadAllConfigOperation> Loads { get; } = new List<LoadAllConfigOperation>();
+
+        public LoadAllConfigOperation LoadAllConfig(string path, List<string> delays = null)
+        {
+            var load = new LoadAllConfigOperation { Path = path, Delays = delays };
+            Loads.Add(load);
+            return load;
+        }
     }
 
     /// <summary>A list control filled from configuration rows.</summary>

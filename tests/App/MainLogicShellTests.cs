@@ -914,6 +914,40 @@ namespace Tests.App
         }
 
         [Fact]
+        public void J83_OnTheHeadsetDuringLoading_PromptsMoveTheHandsToTheLoadingLayer_AndPutThemBack()
+        {
+            int was = DllMain.curPlatform;
+            var motion = Baidu.APPFramework.InputSDK.MotionController.Instance;
+            int loadingLayer = Hotfix.Standard.Utils.GetVrLoadingLayer;
+            int hands = motion.HandLayer;
+            bool wasLoading = ILoadingService.Service.IsLoading;
+            motion.HandLayer = 7;
+            DllMain.curPlatform = Hotfix.Standard.PlatformPath.VR;
+            if (!wasLoading) ILoadingService.Service.Open(LoadingMode.SceneSwitch, 0, 100);
+            try
+            {
+                Hotfix.Standard.Utils.ShowTwoChooseWindow("t", "vr-two", "no", null, "yes", null);
+                Assert.Equal(loadingLayer, motion.HandLayer);
+                MessageBox("vr-two").confirmBtn.onClick.Invoke();
+                Assert.Equal(7, motion.HandLayer);
+
+                // The one-choice prompt also puts them back when the loading panel ends first.
+                Hotfix.Standard.Utils.ShowOneChooseWindow("t", "vr-one", "ok", null);
+                Assert.Equal(loadingLayer, motion.HandLayer);
+                CommonRemindWindow box = MessageBox("vr-one");
+                MessageDispatcher.SendMessage("OnLoadingPanelEnd");
+                Assert.Equal(7, motion.HandLayer);
+                box.confirmBtn.onClick.Invoke();
+            }
+            finally
+            {
+                DllMain.curPlatform = was;
+                motion.HandLayer = hands;
+                if (!wasLoading) ILoadingService.Service.Close();
+            }
+        }
+
+        [Fact]
         public void J84_TimedTip_ShowsOnceWithinItsTime_ThenAgain_PropTipsJoinTheQueue()
         {
             var shown = Baidu.Meta.MCK.UI.Utils.Shown;

@@ -58,6 +58,27 @@ namespace Tests.App
             }
         }
 
+        /// <summary>Keeps the loading screen's state; Dispose puts it back (open with its mode and extra, or closed).</summary>
+        public sealed class LoadingState : IDisposable
+        {
+            private readonly LoadingService service = (LoadingService)ILoadingService.Service;
+            private readonly bool open;
+            private readonly LoadingMode mode;
+            private readonly OpenExtra extra;
+
+            public LoadingState()
+            {
+                open = service.IsLoading;
+                mode = service.Mode;
+                extra = service.Extra;
+            }
+
+            public void Dispose()
+            {
+                if (open) service.Open(mode, 0, 100, extra); else service.Close();
+            }
+        }
+
         public sealed class XRBehaviourHost
         {
             public Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity Unity { get; }
@@ -185,6 +206,7 @@ namespace Tests.App
             if (granted) device.Granted.Add(PermissionType.Audio);
             Layer.SetStatic(MainLogic, "waitInitMainUI", false);
             using var voice = new Heard("StartVoice");
+            using var loading = new LoadingState();
             ILoadingService.Service.Open(LoadingMode.SceneSwitch, 0, 100);
             try
             {
@@ -198,7 +220,6 @@ namespace Tests.App
             }
             finally
             {
-                ILoadingService.Service.Close();
                 device.Granted.Remove(PermissionType.Audio);
                 xiaodu.CloseXiaoDu();
             }
@@ -212,6 +233,7 @@ namespace Tests.App
             var player = Baidu.VR.Player.Instance;
             Space space = GlobalData.Instance.CurSpace;
             GlobalData.Instance.CurSpace = new Space { isInternal = isInternal };
+            using var loading = new LoadingState();
             try
             {
                 ILoadingService.Service.Open(LoadingMode.SceneSwitch, 0, 100);
@@ -920,10 +942,10 @@ namespace Tests.App
             var motion = Baidu.APPFramework.InputSDK.MotionController.Instance;
             int loadingLayer = Hotfix.Standard.Utils.GetVrLoadingLayer;
             int hands = motion.HandLayer;
-            bool wasLoading = ILoadingService.Service.IsLoading;
+            using var loading = new LoadingState();
             motion.HandLayer = 7;
             DllMain.curPlatform = Hotfix.Standard.PlatformPath.VR;
-            if (!wasLoading) ILoadingService.Service.Open(LoadingMode.SceneSwitch, 0, 100);
+            ILoadingService.Service.Open(LoadingMode.SceneSwitch, 0, 100);
             try
             {
                 Hotfix.Standard.Utils.ShowTwoChooseWindow("t", "vr-two", "no", null, "yes", null);
@@ -943,7 +965,6 @@ namespace Tests.App
             {
                 DllMain.curPlatform = was;
                 motion.HandLayer = hands;
-                if (!wasLoading) ILoadingService.Service.Close();
             }
         }
 

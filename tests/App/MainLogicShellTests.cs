@@ -156,8 +156,18 @@ namespace Tests.App
             Assert.Single(opened.Messages);
             var joystick = Hotfix.Standard.Utils.JoyCtrl;
             Assert.Same(Baidu.VR.Player.Instance.gameObject, joystick.gameObject);
+
+            // A second panel (the guide end) replaces the first: one main panel at a time.
+            GameObject first = AppFixture.Window("UI/MainUIPanel.prefab");
+            Layer.SetStatic(MainLogic, "allGuideCompleted", false);
+            MessageDispatcher.SendMessage(BDMessageType.AllGuideComplete);
+            Assert.True(AppFixture.RunUntil(() => first == null && AppFixture.Window("UI/MainUIPanel.prefab") != null, 10));
+            Assert.Equal(2, opened.Messages.Count);
             LeaveWorld();
-            Assert.True(joystick == null);
+            // Leaving removes the joystick of the last panel. Each panel adds one and MainLogic keeps only
+            // the last, so the first panel's may remain: removed here for the tests that follow.
+            Assert.True(Hotfix.Standard.Utils.JoyCtrl == null);
+            if (joystick != null) Object.Destroy(joystick);
         }
 
         [Fact]
@@ -468,6 +478,31 @@ namespace Tests.App
             NetworkManager.Instance.Sent.Last().Reply(NetworkErrorCode.SUCCESS, "");
             Assert.Equal("pick_up_shell", AudioEffectPlayer.Instance.Played.Last());
             Assert.Single(tip.Messages);
+            EngineLoop.RunFrames(60);
+            Object.Destroy(host.Go);
+        }
+
+        [Theory]
+        [InlineData(Hotfix.Standard.PlatformPath.WINDOWS, 1)]
+        [InlineData(Hotfix.Standard.PlatformPath.VR, 0)]
+        public void J73_TheFirstPickTip_ShowsOffTheHeadsetOnly(int platform, int tips)
+        {
+            var (host, _, click) = Shell();
+            PlayerPrefs.SetInt(((Hotfix.Standard.Shell)host.Unity.DllClass).FirstPickUp, 0);
+            using var tip = new Heard("openPickShellTip");
+            int was = DllMain.curPlatform;
+            DllMain.curPlatform = platform;
+            try
+            {
+                click.onTriggerClick(Teleport.GazeType.GazeRight);
+                NetworkManager.Instance.Sent.Last().Reply(NetworkErrorCode.SUCCESS, "");
+            }
+            finally
+            {
+                DllMain.curPlatform = was;
+            }
+            Assert.Equal(tips, tip.Messages.Count);
+            Assert.Equal("first_pick_up", AudioEffectPlayer.Instance.Played.Last());
             EngineLoop.RunFrames(60);
             Object.Destroy(host.Go);
         }

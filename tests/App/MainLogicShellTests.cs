@@ -452,7 +452,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J73_J70_ClickAShell_SendsThePickRequest_OnSuccessCountsReportsAndFliesTheShellToTheHead()
+        public void J73_J70_ClickAShell_SendsThePickRequest_OnSuccessCountsAndFliesTheShellToTheHead()
         {
             var (host, _, click) = Shell();
             var shell = (Hotfix.Standard.Shell)host.Unity.DllClass;

@@ -180,6 +180,7 @@ namespace Baidu.Meta.MCK.UI
             titleText ??= transform.Find("Title")?.GetComponent<Text>();
             content ??= transform.Find("Content")?.GetComponent<Text>();
             confirmBtnTxt ??= confirmBtn.transform.Find("Text")?.GetComponent<Text>();
+            remainTimeTxt ??= transform.Find("RemainTime")?.GetComponent<Text>();
             confirmBtn.onClick.AddListener(() => onConfirmClick.Invoke());
             cancelBtn.onClick.AddListener(() => onCancelClick.Invoke());
         }

@@ -99,14 +99,16 @@ namespace UnityEngine
         Mouse0 = 323, Mouse1, Mouse2,
     }
 
-    // No keyboard, mouse or touch: nothing is pressed but the keys that whoever plays the user holds (Held).
+    // No keyboard, mouse or touch: nothing is pressed but the keys that whoever plays the user holds (Held)
+    // or presses down for the next frame (Down).
     public static class Input
     {
         public static HashSet<KeyCode> Held { get; } = new HashSet<KeyCode>();
+        public static HashSet<KeyCode> Down { get; } = new HashSet<KeyCode>();
         public static Vector3 mousePosition => Vector3.zero;
         public static string inputString => "";
         public static bool GetKey(KeyCode key) => Held.Contains(key);
-        public static bool GetKeyDown(KeyCode key) => false;
+        public static bool GetKeyDown(KeyCode key) => Down.Contains(key);
         public static bool GetMouseButtonDown(int button) => false;
     }
 

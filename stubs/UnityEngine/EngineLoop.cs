@@ -83,6 +83,7 @@ namespace UnityEngine
             Life.Each(Life.M.LateUpdate);
             Life.RunCoroutines(true);
             Life.RunDestroys();
+            Input.Down.Clear();
         }
 
         // Destroys every object and clears every queue and the clock.

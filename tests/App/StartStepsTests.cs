@@ -807,6 +807,24 @@ namespace Tests.App
             }
         }
 
+        [Fact]
+        public void DeveloperHotkey2_OpensTheNetworkErrorWindow_WhoseRetryRestarts()
+        {
+            Hotfix.Standard.Singleton<DeveloperInterface>.Inst.Test();
+            var before = Snapshot();
+            for (int frame = 0; frame < 2; frame++)
+            {
+                // The poller looks every 0.033 s, so over two frames it sees the key once.
+                Input.Down.Add(KeyCode.Alpha2);
+                EngineLoop.RunFrame();
+            }
+            GameObject window = NewWindow("UI/ServiceRetaining.prefab", before);
+
+            window.GetComponent<CommonRemindWindow>().onConfirmClick.Invoke();
+            Assert.Equal((true, true), Baidu.APPFramework.Utility.App.Restarts.Last());
+            Assert.DoesNotContain(window, UIManager.Instance.Opened);
+        }
+
         // ---- J31 meeting-hall transfer stage ----
 
         private static XRBehaviour Transfer() =>

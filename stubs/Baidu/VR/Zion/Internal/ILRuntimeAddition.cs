@@ -1,10 +1,7 @@
 // Stand-in of the app's ILRuntime addition (runtime flavour): hot-update behaviours, their host component and the shared coroutine runner.
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using Baidu.VR.Zion;
 using UnityEngine;
-using Object = UnityEngine.Object;
 
 namespace Baidu.VR.Zion.Internal.ILRuntimeAddition
 {
@@ -16,146 +13,13 @@ namespace Baidu.VR.Zion.Internal.ILRuntimeAddition
     }
 
     /// <summary>Base class of the hot-update behaviours; the host forwards the engine's life cycle to it.</summary>
-    public class XRBehaviour : IHostedScript
+    public class XRBehaviour : XRBehaviourBase<XRBehaviour, XRBehaviourUnity>
     {
-        internal readonly ScriptState state = new ScriptState();
-
-        public XRBehaviourUnity BaseMono { get; set; }
-        public List<BehaviourParamas> ExtralDatas => BaseMono?.ExtralDatas;
-        public GameObject gameObject => BaseMono == null ? null : BaseMono.gameObject;
-        public Transform transform => BaseMono == null ? null : BaseMono.transform;
-        public string name { get => gameObject?.name; set => gameObject.name = value; }
-        public bool enabled { get => BaseMono != null && BaseMono.enabled; set => BaseMono.enabled = value; }
-        public bool isActiveAndEnabled => BaseMono != null && BaseMono.isActiveAndEnabled;
-
-        void IHostedScript.Attach(MonoBehaviour host) => BaseMono = (XRBehaviourUnity)host;
-
-        public virtual void Awake() { }
-        public virtual void OnEnable() { }
-        public virtual void Start() { }
-        public virtual void Update() { }
-        public virtual void LateUpdate() { }
-        public virtual void OnDisable() { }
-        public virtual void OnDestroy() { }
-        public virtual void OnTriggerEnter(Collider other) { }
-        public virtual void OnTriggerExit(Collider other) { }
-        public virtual void OnApplicationFocus(bool focus) { }
-        public virtual void Init() { }
-        public virtual bool OnUIEventListener(string EventType, GameObject go) => false;
-
-        public T GetComponent<T>() => BaseMono.GetComponent<T>();
-        public T GetComponentInChildren<T>() => BaseMono.GetComponentInChildren<T>();
-
-        public Coroutine StartCoroutine(IEnumerator routine) => BaseMono.StartCoroutine(routine);
-        public void StopCoroutine(Coroutine routine) => BaseMono?.StopCoroutine(routine);
-        public void StopCoroutine(IEnumerator routine) => BaseMono?.StopCoroutine(routine);
-        public void StopAllCoroutines() => BaseMono?.StopAllCoroutines();
-
-        public void Invoke(string methodName, float time) => ScriptHostGlue.Invoke(this, state, BaseMono, methodName, time, 0);
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => ScriptHostGlue.Invoke(this, state, BaseMono, methodName, time, repeatRate);
-        public void CancelInvoke() => ScriptHostGlue.CancelInvoke(state, BaseMono, null);
-        public void CancelInvoke(string methodName) => ScriptHostGlue.CancelInvoke(state, BaseMono, methodName);
-
-        public static T Instantiate<T>(T original) where T : Object => Object.Instantiate(original);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => Object.Instantiate(original, parent);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => Object.Instantiate(original, parent, worldPositionStays);
-        public static void Destroy(Object obj) => Object.Destroy(obj);
-        public static void Destroy(Object obj, float t) => Object.Destroy(obj, t);
-        public static void DestroyImmediate(Object obj) => Object.DestroyImmediate(obj);
-        public static void DontDestroyOnLoad(Object target) => Object.DontDestroyOnLoad(target);
     }
 
     /// <summary>The host component: creates the class named by scriptClassName and forwards the life cycle to it.</summary>
-    public class XRBehaviourUnity : MonoBehaviour, IScriptHost
+    public class XRBehaviourUnity : XRBehaviourUnityBase<XRBehaviour, XRBehaviourUnity>
     {
-        public string scriptClassName;
-        public XRBehaviour DllClass;
-        public List<BehaviourParamas> ExtralDatas = new List<BehaviourParamas>();
-        public string OtherData;
-
-        public XRBehaviourUnity BaseMono => this;
-        object IScriptHost.Script => DllClass;
-        ScriptState State => DllClass?.state ?? pending;
-        ScriptState pending = new ScriptState();
-        Type scriptType;
-        bool missing;
-
-        internal void Create(Type type)
-        {
-            if (DllClass != null || type == null)
-            {
-                return;
-            }
-            FillSlots();
-            scriptType = type;
-            var script = (XRBehaviour)ScriptHostGlue.Instantiate(type, this);
-            script.state.hostAwake = pending.hostAwake;
-            script.state.hostOn = pending.hostOn;
-            DllClass = script;
-            ScriptHostGlue.CatchUp(DllClass, DllClass.state);
-        }
-
-        void Ensure()
-        {
-            if (DllClass == null && !missing && !string.IsNullOrEmpty(scriptClassName))
-            {
-                // A copy made by Instantiate creates the class its original hosted.
-                Create(scriptType != null && scriptType.FullName == scriptClassName ? scriptType : ScriptHostGlue.Resolve(scriptClassName));
-                missing = DllClass == null;
-            }
-            ScriptHostGlue.CatchUp(DllClass, State);
-        }
-
-        internal override void ResetCopy()
-        {
-            base.ResetCopy();
-            DllClass = null;
-            pending = new ScriptState();
-        }
-
-        void FillSlots() => ScriptHostGlue.FillSlots(gameObject, ExtralDatas, t => new BehaviourParamas { parama = t, paramaName = t.name });
-
-        void Awake()
-        {
-            FillSlots();
-            State.hostAwake = true;
-            Ensure();
-        }
-
-        void OnEnable()
-        {
-            State.hostOn = true;
-            Ensure();
-        }
-
-        void Start()
-        {
-            Ensure();
-            ScriptHostGlue.Started(DllClass, State);
-        }
-
-        void Update()
-        {
-            ScriptHostGlue.Started(DllClass, State);
-            if (DllClass != null && State.started)
-            {
-                DllClass.Update();
-            }
-        }
-
-        void LateUpdate()
-        {
-            if (DllClass != null && State.started)
-            {
-                DllClass.LateUpdate();
-            }
-        }
-
-        void OnDisable() => ScriptHostGlue.Disabled(DllClass, State);
-        void OnDestroy() => ScriptHostGlue.Destroyed(DllClass, State);
-        void OnTriggerEnter(Collider other) => DllClass?.OnTriggerEnter(other);
-        void OnTriggerExit(Collider other) => DllClass?.OnTriggerExit(other);
-        void OnApplicationFocus(bool focus) => DllClass?.OnApplicationFocus(focus);
     }
 
     /// <summary>The app's own behaviours that carry hot-update data (the Meta side of a hosted behaviour).</summary>

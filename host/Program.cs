@@ -20,8 +20,11 @@ DllMain.DllUnLoaded();
 
 public static class HostApp
 {
-    /// <summary>The scene-level behaviours of the app's first scene, which nothing in the layer creates.</summary>
-    public static readonly string[] SceneBehaviours = { "Welcome", "Initialize", "Loading", "Balcony", "MainLogic" };
+    /// <summary>
+    /// The scene-level behaviours of the app's first scene, which nothing in the layer creates: the intro
+    /// (Initialize) on a first run, Welcome once the intro has set its mark.
+    /// </summary>
+    public static string[] SceneBehaviours => new[] { PlayerPrefs.GetInt("Initalize") == 1 ? "Welcome" : "Initialize", "Loading", "Balcony", "MainLogic" };
 
     public static void Start(int platform, int channel)
     {

@@ -22,8 +22,12 @@ namespace Tests.App
         public AppFixture()
         {
             Environment.SetEnvironmentVariable("GAME_SERVER", Server.Url);
+            PlayerPrefs.SetInt("Initalize", 1); // a returning user: the intro has been played (FirstRunTests start a new one)
             HostApp.Start(Baidu.APPFramework.Utility.LoggerUtils.RuntimePlatform.Win, 0);
             EngineLoop.RunFrames(10);
+            // The start's balcony entry waits for a login (FirstRunTests try it); the app ends the balcony, so tests enter their own.
+            com.ootii.Messages.MessageDispatcher.SendMessage(Baidu.Meta.MCK.Friend.LogicMsg.DestroyBalconyWindow.ToString());
+            EngineLoop.RunFrames(2);
         }
 
         /// <summary>Turns frames until the condition holds (at most max frames); gives whether it held.</summary>

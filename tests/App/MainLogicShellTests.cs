@@ -659,7 +659,8 @@ namespace Tests.App
             this.app = app;
         }
 
-        private static Hotfix.Standard.ReconnectManager Reconnect => Hotfix.Standard.Singleton<Hotfix.Standard.ReconnectManager>.Inst;
+        /// <summary>The app reports its connection or login status as an internal core event (DllMain hands it to ReconnectManager).</summary>
+        private static void Status(string type) => GlobalData.SendCoreEvent(type, null, true);
 
         private static CommonRemindWindow RetryWindow(string text)
         {
@@ -674,12 +675,12 @@ namespace Tests.App
         [Fact]
         public void J72_Reconnecting_ShowsTheWindow_SuccessClosesItWithATip()
         {
-            Reconnect.OnConnected();
-            Reconnect.OnReconnecting();
+            Status("Connected");
+            Status("Reconnecting");
             GameObject window = null;
             Assert.True(AppFixture.RunUntil(() => (window = AppFixture.Window("UI/ReconnectingWindow.prefab")) != null, 5));
 
-            Reconnect.OnReconnectSussess();
+            Status("ReconnectSussess");
             Assert.Equal("重新连接到服务器", Baidu.Meta.MCK.UI.Utils.Shown.Last());
             EngineLoop.RunFrame();
             Assert.True(window == null);
@@ -689,9 +690,9 @@ namespace Tests.App
         [Fact]
         public void J72_ReconnectedBeforeTheWindowLoads_OpensNoWindow()
         {
-            Reconnect.OnConnected();
-            Reconnect.OnReconnecting();
-            Reconnect.OnReconnectSussess();
+            Status("Connected");
+            Status("Reconnecting");
+            Status("ReconnectSussess");
             EngineLoop.RunFrames(3);
             Assert.Null(AppFixture.Window("UI/ReconnectingWindow.prefab"));
         }
@@ -700,11 +701,11 @@ namespace Tests.App
         public void J72_Disconnected_ShowsOneRetryWindowThatBlocksTheJoystick_RetryRestartsTheApp()
         {
             var joystick = Baidu.VR.Player.Instance.GetComponent<PlayerJoystickController>();
-            Reconnect.OnConnected();
-            Reconnect.OnReconnecting();
+            Status("Connected");
+            Status("Reconnecting");
             EngineLoop.RunFrames(2);
-            Reconnect.OnDisconnected();
-            Reconnect.OnDisconnected();
+            Status("Disconnected");
+            Status("Disconnected");
             CommonRemindWindow window = RetryWindow("network_exception");
             Assert.Null(AppFixture.Window("UI/ReconnectingWindow.prefab"));
             Assert.Single(UIManager.Instance.Opened.Where(w => w != null && w.activeSelf && w.GetComponent<CommonRemindWindow>()?.content?.text == "network_exception"));
@@ -714,7 +715,7 @@ namespace Tests.App
             window.confirmBtn.onClick.Invoke();
             Assert.Equal((true, true), Baidu.APPFramework.Utility.App.Restarts.Last());
             joystick.UiPlayerMoveEnabled = true;
-            Reconnect.OnConnected();
+            Status("Connected");
         }
 
         [Fact]
@@ -722,7 +723,7 @@ namespace Tests.App
         {
             int restarts = Baidu.APPFramework.Utility.App.Restarts.Count;
             CommonRemindWindow window;
-            Reconnect.OnLoginFailed();
+            Status("LoginFailed");
             window = RetryWindow("login_failed");
             window.confirmBtn.onClick.Invoke();
             Assert.Equal(restarts + 1, Baidu.APPFramework.Utility.App.Restarts.Count);

@@ -19,6 +19,7 @@ namespace Tests.App
         [Fact]
         public void Permission_ThenBulletinBoard_PostsThePlatformGroupDeviceAndVersion()
         {
+            Assert.Null(AppFixture.Window("UI/PrivacyProtection.prefab")); // the intro is not played again once its mark is set
             GameObject permission = null;
             Assert.True(AppFixture.RunUntil(() => (permission = AppFixture.Window("UI/ServiceRetaining.prefab")) != null));
 

@@ -93,6 +93,22 @@ namespace Hotfix
         public static void DllLoaded()
         {
             MessageDispatcher.AddListener("NewCoreEvent", OnCoreEvent, true);
+            MessageDispatcher.AddListener("NewInternalCoreEvent", OnInternalCoreEvent, true);
+        }
+
+        /// <summary>The app's connection and login status, raised as internal core events, for ReconnectManager.</summary>
+        private static void OnInternalCoreEvent(IMessage rMessage)
+        {
+            ReconnectManager reconnect = Standard.Singleton<ReconnectManager>.Inst;
+            switch (((CoreEvent)rMessage.Data).type)
+            {
+                case "Connected": reconnect.OnConnected(); break;
+                case "Reconnecting": reconnect.OnReconnecting(); break;
+                case "ReconnectSussess": reconnect.OnReconnectSussess(); break;
+                case "Disconnected": reconnect.OnDisconnected(); break;
+                case "LoginSuccessed": reconnect.OnLoginSuccess(); break;
+                case "LoginFailed": reconnect.OnLoginFailed(); break;
+            }
         }
 
         private static void OnCoreEvent(IMessage rMessage)
@@ -313,6 +329,8 @@ namespace Hotfix
         {
             curPlatform = platform;
             curChannel = channel;
+            // The start asks for the full login flow at the first balcony entry.
+            forceBalcony = true;
             StartUp();
         }
 
@@ -398,6 +416,7 @@ namespace Hotfix
         public static void DllUnLoaded()
         {
             MessageDispatcher.RemoveListener("NewCoreEvent", OnCoreEvent, true);
+            MessageDispatcher.RemoveListener("NewInternalCoreEvent", OnInternalCoreEvent, true);
             interLayer?.OnDestroy();
             interLayer = null;
             AppAccountMgr.UnInit();

@@ -1,16 +1,29 @@
 using Baidu.Meta.MCK.Login;
+using Baidu.Meta.MCK.UI;
+using Baidu.VR;
+using Hotfix.Custom.UI.WelcomeSpeech;
+using UnityEngine;
 
 namespace Hotfix.Standard
 {
     /// <summary>
-    /// Start-up step of the welcome speech: it finishes when the login service announces the end
-    /// of the welcome speech.
+    /// Start-up step of the welcome speech: it opens the welcome window and finishes when the login
+    /// service announces the end of the welcome speech (the window's look-around button).
     /// </summary>
     public class CheckWelcome : CheckMainProcess
     {
+        private GameObject window;
+
         public CheckWelcome()
         {
             ILoginService.Service.EventCenter.AddLisnter(OnLoginEvent);
+            UnityEngine.AddressableAssets.InternalAddressable
+                .LoadAssetAsync<GameObject>(Singleton<AssetsCenter>.Instance.GetAssetsPath("UI/WelcomeSpeech.prefab")).Completed += obj =>
+            {
+                window = Object.Instantiate(obj.Result);
+                window.GetComponent<WelcomeSpeechWindow>();
+                Singleton<UIManager>.Instance.Open(window);
+            };
         }
 
         private void OnLoginEvent(EventType eventType, object data)
@@ -18,6 +31,11 @@ namespace Hotfix.Standard
             if (eventType == EventType.WelecomeSpeechEnd)
             {
                 ILoginService.Service.EventCenter.RemoveListener(OnLoginEvent);
+                if (window != null)
+                {
+                    Singleton<UIManager>.Instance.Close(window);
+                    Object.Destroy(window);
+                }
                 m_isDone = true;
             }
         }

@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Loader;
 using Baidu.APPFramework.Core;
 using Baidu.APPFramework.Protocol;
 
@@ -87,7 +88,8 @@ namespace Baidu.APPFramework
             {
                 return null;
             }
-            Assembly hotfix = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == "Hotfix");
+            // The layer loaded beside this app (its load context), as the app loads it.
+            Assembly hotfix = AssemblyLoadContext.GetLoadContext(typeof(InternalAssetsManager).Assembly).Assemblies.FirstOrDefault(a => a.GetName().Name == "Hotfix");
             if (hotfix == null)
             {
                 try

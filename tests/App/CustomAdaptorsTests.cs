@@ -1,0 +1,559 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Baidu.APPFramework.Utility;
+using Baidu.Meta.MCK.Config.Define.Task;
+using Baidu.Meta.MCK.MainUI.Bracelet;
+using Baidu.Meta.MCK.MetaCore;
+using Baidu.Meta.MCK.MetaCore.Adaptor;
+using Baidu.Meta.MCK.NavMap;
+using Baidu.Meta.MCK.NavMap.Adaptor;
+using Baidu.Meta.MCK.NavMap.TinyMap;
+using Baidu.Meta.MCK.NavMap.UI;
+using Baidu.Meta.MCK.Share;
+using Baidu.Meta.MCK.Task;
+using com.ootii.Messages;
+using Hotfix.Custom.Adaptor;
+using Hotfix.Standard.UI;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using DllMain = Hotfix.DllMain;
+using Object = UnityEngine.Object;
+using static Tests.App.MainLogicShellKit;
+
+namespace Tests.App
+{
+    /// <summary>The helpers of the Custom/ adaptor tests.</summary>
+    internal static class CustomAdaptorsKit
+    {
+        /// <summary>The adaptor registered for the interface, looked up as the app looks it up.</summary>
+        public static T Adaptor<TInterface, T>() where TInterface : class, IAdaptor where T : class =>
+            Baidu.Meta.MCK.MetaCore.Singleton<AdaptorMgr>.Inst.Get<TInterface>() as T;
+
+        /// <summary>Runs the action as the app on that platform, then puts the platform back.</summary>
+        public static void OnPlatform(int platform, Action action)
+        {
+            int layer = DllMain.curPlatform, app = Baidu.APPFramework.Utility.App.Platform;
+            DllMain.curPlatform = platform;
+            Baidu.APPFramework.Utility.App.Platform = platform;
+            try
+            {
+                action();
+            }
+            finally
+            {
+                DllMain.curPlatform = layer;
+                Baidu.APPFramework.Utility.App.Platform = app;
+            }
+        }
+
+        /// <summary>The table of the last analytics upload (DllMain's reports).</summary>
+        public static System.Collections.Hashtable LastUpload() => Baidu.VR.Singleton2<Report>.Instance.Uploads.Last();
+
+        /// <summary>The shortcut window that ShortcutKeysManager tracks now.</summary>
+        public static ShortcutKeysManager.KeyType CurrentKey() =>
+            (ShortcutKeysManager.KeyType)typeof(ShortcutKeysManager).GetField("_currType", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+
+        /// <summary>The native requests (InternalRpc) sent while the action ran and a few frames after, as (type, param).</summary>
+        public static List<(string Type, string Param)> Rpcs(Action action, int frames = 10)
+        {
+            using var heard = new Heard("InternalRpc");
+            action();
+            EngineLoop.RunFrames(frames);
+            return heard.Messages.Select(m => Newtonsoft.Json.Linq.JObject.Parse((string)m.Data))
+                .Select(j => ((string)j["type"], (string)j["param"])).ToList();
+        }
+
+        /// <summary>A map whose slot 0 holds a task button template (with a label and a "selected" child).</summary>
+        public static T MapWithTemplate<T>(out Button template) where T : MapBase
+        {
+            var map = new GameObject("map").AddComponent<T>();
+            var layer = new GameObject("layer").transform;
+            layer.SetParent(map.transform, false);
+            template = new GameObject("tasktemplate").AddComponent<Button>();
+            template.transform.SetParent(layer, false);
+            new GameObject("label").AddComponent<Text>().transform.SetParent(template.transform, false);
+            new GameObject("selected").transform.SetParent(template.transform, false);
+            map.ExtralDatas.Add(new Baidu.APPFramework.Global.BehaviourParamas { parama = layer });
+            return map;
+        }
+
+        /// <summary>Two navigable tasks (ids 7 and 8) while the action runs.</summary>
+        public static void WithTasks(Action action)
+        {
+            var tasks = TaskUIManager.Instance;
+            tasks.NaviTasks[7] = new TaskData { id = 7, task_name = "seven", task_aim = "aim7" };
+            tasks.NaviTasks[8] = new TaskData { id = 8, task_name = "eight", task_aim = "aim8" };
+            tasks.NaviPositions[7] = new Vector3(14, 3, 26);
+            tasks.NaviPositions[8] = new Vector3(10, 0, 20);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                tasks.NaviTasks.Clear();
+                tasks.NaviPositions.Clear();
+            }
+        }
+    }
+
+    /// <summary>
+    /// The adaptors that ComAdaptorMgr registers (jobs 4–39 of custom-adaptors-storage.md), looked up
+    /// through AdaptorMgr as the app looks them up and called as the app's modules call them.
+    /// </summary>
+    [Collection("App")]
+    public class CustomAdaptorsTests
+    {
+        private readonly AppFixture app;
+
+        public CustomAdaptorsTests(AppFixture app)
+        {
+            this.app = app;
+        }
+
+        // ---- J4–J9: the start registers every adaptor once ----
+
+        [Theory]
+        [InlineData(typeof(ITinyMapManagerAdaptor), typeof(TinyMapManagerAdaptor))]
+        [InlineData(typeof(ITaxiOnWindowAdaptor), typeof(TaxiOnWindowAdaptor))]
+        [InlineData(typeof(ITaxiControllerAdaptor), typeof(TaxiControllerAdaptor))]
+        [InlineData(typeof(ITinyMapPanelAdaptor), typeof(TinyMapPanelAdaptor))]
+        [InlineData(typeof(ITaxiVehicleAdaptor), typeof(TaxiVehicleAdaptor))]
+        [InlineData(typeof(IActivityPageAdaptor), typeof(ActivityPageAdaptor))]
+        [InlineData(typeof(IBaiduMapNavigationPageAdaptor), typeof(BaiduMapNavigationPageAdaptor))]
+        [InlineData(typeof(IMiniMapAdaptor), typeof(MiniMapAdaptor))]
+        [InlineData(typeof(IMapBaseAdaptor), typeof(MapBaseAdaptor))]
+        [InlineData(typeof(IMetroVehicleAdaptor), typeof(MetroVehicleAdaptor))]
+        [InlineData(typeof(INavigationBaseAdaptor), typeof(NavigationBaseAdaptor))]
+        [InlineData(typeof(Baidu.Meta.MCK.Loading.Adaptor.ILoadingServiceAdaptor), typeof(LoadingServiceAdaptor))]
+        [InlineData(typeof(Baidu.Meta.MCK.Settings.Adaptor.ISettingsServiceAdaptor), typeof(SettingsServiceAdaptor))]
+        [InlineData(typeof(Baidu.Meta.MCK.Avatar.Create.Adaptor.IAvatarCreateServiceAdaptor), typeof(AvatarCreateServiceAdaptor))]
+        [InlineData(typeof(Baidu.Meta.MCK.AvatarCustomizationLogic.Adaptor.IAvatarCustomizationLogicAdaptor), typeof(AvatarCustomizationLogicAdaptor))]
+        [InlineData(typeof(Baidu.Meta.MCK.MainUI.Adaptor.IMainUIServiceAdaptor), typeof(MainUIServiceAdaptor))]
+        public void J4_J9_TheStartRegistersEachAdaptorUnderItsInterface(Type face, Type adaptor)
+        {
+            Assert.IsType(adaptor, Baidu.Meta.MCK.MetaCore.Singleton<AdaptorMgr>.Inst.Get(face));
+        }
+
+        [Fact]
+        public void J5_ASecondInitRegistersNothingAgain()
+        {
+            var registry = Baidu.Meta.MCK.MetaCore.Singleton<AdaptorMgr>.Inst;
+            var face = typeof(Baidu.Meta.MCK.Loading.Adaptor.ILoadingServiceAdaptor);
+            IAdaptor registered = registry.Get(face);
+            registry.Unregister(face);
+            Hotfix.Standard.Singleton<ComAdaptorMgr>.Inst.Init_Loading();
+            Assert.Null(registry.Get(face));
+            registry.Register(face, registered);
+        }
+
+        // ---- J11–J13: map sharing follows the activity and navigation pages ----
+
+        [Fact]
+        public void J11_J13_ActivityPageTurnsSharingOff_NavigationPageCloseTurnsItOn()
+        {
+            var activity = CustomAdaptorsKit.Adaptor<IActivityPageAdaptor, ActivityPageAdaptor>();
+            activity.OnLoadPage(null);
+            Assert.False(activity.MapShareAvaliable);
+            CustomAdaptorsKit.Adaptor<IBaiduMapNavigationPageAdaptor, BaiduMapNavigationPageAdaptor>().OnCloseButtonClick(null);
+            Assert.True(activity.MapShareAvaliable);
+        }
+
+        // ---- J14, J15: taxi reports ----
+
+        [Fact]
+        public void J14_ACancelledTaxiReportsCodeOneWithEmptyTripFields()
+        {
+            CustomAdaptorsKit.Adaptor<ITaxiOnWindowAdaptor, TaxiOnWindowAdaptor>().OnClickCencel();
+            var table = CustomAdaptorsKit.LastUpload();
+            Assert.Equal("1", table["004001"]);
+            Assert.Equal(new object[] { "", "", "", "" }, new[] { table["004002"], table["004003"], table["004004"], table["004005"] });
+        }
+
+        [Fact]
+        public void J15_AnArrivedTaxiSetsItsEndTimeAndReportsTheTrip()
+        {
+            var taxi = new GameObject("taxi").AddComponent<Baidu.Meta.MCK.NavMap.Taxi.TaxiController>();
+            taxi.startTime = "100";
+            taxi.startLocation = "gate";
+            taxi.endLocation = "tower";
+            CustomAdaptorsKit.Adaptor<ITaxiControllerAdaptor, TaxiControllerAdaptor>().OnArrived(taxi);
+            Assert.InRange(long.Parse(taxi.endTime), 1, Hotfix.Standard.CommonInfo.currentTime);
+            var table = CustomAdaptorsKit.LastUpload();
+            Assert.Equal(new object[] { "1", "100", taxi.endTime, "gate", "tower" },
+                new[] { table["004001"], table["004002"], table["004003"], table["004004"], table["004005"] });
+            Object.Destroy(taxi.gameObject);
+        }
+
+        // ---- J16, J17: the wrist trigger is closed during a ride, on VR only ----
+
+        [Theory]
+        [InlineData(LoggerUtils.RuntimePlatform.VR, false)]
+        [InlineData(LoggerUtils.RuntimePlatform.Win, true)]
+        public void J16_J17_GettingOnATaxiOrMetroClosesTheWristTriggerOnVr_GettingOffOpensIt(int platform, bool openWhileRiding)
+        {
+            var bracelet = BraceletModel.Instance;
+            var taxi = CustomAdaptorsKit.Adaptor<ITaxiVehicleAdaptor, TaxiVehicleAdaptor>();
+            var metro = CustomAdaptorsKit.Adaptor<IMetroVehicleAdaptor, MetroVehicleAdaptor>();
+            CustomAdaptorsKit.OnPlatform(platform, () =>
+            {
+                bracelet.OpenTrigger();
+                taxi.OnReceiveGetOnVehicleMsg();
+                Assert.Equal(openWhileRiding, bracelet.TriggerOpen);
+                taxi.OnReceiveGetOffVehicleMsg();
+                Assert.True(bracelet.TriggerOpen);
+                metro.OnReceiveGetOnVehicleMsg(null);
+                Assert.Equal(openWhileRiding, bracelet.TriggerOpen);
+                metro.OnReceiveGetOffVehicleMsg(null);
+                Assert.True(bracelet.TriggerOpen);
+            });
+        }
+
+        // ---- J18: auto-walk checks the area's download ----
+
+        [Fact]
+        public void J18_AutoWalkToAnAreaWithACopyChecksThatCopysUpdate()
+        {
+            var saved = NavigationBase.area;
+            NavigationBase.area = new NavigationArea { areaId = 3, name = "hall", transCopyId = 4242 };
+            var rpcs = CustomAdaptorsKit.Rpcs(() => CustomAdaptorsKit.Adaptor<INavigationBaseAdaptor, NavigationBaseAdaptor>().OnStartAutoWalk(Vector3.zero), 40);
+            NavigationBase.area = saved;
+            Assert.Contains(rpcs, r => r.Type == "Http" && r.Param.Contains("4242"));
+            Assert.Contains(rpcs, r => r.Type == "CheckUpdate" && r.Param.Contains("4242"));
+        }
+
+        [Fact]
+        public void J18_AutoWalkWithoutAreaOrCopyAsksForNothing()
+        {
+            var saved = NavigationBase.area;
+            var adaptor = CustomAdaptorsKit.Adaptor<INavigationBaseAdaptor, NavigationBaseAdaptor>();
+            NavigationBase.area = null;
+            var none = CustomAdaptorsKit.Rpcs(() => adaptor.OnStartAutoWalk(Vector3.zero), 8);
+            NavigationBase.area = new NavigationArea { areaId = 3, transCopyId = 0 };
+            var zero = CustomAdaptorsKit.Rpcs(() => adaptor.OnStartAutoWalk(Vector3.zero), 8);
+            NavigationBase.area = saved;
+            Assert.Empty(none);
+            Assert.Empty(zero);
+        }
+
+        // ---- J19–J22, J25: map shortcut keys and the main UI ----
+
+        [Fact]
+        public void J19_J22_MapShortcutKeysReachThePanelAndMap_WhileTheyLive()
+        {
+            var panelAdaptor = CustomAdaptorsKit.Adaptor<ITinyMapPanelAdaptor, TinyMapPanelAdaptor>();
+            var mapAdaptor = CustomAdaptorsKit.Adaptor<IMiniMapAdaptor, MiniMapAdaptor>();
+            var panel = new GameObject("tiny").AddComponent<TinyMapPanel>();
+            var map = new GameObject("mini").AddComponent<MiniMap>();
+            panelAdaptor.OnStart(panel);
+            mapAdaptor.OnAwake(map);
+            MessageDispatcher.SendMessage(ShortcutKeysManager.KEY_MAP_HIDE);
+            MessageDispatcher.SendMessage(ShortcutKeysManager.KEY_MAP_SHOW);
+            Assert.False(panel.PanelShown);
+            Assert.True(map.PanelShown);
+
+            panelAdaptor.OnDestroy(panel);
+            mapAdaptor.OnDestroy(map);
+            var otherPanel = new GameObject("tiny2").AddComponent<TinyMapPanel>();
+            panelAdaptor.OnStart(otherPanel);
+            panelAdaptor.OnDestroy(otherPanel);
+            MessageDispatcher.SendMessage(ShortcutKeysManager.KEY_MAP_HIDE);
+            Assert.True(otherPanel.PanelShown);
+            Object.Destroy(panel.gameObject);
+            Object.Destroy(map.gameObject);
+            Object.Destroy(otherPanel.gameObject);
+        }
+
+        [Theory]
+        [InlineData(LoggerUtils.RuntimePlatform.Win, true)]
+        [InlineData(LoggerUtils.RuntimePlatform.VR, false)]
+        public void J20_TheTinyMapHidesTheMainUiWhileShown_ExceptOnVr(int platform, bool handled)
+        {
+            var adaptor = CustomAdaptorsKit.Adaptor<ITinyMapPanelAdaptor, TinyMapPanelAdaptor>();
+            var mainUI = Baidu.Meta.MCK.MainUI.MainUI.Instance;
+            CustomAdaptorsKit.OnPlatform(platform, () =>
+            {
+                mainUI.OpenMainUIPanel();
+                adaptor.OnEnable(null);
+                Assert.Equal(!handled, mainUI.PanelOpen);
+                mainUI.CloseMainUIPanel();
+                adaptor.OnDisable(null);
+                Assert.Equal(handled, mainUI.PanelOpen);
+            });
+        }
+
+        [Fact]
+        public void J21_J25_TheMiniMapButtonTracksTheMapWindow_AClickOnTheTinyMapReleasesIt()
+        {
+            bool working = ShortcutKeysManager.IsWorking;
+            ShortcutKeysManager.SetIsWorking(true);
+            CustomAdaptorsKit.Adaptor<IMiniMapAdaptor, MiniMapAdaptor>().OnClickMiniMapBtn(null);
+            Assert.Equal(ShortcutKeysManager.KeyType.Map, CustomAdaptorsKit.CurrentKey());
+            CustomAdaptorsKit.Adaptor<ITinyMapPanelAdaptor, TinyMapPanelAdaptor>().OnClickTinyMapPanel(null);
+            Assert.Equal(ShortcutKeysManager.KeyType.None, CustomAdaptorsKit.CurrentKey());
+            ShortcutKeysManager.SetIsWorking(working);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void J23_TheSpaceMapIsEnabledAsTheSpaceConfigSays(bool enabled)
+        {
+            var saved = Hotfix.Standard.CheckSpaceConfig.curInfo;
+            Hotfix.Standard.CheckSpaceConfig.curInfo = new Hotfix.Standard.SpaceConfig();
+            Hotfix.Standard.CheckSpaceConfig.curInfo.spaceMap.enable = enabled;
+            bool result = CustomAdaptorsKit.Adaptor<IMiniMapAdaptor, MiniMapAdaptor>().CheckSpaceMapEnable(null);
+            Hotfix.Standard.CheckSpaceConfig.curInfo = saved;
+            Assert.Equal(enabled, result);
+        }
+
+        // ---- J24, J26: task markers on the mini map and on the full map ----
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void J24_J26_OneMarkerPerNavigableTask_AtItsFlatMapPosition_TemplateHidden(bool mini)
+        {
+            CustomAdaptorsKit.WithTasks(() =>
+            {
+                MapBase map;
+                Button template;
+                if (mini)
+                {
+                    map = CustomAdaptorsKit.MapWithTemplate<MiniMap>(out template);
+                }
+                else
+                {
+                    map = CustomAdaptorsKit.MapWithTemplate<MapBase>(out template);
+                }
+                map.spaceData.spaceCenetr = new Vector3(10, 0, 20);
+                map.mapScale = 2;
+                if (mini)
+                {
+                    CustomAdaptorsKit.Adaptor<IMiniMapAdaptor, MiniMapAdaptor>().OnCalcMapTaskLayer((MiniMap)map);
+                }
+                else
+                {
+                    CustomAdaptorsKit.Adaptor<IMapBaseAdaptor, MapBaseAdaptor>().OnCalcMapTaskLayer(map);
+                }
+                var markers = template.transform.parent.GetComponentsInChildren<Button>(true).Where(b => b != template).ToList();
+                Assert.Equal(2, markers.Count);
+                Assert.All(markers, m => Assert.True(m.gameObject.activeSelf));
+                Assert.All(markers, m => Assert.False(m.transform.Find("selected").gameObject.activeSelf));
+                Assert.Contains(markers, m => m.transform.localPosition == new Vector3(8, 12, 0));
+                Assert.Contains(markers, m => m.transform.localPosition == Vector3.zero);
+                Assert.False(template.gameObject.activeSelf);
+                Object.Destroy(map.gameObject);
+            });
+        }
+
+        [Fact]
+        public void J24_J26_OnVrNoMarkersAreMade()
+        {
+            CustomAdaptorsKit.WithTasks(() => CustomAdaptorsKit.OnPlatform(LoggerUtils.RuntimePlatform.VR, () =>
+            {
+                var map = CustomAdaptorsKit.MapWithTemplate<MiniMap>(out Button template);
+                CustomAdaptorsKit.Adaptor<IMiniMapAdaptor, MiniMapAdaptor>().OnCalcMapTaskLayer(map);
+                CustomAdaptorsKit.Adaptor<IMapBaseAdaptor, MapBaseAdaptor>().OnCalcMapTaskLayer(map);
+                Assert.Single(template.transform.parent.GetComponentsInChildren<Button>(true));
+                Assert.True(template.gameObject.activeSelf);
+                Object.Destroy(map.gameObject);
+            }));
+        }
+
+        // ---- J27–J39: the tiny map's task icons, navigation marks, sharing and HTTP ----
+
+        private static bool tinyMapBound;
+
+        /// <summary>The tiny map module bound to its adaptor once, as the module binds it; a map root for the icons.</summary>
+        private static TinyMapManagerAdaptor TinyMap(out TinyMapManager module)
+        {
+            var adaptor = CustomAdaptorsKit.Adaptor<ITinyMapManagerAdaptor, TinyMapManagerAdaptor>();
+            module = TinyMapManager.Inst;
+            if (!tinyMapBound)
+            {
+                tinyMapBound = true;
+                adaptor.Init(module);
+            }
+            module.tinyOject = new GameObject("tinyObject");
+            return adaptor;
+        }
+
+        private static void ResetTinyMap(TinyMapManager module)
+        {
+            module.taskButtonObjs.ForEach(Object.Destroy);
+            module.taskButtonObjs.Clear();
+            module.navigatingTaskIcon = module.taskAreaIcon = module.selectedTaskIcon = null;
+            module.navigatingTaskId = module.taskAreaId = 0;
+            module.taskIsOn = false;
+            module.minimap = null;
+            module.HideNavigatingTask();
+            Object.Destroy(module.tinyOject);
+        }
+
+        private static GameObject Icon(TinyMapManager module, ulong id) => module.taskButtonObjs.Single(i => i.GetComponent<TaskButton>().tId == id);
+
+        [Fact]
+        public void J27_J30_J32_IconsPerTask_ThenNavigationStartMarksOne_AreaReachedTurnsItIntoTheAreaMarker_EndClears()
+        {
+            var adaptor = TinyMap(out var module);
+            CustomAdaptorsKit.WithTasks(() =>
+            {
+                adaptor.OnInitMapObjs();
+                Assert.True(AppFixture.RunUntil(() => module.taskButtonObjs.Count == 2, 10));
+                GameObject icon = Icon(module, 7);
+                Assert.True(icon.activeSelf);
+                Assert.Same(module.tinyOject.transform, icon.transform.parent);
+                Assert.Equal(new Vector3(14, 3, 26), icon.transform.position);
+                Assert.Equal("seven", icon.GetComponent<TaskButton>().Title);
+
+                Baidu.Meta.MCK.MetaCore.Utils.Send(TaskMsg.StartNavi.ToString(), TaskUIManager.Instance.NaviTasks[7]);
+                Assert.Same(icon, module.navigatingTaskIcon);
+                Assert.Equal(7UL, module.navigatingTaskId);
+                Assert.True(module.NavigatingTaskShown);
+
+                module.minimap = new GameObject("mini").AddComponent<MiniMap>();
+                Baidu.Meta.MCK.MetaCore.Utils.Send(TaskMsg.ArriveArea.ToString());
+                Assert.Same(icon, module.taskAreaIcon);
+                Assert.Equal((7UL, 0UL, true), (module.taskAreaId, module.navigatingTaskId, module.taskIsOn));
+                Assert.False(icon.transform.Find("TinyNameBtn").gameObject.activeSelf);
+                Assert.True(icon.transform.Find("TaskArea").gameObject.activeSelf);
+                Assert.Equal(icon.transform.position, module.minimap.TaskArea);
+
+                Baidu.Meta.MCK.MetaCore.Utils.Send(TaskMsg.EndNavi.ToString());
+                Assert.False(module.NavigatingTaskShown);
+
+                // A rebuild for the tiny manager replaces the icons with hidden ones; the reached area stays marked.
+                adaptor.OnInitTinyManager();
+                Assert.True(AppFixture.RunUntil(() => module.taskButtonObjs.Count == 2, 10));
+                Assert.True(icon == null);
+                Assert.All(module.taskButtonObjs, i => Assert.False(i.activeSelf));
+                Assert.Same(Icon(module, 7), module.taskAreaIcon);
+                Object.Destroy(module.minimap.gameObject);
+            });
+            ResetTinyMap(module);
+        }
+
+        [Fact]
+        public void J29_NavigationToATaskWithoutIconMarksNone()
+        {
+            TinyMap(out var module);
+            module.ShowNavigatingTask();
+            Baidu.Meta.MCK.MetaCore.Utils.Send(TaskMsg.StartNavi.ToString(), new TaskData { id = 99 });
+            Assert.False(module.NavigatingTaskShown);
+            Assert.Null(module.navigatingTaskIcon);
+            ResetTinyMap(module);
+        }
+
+        [Fact]
+        public void J33_ATaskIconClickOpensItsDetail_NotWhileTheNavigationPageIsOpen()
+        {
+            var adaptor = TinyMap(out var module);
+            CustomAdaptorsKit.WithTasks(() =>
+            {
+                adaptor.OnInitMapObjs();
+                Assert.True(AppFixture.RunUntil(() => module.taskButtonObjs.Count == 2, 10));
+                Button button = Icon(module, 8).transform.Find("TinyNameBtn").GetComponent<Button>();
+
+                BaiduMapNavigationPage.Instance = new GameObject("navigation").AddComponent<BaiduMapNavigationPage>();
+                button.onClick.Invoke();
+                EngineLoop.RunFrames(3);
+                Assert.Null(AppFixture.Window("UI/Task/Map_TaskDetail.prefab"));
+                Object.Destroy(BaiduMapNavigationPage.Instance.gameObject);
+                BaiduMapNavigationPage.Instance = null;
+
+                button.onClick.Invoke();
+                Assert.True(AppFixture.RunUntil(() => AppFixture.Window("UI/Task/Map_TaskDetail.prefab") != null, 10));
+                GameObject detail = AppFixture.Window("UI/Task/Map_TaskDetail.prefab");
+                Assert.Equal(8UL, detail.GetComponent<TaskDetail>().Task.id);
+                Assert.Same(Icon(module, 8), module.selectedTaskIcon);
+                Baidu.Meta.MCK.UI.UIManager.Instance.Close(detail);
+            });
+            ResetTinyMap(module);
+        }
+
+        [Fact]
+        public void J34_APoiOfTheTaskDetailOpensIt_OtherPoisAreLeftToTheApp()
+        {
+            var adaptor = TinyMap(out var module);
+            CustomAdaptorsKit.WithTasks(() =>
+            {
+                module.spaceId = 55;
+                var other = new Message { Data = new Dictionary<int, string> { [0] = "7", [1] = "vr/UI/Other.prefab" } };
+                Assert.False(adaptor.OnOpenPOI(other));
+                var poi = new Message { Data = new Dictionary<int, string> { [0] = "7", [1] = "vr/UI/Task/Map_TaskDetail.prefab" } };
+                Assert.True(adaptor.OnOpenPOI(poi));
+                Assert.True(AppFixture.RunUntil(() => AppFixture.Window("vr/UI/Task/Map_TaskDetail.prefab") != null, 10));
+                GameObject detail = AppFixture.Window("vr/UI/Task/Map_TaskDetail.prefab");
+                Assert.Equal(7UL, detail.GetComponent<TaskDetail>().Task.id);
+                Assert.Equal((55UL, 7UL), (SpaceMap.currentSpaceId, SpaceMap.selectedAreaId));
+                Baidu.Meta.MCK.UI.UIManager.Instance.Close(detail);
+                module.spaceId = 0;
+            });
+            ResetTinyMap(module);
+        }
+
+        [Fact]
+        public void J31_J36_SharingIsOnWhileTheMapIsLoaded_AndMapClicksCountOnlyThen()
+        {
+            var adaptor = TinyMap(out var module);
+            adaptor.OnLoaded();
+            Assert.True(adaptor.CheckClickMap());
+            adaptor.OnEndMapMode();
+            Assert.False(adaptor.CheckClickMap());
+            Baidu.Meta.MCK.MetaCore.ComMain.IsVR = true;
+            adaptor.OnLoaded();
+            Assert.False(adaptor.CheckClickMap());
+            Baidu.Meta.MCK.MetaCore.ComMain.IsVR = false;
+            ShareManager.Inst.EnableMapShare(true);
+            ResetTinyMap(module);
+        }
+
+        [Fact]
+        public void J35_TheModulesHttpGoesOutThroughTheNativeSide_AndItsMessageComesBack()
+        {
+            var adaptor = TinyMap(out var module);
+            (int, string)? reply = null;
+            app.Server.Reply = (path, body) => path == "/tinymap" ? (200, "map " + body) : (200, "{\"code\":0,\"data\":{}}");
+            adaptor.Http(app.Server.Url + "/tinymap", "POST", "{\"a\":1}", (code, message) => reply = (code, message));
+            Assert.True(AppFixture.RunUntil(() => reply != null, 300));
+            app.Server.Reply = (path, body) => (200, "{\"code\":0,\"data\":{}}");
+            Assert.Equal((0, "map {\"a\":1}"), reply);
+            Assert.Equal("POST", app.Server.Last("/tinymap").Method);
+            ResetTinyMap(module);
+        }
+
+        [Fact]
+        public void J37_J39_SharesRestoreTheMapOrMainUiWhenTheSharePanelCloses()
+        {
+            var adaptor = TinyMap(out var module);
+            var share = ShareManager.Inst;
+            module.tinyMapPanel = new GameObject("panel");
+            var panel = module.tinyMapPanel.AddComponent<TinyMapPanel>();
+            module.clickedTarget = new GameObject("clicked");
+            module.clickedTarget.transform.position = new Vector3(1, 2, 3);
+
+            adaptor.OnShareMapLocation(new Vector3(4, 5, 6), 9);
+            adaptor.OnShareMapLocation(Vector3.zero, 0, new GameObject("pic").AddComponent<Image>(), "party");
+            adaptor.OnShareClickedMapPosition();
+            Assert.Equal(new[] { "position (4.00, 5.00, 6.00) 9", "activity party (0.00, 0.00, 0.00) 0", "position (1.00, 2.00, 3.00) 0" }, share.Shared.Skip(share.Shared.Count - 3));
+            share.onCloseSharePanel();
+            Assert.True(panel.ButtonsShown);
+
+            var mainUI = Baidu.Meta.MCK.MainUI.MainUI.Instance;
+            adaptor.OnShareThirdView();
+            Assert.False(mainUI.MainUIShown || mainUI.MiniMapShown);
+            Assert.StartsWith("position ", share.Shared.Last());
+            share.onCloseSharePanel();
+            Assert.True(mainUI.MainUIShown && mainUI.MiniMapShown);
+            share.onCloseSharePanel = null;
+            Object.Destroy(module.tinyMapPanel);
+            Object.Destroy(module.clickedTarget);
+            module.tinyMapPanel = module.clickedTarget = null;
+            ResetTinyMap(module);
+        }
+    }
+}

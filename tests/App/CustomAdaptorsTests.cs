@@ -98,6 +98,60 @@ namespace Tests.App
                 tasks.NaviPositions.Clear();
             }
         }
+
+        /// <summary>Entrances (titles "first", "second"; the first open with the given icon) and a meeting id while the action runs.</summary>
+        public static void WithEntrances(int meetId, Action action, string icon = "")
+        {
+            var list = GlobalData.Instance.EntranceList;
+            var saved = list.ToList();
+            int savedMeet = Baidu.Meta.MCK.MainUI.Meeting.MeetingManager.Inst.MeetId;
+            list.Clear();
+            list.Add(new Entrance { title = "first", state = 1, iconNormal = icon });
+            list.Add(new Entrance { title = "second" });
+            Baidu.Meta.MCK.MainUI.Meeting.MeetingManager.Inst.MeetId = meetId;
+            try
+            {
+                action();
+            }
+            finally
+            {
+                list.Clear();
+                list.AddRange(saved);
+                Baidu.Meta.MCK.MainUI.Meeting.MeetingManager.Inst.MeetId = savedMeet;
+            }
+        }
+
+        /// <summary>The account's roles (one, named as given, or none with null) while the action runs.</summary>
+        public static void WithRoles(string name, Action action)
+        {
+            var saved = DllMain.roles;
+            DllMain.roles = name == null ? null : new[] { new Baidu.Meta.MCK.MetaCore.Message.Role { name = name } };
+            try
+            {
+                action();
+            }
+            finally
+            {
+                DllMain.roles = saved;
+            }
+        }
+
+        /// <summary>Shortcut keys working while the action runs, as in the world.</summary>
+        public static void WithShortcuts(Action action)
+        {
+            bool working = ShortcutKeysManager.IsWorking;
+            ShortcutKeysManager.SetIsWorking(true);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                ShortcutKeysManager.SetIsWorking(working);
+            }
+        }
+
+        public static Baidu.VR.Zion.Global.AudioManager Audio => Baidu.VR.Singleton2<Baidu.VR.Zion.Global.AudioManager>.Instance;
     }
 
     /// <summary>
@@ -554,6 +608,233 @@ namespace Tests.App
             Object.Destroy(module.clickedTarget);
             module.tinyMapPanel = module.clickedTarget = null;
             ResetTinyMap(module);
+        }
+
+        // ---- J10: a hotfix taxi hands itself over to the app's taxi controller ----
+
+        [Fact]
+        public void J10_TheHostedHotfixTaxiSwapsInTheAppsTaxiController_WithCopiesOfItsData()
+        {
+            var host = Layer.Host("Hotfix.Standard.Taxi.TaxiController");
+            var meta = host.Go.GetComponent<Baidu.Meta.MCK.NavMap.Taxi.TaxiController>();
+            Assert.NotNull(meta);
+            Assert.True(host.Go.activeSelf);
+            Assert.Equal(host.Unity.ExtralDatas.Select(p => p.parama), meta.ExtralDatas.Select(p => p.parama));
+            Assert.Equal(host.Unity.OtherData, meta.OtherData);
+            Object.Destroy(host.Go);
+        }
+
+        // ---- J40–J44: the loading screen ----
+
+        private static LoadingServiceAdaptor Loading => CustomAdaptorsKit.Adaptor<Baidu.Meta.MCK.Loading.Adaptor.ILoadingServiceAdaptor, LoadingServiceAdaptor>();
+
+        private static Baidu.Meta.MCK.Loading.UI.LoadingPanel NewLoadingPanel()
+        {
+            var panel = new GameObject("loading").AddComponent<Baidu.Meta.MCK.Loading.UI.LoadingPanel>();
+            panel.destination = new GameObject("destination").AddComponent<Text>();
+            panel.destination.text = "kept";
+            return panel;
+        }
+
+        [Fact]
+        public void J40_J41_LoadingMutesEffectsStopsShortcutsAndNamesTheMeeting_ClosingPutsThemBack()
+        {
+            var panel = NewLoadingPanel();
+            CustomAdaptorsKit.WithShortcuts(() => CustomAdaptorsKit.WithEntrances(2, () =>
+            {
+                Loading.OnOpenLoadingPanel(panel);
+                Assert.Equal("second", panel.destination.text);
+                Assert.False(ShortcutKeysManager.IsWorking);
+                Assert.True(CustomAdaptorsKit.Audio.IgnoreLoadEnd);
+                Assert.Equal(0f, CustomAdaptorsKit.Audio.VolumeEffect);
+
+                Loading.OnCloseLoadingPanel();
+                Assert.True(ShortcutKeysManager.IsWorking);
+                Assert.False(CustomAdaptorsKit.Audio.IgnoreLoadEnd);
+                Assert.Equal(CustomAdaptorsKit.Audio.DefaultVolumeEffect, CustomAdaptorsKit.Audio.VolumeEffect);
+            }));
+            Object.Destroy(panel.gameObject);
+        }
+
+        [Theory]
+        [InlineData(1, LoggerUtils.RuntimePlatform.Win, "first")]
+        [InlineData(0, LoggerUtils.RuntimePlatform.Win, null)]
+        [InlineData(3, LoggerUtils.RuntimePlatform.Win, null)]
+        [InlineData(1, LoggerUtils.RuntimePlatform.VR, null)]
+        public void J42_TheLabelIsRefreshedOnlyForAMeetingOfTheList_OffVr(int meetId, int platform, string label)
+        {
+            var panel = NewLoadingPanel();
+            bool refreshed = false;
+            CustomAdaptorsKit.OnPlatform(platform, () => CustomAdaptorsKit.WithEntrances(meetId, () => refreshed = Loading.CheckRefreshLoadingPanel(panel)));
+            Assert.Equal(label != null, refreshed);
+            Assert.Equal(label ?? "kept", panel.destination.text);
+            Object.Destroy(panel.gameObject);
+        }
+
+        [Fact]
+        public void J43_ConfigsComeFromTheLayersMainConfig()
+        {
+            Assert.Same(Hotfix.Standard.Zion.Instance.MainConfig.GetConfig<Baidu.Meta.MCK.Config.Define.RandomNameData>(),
+                Loading.GetConfig<Baidu.Meta.MCK.Config.Define.RandomNameData>());
+        }
+
+        [Theory]
+        [InlineData(false, Hotfix.Standard.LoadingType.QUADRATIC, false, false, false)]
+        [InlineData(true, Hotfix.Standard.LoadingType.QUADRATIC, false, false, false)]
+        [InlineData(true, Hotfix.Standard.LoadingType.Normal, true, true, true)]
+        public void J44_LerpAndAutoCloseBansFollowTheSpaceConfig(bool config, Hotfix.Standard.LoadingType type, bool manualClose, bool banLerp, bool banAutoClose)
+        {
+            var saved = Hotfix.Standard.CheckSpaceConfig.curInfo;
+            Hotfix.Standard.CheckSpaceConfig.curInfo = config ? new Hotfix.Standard.SpaceConfig() : null;
+            if (config)
+            {
+                Hotfix.Standard.CheckSpaceConfig.curInfo.loading.loadingType = type;
+                Hotfix.Standard.CheckSpaceConfig.curInfo.loading.manualClose = manualClose;
+            }
+            var result = (Loading.BanLerp, Loading.BanAutoClose);
+            Hotfix.Standard.CheckSpaceConfig.curInfo = saved;
+            Assert.Equal((banLerp, banAutoClose), result);
+        }
+
+        // ---- J45–J56: the settings window ----
+
+        private static SettingsServiceAdaptor Settings => CustomAdaptorsKit.Adaptor<Baidu.Meta.MCK.Settings.Adaptor.ISettingsServiceAdaptor, SettingsServiceAdaptor>();
+
+        [Fact]
+        public void J45_TheRoleNameIsTheFirstRoles_AndCanBeRenamed()
+        {
+            CustomAdaptorsKit.WithRoles("ann", () =>
+            {
+                Assert.Equal(("ann", 1), (Settings.RoleName, Settings.RoleCnt));
+                Settings.RoleName = "bob";
+                Assert.Equal("bob", DllMain.roles[0].name);
+            });
+            CustomAdaptorsKit.WithRoles(null, () => Assert.Equal(0, Settings.RoleCnt));
+        }
+
+        [Fact]
+        public void J46_J50_J51_J54_SettingSubWindowsAreTrackedAsTheSettingShortcut_UntilClosedOrDestroyed()
+        {
+            var window = new GameObject("sub");
+            var loaded = new Action<GameObject>[] { Settings.OnExitLoginLoadComplete, Settings.OnCancelAccountLoadComplete, Settings.OnAboutUsLoadComplete, Settings.OnKeyboardTipsLoadComplete, Settings.OnExitApplicationLoadComplete };
+            CustomAdaptorsKit.WithShortcuts(() =>
+            {
+                foreach (var load in loaded)
+                {
+                    load(window);
+                    Assert.Equal(ShortcutKeysManager.KeyType.Setting, CustomAdaptorsKit.CurrentKey());
+                    Settings.OnSettingEvent_Close();
+                    Assert.Equal(ShortcutKeysManager.KeyType.None, CustomAdaptorsKit.CurrentKey());
+                }
+                Settings.OnExitLoginLoadComplete(window);
+                Settings.OnDestroySettingWindow();
+                Assert.Equal(ShortcutKeysManager.KeyType.None, CustomAdaptorsKit.CurrentKey());
+            });
+            int heard = 0;
+            MessageHandler hide = m => heard++;
+            Settings.AddHidePanelListener(hide);
+            MessageDispatcher.SendMessage(ShortcutKeysManager.KEY_SETTING);
+            Settings.RemoveHidePanelListener(hide);
+            MessageDispatcher.SendMessage(ShortcutKeysManager.KEY_SETTING);
+            Assert.Equal(1, heard);
+            Object.Destroy(window);
+        }
+
+        [Theory]
+        [InlineData(5UL, 5UL, false)]
+        [InlineData(6UL, 5UL, true)]
+        public void J47_TheEffectButtonIsOffInTheBigWorldOnly(ulong space, ulong bigWorld, bool enabled)
+        {
+            var data = GlobalData.Instance;
+            ulong savedSpace = data.CurSpace.id, savedBig = data.CurWorld.bigWorldSpaceId;
+            data.CurSpace.id = space;
+            data.CurWorld.bigWorldSpaceId = bigWorld;
+            bool result = Settings.EnableEffectButton;
+            data.CurSpace.id = savedSpace;
+            data.CurWorld.bigWorldSpaceId = savedBig;
+            Assert.Equal(enabled, result);
+        }
+
+        [Fact]
+        public void J49_J80_TheDownloadPanelOpensFromSettingsAndFromTheMainUi()
+        {
+            const string path = "UI/ZoneDownload/ZoneDownloadPanel.prefab";
+            Settings.OpenDownloadPanel();
+            Assert.True(AppFixture.RunUntil(() => AppFixture.Window(path) != null, 10));
+            Baidu.Meta.MCK.UI.UIManager.Instance.Close(AppFixture.Window(path));
+            var mainUI = CustomAdaptorsKit.Adaptor<Baidu.Meta.MCK.MainUI.Adaptor.IMainUIServiceAdaptor, MainUIServiceAdaptor>();
+            mainUI.OpenDownloadPanel();
+            Assert.True(AppFixture.RunUntil(() => AppFixture.Window(path) != null, 10));
+            Baidu.Meta.MCK.UI.UIManager.Instance.Close(AppFixture.Window(path));
+            Assert.False(mainUI.IsDownloading);
+            Assert.Equal(0, mainUI.GetNewCount);
+        }
+
+        [Fact]
+        public void J52_J55_ConfirmingExitMutesBackgroundAndEffects_OpeningSettingsOpensTheVoiceCheck()
+        {
+            Settings.OnExitLoginComfirm();
+            Assert.Equal((0f, 0f), (CustomAdaptorsKit.Audio.VolumeBG, CustomAdaptorsKit.Audio.VolumeEffect));
+            CustomAdaptorsKit.Audio.SetVolumeBack();
+            Settings.OnSettingEvent_Awake();
+            Assert.True(Baidu.VR.Singleton2<VoiceCheck>.Instance.WindowOpened);
+        }
+
+        [Theory]
+        [InlineData(true, false, false, false, "OnVehicleTips")]
+        [InlineData(false, false, false, false, "UI/ServiceRetaining.prefab")]
+        [InlineData(false, true, false, true, null)]
+        [InlineData(false, false, true, true, null)]
+        public void J53_AvatarRedoIsRefusedOnAVehicleOrOutsideThePersonalSpace(bool onVehicle, bool personal, bool metaStack, bool allowed, string shown)
+        {
+            var data = GlobalData.Instance;
+            int tips = Baidu.Meta.MCK.UI.Utils.Shown.Count;
+            data.Me.IsOnVehicle = onVehicle;
+            data.CurSpace.isPersonal = personal;
+            data.MetaStack = metaStack;
+            bool result = Settings.CanRedoAvatar;
+            data.Me.IsOnVehicle = data.CurSpace.isPersonal = data.MetaStack = false;
+            Assert.Equal(allowed, result);
+            if (shown == "OnVehicleTips")
+            {
+                Assert.Equal(shown, Baidu.Meta.MCK.UI.Utils.Shown.Last());
+            }
+            else if (shown != null)
+            {
+                Assert.True(AppFixture.RunUntil(() => AppFixture.Window(shown) != null, 10));
+                Baidu.Meta.MCK.UI.UIManager.Instance.Close(AppFixture.Window(shown));
+            }
+            else
+            {
+                Assert.Equal(tips, Baidu.Meta.MCK.UI.Utils.Shown.Count);
+            }
+        }
+
+        [Fact]
+        public void J56_RedoOffVrLoadsTheBalcony_ThenClosesTheMainUiAndAllUi()
+        {
+            var steps = new List<string>();
+            Hotfix.Standard.Singleton<Hotfix.DataUpload.DataUploadMngr>.Inst.AvatarParam.IsFirstCreate = true;
+            var open = new GameObject("open");
+            Baidu.Meta.MCK.UI.UIManager.Instance.Open(open);
+            Baidu.Meta.MCK.MainUI.MainUI.Instance.OpenMainUIPanel();
+            Settings.RedoCreateRole(() => steps.Add("begin"), go => steps.Add("loaded"), () => steps.Add("end"));
+            Assert.Equal(new[] { "begin", "end" }, steps);
+            Assert.False(Hotfix.Standard.Singleton<Hotfix.DataUpload.DataUploadMngr>.Inst.AvatarParam.IsFirstCreate);
+            Assert.True(AppFixture.RunUntil(() => !open.activeSelf, 10));
+            Assert.False(Baidu.Meta.MCK.MainUI.MainUI.Instance.PanelOpen);
+            Object.Destroy(open);
+        }
+
+        [Fact]
+        public void J56_RedoOnPlatformOneWaitsForTheNameWindow()
+        {
+            var steps = new List<string>();
+            CustomAdaptorsKit.OnPlatform(LoggerUtils.RuntimePlatform.VR, () =>
+                Settings.RedoCreateRole(() => steps.Add("begin"), go => steps.Add("loaded " + go.name), () => steps.Add("end")));
+            Assert.Equal(new[] { "begin" }, steps);
+            Assert.True(AppFixture.RunUntil(() => steps.Count == 3, 10));
+            Assert.Equal(new[] { "begin", "loaded CreateName", "end" }, steps);
         }
     }
 }

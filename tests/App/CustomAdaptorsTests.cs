@@ -836,5 +836,285 @@ namespace Tests.App
             Assert.True(AppFixture.RunUntil(() => steps.Count == 3, 10));
             Assert.Equal(new[] { "begin", "loaded CreateName", "end" }, steps);
         }
+
+        // ---- J57–J85: the main UI ----
+
+        private static MainUIServiceAdaptor MainUI => CustomAdaptorsKit.Adaptor<Baidu.Meta.MCK.MainUI.Adaptor.IMainUIServiceAdaptor, MainUIServiceAdaptor>();
+
+        [Fact]
+        public void J57_J58_XiaoduStartsAndStopsListening_AndTheVoiceWindowOpens()
+        {
+            var voice = Baidu.VR.Singleton2<VoiceCheck>.Instance;
+            MainUI.StartXiaodu();
+            Assert.True(MainUI.IsVoiceListening);
+            MainUI.CloseXiaoDu();
+            Assert.False(MainUI.IsVoiceListening);
+            MainUI.OpenVoiceWindow();
+            Assert.True(voice.WindowOpened);
+        }
+
+        [Fact]
+        public void J59_J63_J64_J81_J82_J83_MainUiLookupsReadTheRolesSpaceMeetingFlagClothesAndGesture()
+        {
+            CustomAdaptorsKit.WithRoles("ann", () => Assert.Equal((true, "ann"), (MainUI.IsGetRoleInfo, MainUI.Role0Name)));
+            CustomAdaptorsKit.WithRoles(null, () => Assert.False(MainUI.IsGetRoleInfo));
+            GlobalData.Instance.CurSpace.isPersonal = true;
+            Assert.True(MainUI.IsInPersonSpace);
+            GlobalData.Instance.CurSpace.isPersonal = false;
+            Assert.True(MainUI.IsVRAvatarUIStateDefault);
+            MainUI.IsCloseMeetingPanel = true;
+            Assert.True(DllMain.iSCloseMeetingPanel);
+            MainUI.IsCloseMeetingPanel = false;
+
+            var clothes = Baidu.Meta.MCK.MetaCore.Singleton<Baidu.Meta.MCK.AvatarLogic.ClothingPropsManager>.Inst.datas;
+            clothes.Add(new Baidu.Meta.MCK.AvatarLogic.ClothingPropData());
+            Assert.False(MainUI.IsClothingPropsRedNew);
+            clothes.Add(new Baidu.Meta.MCK.AvatarLogic.ClothingPropData { IsNew = true });
+            Assert.True(MainUI.IsClothingPropsRedNew);
+            clothes.RemoveRange(clothes.Count - 2, 2);
+
+            Assert.True(MainUI.SCGestureIsSelectedObj(new Message { Data = new Baidu.VR.Zion.Global.Message.Args1 { arg1 = true } }));
+            Assert.False(MainUI.SCGestureIsSelectedObj(new Message()));
+        }
+
+        [Theory]
+        [InlineData(LoggerUtils.RuntimePlatform.Win, 1, true)]
+        [InlineData(LoggerUtils.RuntimePlatform.Win, 0, false)]
+        [InlineData(LoggerUtils.RuntimePlatform.VR, 1, false)]
+        public void J61_TheOneTapMeetingButtonShowsOffVrForAnOpenFirstEntrance(int platform, int state, bool shown)
+        {
+            var button = new GameObject("toMeeting");
+            button.SetActive(false);
+            CustomAdaptorsKit.OnPlatform(platform, () => CustomAdaptorsKit.WithEntrances(0, () =>
+            {
+                GlobalData.Instance.EntranceList[0].state = state;
+                MainUI.ShowToMeetingBtn(button.transform);
+            }));
+            Assert.Equal(shown, button.activeSelf);
+            Object.Destroy(button);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void J62_TheEntranceButtonShowsWithItsTitleOnceItsIconDownloads_StaysHiddenWhenItCannot(bool reachable)
+        {
+            var button = Object.Instantiate(Resources.Load<GameObject>("ToMeeting"));
+            bool? succeeded = null;
+            string icon = reachable ? app.Server.Url + "/entrance/icon.png" : "http://127.0.0.1:1/icon.png";
+            CustomAdaptorsKit.WithEntrances(0, () =>
+            {
+                MainUI.LoadEntrance(button.transform, ok => succeeded = ok);
+                Assert.False(button.activeSelf);
+                Assert.True(AppFixture.RunUntil(() => succeeded != null, 300));
+            }, icon);
+            Assert.Equal(reachable, succeeded);
+            Assert.Equal(reachable, button.activeSelf);
+            if (reachable)
+            {
+                Assert.Equal("GET", app.Server.Last("/entrance/icon.png").Method);
+                Assert.NotNull(button.transform.Find("icon").GetComponent<Image>().sprite);
+                Assert.Equal("first", button.transform.Find("Mask").GetComponentInChildren<Text>().text);
+            }
+            Object.Destroy(button);
+        }
+
+        [Fact]
+        public void J65_J66_J67_ClothingIntroAndCollectionPanelsOpen()
+        {
+            var clothing = Baidu.Meta.MCK.MetaCore.Singleton<Baidu.Meta.MCK.AvatarLogic.ClothingPropsManager>.Inst.Calls;
+            MainUI.OpenClothingPropPanel();
+            MainUI.OpenVitualIntroducePanel(null);
+            Assert.Equal(new[] { "OpenClothingPropPanel True", "OpenVitualIntroducePanel" }, clothing.Skip(clothing.Count - 2));
+            MainUI.OpenCollectionPanel();
+            Assert.True(AppFixture.RunUntil(() => AppFixture.Window("UI/Collection/CollectionPanel.prefab") != null, 10));
+            Baidu.Meta.MCK.UI.UIManager.Instance.Close(AppFixture.Window("UI/Collection/CollectionPanel.prefab"));
+        }
+
+        [Fact]
+        public void J68_J69_J101_TheAvatarPipelineSwitchesBehindTheWaitingWindowAndBack()
+        {
+            var pipelines = Hotfix.Standard.Singleton<Hotfix.Standard.AvatarPiplineMngr>.Inst;
+            var saved = (UnityEngine.Rendering.GraphicsSettings.defaultRenderPipeline, pipelines.LastScenePipline);
+            MainUI.SaveLastPipline();
+            MainUI.ChangePipline(true);
+            Assert.True(AppFixture.RunUntil(() => AppFixture.Window("UI/FullScreenWaiting/FullScreenWaiting.prefab") != null, 10));
+            Assert.Same(pipelines.AvatarPipline, UnityEngine.Rendering.GraphicsSettings.defaultRenderPipeline);
+            bool back = false;
+            CustomAdaptorsKit.Adaptor<Baidu.Meta.MCK.Avatar.Create.Adaptor.IAvatarCreateServiceAdaptor, AvatarCreateServiceAdaptor>().ChangePipline(false, () => back = true);
+            Assert.True(AppFixture.RunUntil(() => back, 10));
+            Assert.Same(saved.defaultRenderPipeline, UnityEngine.Rendering.GraphicsSettings.defaultRenderPipeline);
+            Assert.True(AppFixture.RunUntil(() => AppFixture.Window("UI/FullScreenWaiting/FullScreenWaiting.prefab") == null, 200));
+            pipelines.LastScenePipline = saved.LastScenePipline;
+
+            MainUI.SetAvatarParamIsFirstCreate(true);
+            Assert.True(Hotfix.Standard.Singleton<Hotfix.DataUpload.DataUploadMngr>.Inst.AvatarParam.IsFirstCreate);
+        }
+
+        [Fact]
+        public void J70_TheMeetingButtonAsksFirst_ThenGoesToHallOne_OrGoesStraightWhenOpen()
+        {
+            var meetings = Baidu.Meta.MCK.MainUI.Meeting.MeetingManager.Inst.Requested;
+            CustomAdaptorsKit.WithEntrances(0, () =>
+            {
+                int before = meetings.Count;
+                MainUI.GotoConferenceHaTwoPanel();
+                Assert.True(AppFixture.RunUntil(() => AppFixture.Window("UI/ServiceRetaining.prefab") != null, 10));
+                AppFixture.Window("UI/ServiceRetaining.prefab").GetComponent<Baidu.Meta.MCK.UI.CommonRemindWindow>().confirmBtn.onClick.Invoke();
+                Assert.Equal(new[] { 1 }, meetings.Skip(before));
+                MainUI.GotoConferenceHaNoPanel(1);
+                Assert.Equal(new[] { 1, 1 }, meetings.Skip(before));
+                GlobalData.Instance.EntranceList[0].tips = "closed now";
+                MainUI.GotoConferenceHaNoPanel(0);
+                Assert.Equal(2, meetings.Count - before);
+                Assert.Equal("closed now", Baidu.Meta.MCK.UI.Utils.Shown.Last());
+            });
+        }
+
+        [Fact]
+        public void J71_MicAndPersonalCentreReportsAreUploaded()
+        {
+            MainUI.ReportMic("on");
+            Assert.Equal(("mic", "on"), ((string)CustomAdaptorsKit.LastUpload()["event"], (string)CustomAdaptorsKit.LastUpload()["value"]));
+            MainUI.ReportPersonalCenter("open");
+            Assert.Equal(("personal_center", "open"), ((string)CustomAdaptorsKit.LastUpload()["event"], (string)CustomAdaptorsKit.LastUpload()["value"]));
+        }
+
+        [Fact]
+        public void J73_ResettingAsksTheServerForTheStartAndMovesThePlayerThere()
+        {
+            var player = Baidu.VR.Player.Instance.trackingOriginTransform;
+            Vector3 saved = player.position;
+            var sent = NetworkManager.Instance.Sent;
+            int before = sent.Count;
+            MainUI.ResetScene();
+            var call = sent.Skip(before).Single(c => c.Name == "SendInteractionRequest");
+            Assert.Equal("#get_space_start_pos", call.Args[1]);
+            call.Reply(NetworkErrorCode.Success, "{\"x\":1,\"y\":2,\"z\":3,\"dx\":0,\"dy\":90,\"dz\":0}");
+            Assert.Equal(new Vector3(1, 2, 3), player.position);
+            player.position = saved;
+            player.eulerAngles = Vector3.zero;
+        }
+
+        [Fact]
+        public void J74_J75_PersonalSpaceInfoAndViolationNoticeWindowsOpen_TheNoticeReplacesTheOldAndClosesItself()
+        {
+            var me = GlobalData.Instance.Me;
+            var avatar = me.Avatar;
+            me.Avatar = new GameObject("me").AddComponent<NetworkAvatar>();
+            MainUI.ShowPersonalSpaceInfoWindow();
+            bool shown = AppFixture.RunUntil(() => AppFixture.Window("UI/PersonalSpaceInfoWindow.prefab") != null, 10);
+            Object.Destroy(me.Avatar.gameObject);
+            me.Avatar = avatar;
+            Assert.True(shown);
+            Baidu.Meta.MCK.UI.UIManager.Instance.Close(AppFixture.Window("UI/PersonalSpaceInfoWindow.prefab"));
+
+            var old = new GameObject("oldNotice");
+            Baidu.Meta.MCK.UI.UIManager.Instance.Open(old);
+            MainUI.ShowViolationNoticeWindow(old);
+            Assert.False(Baidu.Meta.MCK.UI.UIManager.Instance.Opened.Contains(old));
+            GameObject notice = null;
+            Assert.True(AppFixture.RunUntil(() => (notice = AppFixture.Window("UI/ViolationNoticeWindow.prefab")) != null, 10));
+            var window = notice.GetComponent<ViolationNoticeWindow>();
+            window.closeNotice();
+            EngineLoop.RunFrame();
+            Assert.True(notice == null);
+        }
+
+        [Theory]
+        [InlineData("settings")]
+        [InlineData("mainUI")]
+        [InlineData("avatarCreate")]
+        public void J48_J76_J99_HeadIconsAreAskedOfTheServerByUser_ThenLoaded(string from)
+        {
+            var image = new GameObject("head").AddComponent<RawImage>();
+            var before = app.Server.Reply;
+            app.Server.Reply = (path, body) => path.EndsWith("/avatar/query", StringComparison.Ordinal) ? (200, "{\"code\":0,\"data\":{\"avatar\":\"http://127.0.0.1/head.png\"}}") : before(path, body);
+            if (from == "settings") Settings.GetAvartarHeadIcon(image, "u-" + from);
+            else if (from == "mainUI") MainUI.GetAvartarHeadIcon(image, "u-" + from);
+            else CustomAdaptorsKit.Adaptor<Baidu.Meta.MCK.Avatar.Create.Adaptor.IAvatarCreateServiceAdaptor, AvatarCreateServiceAdaptor>().GetAvartarHeadIcon(image, "u-" + from);
+            bool loaded = AppFixture.RunUntil(() => image.texture != null, 300);
+            app.Server.Reply = before;
+            Assert.True(loaded);
+            Assert.Contains("user_id=u-" + from, app.Server.Last("/avatar/query").Query);
+            Object.Destroy(image.gameObject);
+        }
+
+        [Fact]
+        public void J77_SideBarsTakeTheButtonsAddedToThem_UntilCleared()
+        {
+            var bars = Hotfix.Standard.Singleton<UserDefinedBarMngr>.Inst;
+            var roots = Enumerable.Range(0, 6).Select(i => new GameObject("bar" + i)).ToArray();
+            var button = new GameObject("custom");
+            MainUI.UserDefinedBarMngr_Init(roots[0], roots[1], roots[2], roots[3], roots[4], roots[5]);
+            bars.AddObj(new UserDefinedBtnData { type = UserDefinedUI.UserDefinedUI_RightTop, index = 0, obj = button });
+            Assert.Same(roots[3].transform, button.transform.parent);
+            MainUI.UserDefinedBarMngr_Clear();
+            EngineLoop.RunFrame();
+            Assert.True(button == null);
+            Assert.Empty(bars.UserDefinedObjList);
+            roots.ToList().ForEach(Object.Destroy);
+        }
+
+        [Fact]
+        public void J78_ShortcutWindowsByName_EscClosesChat_TheMapKeyClosesTheMap()
+        {
+            CustomAdaptorsKit.WithShortcuts(() =>
+            {
+                using var chat = new Heard(ShortcutKeysManager.KEY_CHAT);
+                MainUI.ShowShortKeyWindow("Chat");
+                Assert.Equal(ShortcutKeysManager.KeyType.Chat, CustomAdaptorsKit.CurrentKey());
+                MainUI.ShortKeyOnEscTriggered();
+                Assert.Single(chat.Messages);
+                MainUI.ShortKeyHideWindow("Chat");
+                Assert.Equal(ShortcutKeysManager.KeyType.None, CustomAdaptorsKit.CurrentKey());
+
+                using var hide = new Heard(ShortcutKeysManager.KEY_MAP_HIDE);
+                MainUI.ShowShortKeyWindow("Map");
+                MainUI.ShortKeySwitchOnOff("Map");
+                Assert.Single(hide.Messages);
+                Assert.Equal(ShortcutKeysManager.KeyType.None, CustomAdaptorsKit.CurrentKey());
+            });
+        }
+
+        [Fact]
+        public void J79_TheStoreIsOpenedByTheNativeSide()
+        {
+            using var rpc = new Heard("Rpc");
+            MainUI.OpenXirangStore();
+            EngineLoop.RunFrames(8);
+            Assert.Contains(rpc.Messages, m => ((string)m.Data).Contains("\"type\":\"OpenXirangStore\""));
+        }
+
+        [Fact]
+        public void J84_TheFriendCallbackIsSetOnceTheFriendComponentAppearsAbove()
+        {
+            var tf = new GameObject("tf").transform;
+            var parent = new GameObject("parent").transform;
+            tf.SetParent(parent, false);
+            float? height = null;
+            Baidu.VR.SingletonDontDestroy<Baidu.APPFramework.Utility.App>.Instance.StartCoroutine(MainUI.TrySetCallBack(tf, h => height = h));
+            EngineLoop.RunFrames(3);
+            var friend = Layer.Host("Hotfix.Standard.FriendMutualComponent");
+            parent.SetParent(friend.Go.transform, false);
+            var component = (Hotfix.Standard.FriendMutualComponent)friend.Unity.DllClass;
+            Assert.True(AppFixture.RunUntil(() => component.VRCallBack != null, 10));
+            component.VRCallBack(1.5f);
+            Assert.Equal(1.5f, height);
+            Object.Destroy(friend.Go);
+        }
+
+        [Fact]
+        public void J85_TheShowAvatarPanelTakesBackItsModelRoots()
+        {
+            var panel = Layer.Host("Hotfix.Standard.UI.IntegratedPanels.IntegratedPanel_ShowAvatar");
+            var showAvatar = (Hotfix.Standard.UI.IntegratedPanels.IntegratedPanel_ShowAvatar)panel.Unity.DllClass;
+            showAvatar.standardModelRoot = new GameObject("standard").transform;
+            showAvatar.specialModelRoot = new GameObject("special").transform;
+            MainUI.ShowAvatarResetParent(panel.Go);
+            Assert.Same(panel.Go.transform, showAvatar.standardModelRoot.parent);
+            Assert.Same(panel.Go.transform, showAvatar.specialModelRoot.parent);
+            Object.Destroy(panel.Go);
+        }
     }
 }

@@ -1116,5 +1116,249 @@ namespace Tests.App
             Assert.Same(panel.Go.transform, showAvatar.specialModelRoot.parent);
             Object.Destroy(panel.Go);
         }
+
+        // ---- J86–J104: avatar creation ----
+
+        private static AvatarCreateServiceAdaptor AvatarCreate => CustomAdaptorsKit.Adaptor<Baidu.Meta.MCK.Avatar.Create.Adaptor.IAvatarCreateServiceAdaptor, AvatarCreateServiceAdaptor>();
+        private static AvatarCustomizationLogicAdaptor Customization => CustomAdaptorsKit.Adaptor<Baidu.Meta.MCK.AvatarCustomizationLogic.Adaptor.IAvatarCustomizationLogicAdaptor, AvatarCustomizationLogicAdaptor>();
+        private static Hotfix.DataUpload.AvatarCreateUploadParam AvatarParam => Hotfix.Standard.Singleton<Hotfix.DataUpload.DataUploadMngr>.Inst.AvatarParam;
+
+        [Fact]
+        public void J86_J106_RoleCountAndFirstRoleName_NoRolesCountAsNone()
+        {
+            CustomAdaptorsKit.WithRoles("ann", () =>
+            {
+                Assert.Equal((1, "ann", 1, "ann"), (AvatarCreate.RoleCnt, AvatarCreate.RoleName, Customization.RoleCnt, Customization.RoleName));
+                AvatarCreate.RoleName = "bob";
+                Assert.Equal("bob", Customization.RoleName);
+                Customization.RoleName = "cat";
+                Assert.Equal("cat", DllMain.roles[0].name);
+            });
+            CustomAdaptorsKit.WithRoles(null, () =>
+            {
+                Assert.Equal((0, 0, ""), (AvatarCreate.RoleCnt, Customization.RoleCnt, Customization.RoleName));
+                DllMain.roles = new Baidu.Meta.MCK.MetaCore.Message.Role[0];
+                AvatarCreate.RoleName = "ignored";
+                Assert.Equal("", AvatarCreate.RoleName);
+            });
+        }
+
+        [Fact]
+        public void J87_J89_J92_CreationHidesTheLogoWithoutRolesAndSwitchesPipeline_BackingOutOrNamingReopensTheMainUi()
+        {
+            var pipelines = Hotfix.Standard.Singleton<Hotfix.Standard.AvatarPiplineMngr>.Inst;
+            var saved = (UnityEngine.Rendering.GraphicsSettings.defaultRenderPipeline, pipelines.LastScenePipline);
+            var mainUI = Baidu.Meta.MCK.MainUI.MainUI.Instance;
+            Transform logo = GameObject.Find("Canvas").transform.Find("Logo");
+            pipelines.SaveLastPipline();
+            CustomAdaptorsKit.WithRoles(null, () => AvatarCreate.CreatePlayerAvatar_Refresh());
+            Assert.False(logo.gameObject.activeSelf);
+            Assert.True(AppFixture.RunUntil(() => UnityEngine.Rendering.GraphicsSettings.defaultRenderPipeline == pipelines.AvatarPipline, 10));
+
+            mainUI.CloseMainUIPanel();
+            AvatarCreate.CreatePlayerAvatar_OnBack();
+            Assert.True(mainUI.PanelOpen);
+            Assert.True(AppFixture.RunUntil(() => UnityEngine.Rendering.GraphicsSettings.defaultRenderPipeline == saved.defaultRenderPipeline, 10));
+            mainUI.CloseMainUIPanel();
+            AvatarCreate.OnCreateNameComplete(null);
+            Assert.True(mainUI.PanelOpen);
+            Assert.True(AppFixture.RunUntil(() => AppFixture.Window("UI/FullScreenWaiting/FullScreenWaiting.prefab") == null, 200));
+            pipelines.LastScenePipline = saved.LastScenePipline;
+            logo.gameObject.SetActive(true);
+        }
+
+        [Theory]
+        [InlineData(true, "1")]
+        [InlineData(false, "2")]
+        public void J90_J93_TheGenderStepReportsWhetherThisIsTheFirstCreation(bool first, string reported)
+        {
+            AvatarParam.CreateType = Hotfix.DataUpload.AvatarCreateType.TYPE_PTA;
+            AvatarCreate.OnCreateNameLoadComplete(first);
+            AvatarCreate.AvatarChooseGender_Start();
+            Assert.Equal(Hotfix.DataUpload.AvatarCreateType.TYPE_NORMAL, AvatarParam.CreateType);
+            var table = CustomAdaptorsKit.LastUpload();
+            Assert.Equal(("avatar", "1", reported), ((string)table["event"], (string)table["1001"], (string)table["1004"]));
+        }
+
+        [Fact]
+        public void J91_J98_LoadedEditPanelsAreWiredToTheirAvatarAndPanels()
+        {
+            var panel = new GameObject("edit").AddComponent<WelcomeScene.CustomizationAvatarPanel>();
+            var back = new GameObject("back");
+            var balcony = new GameObject("balcony");
+            var avatar = new GameObject("avatar").AddComponent<WelcomeScene.CreatePlayerAvatar>();
+            AvatarCreate.OnCustomizationAvatarPanelLoaded(panel.gameObject, avatar, back, balcony);
+            Assert.Same(back, panel.backpanel);
+            Assert.Same(balcony, panel.balcony);
+
+            var select = new GameObject("select").AddComponent<WelcomeScene.CustomizationAvatarSelectModelPanel>();
+            var returnTo = new GameObject("return");
+            AvatarCreate.CustomizationAvatarSelectModelPanel_OpenNextPanelLoaded(panel.gameObject, select, returnTo, balcony, 4);
+            Assert.Equal((select, returnTo, balcony), (panel.customizationAvatarSelectModelPanel, panel.returnPanelObj, panel.backpanel));
+            new[] { panel.gameObject, back, balcony, avatar.gameObject, select.gameObject, returnTo }.ToList().ForEach(Object.Destroy);
+        }
+
+        [Fact]
+        public void J94_J95_RoleLoopsRestartTheLoginTimer_RoleEndsReportTheWorldEntryFromIt()
+        {
+            long saved = DllMain.beginLoginTimeStamp;
+            AvatarCreate.CreateRole_Loop();
+            Assert.Equal(DllMain.GetCurrentTime(), DllMain.beginLoginTimeStamp);
+            AvatarCreate.CreateRoleEnd();
+            var table = CustomAdaptorsKit.LastUpload();
+            Assert.Equal(("1", "1"), ((string)table["007001"], (string)table["007002"]));
+            Assert.True(table.ContainsKey("duration"));
+            DllMain.beginLoginTimeStamp = 0;
+            AvatarCreate.ChangeRole_Loop();
+            Assert.Equal(DllMain.GetCurrentTime(), DllMain.beginLoginTimeStamp);
+            AvatarCreate.ChangeRoleEnd();
+            Assert.Equal("1", CustomAdaptorsKit.LastUpload()["007001"]);
+            DllMain.beginLoginTimeStamp = saved;
+        }
+
+        [Fact]
+        public void J96_J113_OnVrTheModelSelectShowsTheBalconyScenery_CreationEndHidesIt()
+        {
+            var balcony = GameObject.Find("Balcony");
+            Transform scenery = balcony.GetComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>().ExtralDatas[1].parama;
+            scenery.gameObject.SetActive(false);
+            CustomAdaptorsKit.OnPlatform(LoggerUtils.RuntimePlatform.VR, () => AvatarCreate.CustomizationAvatarSelectModelPanel_Start());
+            Assert.Same(balcony, Baidu.Meta.MCK.AvatarLogic.AvatarUtil.Balcony);
+            Assert.True(scenery.gameObject.activeSelf);
+            Customization.OnAvatarCreateEndOnVR();
+            Assert.False(scenery.gameObject.activeSelf);
+            Assert.Null(Baidu.Meta.MCK.AvatarLogic.AvatarUtil.Balcony);
+
+            var world = new GameObject("world").AddComponent<Baidu.Meta.MCK.AvatarLogic.SkyBoxController>();
+            world.skybox = new GameObject("sky");
+            Baidu.Meta.MCK.AvatarLogic.AvatarUtil.BigWorld = world.gameObject;
+            Customization.OnAvatarCreateEndOnVR();
+            Assert.False(world.skybox.activeSelf);
+            Assert.Null(Baidu.Meta.MCK.AvatarLogic.AvatarUtil.BigWorld);
+            Object.Destroy(world.gameObject);
+            Object.Destroy(world.skybox);
+        }
+
+        [Fact]
+        public void J96_OffVrTheModelSelectTouchesNoScenery()
+        {
+            AvatarCreate.CustomizationAvatarSelectModelPanel_Start();
+            Assert.Null(Baidu.Meta.MCK.AvatarLogic.AvatarUtil.Balcony);
+        }
+
+        [Fact]
+        public void J97_J105_AvatarConfigsComeFromTheLayersMainConfig()
+        {
+            var config = Hotfix.Standard.Zion.Instance.MainConfig;
+            config.GetConfig<Baidu.Meta.MCK.Config.Define.Avatar.CustomizationAvatarHandlerData>().count = 6;
+            Assert.Equal(6, AvatarCreate.AvatarCnt);
+            Assert.Same(config.GetConfig<Baidu.Meta.MCK.Config.Define.RandomNameData>(), AvatarCreate.RandomNameData);
+            Assert.Same(config, Customization.MainConfig);
+            Assert.Same(config.GetConfig<Baidu.Meta.MCK.Config.Define.Avatar.CustomizationAvatarHandlerData>(), Customization.CustomAvatarHandlerData);
+            Assert.Same(config.GetConfig<Baidu.Meta.MCK.Config.Define.Avatar.CustomizationAvatarFaceNodeData>(), Customization.FaceNodeData);
+            Assert.Same(config.GetConfig<Baidu.Meta.MCK.Config.Define.Avatar.CustomizationAvatarControlData>(), Customization.CustomAvatarCtrlData);
+        }
+
+        [Fact]
+        public void J100_TheNameCheckGoesToTheGameServer_ItsAnswerComesBack()
+        {
+            (int, string)? answer = null;
+            var sent = NetworkManager.Instance.Sent;
+            int before = sent.Count;
+            AvatarCreate.CheckUserName("neo", (code, message) => answer = (code, message));
+            NetworkCall call = null;
+            Assert.True(AppFixture.RunUntil(() => (call = sent.Skip(before).FirstOrDefault(c => c.Name == "CheckUserName")) != null, 20));
+            Assert.Equal("neo", call.Args[0]);
+            call.Reply(NetworkErrorCode.Success, "free");
+            Assert.True(AppFixture.RunUntil(() => answer != null, 5));
+            Assert.Equal((0, "free"), answer);
+        }
+
+        [Fact]
+        public void J102_J103_J104_NameNextDestroysTheEditorAndUploadsTheAvatar_ClosingTheNameScreenShowsTheEditor()
+        {
+            var panel = new GameObject("editor").AddComponent<WelcomeScene.CustomizationAvatarPanel>();
+            panel.gameObject.SetActive(false);
+            AvatarCreate.CreateName_OnCloseClick();
+            Assert.True(panel.gameObject.activeSelf);
+
+            panel.backpanel = new GameObject("back");
+            var back = panel.backpanel;
+            AvatarCreate.CraeteName_OnClickNext_OnChangePipeline();
+            Assert.True(panel == null && back == null);
+
+            AvatarParam.IsFirstCreate = true;
+            AvatarParam.CreateType = Hotfix.DataUpload.AvatarCreateType.TPYE_RANDOM;
+            AvatarCreate.CraeteName_OnClickNext_OnCheckUserName();
+            var table = CustomAdaptorsKit.LastUpload();
+            Assert.Equal(("2", "1", "2"), ((string)table["1001"], (string)table["1004"], (string)table["1005"]));
+            AvatarParam.CreateType = Hotfix.DataUpload.AvatarCreateType.TYPE_NORMAL;
+        }
+
+        // ---- J105–J113: avatar customization ----
+
+        [Fact]
+        public void J107_TheCloudPhonePhotoCallbackUrlAndRequestGoToTheAppsCloudPhone()
+        {
+            var phone = Baidu.VR.Singleton<Baidu.Meta.MCK.AvatarLogic.CloudPhoneManager>.Instance;
+            int got = 0, requests = phone.Requests;
+            Customization.CloudPhoneManagerOnGotImageInfo = () => got++;
+            phone.OnGotImageInfo();
+            Customization.CloudPhoneManagerImageUrl = "http://127.0.0.1/photo.png";
+            Customization.CloudPhoneManagerRequestImageInfo();
+            Assert.Equal((1, "http://127.0.0.1/photo.png", requests + 1), (got, phone.imageUrl, phone.Requests));
+            Customization.CloudPhoneManagerOnGotImageInfo = null;
+        }
+
+        [Theory]
+        [InlineData("editorError", "UI/1ButtonPop.prefab", "错误提示")]
+        [InlineData("twoButtons", "UI/2ButtonPop.prefab", "name")]
+        [InlineData("oneButton", "UI/1ButtonPop.prefab", "name")]
+        public void J109_PopUpsOpenTheOneOrTwoButtonWindowWithTheirTexts(string kind, string window, string title)
+        {
+            int confirmed = 0;
+            if (kind == "editorError") Customization.ShowAvatarEditorError("hand", "hand_gen");
+            else if (kind == "twoButtons") Customization.ShowPopTip("name", "text", () => confirmed++);
+            else Customization.ShowPopTipOneBtn("name", "text", () => confirmed++);
+            GameObject pop = null;
+            Assert.True(AppFixture.RunUntil(() => (pop = AppFixture.Window(window)) != null, 10));
+            var info = pop.GetComponent<Hotfix.Standard.UI.PopWindowBase>().PopInfo;
+            Assert.Equal(title, info.Title);
+            Assert.Equal(kind == "editorError" ? "骨骼数据中不存在：hand以及hand_gen\n请检查！" : "text", info.Text);
+            info.CallBack?.Invoke();
+            Assert.Equal(kind == "editorError" ? 0 : 1, confirmed);
+            PopUIManager.Inst.CloseAll();
+            Baidu.Meta.MCK.UI.UIManager.Instance.Close(pop);
+        }
+
+        [Fact]
+        public void J110_AGalleryImageIsLoadedFromItsPath()
+        {
+            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "custom-adaptors-photo.png");
+            System.IO.File.WriteAllBytes(path, new Texture2D(4, 3).EncodeToPNG());
+            Texture2D image = Customization.LoadImageAtPath(path, 1024, false);
+            System.IO.File.Delete(path);
+            Assert.Equal((4, 3), (image.width, image.height));
+            Assert.Null(Customization.LoadImageAtPath(path, 1024, false));
+        }
+
+        [Theory]
+        [InlineData("avatar")]
+        [InlineData("editor_role")]
+        [InlineData("create_role")]
+        [InlineData("privacy_usage")]
+        public void J111_J112_CustomizationReportsAreUploaded_AndTheUploadParamsReset(string report)
+        {
+            AvatarParam.CreateType = Hotfix.DataUpload.AvatarCreateType.TPYE_TEMPLATE;
+            Customization.AvatarParamReset();
+            Assert.Equal(Hotfix.DataUpload.AvatarCreateType.TYPE_NORMAL, AvatarParam.CreateType);
+            if (report == "avatar") Customization.ReportAvatar("a", "b", "c", "d");
+            else if (report == "editor_role") Customization.ReportEditorRole("a", "b", "d");
+            else if (report == "create_role") Customization.ReportCreateRole("a", "d");
+            else Customization.ReportPrivacyUsage("d");
+            var table = CustomAdaptorsKit.LastUpload();
+            Assert.Equal(report, table["event"]);
+            Assert.Contains("d", table.Values.Cast<object>());
+        }
     }
 }

@@ -151,6 +151,24 @@ namespace Tests.App
             }
         }
 
+        /// <summary>
+        /// Runs the action without the test runner's synchronization context, as on the app's own thread:
+        /// what the code awaits (Timer.DelayInvoke) resumes on its own instead of waiting for the test to end.
+        /// </summary>
+        public static void OnAppThreadContext(Action action)
+        {
+            var context = System.Threading.SynchronizationContext.Current;
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                System.Threading.SynchronizationContext.SetSynchronizationContext(context);
+            }
+        }
+
         public static Baidu.VR.Zion.Global.AudioManager Audio => Baidu.VR.Singleton2<Baidu.VR.Zion.Global.AudioManager>.Instance;
     }
 

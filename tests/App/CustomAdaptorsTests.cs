@@ -803,7 +803,7 @@ namespace Tests.App
         [InlineData(false, false, false, false, "UI/ServiceRetaining.prefab")]
         [InlineData(false, true, false, true, null)]
         [InlineData(false, false, true, true, null)]
-        public void J53_AvatarRedoIsRefusedOnAVehicleOrOutsideThePersonalSpace(bool onVehicle, bool personal, bool metaStack, bool allowed, string shown)
+        public void J53_J136_AvatarRedoIsRefusedOnAVehicleOrOutsideThePersonalSpace(bool onVehicle, bool personal, bool metaStack, bool allowed, string shown)
         {
             var data = GlobalData.Instance;
             int tips = Baidu.Meta.MCK.UI.Utils.Shown.Count;
@@ -1123,7 +1123,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J85_TheShowAvatarPanelTakesBackItsModelRoots()
+        public void J85_TheShowAvatarPanelTakesBackItsModelRoots_AndOnOpenShowsThePlayersStandardAvatar()
         {
             var panel = Layer.Host("Hotfix.Standard.UI.IntegratedPanels.IntegratedPanel_ShowAvatar");
             var showAvatar = (Hotfix.Standard.UI.IntegratedPanels.IntegratedPanel_ShowAvatar)panel.Unity.DllClass;
@@ -1132,6 +1132,16 @@ namespace Tests.App
             MainUI.ShowAvatarResetParent(panel.Go);
             Assert.Same(panel.Go.transform, showAvatar.standardModelRoot.parent);
             Assert.Same(panel.Go.transform, showAvatar.specialModelRoot.parent);
+
+            var me = GlobalData.Instance.Me;
+            var saved = (me.AvatarStaticId, me.transfiguration);
+            me.AvatarStaticId = 12;
+            me.transfiguration = "{\"avatar_id\":100001}";
+            MainUI.ShowAvatarOnPanelOpen(panel.Go);
+            (me.AvatarStaticId, me.transfiguration) = saved;
+            Assert.Equal((12, 100001), (showAvatar.showAvatar_AvatarId_Standard, showAvatar.showAvatar_AvatarId_Special));
+            Assert.True(AppFixture.RunUntil(() => showAvatar.standardModelRoot.gameObject.activeSelf, 20));
+            Assert.False(showAvatar.specialModelRoot.gameObject.activeSelf);
             Object.Destroy(panel.Go);
         }
 

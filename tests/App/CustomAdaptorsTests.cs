@@ -151,6 +151,23 @@ namespace Tests.App
             }
         }
 
+        /// <summary>Runs the action, then puts the main UI panel and the open windows back as they were.</summary>
+        public static void KeepingMainUi(Action action)
+        {
+            var mainUI = Baidu.Meta.MCK.MainUI.MainUI.Instance;
+            bool open = mainUI.PanelOpen;
+            var windows = Baidu.Meta.MCK.UI.UIManager.Instance.Opened.Where(w => w != null && w.activeSelf).ToList();
+            try
+            {
+                action();
+            }
+            finally
+            {
+                if (open) mainUI.OpenMainUIPanel(); else mainUI.CloseMainUIPanel();
+                windows.Where(w => w != null).ToList().ForEach(Baidu.Meta.MCK.UI.UIManager.Instance.Open);
+            }
+        }
+
         /// <summary>
         /// Runs the action without the test runner's synchronization context, as on the app's own thread:
         /// what the code awaits (Timer.DelayInvoke) resumes on its own instead of waiting for the test to end.
@@ -268,6 +285,7 @@ namespace Tests.App
         public void J16_J17_GettingOnATaxiOrMetroClosesTheWristTriggerOnVr_GettingOffOpensIt(int platform, bool openWhileRiding)
         {
             var bracelet = BraceletModel.Instance;
+            bool wasOpen = bracelet.TriggerOpen;
             var taxi = CustomAdaptorsKit.Adaptor<ITaxiVehicleAdaptor, TaxiVehicleAdaptor>();
             var metro = CustomAdaptorsKit.Adaptor<IMetroVehicleAdaptor, MetroVehicleAdaptor>();
             CustomAdaptorsKit.OnPlatform(platform, () =>
@@ -282,6 +300,7 @@ namespace Tests.App
                 metro.OnReceiveGetOffVehicleMsg(null);
                 Assert.True(bracelet.TriggerOpen);
             });
+            if (!wasOpen) bracelet.CloseTrigger();
         }
 
         // ---- J18: auto-walk checks the area's download ----
@@ -346,7 +365,7 @@ namespace Tests.App
         {
             var adaptor = CustomAdaptorsKit.Adaptor<ITinyMapPanelAdaptor, TinyMapPanelAdaptor>();
             var mainUI = Baidu.Meta.MCK.MainUI.MainUI.Instance;
-            CustomAdaptorsKit.OnPlatform(platform, () =>
+            CustomAdaptorsKit.KeepingMainUi(() => CustomAdaptorsKit.OnPlatform(platform, () =>
             {
                 mainUI.OpenMainUIPanel();
                 adaptor.OnEnable(null);
@@ -354,7 +373,7 @@ namespace Tests.App
                 mainUI.CloseMainUIPanel();
                 adaptor.OnDisable(null);
                 Assert.Equal(handled, mainUI.PanelOpen);
-            });
+            }));
         }
 
         [Fact]
@@ -806,12 +825,13 @@ namespace Tests.App
         public void J53_J136_AvatarRedoIsRefusedOnAVehicleOrOutsideThePersonalSpace(bool onVehicle, bool personal, bool metaStack, bool allowed, string shown)
         {
             var data = GlobalData.Instance;
+            var saved = (data.Me.IsOnVehicle, data.CurSpace.isPersonal, data.MetaStack);
             int tips = Baidu.Meta.MCK.UI.Utils.Shown.Count;
             data.Me.IsOnVehicle = onVehicle;
             data.CurSpace.isPersonal = personal;
             data.MetaStack = metaStack;
             bool result = Settings.CanRedoAvatar;
-            data.Me.IsOnVehicle = data.CurSpace.isPersonal = data.MetaStack = false;
+            (data.Me.IsOnVehicle, data.CurSpace.isPersonal, data.MetaStack) = saved;
             Assert.Equal(allowed, result);
             if (shown == "OnVehicleTips")
             {
@@ -836,11 +856,15 @@ namespace Tests.App
             var open = new GameObject("open");
             Baidu.Meta.MCK.UI.UIManager.Instance.Open(open);
             Baidu.Meta.MCK.MainUI.MainUI.Instance.OpenMainUIPanel();
-            Settings.RedoCreateRole(() => steps.Add("begin"), go => steps.Add("loaded"), () => steps.Add("end"));
-            Assert.Equal(new[] { "begin", "end" }, steps);
-            Assert.False(Hotfix.Standard.Singleton<Hotfix.DataUpload.DataUploadMngr>.Inst.AvatarParam.IsFirstCreate);
-            Assert.True(AppFixture.RunUntil(() => !open.activeSelf, 10));
-            Assert.False(Baidu.Meta.MCK.MainUI.MainUI.Instance.PanelOpen);
+            CustomAdaptorsKit.KeepingMainUi(() =>
+            {
+                Settings.RedoCreateRole(() => steps.Add("begin"), go => steps.Add("loaded"), () => steps.Add("end"));
+                Assert.Equal(new[] { "begin", "end" }, steps);
+                Assert.False(Hotfix.Standard.Singleton<Hotfix.DataUpload.DataUploadMngr>.Inst.AvatarParam.IsFirstCreate);
+                Assert.True(AppFixture.RunUntil(() => !open.activeSelf, 10));
+                Assert.False(Baidu.Meta.MCK.MainUI.MainUI.Instance.PanelOpen);
+            });
+            Baidu.Meta.MCK.UI.UIManager.Instance.Close(open);
             Object.Destroy(open);
         }
 
@@ -876,9 +900,10 @@ namespace Tests.App
         {
             CustomAdaptorsKit.WithRoles("ann", () => Assert.Equal((true, "ann"), (MainUI.IsGetRoleInfo, MainUI.Role0Name)));
             CustomAdaptorsKit.WithRoles(null, () => Assert.False(MainUI.IsGetRoleInfo));
+            bool personal = GlobalData.Instance.CurSpace.isPersonal;
             GlobalData.Instance.CurSpace.isPersonal = true;
             Assert.True(MainUI.IsInPersonSpace);
-            GlobalData.Instance.CurSpace.isPersonal = false;
+            GlobalData.Instance.CurSpace.isPersonal = personal;
             Assert.True(MainUI.IsVRAvatarUIStateDefault);
             MainUI.IsCloseMeetingPanel = true;
             Assert.True(DllMain.iSCloseMeetingPanel);
@@ -1003,6 +1028,7 @@ namespace Tests.App
         {
             var player = Baidu.VR.Player.Instance.trackingOriginTransform;
             Vector3 saved = player.position;
+            Quaternion savedRotation = player.rotation;
             var sent = NetworkManager.Instance.Sent;
             int before = sent.Count;
             MainUI.ResetScene();
@@ -1011,7 +1037,7 @@ namespace Tests.App
             call.Reply(NetworkErrorCode.Success, "{\"x\":1,\"y\":2,\"z\":3,\"dx\":0,\"dy\":90,\"dz\":0}");
             Assert.Equal(new Vector3(1, 2, 3), player.position);
             player.position = saved;
-            player.eulerAngles = Vector3.zero;
+            player.rotation = savedRotation;
         }
 
         [Fact]
@@ -1178,6 +1204,7 @@ namespace Tests.App
             var saved = (UnityEngine.Rendering.GraphicsSettings.defaultRenderPipeline, pipelines.LastScenePipline);
             var mainUI = Baidu.Meta.MCK.MainUI.MainUI.Instance;
             Transform logo = GameObject.Find("Canvas").transform.Find("Logo");
+            bool panelOpen = mainUI.PanelOpen;
             pipelines.SaveLastPipline();
             CustomAdaptorsKit.WithRoles(null, () => AvatarCreate.CreatePlayerAvatar_Refresh());
             Assert.False(logo.gameObject.activeSelf);
@@ -1193,6 +1220,7 @@ namespace Tests.App
             Assert.True(AppFixture.RunUntil(() => AppFixture.Window("UI/FullScreenWaiting/FullScreenWaiting.prefab") == null, 200));
             pipelines.LastScenePipline = saved.LastScenePipline;
             logo.gameObject.SetActive(true);
+            if (!panelOpen) mainUI.CloseMainUIPanel();
         }
 
         [Theory]
@@ -1249,6 +1277,7 @@ namespace Tests.App
         {
             var balcony = GameObject.Find("Balcony");
             Transform scenery = balcony.GetComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>().ExtralDatas[1].parama;
+            bool shown = scenery.gameObject.activeSelf;
             scenery.gameObject.SetActive(false);
             CustomAdaptorsKit.OnPlatform(LoggerUtils.RuntimePlatform.VR, () => AvatarCreate.CustomizationAvatarSelectModelPanel_Start());
             Assert.Same(balcony, Baidu.Meta.MCK.AvatarLogic.AvatarUtil.Balcony);
@@ -1256,6 +1285,7 @@ namespace Tests.App
             Customization.OnAvatarCreateEndOnVR();
             Assert.False(scenery.gameObject.activeSelf);
             Assert.Null(Baidu.Meta.MCK.AvatarLogic.AvatarUtil.Balcony);
+            scenery.gameObject.SetActive(shown);
 
             var world = new GameObject("world").AddComponent<Baidu.Meta.MCK.AvatarLogic.SkyBoxController>();
             world.skybox = new GameObject("sky");

@@ -1275,8 +1275,9 @@ namespace Tests.App
         [Fact]
         public void J96_J113_OnVrTheModelSelectShowsTheBalconyScenery_CreationEndHidesIt()
         {
-            var balcony = GameObject.Find("Balcony");
-            Transform scenery = balcony.GetComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>().ExtralDatas[1].parama;
+            XRBehaviourHost host = Layer.Host("Hotfix.Standard.Balcony", "Balcony"); // the balcony of the app's scene on VR
+            var balcony = host.Go;
+            Transform scenery = host.Slot(1);
             bool shown = scenery.gameObject.activeSelf;
             scenery.gameObject.SetActive(false);
             CustomAdaptorsKit.OnPlatform(LoggerUtils.RuntimePlatform.VR, () => AvatarCreate.CustomizationAvatarSelectModelPanel_Start());
@@ -1295,6 +1296,7 @@ namespace Tests.App
             Assert.Null(Baidu.Meta.MCK.AvatarLogic.AvatarUtil.BigWorld);
             Object.Destroy(world.gameObject);
             Object.Destroy(world.skybox);
+            Object.Destroy(balcony);
         }
 
         [Fact]

@@ -52,11 +52,17 @@ namespace Hotfix.Core
         public static void AddListener()
         {
             MessageDispatcher.AddListener(messageMainUIPanelOpened, OnMainUIPanelOpened, true);
+            MessageDispatcher.AddListener(messageListener, OnRpcHandler, true);
+            MessageDispatcher.AddListener(messageListener2, OnRpcHandler2, true);
+            MessageDispatcher.AddListener(messageListenerAny, OnRpcHandlerAny, true);
         }
 
         public static void RemoveListener()
         {
             MessageDispatcher.RemoveListener(messageMainUIPanelOpened, OnMainUIPanelOpened, true);
+            MessageDispatcher.RemoveListener(messageListener, OnRpcHandler, true);
+            MessageDispatcher.RemoveListener(messageListener2, OnRpcHandler2, true);
+            MessageDispatcher.RemoveListener(messageListenerAny, OnRpcHandlerAny, true);
         }
 
         #endregion

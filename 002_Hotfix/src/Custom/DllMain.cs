@@ -93,6 +93,14 @@ namespace Hotfix
         public static void DllLoaded()
         {
             MessageDispatcher.AddListener("NewCoreEvent", OnCoreEvent, true);
+            MessageDispatcher.AddListener(Baidu.VR.Zion.Global.Message.Type.CoreEvent.ToString(), OnRpcReply, true);
+        }
+
+        // The replies to Rpc requests (RpcHandler answers with this core event).
+        private static void OnRpcReply(IMessage rMessage)
+        {
+            CoreEvent coreEvent = (CoreEvent)rMessage.Data;
+            Core.Rpc.ProcRpcCallback(coreEvent.type, coreEvent.data);
         }
 
         private static void OnCoreEvent(IMessage rMessage)
@@ -332,6 +340,7 @@ namespace Hotfix
             NpcEvent.RegisterListener();
             PlayerEvent.RegisterListener();
             RoleEvent.RegisterListener();
+            Core.RpcHandler.AddListener();
             AppAccountMgr.Init();
             _ = Standard.Singleton<HotfixUtilsMngr>.Inst;
             _ = Standard.Singleton<DeveloperInterface>.Inst;
@@ -398,6 +407,8 @@ namespace Hotfix
         public static void DllUnLoaded()
         {
             MessageDispatcher.RemoveListener("NewCoreEvent", OnCoreEvent, true);
+            MessageDispatcher.RemoveListener(Baidu.VR.Zion.Global.Message.Type.CoreEvent.ToString(), OnRpcReply, true);
+            Core.RpcHandler.RemoveListener();
             interLayer?.OnDestroy();
             interLayer = null;
             AppAccountMgr.UnInit();

@@ -4,15 +4,15 @@ using UnityEngine;
 
 namespace Baidu.VR.Zion.Global.Message
 {
-    // Message payloads of one to eight values.
+    // Message payloads of one to eight values; each count its own type (MaterialEvent tells an Args5 from an Args2).
     public class Args1 { public object arg1; }
-    public class Args2 : Args1 { public object arg2; }
-    public class Args3 : Args2 { public object arg3; }
-    public class Args4 : Args3 { public object arg4; }
-    public class Args5 : Args4 { public object arg5; }
-    public class Args6 : Args5 { public object arg6; }
-    public class Args7 : Args6 { public object arg7; }
-    public class Args8 : Args7 { public object arg8; }
+    public class Args2 { public object arg1, arg2; }
+    public class Args3 { public object arg1, arg2, arg3; }
+    public class Args4 { public object arg1, arg2, arg3, arg4; }
+    public class Args5 { public object arg1, arg2, arg3, arg4, arg5; }
+    public class Args6 { public object arg1, arg2, arg3, arg4, arg5, arg6; }
+    public class Args7 { public object arg1, arg2, arg3, arg4, arg5, arg6, arg7; }
+    public class Args8 { public object arg1, arg2, arg3, arg4, arg5, arg6, arg7, arg8; }
 
     public enum Type
     {

@@ -645,7 +645,8 @@ namespace Hotfix.Standard
         
         /// <summary>
         /// The object bound to the behaviour's host under this name (the paramaName of an
-        /// ExtralDatas entry); null, with an error logged, when there is none.
+        /// ExtralDatas entry, else the host's child of that path); null, with an error logged,
+        /// when there is none.
         /// </summary>
         public static GameObject Get(this XRBehaviour behavior, string name)
         {
@@ -655,6 +656,12 @@ namespace Hotfix.Standard
                 {
                     return data.parama.gameObject;
                 }
+            }
+            // Else the host's child of that name, as a prefab without named entries holds it.
+            Transform child = behavior.transform.Find(name);
+            if (child != null)
+            {
+                return child.gameObject;
             }
 
             LoggerUtils.LogError(string.Format(

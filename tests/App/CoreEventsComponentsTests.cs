@@ -53,16 +53,20 @@ namespace Tests.App
             }
         }
 
-        // E74: a backpack component is placed near the player, its object announced, the props panel closed
+        // E74, E76: a backpack component is placed near the player, its object announced, the props panel closed; leaving the space drops the scene service until the next use
         [Fact]
         public void UseProp_PlacesTheComponent_AndAnnouncesItsObject()
         {
+            var service = typeof(SCManager).GetField("SCMService", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            GlobalData.SendCoreEvent("LeaveSpace");
+            Assert.Null(service.GetValue(Manager));
             var panel = Hotfix.Standard.Singleton<Baidu.Meta.MCK.BackPack.PropUIManager>.Inst.UIPropsPanel;
             panel.IsOpen = true;
             using var created = new Catch("EVENT_CREATE_OBJ");
             var item = new PackItemZData { cfg = new Baidu.Meta.MCK.Config.Define.BackPack.BackpackItemsDetailsConfig { Component_ID = "sc-74" } };
             MessageDispatcher.SendMessageData("SCManagerUseProp", new Args1 { arg1 = item });
             Assert.False(panel.IsOpen);
+            Assert.Same(Scene, service.GetValue(Manager));
             var add = Scene.Pending.Last(p => p.name == "AddComponent");
             Assert.Equal("sc-74", add.componentId);
             var go = new GameObject("sc-74");

@@ -279,6 +279,11 @@ namespace Tests.App
             SentAfter(before, "CreateNetworkObject").Reply(NetworkErrorCode.OK, "", go.GetComponent<global::NetworkObject>());
             Assert.Same(zion, created);
 
+            NetworkErrorCode? failed = null;
+            MessageDispatcher.SendMessageData(Global.Type.CreateObject.ToString(), new Global.CreateObject { staticid = 47, response = (c, m, o) => failed = o == null ? c : NetworkErrorCode.OK });
+            SentAfter(before, "CreateNetworkObject").Reply(NetworkErrorCode.Timeout, "late", null);
+            Assert.Equal(NetworkErrorCode.Timeout, failed);
+
             MessageDispatcher.SendMessageData(Global.Type.DestroyObject.ToString(), new Global.DestroyObject { instanceId = 48, objectType = 2 });
             Assert.Equal(new object[] { 48UL, 2 }, SentAfter(before, "DeleteNetworkObject").Args);
             UnityEngine.Object.Destroy(go);

@@ -198,7 +198,7 @@ namespace Tests.App
 
         private static string HotfixHttpProtocolLink(string key) => Hotfix.Standard.HotfixHttpProtocol.SpaceShareLink + "?shareKey=" + key;
 
-        // A10, A11: the store opens the smart program on Android, the web store through Flutter on iOS, nothing elsewhere
+        // A10, A11: the main UI's store button opens the smart program on Android, the web store through Flutter on iOS, nothing elsewhere
         [Theory]
         [InlineData(Baidu.APPFramework.Utility.LoggerUtils.RuntimePlatform.Andorid, "{\"mtd\":\"openSwan\",\"args\":{\"url\":\"xirang://swan/YOUR_SMART_PROGRAM_KEY\"}}")]
         [InlineData(Baidu.APPFramework.Utility.LoggerUtils.RuntimePlatform.IOS, DllMain.flutterGotoWebNftStore)]
@@ -210,7 +210,7 @@ namespace Tests.App
             DllMain.curPlatform = platform;
             try
             {
-                Rpc.OpenXirangStore();
+                ((Hotfix.Custom.Adaptor.MainUIServiceAdaptor)Baidu.Meta.MCK.MetaCore.Singleton<Baidu.Meta.MCK.MetaCore.Adaptor.AdaptorMgr>.Inst.Get<Baidu.Meta.MCK.MainUI.Adaptor.IMainUIServiceAdaptor>()).OpenXirangStore();
                 AppFixture.RunUntil(() => false, 40);
             }
             finally

@@ -57,8 +57,9 @@ namespace Hotfix.Standard.Event
             NetworkManager.Instance.CreateNetworkObject(createObject.staticid, objectType, createObject.parent, createObject.position, createObject.rotation, delegate (NetworkErrorCode errorCode, string message, NetworkObject obj)
             {
                 // The network object comes back as a plain component. Its Zion NetworkObject
-                // component is fetched from the same GameObject and given to the caller.
-                createObject.response?.Invoke(errorCode, message, ((Component)obj).GetComponent<Baidu.VR.Zion.NetworkObject>());
+                // component is fetched from the same GameObject and given to the caller (none on a
+                // failed create).
+                createObject.response?.Invoke(errorCode, message, ((Component)obj)?.GetComponent<Baidu.VR.Zion.NetworkObject>());
             });
         }
         private void OnDestroyObject(IMessage rMessage)

@@ -30,7 +30,7 @@ namespace Tests.App
         private static SCSceneManagerService Scene => (SCSceneManagerService)Baidu.APPFramework.ServiceManager.Get<ISCSceneManagerService>();
         private static System.Collections.Hashtable LastReport => Report.Instance.Uploads.Last();
 
-        // D72, D73: the naming step reports whether the role is the first, as the naming page and the message set it
+        // D72, D73: entering and naming report whether the role is the first, as the naming page and the message set it (the reset keeps it)
         [Fact]
         public void NamingStep_ReportsWhetherTheRoleIsTheFirst()
         {
@@ -40,9 +40,12 @@ namespace Tests.App
             try
             {
                 adaptor.OnCreateNameLoadComplete(true);
+                adaptor.AvatarChooseGender_Start();
+                Assert.True(AppFixture.RunUntil(() => (string)LastReport["1001"] == "1", 5));
+                Assert.Equal("1", (string)LastReport["1004"]);
                 adaptor.CraeteName_OnClickNext_OnCheckUserName();
-                Assert.True(AppFixture.RunUntil(() => (string)LastReport["1004"] == "1", 5));
-                Assert.Equal(("avatar", "2", ""), ((string)LastReport["event"], (string)LastReport["1001"], (string)LastReport["1005"]));
+                Assert.True(AppFixture.RunUntil(() => (string)LastReport["1001"] == "2", 5));
+                Assert.Equal(("avatar", "1", ""), ((string)LastReport["event"], (string)LastReport["1004"], (string)LastReport["1005"]));
                 MessageDispatcher.SendMessageData("SetAvatarParamFirstCreate", false);
                 adaptor.CraeteName_OnClickNext_OnCheckUserName();
                 Assert.True(AppFixture.RunUntil(() => (string)LastReport["1004"] == "2", 5));

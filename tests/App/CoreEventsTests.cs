@@ -92,21 +92,27 @@ namespace Tests.App
             }
         }
 
-        [Fact]
-        public void GetRiskJson_WithoutAPlayer_AnswersMinusOne()
+        // A5: without a player nothing is given; on the fifth floor no consent is asked
+        [Theory]
+        [InlineData(false, -1)]
+        [InlineData(true, 0)]
+        public void GetRiskJson_NeedsAPlayer_AndNoConsentOnTheFifthFloor(bool player, int code)
         {
             var me = GlobalData.Instance.Me;
-            GlobalData.Instance.Me = null;
+            string space = GlobalData.Instance.CurSpace.name;
+            GlobalData.Instance.Me = player ? me : null;
+            GlobalData.Instance.CurSpace.name = "Hall_Five_Floor";
             try
             {
                 var replies = new Replies();
                 Rpc.Send(Rpc.Type.GetRiskJson, "", replies.Take);
                 Assert.True(replies.Wait());
-                Assert.Equal((-1, ""), replies.Got.Single());
+                Assert.Equal((code, player ? Baidu.Meta.MCK.MetaEntrance.MetaEntrance.GetRiskJson(false) : ""), replies.Got.Single());
             }
             finally
             {
                 GlobalData.Instance.Me = me;
+                GlobalData.Instance.CurSpace.name = space;
             }
         }
 

@@ -42,7 +42,29 @@ namespace UnityEngine
             return task;
         }
 
+        // The engine's main-thread context: an await begun in a frame resumes on a later frame of the loop.
+        sealed class LoopContext : System.Threading.SynchronizationContext
+        {
+            public override void Post(System.Threading.SendOrPostCallback d, object state) => EngineLoop.Post(() => d(state));
+        }
+
+        static readonly LoopContext s_context = new LoopContext();
+
         public static void RunFrame()
+        {
+            var outer = System.Threading.SynchronizationContext.Current;
+            System.Threading.SynchronizationContext.SetSynchronizationContext(s_context);
+            try
+            {
+                RunFrameInContext();
+            }
+            finally
+            {
+                System.Threading.SynchronizationContext.SetSynchronizationContext(outer);
+            }
+        }
+
+        static void RunFrameInContext()
         {
             System.Threading.Tasks.Task[] pending;
             lock (s_background)

@@ -350,6 +350,9 @@ namespace Tests.App
             Assert.Equal(2, path.Count);
             Assert.True(Vector3.Distance(end, path[1]) < 1f, path[1].ToString());
             Assert.Contains("\"qt\":\"indoor_nav\"", app.Server.Last("/map/navi").Body);
+
+            got = Answer("/map/navi", "{\"result\":{\"error\":2}}", r => ("GetMapNaviData", new Messages.GetMapNaviData { endPos = end, response = r }));
+            Assert.Equal((2, 0), (got.Code, ((List<Vector3>)got.Data).Count));
         }
 
         // C52: radio_config comes parsed, other configs as text
@@ -404,6 +407,30 @@ namespace Tests.App
                 Assert.Equal(urls, web.LoadedUrls.Count);
                 Assert.Equal("https://a.portal.example/p", opened.Skip(browser).Single());
             }
+        }
+
+        // C57: on mobile without Flutter the sign-in cookies go only to the portal's domain and its subdomains
+        [Theory]
+        [InlineData("a.portal.example:443/x", 3)]
+        [InlineData("https://PORTAL.example/p", 3)]
+        [InlineData("evilportal.example", 0)]
+        [InlineData("", 0)]
+        public void OpenWeb_SetsTheSignInCookiesOnlyForThePortal(string domain, int cookies)
+        {
+            var web = Baidu.VR.Singleton2<UniWebViewHandler>.Instance;
+            int before = web.Cookies.Count;
+            int wasPlatform = DllMain.curPlatform;
+            DllMain.curPlatform = Baidu.APPFramework.Utility.LoggerUtils.RuntimePlatform.Andorid;
+            try
+            {
+                MessageDispatcher.SendMessageData(Global.Type.OpenWeb.ToString(), new Global.OpenWeb { url = "https://page.example/57", domain = domain });
+            }
+            finally
+            {
+                DllMain.curPlatform = wasPlatform;
+            }
+            Assert.Equal(cookies, web.Cookies.Count - before);
+            Assert.Equal("https://page.example/57", web.LoadedUrls.Last());
         }
 
         private static string HttpProtocolGiftCenter => Baidu.Meta.MCK.RestApi.Protocol.HttpProtocol.GIFT_CENTER_URL;

@@ -94,6 +94,7 @@ namespace Hotfix
         {
             MessageDispatcher.AddListener("NewCoreEvent", OnCoreEvent, true);
             MessageDispatcher.AddListener("NewInternalCoreEvent", OnInternalCoreEvent, true);
+            MessageDispatcher.AddListener(Baidu.VR.Zion.Global.Message.Type.CoreEvent.ToString(), OnRpcReply, true);
         }
 
         /// <summary>The app's connection and login status, raised as internal core events, for ReconnectManager.</summary>
@@ -109,6 +110,13 @@ namespace Hotfix
                 case "LoginSuccessed": reconnect.OnLoginSuccess(); break;
                 case "LoginFailed": reconnect.OnLoginFailed(); break;
             }
+        }
+
+        // The replies to Rpc requests (RpcHandler answers with this core event).
+        private static void OnRpcReply(IMessage rMessage)
+        {
+            CoreEvent coreEvent = (CoreEvent)rMessage.Data;
+            Core.Rpc.ProcRpcCallback(coreEvent.type, coreEvent.data);
         }
 
         private static void OnCoreEvent(IMessage rMessage)
@@ -350,6 +358,7 @@ namespace Hotfix
             NpcEvent.RegisterListener();
             PlayerEvent.RegisterListener();
             RoleEvent.RegisterListener();
+            Core.RpcHandler.AddListener();
             AppAccountMgr.Init();
             _ = Standard.Singleton<HotfixUtilsMngr>.Inst;
             _ = Standard.Singleton<DeveloperInterface>.Inst;
@@ -417,6 +426,8 @@ namespace Hotfix
         {
             MessageDispatcher.RemoveListener("NewCoreEvent", OnCoreEvent, true);
             MessageDispatcher.RemoveListener("NewInternalCoreEvent", OnInternalCoreEvent, true);
+            MessageDispatcher.RemoveListener(Baidu.VR.Zion.Global.Message.Type.CoreEvent.ToString(), OnRpcReply, true);
+            Core.RpcHandler.RemoveListener();
             interLayer?.OnDestroy();
             interLayer = null;
             AppAccountMgr.UnInit();

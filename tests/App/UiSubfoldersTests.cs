@@ -365,6 +365,22 @@ namespace Tests.App
             Assert.Equal(("Collection/Jade.png", "", ""), (m.GetResourcePath("201"), m.GetResourcePath("999"), m.GetResourcePath("")));
         }
 
+        // I10
+        [Fact]
+        public void PhotoFrameEditorsCollectionData_RefreshesFromTheServer_ThenTellsTheEditor()
+        {
+            using var scene = new Scene();
+            using var loaded = new MainLogicShellKit.Heard("OnCollectionDataLoaded");
+
+            Hotfix.Standard.UI.Interactive.WallFrameMgr.Inst.GetCollectionData();
+            Assert.Empty(loaded.Messages);
+            scene.Server.Command("#explore_coll_get_all 0").Reply(NetworkErrorCode.NetworkSuccess, "[{\"group_id\":2,\"reward_done\":[2],\"list\":[{\"id\":201,\"time\":5}]}]");
+
+            Assert.Single(loaded.Messages);
+            Assert.Equal(CollectionItemStatus.Collected, scene.Items.datas[3].status);
+            Assert.True(scene.Tabs.tabDatas[1].rewardDatas[0].isReceived);
+        }
+
         // C13
         [Theory]
         [InlineData(101, true)]
@@ -381,6 +397,312 @@ namespace Tests.App
             scene.Server.Command("#explore_coll_get_all 0").Reply(NetworkErrorCode.NetworkSuccess, "[{\"group_id\":1,\"reward_done\":[],\"list\":[{\"id\":101,\"time\":5}]}]");
 
             Assert.Equal(collected, got);
+        }
+    }
+}
+
+namespace Tests.App
+{
+    using Hotfix.Standard.UI;
+    using Hotfix.Standard.UI.Interactive;
+    using static MainLogicShellKit;
+
+    /// <summary>The interaction prompts (I2–I4) hosted on their prefabs and handed their object as the openers do, and WallFrameMgr (I5–I13).</summary>
+    [Collection("App")]
+    public class UiInteractiveTests
+    {
+        private readonly AppFixture app;
+
+        public UiInteractiveTests(AppFixture app)
+        {
+            this.app = app;
+        }
+
+        /// <summary>The prompt behaviour hosted on its prefab, handed the interactive object as its opener does.</summary>
+        private static BaseInteractionPanel Prompt(string className, string prefab, BaseInteractiveObj target)
+        {
+            var panel = (BaseInteractionPanel)Layer.Host("Hotfix.Standard.UI.Interactive." + className, prefab).Unity.DllClass;
+            panel.OnInit(target);
+            EngineLoop.RunFrame();
+            return panel;
+        }
+
+        private static void Remove(params object[] behaviours)
+        {
+            foreach (var b in behaviours) Object.Destroy(((Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviour)b).gameObject);
+            EngineLoop.RunFrame();
+        }
+
+        // I2
+        [Fact]
+        public void ChairPrompt_SitsAndStands_SwappingItsButtons_AndHidesOnCloseInteractionPanel()
+        {
+            var self = Baidu.Meta.MCK.AvatarLogic.SelfAvatarModel.Model;
+            var avatar = self ?? (Baidu.Meta.MCK.AvatarLogic.SelfAvatarModel.Model = new GameObject("Self").AddComponent<Baidu.Meta.MCK.AvatarLogic.SelfAvatarModel>());
+            var chair = (Chair40)Layer.Host("Hotfix.Standard.UI.Chair40", "Chair").Unity.DllClass;
+            var panel = Prompt("Chair40InteractionPanel", "UI/InteractionPanel.prefab", chair);
+            try
+            {
+                UiSubfoldersKit.Click(panel, 0);
+                Assert.True(chair.IsOn);
+                Assert.Same(chair.transform, avatar.SitPoint);
+                Assert.Equal((false, true), (UiSubfoldersKit.Slot(panel, 0).activeSelf, UiSubfoldersKit.Slot(panel, 1).activeSelf));
+
+                UiSubfoldersKit.Click(panel, 1);
+                Assert.Equal(Baidu.Meta.MCK.AvatarLogic.PlayerAnimationState.PLAYER_STAND, avatar.State);
+                Assert.Equal((true, false), (UiSubfoldersKit.Slot(panel, 0).activeSelf, UiSubfoldersKit.Slot(panel, 1).activeSelf));
+
+                MessageDispatcher.SendMessage("CloseInteractionPanel");
+                Assert.False(panel.gameObject.activeSelf);
+            }
+            finally
+            {
+                avatar.PlayerDoAction(Baidu.Meta.MCK.AvatarLogic.PlayerAnimationState.PLAYER_IDLE);
+                Baidu.Meta.MCK.AvatarLogic.SelfAvatarModel.Model = self;
+                Remove(panel, chair);
+            }
+        }
+
+        // I3
+        [Fact]
+        public void CabinetPrompt_OpensTheCabinetEditor_AndItsButtonShrinksWhilePressed()
+        {
+            var cabinet = (CabinetComponent)Layer.Host("Hotfix.Standard.UI.CabinetComponent", "Cabinet").Unity.DllClass;
+            cabinet.cabinetObj = cabinet.gameObject;
+            cabinet.cameraRoot = new GameObject("CameraRoot");
+            var panel = Prompt("CabinetComponentInteractionPanel", "UI/CabinetComponentInteractionPanel.prefab", cabinet);
+            using var windows = new UiSubfoldersKit.Windows("UI/CabinetEditPanel.prefab");
+            try
+            {
+                UiSubfoldersKit.Click(panel, 0);
+                UiSubfoldersKit.Opened("UI/CabinetEditPanel.prefab");
+                Assert.Same(cabinet, Hotfix.Standard.Singleton<Hotfix.Standard.SCComponent.SCManager>.Inst.InteractCabinet);
+
+                var listener = UiSubfoldersKit.Slot(panel, 0).GetComponent<UIEventListener>();
+                listener.OnPointerDown(null);
+                EngineLoop.RunFrames(12);
+                Assert.Equal(Vector3.one * 0.95f, listener.transform.localScale);
+                listener.OnPointerUp(null);
+                EngineLoop.RunFrames(12);
+                Assert.Equal(Vector3.one, listener.transform.localScale);
+            }
+            finally
+            {
+                Hotfix.Standard.Singleton<Hotfix.Standard.SCComponent.SCManager>.Inst.QuitCabinetEditMode();
+                Object.Destroy(cabinet.cameraRoot);
+                Remove(panel, cabinet);
+            }
+        }
+
+        /// <summary>A photo wall in the scene (it registers itself as the board) with frame 1 of style 3, two pictures at most.</summary>
+        private sealed class Wall : IDisposable
+        {
+            public readonly WallFrame Board = (WallFrame)Layer.Host("Hotfix.Standard.UI.WallFrame", "PhotoWall").Unity.DllClass;
+            public readonly UiSubfoldersKit.ServerCalls Server = new UiSubfoldersKit.ServerCalls();
+            private readonly List<PersonalPhotoFrameInfo> frames = WallFrameMgr.Inst.PersonalPhotoFrameList;
+            private readonly Func<string, string, (int, string)> reply;
+            private readonly AppFixture app;
+
+            public Wall(AppFixture app)
+            {
+                this.app = app;
+                reply = app.Server.Reply;
+                var styles = new Baidu.Meta.MCK.Config.Define.PhotoFrame.PhotoFrameConfig();
+                styles.config.Add(new Baidu.Meta.MCK.Config.Define.PhotoFrame.PhotoFrameStyle { id = 3, pic_num = 2, model_path = "PhotoFrame/Style3.prefab" });
+                ((ConfigManager)Zion.Instance.MainConfig).SetConfig(styles);
+                WallFrameMgr.Inst.PersonalPhotoFrameList = new List<PersonalPhotoFrameInfo>();
+            }
+
+            public void Dispose()
+            {
+                app.Server.Reply = reply;
+                var m = WallFrameMgr.Inst;
+                if (m.CurPhotoFrameObject != null) Object.Destroy(m.CurPhotoFrameObject);
+                (m.PersonalPhotoFrameList, m.CurPhotoFrameObject, m.PhotoFrameBoard) = (frames, null, null);
+                m.Clear();
+                ((ConfigManager)Zion.Instance.MainConfig).SetConfig(new Baidu.Meta.MCK.Config.Define.PhotoFrame.PhotoFrameConfig());
+                Remove(Board);
+            }
+        }
+
+        // I4
+        [Fact]
+        public void PhotoWallPrompt_OpensTheFrameManager_AndReportsTheInteraction()
+        {
+            using var wall = new Wall(app);
+            WallFrameMgr.Inst.PersonalPhotoFrameList.Add(new PersonalPhotoFrameInfo { id = 1, style = 3, pic = new List<PhotoMaterailInfo>() });
+            var panel = Prompt("WallFrameInteractionPanel", "UI/InteractPhotoFrame.prefab", wall.Board);
+            int uploads = Report.Instance.Uploads.Count;
+            GameObject modelPanel = null;
+            try
+            {
+                UiSubfoldersKit.Click(panel, 0);
+
+                modelPanel = UiSubfoldersKit.Opened("UI/PhotoFrameModelPanel.prefab");
+                Assert.True(AppFixture.RunUntil(() => Report.Instance.Uploads.Count > uploads, 5));
+                var upload = Report.Instance.Uploads.Last();
+                Assert.Equal(("photo_frame", "1"), (upload["event"], upload["action"]));
+                Assert.Contains("\"id\":1,\"style\":3", (string)upload["data"]);
+            }
+            finally
+            {
+                UIManager.Instance.Close(modelPanel);
+                Object.Destroy(modelPanel);
+                Remove(panel);
+            }
+        }
+
+        // I5
+        [Theory]
+        [InlineData("LeaveSpace")]
+        [InlineData("LeaveWorld")]
+        public void LeavingASpaceOrWorld_ClearsThePhotoCache(string type)
+        {
+            WallFrameMgr.Inst.PersonalPhotoFrameTextureCache["m1"] = new Texture2D(2, 2);
+
+            GlobalData.SendCoreEvent(type);
+
+            Assert.Empty(WallFrameMgr.Inst.PersonalPhotoFrameTextureCache);
+        }
+
+        private static string SpaceParams(string frame) =>
+            Newtonsoft.Json.JsonConvert.SerializeObject(new { AllVars = new Dictionary<string, string> { ["personal_copy.pic_frame_1"] = frame } });
+
+        // I6
+        [Fact]
+        public void SpaceParamPush_PlacesTheStylesModelOnTheWall_AndAsksForEachPicturesSource()
+        {
+            using var wall = new Wall(app);
+            app.Server.Reply = (path, body) => (404, "");
+            const string frame = "{\"id\":1,\"style\":3,\"pic\":[{\"index\":1,\"material_id\":\"m7\"},{\"index\":2,\"nft_info\":\"55,asset-9\"},{\"index\":3,\"material_id\":\"m8\"}]}";
+
+            GlobalData.SendCoreEvent("SpaceParamChangeUpd", SpaceParams(frame));
+
+            Assert.Equal(new[] { 1, 2 }, WallFrameMgr.Inst.CurPhotoFrameInfo.pic.Select(p => p.index));
+            Assert.True(AppFixture.RunUntil(() => WallFrameMgr.Inst.CurPhotoFrameObject != null, 5));
+            Assert.Equal(("PhotoFrame/Style3.prefab", wall.Board.transform), (WallFrameMgr.Inst.CurPhotoFrameObject.name, WallFrameMgr.Inst.CurPhotoFrameObject.transform.parent));
+            Assert.True(AppFixture.RunUntil(() => app.Server.Requests.Any(r => r.Query.Contains("material_id=m7")) && app.Server.Requests.Any(r => r.Query.Contains("asset_id=asset-9")), 100));
+            Assert.DoesNotContain(app.Server.Requests, r => r.Query.Contains("material_id=m8"));
+        }
+
+        // I6: a push without AllVars, without this frame, or of an unknown style changes nothing on the wall.
+        [Theory]
+        [InlineData("{\"Other\":1}")]
+        [InlineData("{\"AllVars\":{\"personal_copy.pic_frame_2\":\"{}\"}}")]
+        public void SpaceParamPush_WithoutThisFrame_ChangesNothing(string push)
+        {
+            using var wall = new Wall(app);
+
+            GlobalData.SendCoreEvent("SpaceParamChangeUpd", push);
+            EngineLoop.RunFrames(3);
+
+            Assert.Empty(WallFrameMgr.Inst.PersonalPhotoFrameList);
+            Assert.Null(WallFrameMgr.Inst.CurPhotoFrameObject);
+        }
+
+        // I7
+        [Fact]
+        public void ReqSetPhoto_SendsTheFramesPictures_ThenTheUpdateRedrawsTheWall()
+        {
+            using var wall = new Wall(app);
+            WallFrameMgr.Inst.PersonalPhotoFrameList.Add(new PersonalPhotoFrameInfo { id = 1, style = 9, pic = new List<PhotoMaterailInfo>() });
+            var pics = new List<PhotoMaterailInfo> { new PhotoMaterailInfo { index = 1, collection_id = "201" } };
+            NetworkErrorCode? got = null;
+
+            WallFrameMgr.Inst.ReqSetPhoto(new PhotoFrameSaveInfo { style = "3", pic = pics }, (code, msg) => got = code);
+            wall.Server.Command("#personal_copy_pic_frame_set 1 {\"style\":\"3\",\"pic\":[{\"index\":1,\"material_id\":null,\"collection_id\":\"201\"").Reply(NetworkErrorCode.Success, "");
+            Assert.Equal(NetworkErrorCode.Success, got);
+
+            WallFrameMgr.Inst.UpdatePersonalPhotoFrameInfo(new PersonalPhotoFrameInfo { id = 1, style = 3, pic = pics });
+            Assert.Equal(3, WallFrameMgr.Inst.CurPhotoFrameInfo.style);
+            Assert.True(AppFixture.RunUntil(() => WallFrameMgr.Inst.CurPhotoFrameObject != null, 5));
+        }
+
+        // I9
+        [Fact]
+        public void GetPhotoAlbumData_KeepsThePhotos_AndTellsTheEditor()
+        {
+            using var loaded = new Heard("OnPhotoAlbumData");
+            var saved = WallFrameMgr.Inst.PhotoAlbumList;
+            int pending = Baidu.Meta.MCK.CameraShoot.PhotoDefine.PendingMaterialLists.Count;
+            try
+            {
+                WallFrameMgr.Inst.GetPhotoAlbumData();
+
+                Assert.Equal("GetMaterialList ALL 20 0", Baidu.Meta.MCK.CameraShoot.PhotoDefine.Calls.Last());
+                var list = new Baidu.Meta.MCK.RestApi.Protocol.UserMaterialList();
+                list.list.Add(new Baidu.Meta.MCK.RestApi.Protocol.UserMaterial { material_id = "p1", material_type = 1 });
+                list.list.Add(new Baidu.Meta.MCK.RestApi.Protocol.UserMaterial { material_id = "v1", material_type = 2 });
+                Baidu.Meta.MCK.CameraShoot.PhotoDefine.PendingMaterialLists[pending](0, new Baidu.Meta.MCK.RestApi.Protocol.UserMaterialListResponse { data = list });
+
+                Assert.Equal(new[] { "p1" }, WallFrameMgr.Inst.PhotoAlbumList.Select(m => m.material_id));
+                Assert.Single(loaded.Messages);
+            }
+            finally
+            {
+                WallFrameMgr.Inst.PhotoAlbumList = saved;
+            }
+        }
+
+        // I11
+        [Fact]
+        public void GetNFTCollectionData_KeepsThePictureOfEachNftWithOne()
+        {
+            var nfts = Baidu.Meta.MCK.BackPack.BackpackDataManager.Instance.GetDataList(3);
+            nfts.Add(new PackItemZData { nId = 31, NFTCfg = new Baidu.Meta.MCK.Config.Define.BackPack.PropNFTConfig { pictureUrl = "http://nft/31.png" } });
+            nfts.Add(new PackItemZData { nId = 32, NFTCfg = new Baidu.Meta.MCK.Config.Define.BackPack.PropNFTConfig() });
+            nfts.Add(new PackItemZData { nId = 33 });
+            try
+            {
+                WallFrameMgr.Inst.GetNFTCollectionData();
+
+                Assert.Equal(new Dictionary<ulong, string> { [31] = "http://nft/31.png" }, WallFrameMgr.Inst.nftPictureUrls);
+            }
+            finally
+            {
+                nfts.Clear();
+                WallFrameMgr.Inst.nftPictureUrls.Clear();
+            }
+        }
+
+        // I12
+        [Theory]
+        [InlineData("/thumbnail.png", "/thumb.png", "/list.png", "/thumbnail.png")]
+        [InlineData("", "/thumb.png", "/list.png", "/thumb.png")]
+        [InlineData(null, null, "/list.png", "/list.png")]
+        public void GetThumbImg_DownloadsTheFirstThumbnailGiven(string thumbnail, string thumb, string list, string fetched)
+        {
+            string id = Guid.NewGuid().ToString("N");
+            string Url(string path) => path == null ? null : path == "" ? "" : app.Server.Url + "/" + id + path;
+            bool called = false;
+
+            WallFrameMgr.Inst.GetThumbImg(new Baidu.Meta.MCK.RestApi.Protocol.UserMaterial { material_id = id, thumbnail_img_url = Url(thumbnail), thumb_img_url = Url(thumb), list_img_url = Url(list) }, t => called = true);
+
+            Assert.True(AppFixture.RunUntil(() => called, 200));
+            Assert.Equal(new[] { "/" + id + fetched }, app.Server.Requests.Where(r => r.Path.StartsWith("/" + id)).Select(r => r.Path));
+        }
+
+        // I13
+        [Fact]
+        public void SetPhotoImageList_FillsTheStyleSlotsFromTheCacheOnly()
+        {
+            var texture = new Texture2D(4, 2);
+            WallFrameMgr.Inst.PersonalPhotoFrameTextureCache["m1"] = texture;
+            var group = Layer.Host("Hotfix.Standard.UI.PhotoFrameStyleGroup", "UI/PhotoFrameStyle.prefab");
+            var info = new PersonalPhotoFrameInfo { id = 1, pic = new List<PhotoMaterailInfo> { new PhotoMaterailInfo { index = 1, material_id = "m1" }, new PhotoMaterailInfo { index = 2, material_id = "m2" } } };
+            try
+            {
+                WallFrameMgr.Inst.SetPhotoImageList(group.Go, info);
+
+                var items = group.Go.GetComponentsInChildren<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>(true).Select(h => h.DllClass).OfType<PhotoFrameStyleItem>().ToArray();
+                Assert.Single(items, i => UiSubfoldersKit.Slot(i, 0).GetComponent<Image>().sprite?.texture == texture);
+                Assert.Single(items, i => UiSubfoldersKit.Slot(i, 0).GetComponent<Image>().sprite != null);
+            }
+            finally
+            {
+                WallFrameMgr.Inst.Clear();
+                Object.Destroy(group.Go);
+            }
         }
     }
 }

@@ -200,7 +200,8 @@ namespace UnityEngine
                 }
                 return nl;
             }
-            if (t.Assembly == typeof(Object).Assembly && t.IsClass && t.Namespace != null && (t.Namespace.StartsWith("UnityEngine") || t.Namespace.StartsWith("TMPro")))
+            // The hosts' ExtralDatas entries are serialized data too: copied, their references into the copy remapped.
+            if (t.Assembly == typeof(Object).Assembly && t.IsClass && t.Namespace != null && (t.Namespace.StartsWith("UnityEngine") || t.Namespace.StartsWith("TMPro") || t.Name == "BehaviourParamas"))
             {
                 object c = s_memberwise.Invoke(v, null);
                 map[v] = c;

@@ -706,3 +706,199 @@ namespace Tests.App
         }
     }
 }
+
+namespace Tests.App
+{
+    using Baidu.Meta.MCK.World.Protocol.Defines;
+    using Hotfix.Standard.UI.ISV;
+    using static MainLogicShellKit;
+
+    /// <summary>The co-creation building's floor list (S1–S5), opened by the transfer NPC's manager call.</summary>
+    [Collection("App")]
+    public class UiIsvTests
+    {
+        private const string Panel = "UI/ISV/IsvPanel.prefab";
+        private const string List = "{\"data\":{\"list\":[{\"project_name\":\"Seaside Gallery\",\"floor\":12,\"spaceId\":7001,\"defaultSpaceId\":\"7001\",\"size\":3145728},{\"project_name\":\"Moon\",\"floor\":13,\"spaceId\":7002,\"defaultSpaceId\":\"7002\",\"background_png_url\":\"x\"}]}}";
+        private readonly AppFixture app;
+
+        public UiIsvTests(AppFixture app)
+        {
+            this.app = app;
+        }
+
+        /// <summary>A transfer NPC with a building function and a plain one; the manager's list, floor and server reply put back afterwards.</summary>
+        private sealed class Scene : IDisposable
+        {
+            public readonly NetworkTransferNPC Npc = new GameObject("IsvNpc").AddComponent<NetworkTransferNPC>();
+            public readonly List<ClientFunction> Functions = new List<ClientFunction>
+            {
+                new ClientFunction { Type = "trans", Name = "hall", TriggerType = "TransNpc" },
+                new ClientFunction { Type = "trans_isv", Name = "isv", TriggerType = "TransNpc" },
+            };
+            public readonly UiSubfoldersKit.ServerCalls Server = new UiSubfoldersKit.ServerCalls();
+            private readonly UiSubfoldersKit.Windows windows = new UiSubfoldersKit.Windows(Panel);
+            private readonly int floor = PlayerPrefs.GetInt("ISV_currentFloor");
+            private readonly Func<string, string, (int, string)> reply;
+            private readonly AppFixture app;
+            private XRBehaviourHost shown;
+
+            public Scene(AppFixture app, string list = List)
+            {
+                this.app = app;
+                reply = app.Server.Reply;
+                app.Server.Reply = (path, body) => path.EndsWith("/isv_list") ? (200, list) : reply(path, body);
+                IsvUIManager.Inst.datas = new List<Baidu.Meta.MCK.Config.Define.ISV.IsvItemData>();
+                IsvUIManager.Inst.currentFloor = 1;
+            }
+
+            /// <summary>The list part of the window, hosted as the prefab holds it, with its cell prefab carrying IsvItemUi.</summary>
+            public object ShowPanel(GameObject window)
+            {
+                shown = Layer.Host("Hotfix.Standard.UI.ISV.IsvShowPanel", "IsvShowPanel");
+                shown.Go.transform.SetParent(window.transform, false);
+                shown.Slot(0).gameObject.AddComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>().scriptClassName = typeof(IsvItemUi).FullName;
+                EngineLoop.RunFrames(3);
+                return shown.Unity.DllClass;
+            }
+
+            public IsvItemUi[] Cells => shown.Go.GetComponentsInChildren<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>()
+                .Select(h => h.DllClass).OfType<IsvItemUi>().Where(c => c.info != null).ToArray();
+
+            public void Dispose()
+            {
+                if (shown != null) Object.Destroy(shown.Go);
+                windows.Dispose();
+                app.Server.Reply = reply;
+                IsvUIManager.Inst.datas = new List<Baidu.Meta.MCK.Config.Define.ISV.IsvItemData>();
+                IsvUIManager.Inst.currentFloor = floor;
+                IsvUIManager.Inst.vrClickData = null;
+                Object.Destroy(Npc.gameObject);
+            }
+        }
+
+        // S1
+        [Fact]
+        public void OpenPanel_LoadsTheBuildingOnce_WithTheExitFirst_AndShowsACellPerFloor()
+        {
+            using var scene = new Scene(app);
+            int requests = app.Server.Requests.Count;
+
+            IsvUIManager.Inst.OpenPanel(scene.Npc, scene.Functions);
+            var window = UiSubfoldersKit.Opened(Panel, 100);
+            scene.ShowPanel(window);
+
+            Assert.Equal("?client_type=" + Baidu.APPFramework.Utility.LoggerUtils.RuntimePlatform.Win, app.Server.Last("/project/isv_list").Query);
+            var cells = scene.Cells;
+            Assert.Equal(new[] { "大厦出口", "Seasi...", "Moon" }, cells.Select(c => c.nameText.text));
+            Assert.Equal(new[] { "01层", "12层", "13层" }, cells.Select(c => c.layersText.text));
+            Assert.Equal(new[] { true, false, false }, cells.Select(c => c.firstFloorObj.activeSelf));
+            Assert.Equal("3.0MB", cells[1].downloadSizeText.text);
+            Assert.Equal("0", cells[2].personText.text);
+
+            IsvUIManager.Inst.ClosePanel();
+            IsvUIManager.Inst.OpenPanel(scene.Npc, scene.Functions);
+            UiSubfoldersKit.Opened(Panel);
+            Assert.Single(app.Server.Requests.Skip(requests), r => r.Path.EndsWith("/isv_list"));
+        }
+
+        // S2
+        [Fact]
+        public void CloseEvent_ClosesTheList_AndLeavingBeforeItLoadsOpensNothing()
+        {
+            using var scene = new Scene(app);
+            IsvUIManager.Inst.OpenPanel(scene.Npc, scene.Functions);
+            var window = UiSubfoldersKit.Opened(Panel, 100);
+
+            window.GetComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>().DllClass.OnUIEventListener("ISVSHOWPANEL_CLOSE", window);
+            Assert.False(window.activeSelf);
+
+            IsvUIManager.Inst.datas.Clear();
+            IsvUIManager.Inst.OpenPanel(scene.Npc, scene.Functions);
+            IsvUIManager.Inst.ClosePanel();
+            EngineLoop.RunFrames(60);
+            Assert.False(window.activeSelf);
+        }
+
+        // S3
+        [Theory]
+        [InlineData(1, "#TransNpc isv 7001", 12)]
+        [InlineData(0, "#TransNpc hall ", 1)]
+        public void CellClick_ClosesTheList_AndTransfersToThatFloor(int cell, string command, int floor)
+        {
+            using var scene = new Scene(app);
+            IsvUIManager.Inst.currentFloor = 5;
+            IsvUIManager.Inst.OpenPanel(scene.Npc, scene.Functions);
+            var window = UiSubfoldersKit.Opened(Panel, 100);
+            scene.ShowPanel(window);
+
+            var target = scene.Cells[cell];
+            target.OnUIEventListener("ISV_ITEM_CLICK", target.gameObject);
+
+            Assert.False(window.activeSelf);
+            Assert.Equal(command, scene.Server.Command("#TransNpc").Args[1]);
+            Assert.Equal(floor, PlayerPrefs.GetInt("ISV_currentFloor"));
+        }
+
+        // S3: the floor the player is on only tells so.
+        [Fact]
+        public void CellClick_OnTheCurrentFloor_OnlyTellsSo()
+        {
+            using var scene = new Scene(app);
+            IsvUIManager.Inst.currentFloor = 12;
+            IsvUIManager.Inst.OpenPanel(scene.Npc, scene.Functions);
+            var window = UiSubfoldersKit.Opened(Panel, 100);
+            scene.ShowPanel(window);
+
+            scene.Cells[1].OnUIEventListener("ISV_ITEM_CLICK", window);
+
+            Assert.Equal("您当前正在共创⼤堂", Tips.Shown.Last());
+            Assert.True(window.activeSelf);
+            Assert.Empty(scene.Server.Commands("#"));
+        }
+
+        // S4
+        [Fact]
+        public void OnTheHeadset_ACellClickMarksItAndEnablesConfirm_WhichTransfers()
+        {
+            using var scene = new Scene(app);
+            int platform = Hotfix.DllMain.curPlatform;
+            Hotfix.DllMain.curPlatform = Baidu.APPFramework.Utility.LoggerUtils.RuntimePlatform.VR;
+            try
+            {
+                IsvUIManager.Inst.OpenPanel(scene.Npc, scene.Functions);
+                var window = UiSubfoldersKit.Opened(Panel, 100);
+                var show = (Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviour)scene.ShowPanel(window);
+                var confirm = UiSubfoldersKit.Slot(show, 3).GetComponent<UnityEngine.UI.Button>();
+                var cells = scene.Cells;
+                Assert.False(confirm.interactable);
+
+                cells[2].OnUIEventListener("ISV_ITEM_CLICK", cells[2].gameObject);
+                Assert.True(confirm.interactable);
+                Assert.Equal(new[] { false, false, true }, cells.Select(c => c.mengban.activeSelf));
+                Assert.True(window.activeSelf);
+
+                show.OnUIEventListener("ISV_ITEM_VR_CLICK", window);
+                Assert.Equal("#TransNpc isv 7002", scene.Server.Command("#TransNpc").Args[1]);
+                Assert.False(window.activeSelf);
+            }
+            finally
+            {
+                Hotfix.DllMain.curPlatform = platform;
+            }
+        }
+
+        // S5
+        [Fact]
+        public void EnterSpace_SetsTheCurrentFloorOfThatSpace_OrTheFirst()
+        {
+            using var scene = new Scene(app);
+            IsvUIManager.Inst.Load(null);
+            Assert.True(AppFixture.RunUntil(() => IsvUIManager.Inst.datas.Count == 3, 100));
+
+            GlobalData.SendCoreEvent("EnterSpace", 7002UL);
+            Assert.Equal(13, IsvUIManager.Inst.currentFloor);
+            GlobalData.SendCoreEvent("EnterSpace", 999UL);
+            Assert.Equal(1, IsvUIManager.Inst.currentFloor);
+        }
+    }
+}

@@ -749,6 +749,10 @@ namespace Tests.App
                 app.Server.Reply = (path, body) => path.EndsWith("/isv_list") ? (200, list) : reply(path, body);
                 IsvUIManager.Inst.datas = new List<Baidu.Meta.MCK.Config.Define.ISV.IsvItemData>();
                 IsvUIManager.Inst.currentFloor = 1;
+                // The manager listens to the space entries (whose data is the space id) from its creation on;
+                // the scene takes its listener away again, as before the first scene there was none.
+                MessageDispatcher.RemoveListener("NewCoreEvent", IsvUIManager.Inst.OnCoreEvent, true);
+                MessageDispatcher.AddListener("NewCoreEvent", IsvUIManager.Inst.OnCoreEvent, true);
             }
 
             /// <summary>The list part of the window, hosted as the prefab holds it, with its cell prefab carrying IsvItemUi.</summary>
@@ -772,6 +776,7 @@ namespace Tests.App
                 IsvUIManager.Inst.datas = new List<Baidu.Meta.MCK.Config.Define.ISV.IsvItemData>();
                 IsvUIManager.Inst.currentFloor = floor;
                 IsvUIManager.Inst.vrClickData = null;
+                MessageDispatcher.RemoveListener("NewCoreEvent", IsvUIManager.Inst.OnCoreEvent, true);
                 Object.Destroy(Npc.gameObject);
             }
         }

@@ -907,3 +907,116 @@ namespace Tests.App
         }
     }
 }
+
+namespace Tests.App
+{
+    using Baidu.Meta.MCK.Config.Define.ZiWU;
+    using Baidu.Meta.MCK.World.Protocol.Defines;
+    using Hotfix.Standard.UI.ZiWU;
+    using static MainLogicShellKit;
+
+    /// <summary>The ZiWU floor-teleport panel (Z1–Z3), opened by its NPC's trigger.</summary>
+    [Collection("App")]
+    public class UiZiWUTests
+    {
+        private const string Panel = "UI/ZiWU/ZiWuPanel.prefab";
+
+        /// <summary>Two floors in the config, the NPC in the scene with its functions; all put back afterwards.</summary>
+        private sealed class Scene : IDisposable
+        {
+            public readonly XRBehaviourHost Npc = Layer.Host("Hotfix.Standard.UI.ZiWU.ZiWUTransNpc", "ZiWUNpc");
+            public readonly UiSubfoldersKit.ServerCalls Server = new UiSubfoldersKit.ServerCalls();
+            private readonly UiSubfoldersKit.Windows windows = new UiSubfoldersKit.Windows(Panel);
+            private readonly List<ZiWUFloorData> floors = Zion.Instance.MainConfig.GetConfig<ZiWUFloorDataList>().datas;
+            private readonly string saved = PlayerPrefs.GetString("ZiWU_Trans_Data");
+
+            public Scene()
+            {
+                floors.Add(new ZiWUFloorData { floorIndex = 3, showName = "Tea House", ShowNameColor = "FF0000", transType = "TransNpc", transName = "floor3" });
+                floors.Add(new ZiWUFloorData { floorIndex = 9, ShowFloorIndexStr = "Roof", showName = "Roof Garden", transType = "TransNpc", transName = "roof" });
+                Npc.Go.GetComponent<NetworkObject>().ReceiveClientFunctions(new List<ClientFunction> { new ClientFunction { Name = "floor3", TriggerType = "TransNpc" } });
+            }
+
+            public ZiWUPanel Enter()
+            {
+                Npc.Unity.DllClass.OnTriggerEnter(null);
+                var panel = UiSubfoldersKit.Behaviour<ZiWUPanel>(UiSubfoldersKit.Opened(Panel));
+                EngineLoop.RunFrames(2);
+                return panel;
+            }
+
+            public ZiWUFloorDetail[] Rows(ZiWUPanel panel) => UiSubfoldersKit.Slot(panel, 3).GetComponentsInChildren<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>()
+                .Select(h => h.DllClass).OfType<ZiWUFloorDetail>().ToArray();
+
+            public void Dispose()
+            {
+                windows.Dispose();
+                floors.Clear();
+                PlayerPrefs.SetString("ZiWU_Trans_Data", saved);
+                Object.Destroy(Npc.Go);
+            }
+        }
+
+        // Z1
+        [Fact]
+        public void NpcTriggerEnter_OpensThePanel_WithARowPerFloor_AndLeavingClosesIt()
+        {
+            using var scene = new Scene();
+
+            var panel = scene.Enter();
+
+            var rows = scene.Rows(panel);
+            Assert.Equal(new[] { ("3", "Tea House"), ("Roof", "Roof Garden") }, rows.Select(r => (UiSubfoldersKit.Text(r, 0), UiSubfoldersKit.Text(r, 1))));
+            Assert.Equal(new Color(1, 0, 0, 1), UiSubfoldersKit.Slot(rows[0], 1).GetComponent<Text>().color);
+            scene.Npc.Unity.DllClass.OnTriggerExit(null);
+            Assert.False(panel.gameObject.activeSelf);
+        }
+
+        // Z2
+        [Fact]
+        public void CloseButton_SendsOnClose_AndTheCloseMessageClosesThePanel()
+        {
+            using var scene = new Scene();
+            using var closing = new Heard(ZiWUMsg.OnClose.ToString());
+            var panel = scene.Enter();
+
+            UiSubfoldersKit.Click(panel, 1);
+            Assert.Single(closing.Messages);
+
+            MessageDispatcher.SendMessage(ZiWUMsg.CloseZiWUPanel.ToString());
+            Assert.False(panel.gameObject.activeSelf);
+        }
+
+        // Z3
+        [Fact]
+        public void RowClick_SendsItsFloor_AndTheTransferMessageSavesTheTripAndAsksTheNpc()
+        {
+            using var scene = new Scene();
+            using var sent = new Heard(ZiWUMsg.OnSend.ToString());
+            var panel = scene.Enter();
+            var rows = scene.Rows(panel);
+
+            UiSubfoldersKit.Click(rows[1], 2);
+            var floor = (ZiWUFloorData)sent.Messages.Single().Data;
+            Assert.Equal("roof", floor.transName);
+
+            MessageDispatcher.SendMessageData(ZiWUMsg.ZiWUTransfer.ToString(), floor);
+            Assert.Equal("#TransNpc roof", scene.Server.Command("#TransNpc").Args[1]);
+            Assert.Equal("{\"start\":" + ZiWUFloorData.rooftopIndex + ",\"end\":9}", PlayerPrefs.GetString("ZiWU_Trans_Data"));
+        }
+
+        // Z1: the open message carries the NPC and its functions; anything else opens the panel without an NPC, so a transfer then sends nothing.
+        [Fact]
+        public void OpenMessage_WithoutTheNpc_OpensThePanelButTransfersNothing()
+        {
+            using var scene = new Scene();
+
+            MessageDispatcher.SendMessageData(ZiWUMsg.OpenZiWUPanel.ToString(), new List<object> { "only one" });
+            UiSubfoldersKit.Opened(Panel);
+            MessageDispatcher.SendMessageData(ZiWUMsg.ZiWUTransfer.ToString(), Zion.Instance.MainConfig.GetConfig<ZiWUFloorDataList>().datas[0]);
+
+            EngineLoop.RunFrames(2);
+            Assert.Empty(scene.Server.Commands("#"));
+        }
+    }
+}

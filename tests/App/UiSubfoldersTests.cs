@@ -1020,3 +1020,148 @@ namespace Tests.App
         }
     }
 }
+
+namespace Tests.App
+{
+    using Hotfix.Standard.UI.Bracelet;
+    using static MainLogicShellKit;
+
+    /// <summary>The wristband panels (B1–B5), hosted on their prefabs; the app's UI events press their buttons.</summary>
+    [Collection("App")]
+    public class UiBraceletTests
+    {
+        // B1
+        [Theory]
+        [InlineData("BraceletConfirm", "confirm")]
+        [InlineData("BraceletCancel", "cancel")]
+        public void TwoButtonPrompt_CallsTheChosenAnswer_ThenGoesAway(string button, string answer)
+        {
+            var host = Layer.Host("Hotfix.Standard.UI.Bracelet.GeneralBraceletYesNoPanel", "UI/GeneralBraceletYesNoPanel.prefab");
+            var panel = (GeneralBraceletYesNoPanel)host.Unity.DllClass;
+            var answers = new List<string>();
+            panel.onClickConfirm = () => answers.Add("confirm");
+            panel.onClickCancel = () => answers.Add("cancel");
+
+            panel.OnUIEventListener(button, host.Go);
+            EngineLoop.RunFrame();
+
+            Assert.Equal(new[] { answer }, answers);
+            Assert.True(host.Go == null);
+        }
+
+        // B2
+        [Fact]
+        public void OneButtonPrompt_CallsTheConfirm_ThenGoesAway_AndIgnoresOtherEvents()
+        {
+            var host = Layer.Host("Hotfix.Standard.UI.Bracelet.GeneralBraceletYesPanel", "UI/GeneralBraceletYesPanel.prefab");
+            var panel = (GeneralBraceletYesPanel)host.Unity.DllClass;
+            int confirmed = 0;
+            panel.onClickConfirm = () => confirmed++;
+
+            panel.OnUIEventListener("BraceletCancel", host.Go);
+            EngineLoop.RunFrame();
+            Assert.True(host.Go != null);
+            panel.OnUIEventListener("BraceletConfirm", host.Go);
+            EngineLoop.RunFrame();
+
+            Assert.Equal(1, confirmed);
+            Assert.True(host.Go == null);
+        }
+
+        // B3
+        [Fact]
+        public void BackToSpawn_ConfirmAsksTheStartPointAndMovesThere_CancelCloses()
+        {
+            var host = Layer.Host("Hotfix.Standard.UI.Bracelet.VR_BackBornPanel", "UI/VR_BackBornPanel.prefab");
+            var calls = new UiSubfoldersKit.ServerCalls();
+            var origin = Baidu.VR.Player.Instance.trackingOriginTransform;
+            var before = (origin.position, origin.eulerAngles);
+            try
+            {
+                host.Unity.DllClass.OnUIEventListener("BackBorn_Confirm", host.Go);
+                calls.Command("#get_space_start_pos").Reply(NetworkErrorCode.Success, "{\"x\":1,\"y\":2,\"z\":3,\"dx\":0,\"dy\":90,\"dz\":0}");
+                Assert.Equal(new Vector3(1, 2, 3), origin.position);
+                Assert.True(host.Go != null);
+
+                host.Unity.DllClass.OnUIEventListener("BackBorn_Cancel", host.Go);
+                EngineLoop.RunFrame();
+                Assert.True(host.Go == null);
+            }
+            finally
+            {
+                (origin.position, origin.eulerAngles) = before;
+            }
+        }
+
+        // B4
+        [Fact]
+        public void MarqueeTips_OnTheHeadset_ShowsTitleAndMessageOnTheWristband_ScrollingUntilThreeWraps()
+        {
+            var bracelet = UIManager.Instance.braceletUI;
+            int messages = bracelet.Messages.Count;
+            int platform = Hotfix.DllMain.curPlatform;
+            Hotfix.DllMain.curPlatform = Baidu.APPFramework.Utility.LoggerUtils.RuntimePlatform.VR;
+            try
+            {
+                UiSubfoldersKit.MainUI.ShowMarqueeTips("News", "Hello", 5);
+                Assert.True(AppFixture.RunUntil(() => bracelet.Messages.Count > messages, 5));
+                GameObject window = bracelet.Messages.Last();
+                var marquee = window.GetComponent<VR_MarqueePupWindow>();
+                EngineLoop.RunFrame();
+
+                Assert.Equal("News:Hello", UiSubfoldersKit.Text(marquee, 2));
+                Transform text = UiSubfoldersKit.Slot(marquee, 0).transform;
+                float x = text.localPosition.x;
+                EngineLoop.RunFrame();
+                Assert.Equal(x - 4f, text.localPosition.x, 3);
+                Assert.True(AppFixture.RunUntil(() => window == null, 1000));
+            }
+            finally
+            {
+                Hotfix.DllMain.curPlatform = platform;
+                bracelet.Messages.RemoveRange(messages, bracelet.Messages.Count - messages);
+            }
+        }
+
+        // B4: off the headset no banner is made.
+        [Fact]
+        public void MarqueeTips_OffTheHeadset_ShowsNothing()
+        {
+            int messages = UIManager.Instance.braceletUI.Messages.Count;
+
+            UiSubfoldersKit.MainUI.ShowMarqueeTips("News", "Hello", 5);
+            EngineLoop.RunFrames(3);
+
+            Assert.Equal(messages, UIManager.Instance.braceletUI.Messages.Count);
+        }
+
+        // B5
+        [Fact]
+        public void FriendButton_ShowsApply_ThenItsEventsShowAndHideTheirViews()
+        {
+            var host = Layer.Host("Hotfix.Standard.UI.Bracelet.ApplyforFriendBtn", "ApplyforFriendBtn");
+            var button = host.Unity.DllClass;
+            try
+            {
+                Assert.Equal((true, false), (host.Slot(0).gameObject.activeSelf, host.Slot(2).gameObject.activeSelf));
+                host.Slot(1).gameObject.SetActive(false);
+                host.Slot(3).gameObject.SetActive(false);
+
+                Assert.False(button.OnUIEventListener("applyfor", host.Go));
+                Assert.True(host.Slot(1).gameObject.activeSelf);
+                button.OnUIEventListener("removeFriend", host.Go);
+                Assert.True(host.Slot(3).gameObject.activeSelf);
+                button.OnUIEventListener("secondConfirm", host.Go);
+                Assert.False(host.Slot(3).gameObject.activeSelf);
+                button.OnUIEventListener("removeFriend", host.Go);
+                button.OnUIEventListener("cancelConfirm", host.Go);
+                Assert.False(host.Slot(3).gameObject.activeSelf);
+                Assert.True(button.OnUIEventListener("other", host.Go));
+            }
+            finally
+            {
+                Object.Destroy(host.Go);
+            }
+        }
+    }
+}

@@ -1165,3 +1165,79 @@ namespace Tests.App
         }
     }
 }
+
+namespace Tests.App
+{
+    using Hotfix.Standard.UI.Common;
+    using static MainLogicShellKit;
+
+    /// <summary>The common widgets (K1, K2), hosted on their prefabs.</summary>
+    [Collection("App")]
+    public class UiCommonTests
+    {
+        // K1
+        [Fact]
+        public void ExpandableText_ShowsAOneLinePreview_AndItsButtonsExpandAndPackIt()
+        {
+            var parent = new GameObject("List");
+            parent.AddComponent<RectTransform>();
+            parent.AddComponent<VerticalLayoutGroup>();
+            var go = Object.Instantiate(Resources.Load<GameObject>("ExpandableText"), parent.transform);
+            var unity = go.AddComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>();
+            unity.scriptClassName = "Hotfix.Standard.UI.Common.ExpandableText";
+            EngineLoop.RunFrame();
+            var host = new XRBehaviourHost(unity);
+            var text = (ExpandableText)host.Unity.DllClass;
+            string full = "A long line\nof text " + new string('x', 60);
+            try
+            {
+                text.SetText(full);
+                Assert.Equal("A long lineof text " + new string('x', 31) + "...", host.Slot(0).GetComponent<Text>().text);
+                Assert.Equal((true, false), (host.Slot(1).gameObject.activeSelf, host.Slot(2).gameObject.activeSelf));
+
+                host.Slot(1).GetComponent<Button>().onClick.Invoke();
+                Assert.Equal(full, host.Slot(0).GetComponent<Text>().text);
+                Assert.True(host.Go.GetComponent<ContentSizeFitter>().enabled);
+                Assert.Equal((false, true), (host.Slot(1).gameObject.activeSelf, host.Slot(2).gameObject.activeSelf));
+
+                host.Go.GetComponent<RectTransform>().sizeDelta = new Vector2(929, 300);
+                host.Slot(2).GetComponent<Button>().onClick.Invoke();
+                Assert.EndsWith("...", host.Slot(0).GetComponent<Text>().text);
+                Assert.False(host.Go.GetComponent<ContentSizeFitter>().enabled);
+
+                text.SetText("short");
+                Assert.Equal(("short", false, false), (host.Slot(0).GetComponent<Text>().text, host.Slot(1).gameObject.activeSelf, host.Slot(2).gameObject.activeSelf));
+            }
+            finally
+            {
+                Object.Destroy(parent);
+            }
+        }
+
+        // K2
+        [Fact]
+        public void RadioButtonGroup_ShowsOneSelectedBackground_FindsButtonsByName_AndAClickCallsItsItem()
+        {
+            var host = Layer.Host("Hotfix.Standard.UI.Common.RadioButtonComponent", "RadioButtons");
+            var group = (RadioButtonComponent)host.Unity.DllClass;
+            var items = Enumerable.Range(1, 3).Select(i => (RadioButtonItem)host.Slot(i).GetComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>().DllClass).ToArray();
+            try
+            {
+                group.ShowItemExclusive("ExtralData2");
+                Assert.Equal(new[] { false, true, false }, items.Select(i => UiSubfoldersKit.Slot(i, 0).GetComponent<Image>().enabled));
+
+                int picked = 0;
+                items[2].onSeclect = () => picked++;
+                Button third = group.GetRadioBtnByName("ExtralData3");
+                third.onClick.Invoke();
+                Assert.Equal(1, picked);
+                Assert.Same(host.Slot(3).GetComponent<Button>(), third);
+                Assert.Null(group.GetRadioBtnByName("missing"));
+            }
+            finally
+            {
+                Object.Destroy(host.Go);
+            }
+        }
+    }
+}

@@ -1241,3 +1241,159 @@ namespace Tests.App
         }
     }
 }
+
+namespace Tests.App
+{
+    using Baidu.Meta.MCK.Config.Define;
+    using Baidu.Meta.MCK.MetaCore.Message;
+    using static MainLogicShellKit;
+
+    /// <summary>The nickname window (R1–R3), hosted on its prefab and opened by the app.</summary>
+    [Collection("App")]
+    public class UiRoleTests
+    {
+        /// <summary>The window on a player named Old; the roles put back afterwards.</summary>
+        private sealed class Scene : IDisposable
+        {
+            public readonly XRBehaviourHost Window;
+            public readonly UiSubfoldersKit.ServerCalls Server = new UiSubfoldersKit.ServerCalls();
+            public readonly Heard Disabled = new Heard("ConferenceDisableAWSD");
+            private readonly Role[] roles = Hotfix.DllMain.roles;
+
+            public Scene()
+            {
+                Hotfix.DllMain.roles = new[] { new Role { name = "Old" } };
+                Window = Layer.Host("Hotfix.Standard.UI.Role.ChangeName", "UI/ChangeName.prefab");
+                UIManager.Instance.Open(Window.Go);
+            }
+
+            public InputField Input => Window.Slot(3).GetComponent<InputField>();
+            public string Tips => Window.Slot(5).GetComponent<Text>().text;
+
+            public void Next(string name)
+            {
+                Input.text = name;
+                Window.Slot(2).GetComponent<Button>().onClick.Invoke();
+            }
+
+            /// <summary>The server's answer to the name check that the window asks through InternalRpc (the second check: the first is the CheckUserName message's).</summary>
+            public void Answer(int code, string message)
+            {
+                NetworkCall check = null;
+                Assert.True(AppFixture.RunUntil(() => (check = Server.Since.Where(c => c.Name == "CheckUserName").Skip(1).FirstOrDefault()) != null, 20));
+                check.Reply((NetworkErrorCode)code, message);
+                EngineLoop.RunFrames(2);
+            }
+
+            public void Dispose()
+            {
+                Disabled.Dispose();
+                UIManager.Instance.Close(Window.Go);
+                Object.Destroy(Window.Go);
+                EngineLoop.RunFrame();
+                Hotfix.DllMain.roles = roles;
+            }
+        }
+
+        // R1
+        [Fact]
+        public void Next_WithANewValidName_ChecksIt_ThenChangesTheRole()
+        {
+            using var scene = new Scene();
+            using var enabled = new Heard("ConferenceEnableAWSD");
+            Assert.Equal("Old", scene.Input.text);
+            Assert.Single(scene.Disabled.Messages);
+
+            scene.Next("Ann2");
+            Assert.Equal("Ann2", scene.Server.Since.First(c => c.Name == "CheckUserName").Args[0]);
+            scene.Answer(0, "");
+
+            Assert.False(scene.Window.Go.activeSelf);
+            Assert.Single(enabled.Messages);
+            var change = scene.Server.Since.Single(c => c.Name == "ChangeRole");
+            Assert.Equal("Ann2", change.Args[0]);
+            change.Reply(NetworkErrorCode.OK, "");
+            Assert.Equal("Ann2", Hotfix.DllMain.roles[0].name);
+            Assert.Equal("昵称修改成功", Tips.Shown.Last());
+        }
+
+        // R1: a refused name marks its sensitive characters red.
+        [Fact]
+        public void Next_SensitiveName_MarksItsCharactersRed()
+        {
+            using var scene = new Scene();
+
+            scene.Next("BadXyz");
+            scene.Answer(1038, "[Bad]");
+
+            Assert.True(scene.Window.Go.activeSelf);
+            Assert.Equal("<color=red>B</color><color=red>a</color><color=red>d</color>Xyz", scene.Input.text);
+            Assert.Equal("createname_sensitiveInfo", scene.Tips);
+            Assert.Equal("CREATE_NAME_ERROR1", Tips.Shown.Last());
+        }
+
+        // R1: the name rules before any check is asked.
+        [Theory]
+        [InlineData("Old", "昵称未修改！", null, "Old", false)]
+        [InlineData("A", null, "createname_nameLengthNotEnough", "A", true)]
+        [InlineData("", "CREATE_NAME_ERROR2", "createname_tips", "", true)]
+        [InlineData("ab#c", null, "createname_specialChar", "ab<color=red>#</color>c", true)]
+        public void Next_NameRules(string name, string tip, string tips, string shown, bool open)
+        {
+            using var scene = new Scene();
+            int shownTips = Tips.Shown.Count;
+
+            scene.Next(name);
+            EngineLoop.RunFrames(10);
+
+            Assert.Equal(tip, Tips.Shown.Skip(shownTips).LastOrDefault());
+            if (tips != null) Assert.Equal(tips, scene.Tips);
+            Assert.Equal((shown, open), (scene.Input.text, scene.Window.Go.activeSelf));
+            Assert.Empty(scene.Server.Since.Where(c => c.Name == "CheckUserName"));
+        }
+
+        // R1: no answer within 8 s closes the window and offers a retry that reopens it.
+        [Fact]
+        public void Next_WithoutAnAnswerIn8Seconds_OffersToRetry()
+        {
+            using var scene = new Scene();
+
+            var before = UIManager.Instance.Opened.ToList();
+            scene.Next("Ann2");
+            EngineLoop.RunFrames(380);
+            Assert.True(scene.Window.Go.activeSelf);
+            GameObject retry = null;
+            Assert.True(AppFixture.RunUntil(() => (retry = AppFixture.Window("UI/ServiceRetaining.prefab")) != null && !before.Contains(retry), 60));
+            Assert.False(scene.Window.Go.activeSelf);
+
+            var remind = retry.GetComponent<CommonRemindWindow>();
+            Assert.Equal(("温馨提示", RemindWindowType.OnlyConfirm), (remind.titleText.text, remind.Type));
+            remind.confirmBtn.onClick.Invoke();
+            Assert.True(scene.Window.Go.activeSelf);
+            Assert.False(retry.activeSelf);
+            Object.Destroy(retry);
+        }
+
+        // R2, R3
+        [Fact]
+        public void RandomButtonFillsANameFromTheTable_AndClearEmptiesIt()
+        {
+            var table = Zion.Instance.MainConfig.GetConfig<RandomNameData>();
+            (table.prefix, table.symbol, table.suffix) = (new List<string> { "Blue" }, new List<string> { "_" }, new List<string> { "Fox" });
+            using var scene = new Scene();
+            try
+            {
+                scene.Window.Slot(1).GetComponent<Button>().onClick.Invoke();
+                Assert.Equal("Blue_Fox", scene.Input.text);
+
+                scene.Window.Unity.DllClass.OnUIEventListener("Clear", scene.Window.Go);
+                Assert.Equal("", scene.Input.text);
+                Assert.Equal("createname_tips", scene.Tips);
+            }
+            finally
+            {
+                (table.prefix, table.symbol, table.suffix) = (null, null, null);
+            }
+        }
+    }
+}

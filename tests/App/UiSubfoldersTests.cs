@@ -1397,3 +1397,116 @@ namespace Tests.App
         }
     }
 }
+
+namespace Tests.App
+{
+    using System.Net;
+    using System.Threading.Tasks;
+
+    /// <summary>The gift centre's QR code on PC (G1): the app's OpenGiftCenter message, the code's own address reached through the process's HTTP proxy.</summary>
+    [Collection("App")]
+    public class UiSettingsTests
+    {
+        private const string Window = "UI/GiftCenter.prefab";
+
+        /// <summary>A local HTTP proxy: records each request (its absolute URL and body) and answers with the reply given.</summary>
+        private sealed class Proxy : IDisposable
+        {
+            private readonly HttpListener listener = new HttpListener();
+            private readonly IWebProxy saved = System.Net.Http.HttpClient.DefaultProxy;
+            public readonly System.Collections.Concurrent.ConcurrentQueue<(string Url, string Body)> Requests = new System.Collections.Concurrent.ConcurrentQueue<(string, string)>();
+
+            public Proxy(int status, string reply)
+            {
+                var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                listener.Prefixes.Add($"http://*:{port}/");
+                listener.Start();
+                System.Net.Http.HttpClient.DefaultProxy = new WebProxy($"http://127.0.0.1:{port}");
+                Task.Run(async () =>
+                {
+                    while (listener.IsListening)
+                    {
+                        var context = await listener.GetContextAsync();
+                        Requests.Enqueue((context.Request.RawUrl, new System.IO.StreamReader(context.Request.InputStream).ReadToEnd()));
+                        context.Response.StatusCode = status;
+                        byte[] bytes = System.Text.Encoding.UTF8.GetBytes(reply);
+                        await context.Response.OutputStream.WriteAsync(bytes);
+                        context.Response.Close();
+                    }
+                });
+            }
+
+            public void Dispose()
+            {
+                System.Net.Http.HttpClient.DefaultProxy = saved;
+                listener.Stop();
+            }
+        }
+
+        /// <summary>Turns frames until the condition holds, for at most 10 s of real time (the request runs on its own thread).</summary>
+        private static bool Wait(Func<bool> condition)
+        {
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (!condition() && watch.Elapsed.TotalSeconds < 10)
+            {
+                EngineLoop.RunFrame();
+                System.Threading.Thread.Sleep(2);
+            }
+            return condition();
+        }
+
+        private static GameObject OpenGiftCenter()
+        {
+            MessageDispatcher.SendMessage("OpenGiftCenter");
+            return UiSubfoldersKit.Opened(Window);
+        }
+
+        // G1
+        [Fact]
+        public void OpenGiftCenter_OnPC_PostsForTheQRCode_ShowsIt_AndKeepsIt()
+        {
+            string png = Convert.ToBase64String(new Texture2D(3, 2).EncodeToPNG());
+            using var proxy = new Proxy(200, "{\"data\":{\"base64_str\":\"data:image/png;base64," + png + "\"}}");
+            using var windows = new UiSubfoldersKit.Windows(Window);
+
+            var window = OpenGiftCenter();
+            Image code = window.transform.Find("ExtralData0").GetComponent<Image>();
+            Assert.True(Wait(() => code.sprite != null));
+
+            var (url, body) = proxy.Requests.Single();
+            Assert.Equal("http://qrcode.example/qrcode/api/v1/qrcode/genqrcode", url);
+            Assert.StartsWith("{\"src_str\":\"https://vr.example/product/app\",\"force\":1,\"parameters\":{\"base64_en\":1,\"qrcode_level\":\"H\"", body);
+            Assert.Equal((3, 2), (code.sprite.texture.width, code.sprite.texture.height));
+
+            window.GetComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>().DllClass.OnUIEventListener("Close", window);
+            Assert.False(window.activeSelf);
+            OpenGiftCenter();
+            EngineLoop.RunFrames(20);
+            Assert.Single(proxy.Requests);
+        }
+
+        // G1: a refused request or a reply without data leaves the code empty, and the next opening asks again.
+        [Theory]
+        [InlineData(500, "busy")]
+        [InlineData(200, "{\"error\":1}")]
+        public void OpenGiftCenter_WithoutACode_AsksAgainNextTime(int status, string reply)
+        {
+            using var proxy = new Proxy(status, reply);
+            using var windows = new UiSubfoldersKit.Windows(Window);
+
+            var window = OpenGiftCenter();
+            Assert.True(Wait(() => proxy.Requests.Count == 1));
+            System.Threading.Thread.Sleep(100);
+            EngineLoop.RunFrames(5);
+            Assert.Null(window.transform.Find("ExtralData0").GetComponent<Image>().sprite);
+
+            window.GetComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>().DllClass.OnUIEventListener("Close", window);
+            OpenGiftCenter();
+            Assert.True(Wait(() => proxy.Requests.Count == 2));
+            System.Threading.Thread.Sleep(100);
+        }
+    }
+}

@@ -1510,3 +1510,60 @@ namespace Tests.App
         }
     }
 }
+
+namespace Tests.App
+{
+    using Baidu.Meta.MCK.AvatarLogic;
+    using static MainLogicShellKit;
+
+    /// <summary>The avatar preview of the integrated panels (A1, A2), reached through the main UI adaptor as the app's panel calls it.</summary>
+    [Collection("App")]
+    public class UiIntegratedPanelsTests
+    {
+        // A1, A2
+        [Theory]
+        [InlineData("{\"avatar_id\":100001}", "standardRoot", AvatarStyle.Generic, AvatarGender.Male)]
+        [InlineData("{\"avatar_id\":3}", "specialModelRoot", AvatarStyle.Special, AvatarGender.Female)]
+        public void OnPanelOpen_ShowsThePlayersModelBesideTheUI_ThenResetParentAndDisableRestoreIt(string transfiguration, string shown, AvatarStyle style, AvatarGender gender)
+        {
+            var me = GlobalData.Instance.Me;
+            var saved = (me.transfiguration, me.AvatarStaticId, me.faces, UIManager.Instance.mCanvas);
+            var specials = Baidu.Meta.MCK.MetaCore.Singleton<ClothingPropsManager>.Inst.specialCharacterData.avatars;
+            specials.AddRange(Enumerable.Range(0, 4).Select(i => new SpecialCharacter { avatarType = (int)AvatarStyle.Special }));
+            (me.transfiguration, me.AvatarStaticId, me.faces) = (transfiguration, 8, "{\"face\":1}");
+            var canvas = UIManager.Instance.mCanvas = new GameObject("Canvas").AddComponent<Canvas>();
+            var panel = Layer.Host("Hotfix.Standard.UI.IntegratedPanels.IntegratedPanel_ShowAvatar", "IntegratedPanel");
+            try
+            {
+                UiSubfoldersKit.MainUI.ShowAvatarOnPanelOpen(panel.Go);
+                var preview = (Hotfix.Standard.UI.IntegratedPanels.IntegratedPanel_ShowAvatar)panel.Unity.DllClass;
+                var roots = new[] { preview.standardModelRoot, preview.specialModelRoot };
+                Assert.True(AppFixture.RunUntil(() => roots.Any(r => r.gameObject.activeSelf), 20));
+
+                Transform root = roots.Single(r => r.gameObject.activeSelf);
+                Assert.Equal(shown, root.name);
+                var model = root.GetComponentInChildren<AvatarModelBase>();
+                Assert.StartsWith($"Avatar_{style}_{gender}", model.name);
+                Assert.Equal("{\"face\":1}", model.Faces);
+                Assert.Equal((RenderMode.WorldSpace, LayerMask.NameToLayer("ModelRT")), (canvas.renderMode, canvas.gameObject.layer));
+                Assert.Same(model.GetModelCamera(), canvas.worldCamera);
+                Assert.Null(root.parent);
+
+                UiSubfoldersKit.MainUI.ShowAvatarResetParent(panel.Go);
+                Assert.All(roots, r => Assert.Same(panel.Go.transform, r.parent));
+                panel.Go.SetActive(false);
+                Assert.Equal((RenderMode.ScreenSpaceOverlay, null), (canvas.renderMode, canvas.worldCamera));
+            }
+            finally
+            {
+                specials.Clear();
+                (me.transfiguration, me.AvatarStaticId, me.faces, UIManager.Instance.mCanvas) = saved;
+                CurAvatarModels.ClearAll();
+                Object.Destroy(panel.Go);
+                Object.Destroy(canvas.gameObject);
+                foreach (var root in new[] { "standardRoot", "specialModelRoot" }.Select(GameObject.Find).Where(r => r != null)) Object.Destroy(root);
+                EngineLoop.RunFrame();
+            }
+        }
+    }
+}

@@ -1567,3 +1567,136 @@ namespace Tests.App
         }
     }
 }
+
+namespace Tests.App
+{
+    using Baidu.Meta.MCK.Config.Define;
+    using Baidu.Meta.MCK.World.Protocol.Defines;
+    using Hotfix.Standard.Mansion;
+    using Hotfix.Standard.NPC;
+
+    /// <summary>The mansion portal (M1–M3): the entrance and its NPC on the scene object, entered by the player's trigger.</summary>
+    [Collection("App")]
+    public class UiMansionTests
+    {
+        private const string Panel = "UI/MansionPanel.prefab";
+        private readonly AppFixture app;
+
+        public UiMansionTests(AppFixture app)
+        {
+            this.app = app;
+        }
+
+        /// <summary>The portal object with its NPC and entrance behaviours, the NPC's first function of the given type.</summary>
+        private sealed class Portal : IDisposable
+        {
+            public readonly GameObject Go = Object.Instantiate(Resources.Load<GameObject>("MansionPortal"));
+            public readonly GameObject Player = new GameObject("Feet") { tag = "SelfPlayer" };
+            public readonly UiSubfoldersKit.ServerCalls Server = new UiSubfoldersKit.ServerCalls();
+            private readonly Func<string, string, (int, string)> reply;
+            private readonly AppFixture app;
+
+            public Portal(AppFixture app, string type)
+            {
+                this.app = app;
+                reply = app.Server.Reply;
+                app.Server.Reply = (path, body) => path.EndsWith("/isv_list")
+                    ? (200, "{\"data\":[{\"project_name\":\"North Hall\",\"defaultSpaceId\":\"88\"},{\"project_name\":\"South Hall\",\"defaultSpaceId\":\"89\"}]}")
+                    : reply(path, body);
+                Player.AddComponent<CapsuleCollider>();
+                Go.AddComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>().scriptClassName = typeof(TransMansionNpc).FullName;
+                Go.AddComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>().scriptClassName = typeof(MansionEntrance).FullName;
+                EngineLoop.RunFrames(2);
+                Npc.NetObj.ReceiveClientFunctions(new List<ClientFunction> { new ClientFunction { Type = type, Name = "mansion", TriggerType = "TransNpc" } });
+            }
+
+            public TransMansionNpc Npc => Go.GetComponents<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>()[0].DllClass as TransMansionNpc;
+            public void Enter() => Npc.OnTriggerEnter(Player.GetComponent<Collider>());
+            public void Leave() => Npc.OnTriggerExit(Player.GetComponent<Collider>());
+
+            public void Dispose()
+            {
+                app.Server.Reply = reply;
+                var panel = GameObject.Find(Panel + "(Clone)") ?? UIManager.Instance.Opened.FirstOrDefault(w => w != null && w.name.StartsWith(Panel));
+                UIManager.Instance.Close(panel);
+                Object.Destroy(panel);
+                Object.Destroy(Go);
+                Object.Destroy(Player);
+                EngineLoop.RunFrame();
+            }
+        }
+
+        /// <summary>A row of the list, made as the panel's list renderer makes it from the list data.</summary>
+        private static MansionItemUI Row(MansionPanel panel, int i)
+        {
+            var data = (MansionList)UiSubfoldersKit.Slot(panel, 0).GetComponent<Baidu.Meta.MCK.Config.Protocol.ListDataRender>().Data;
+            var row = (MansionItemUI)MainLogicShellKit.Layer.Host(typeof(MansionItemUI).FullName, "MansionItem").Unity.DllClass;
+            row.SetData(data.datas[i]);
+            return row;
+        }
+
+        // M1, M2
+        [Fact]
+        public void IsvPortal_ListsTheSpacesOnce_AndAPickedSpaceTransfersThere()
+        {
+            using var portal = new Portal(app, "trans_isv");
+
+            portal.Enter();
+            var window = UiSubfoldersKit.Opened(Panel, 100);
+            var panel = window.GetComponent<MansionPanel>();
+            Assert.StartsWith("?client_type=", app.Server.Last("/project/isv_list").Query);
+            var south = Row(panel, 1);
+            Assert.Equal("South Hall", UiSubfoldersKit.Text(south, 1));
+
+            panel.OnUIEventListener("EnterSpace", south.gameObject);
+            Assert.Equal("#TransNpc mansion 89", portal.Server.Command("#TransNpc").Args[1]);
+            Assert.False(window.activeSelf);
+
+            portal.Enter();
+            Assert.True(AppFixture.RunUntil(() => window.activeSelf, 100));
+            Assert.Same(window, UIManager.Instance.Opened.Single(w => w != null && w.name.StartsWith(Panel)));
+            Object.Destroy(south.gameObject);
+        }
+
+        // M1: a space set by the app is entered once without a list; a copy portal transfers at once.
+        [Theory]
+        [InlineData("trans_isv", true, "#TransNpc mansion 4321")]
+        [InlineData("trans_copy", false, "#TransNpc mansion")]
+        public void Portal_TransfersWithoutAList(string type, bool preset, string command)
+        {
+            var saved = (Hotfix.DllMain.flutterSetSpaceId, Hotfix.DllMain.flutterInitSpaceId);
+            (Hotfix.DllMain.flutterSetSpaceId, Hotfix.DllMain.flutterInitSpaceId) = (preset, 4321);
+            using var portal = new Portal(app, type);
+            try
+            {
+                portal.Enter();
+
+                Assert.Equal(command, portal.Server.Command("#TransNpc").Args[1]);
+                Assert.False(Hotfix.DllMain.flutterSetSpaceId);
+                EngineLoop.RunFrames(5);
+                Assert.Null(AppFixture.Window(Panel));
+            }
+            finally
+            {
+                (Hotfix.DllMain.flutterSetSpaceId, Hotfix.DllMain.flutterInitSpaceId) = saved;
+            }
+        }
+
+        // M3
+        [Fact]
+        public void List_ClosesByItsButton_OrWhenThePlayerLeaves()
+        {
+            using var portal = new Portal(app, "trans_isv");
+            portal.Enter();
+            var window = UiSubfoldersKit.Opened(Panel, 100);
+
+            UiSubfoldersKit.Click(window.GetComponent<MansionPanel>(), 1);
+            Assert.False(window.activeSelf);
+
+            portal.Enter();
+            Assert.True(AppFixture.RunUntil(() => window.activeSelf, 100));
+            portal.Leave();
+            Assert.False(window.activeSelf);
+        }
+    }
+}

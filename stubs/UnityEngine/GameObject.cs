@@ -201,6 +201,13 @@ namespace UnityEngine
             {
                 found = AddAny(type);
             }
+            else if (found == null && IsPlaceholder && type.IsAbstract && !typeof(Component).IsAssignableFrom(type))
+            {
+                // An abstract hot-update behaviour: the prefab named after one of its classes carries that class.
+                string file = System.IO.Path.GetFileNameWithoutExtension(m_name);
+                Type named = Array.Find(type.Assembly.GetTypes(), t => t.Name == file && !t.IsAbstract && type.IsAssignableFrom(t));
+                found = named == null ? null : AddAny(named);
+            }
             return found;
         }
 

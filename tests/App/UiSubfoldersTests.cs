@@ -1700,3 +1700,149 @@ namespace Tests.App
         }
     }
 }
+
+namespace Tests.App
+{
+    using System.Reflection;
+    using Hotfix.Standard.UI;
+
+    /// <summary>The activity boards of the big world (W1–W4) and their prompt (I1), placed by InteractiveMngr on the app's board messages.</summary>
+    [Collection("App")]
+    public class UiActivityBoardTests
+    {
+        private const string List = "{\"code\":0,\"data\":[{\"activity_id\":1,\"activity_name\":\"Lantern Fair\",\"thumbnail_url\":\"http://img/1.png\",\"associated_place\":\"5,1,2,3\"},{\"activity_id\":2,\"activity_name\":\"Boat Race\",\"thumbnail_url\":\"http://img/2.png\"}]}";
+        private readonly AppFixture app;
+
+        public UiActivityBoardTests(AppFixture app)
+        {
+            this.app = app;
+        }
+
+        private static object Field(object o, string name) => o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(o);
+
+        /// <summary>The board spot of the scene, the board the manager places on it (its prefab carrying the board class), the list served.</summary>
+        private sealed class Board : IDisposable
+        {
+            public readonly GameObject Spot = new GameObject("BoardSpot");
+            public readonly GameObject Feet = new GameObject("Feet") { tag = "SelfPlayer" };
+            public GameObject Go;
+            private readonly Func<string, string, (int, string)> reply;
+            private readonly AppFixture app;
+
+            public Board(AppFixture app, string message, string prefab, string className)
+            {
+                this.app = app;
+                reply = app.Server.Reply;
+                app.Server.Reply = (path, body) => path.EndsWith("/activity_list/list") ? (200, List) : reply(path, body);
+                Feet.AddComponent<CapsuleCollider>();
+                _ = Hotfix.Standard.Singleton<InteractiveMngr>.Inst; // the start builds it (DllMain.StartUp, branch jobs12); here at the latest
+                MessageDispatcher.SendMessageData(message, Spot);
+                Assert.True(AppFixture.RunUntil(() => Spot.transform.childCount > 0, 5));
+                Go = Spot.transform.GetChild(0).gameObject;
+                Assert.Equal(prefab, Go.name);
+                Go.AddComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>().scriptClassName = className;
+                EngineLoop.RunFrame();
+            }
+
+            public Hotfix.Standard.UI.BaseInteractiveObj Script => (Hotfix.Standard.UI.BaseInteractiveObj)Go.GetComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>().DllClass;
+            public Image[] Images => (Image[])Field(Script, "images");
+            public bool Loaded() => AppFixture.RunUntil(() => Images != null, 100);
+
+            public void Dispose()
+            {
+                app.Server.Reply = reply;
+                Script?.OnTriggerExit(Feet.GetComponent<Collider>());
+                Object.Destroy(Spot);
+                Object.Destroy(Feet);
+                EngineLoop.RunFrame();
+            }
+        }
+
+        // W1
+        [Theory]
+        [InlineData("InteractiveObj_HotEventsBoard", "UI/HotEventsDisplayBoard.prefab", "HotEventsBoard", "hot_events")]
+        [InlineData("InteractiveObj_PopularRecommendationBoard", "UI/PopularRecommendationDisplayBoard.prefab", "PopularRecommendationBoard", "popular_recommendations")]
+        public void Board_LoadsItsActivities_AndCrossFadesThemEveryFiveSeconds(string message, string prefab, string board, string type)
+        {
+            using var scene = new Board(app, message, prefab, "Hotfix.Standard.BigWorld.ActivityDisplayBoard." + board);
+
+            Assert.True(scene.Loaded());
+            Assert.Equal("?type_desc=" + type, app.Server.Last("/activity_list/list").Query);
+            var images = scene.Images;
+            Assert.Equal(new[] { "http://img/1.png", "http://img/2.png" }, images.Select(i => i.sprite.name));
+            Assert.Equal(new[] { true, false }, images.Select(i => i.gameObject.activeSelf));
+            Assert.False(((GameObject)Field(scene.Script, "loadingImage")).activeSelf);
+
+            EngineLoop.RunFrames(251);
+            Assert.True(images[1].gameObject.activeSelf);
+            Assert.True(images[1].color.a < 1f);
+            EngineLoop.RunFrames(55);
+            Assert.Equal((false, true, 1f), (images[0].gameObject.activeSelf, images[1].gameObject.activeSelf, images[1].color.a));
+
+            scene.Go.SetActive(false);
+            EngineLoop.RunFrame();
+            Assert.Null(scene.Images);
+            Assert.True(images[0] == null);
+        }
+
+        // W2, I1, W3
+        [Fact]
+        public void PlayerNearTheBoard_GetsThePrompt_WhoseButtonOpensTheDetails_AndLeavingClosesIt()
+        {
+            using var scene = new Board(app, "InteractiveObj_HotEventsBoard", "UI/HotEventsDisplayBoard.prefab", "Hotfix.Standard.BigWorld.ActivityDisplayBoard.HotEventsBoard");
+            Assert.True(scene.Loaded());
+
+            scene.Script.OnTriggerEnter(scene.Feet.GetComponent<Collider>());
+            var prompt = UiSubfoldersKit.Opened("UI/ActivityBoardInteractionPanel.prefab");
+            var promptScript = prompt.GetComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>().DllClass;
+            EngineLoop.RunFrame();
+            var button = (Button)Field(promptScript, "vierDetailBtn");
+            button.onClick.Invoke();
+
+            var details = UiSubfoldersKit.Opened("mobile/UI/ActivityBoardDetailPanel.prefab");
+            var panel = details.GetComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>().DllClass;
+            Assert.True(AppFixture.RunUntil(() => ((Text)Field(panel, "activitNameText")).text == "Lantern Fair", 5));
+            Assert.Equal("热门活动", ((Text)Field(panel, "titleText")).text);
+            Assert.False(button.gameObject.activeSelf);
+
+            scene.Script.OnTriggerExit(scene.Feet.GetComponent<Collider>());
+            Assert.True(prompt == null || !prompt.activeSelf);
+            UIManager.Instance.Close(details);
+            Object.Destroy(details);
+        }
+
+        // W4
+        [Fact]
+        public void OnTheHeadset_GazingAtTheBoardFromNearby_ShowsTheDetailsBesideIt_OnceMade()
+        {
+            int platform = Hotfix.DllMain.curPlatform;
+            Hotfix.DllMain.curPlatform = Baidu.APPFramework.Utility.LoggerUtils.RuntimePlatform.VR;
+            var player = Baidu.VR.Player.Instance.transform;
+            Vector3 at = player.position;
+            try
+            {
+                using var scene = new Board(app, "InteractiveObj_HotEventsBoard", "UI/HotEventsDisplayBoard.prefab", "Hotfix.Standard.BigWorld.ActivityDisplayBoard.HotEventsBoard");
+                Assert.True(scene.Loaded());
+                var gaze = scene.Go.transform.Find("Bg").GetComponent<TeleportEventListener>();
+                player.position = scene.Go.transform.position + new Vector3(10, 0, 0);
+                gaze.onHoverEnter(default);
+                EngineLoop.RunFrames(3);
+                Assert.Null(Field(scene.Script, "detailPanelObj"));
+
+                player.position = scene.Go.transform.position + new Vector3(2, 0, 0);
+                gaze.onHoverEnter(default);
+                GameObject details = null;
+                Assert.True(AppFixture.RunUntil(() => (details = (GameObject)Field(scene.Script, "detailPanelObj")) != null, 5));
+                Assert.Equal(("UI/ActivityBoardDetailPanel.prefab", scene.Spot.transform), (details.name, details.transform.parent));
+                details.SetActive(false);
+                gaze.onHoverEnter(default);
+                Assert.True(details.activeSelf);
+            }
+            finally
+            {
+                player.position = at;
+                Hotfix.DllMain.curPlatform = platform;
+            }
+        }
+    }
+}

@@ -1846,3 +1846,91 @@ namespace Tests.App
         }
     }
 }
+
+namespace Tests.App
+{
+    using Hotfix.Standard.BigWorld.Scene;
+
+    /// <summary>The meeting-hall cutscene (W5) as the hall's loading calls SceneMeetingTransfer.</summary>
+    [Collection("App")]
+    public class UiMeetingTimelineTests
+    {
+        /// <summary>The player's avatar (the animator the cutscene clones) and the world and space, put back afterwards.</summary>
+        private sealed class Scene : IDisposable
+        {
+            public readonly GameObject Avatar = new GameObject("PlayerAvatar");
+            private readonly (WorldInfo, Space) saved = (GlobalData.Instance.CurWorld, GlobalData.Instance.CurSpace);
+
+            public Scene()
+            {
+                Avatar.AddComponent<Animator>();
+                Avatar.transform.SetParent(Baidu.VR.Player.Instance.transform, false);
+                GlobalData.Instance.CurWorld = new WorldInfo { bigWorldSpaceId = 100 };
+                GlobalData.Instance.CurSpace = new Space { id = 7 };
+            }
+
+            public SceneMeetingTimeline Timeline()
+            {
+                GameObject go = null;
+                Assert.True(AppFixture.RunUntil(() => (go = GameObject.Find("LoadMeetTimeline.prefab")) != null, 5));
+                return go.GetComponent<SceneMeetingTimeline>();
+            }
+
+            public void Dispose()
+            {
+                (GlobalData.Instance.CurWorld, GlobalData.Instance.CurSpace) = saved;
+                Object.Destroy(Avatar);
+                var left = GameObject.Find("LoadMeetTimeline.prefab");
+                if (left != null) Object.Destroy(left);
+                EngineLoop.RunFrame();
+            }
+        }
+
+        private static Transform Slot(SceneMeetingTimeline timeline, int i) => UiSubfoldersKit.Slot(timeline, i).transform;
+
+        // W5
+        [Fact]
+        public void Enter_PlacesTheAvatarsCloneAtTheAnchor_SwitchesCamerasAsTheShotRuns_AndCompleteEndsIt()
+        {
+            using var scene = new Scene();
+
+            SceneMeetingTransfer.Get().PrepareEnter();
+            var timeline = scene.Timeline();
+            EngineLoop.RunFrame();
+
+            Assert.Equal("PlayerAvatar(Clone)", Slot(timeline, 3).GetChild(0).name);
+            Assert.Same(Slot(timeline, 1), Slot(timeline, 0).parent);
+            Assert.Equal(Vector3.one * 1000, timeline.transform.localPosition);
+            EngineLoop.RunFrames(60);
+            Assert.Same(Slot(timeline, 2), Slot(timeline, 0).parent);
+            var director = Slot(timeline, 4).GetComponent<UnityEngine.Playables.PlayableDirector>();
+            EngineLoop.RunFrames(150);
+            Assert.InRange(director.time, 1, 3.9);
+
+            SceneMeetingTransfer.Get().CompleteEnter();
+            EngineLoop.RunFrame();
+            Assert.True(timeline.gameObject == null);
+        }
+
+        // W5: the exit waits for the big world, then plays the end of the shot from 4.5 s and ends a second later.
+        [Fact]
+        public void Exit_WaitsForTheBigWorld_ThenPlaysTheEnd_AndEndsASecondLater()
+        {
+            using var scene = new Scene();
+
+            SceneMeetingTransfer.Get().PrepareExit();
+            var timeline = scene.Timeline();
+            EngineLoop.RunFrame();
+            Assert.Same(Slot(timeline, 2), Slot(timeline, 0).parent);
+
+            SceneMeetingTransfer.Get().CompleteExit();
+            EngineLoop.RunFrames(120);
+            Assert.True(timeline.gameObject != null);
+            GlobalData.Instance.CurSpace = new Space { id = 100 };
+            var director = Slot(timeline, 4).GetComponent<UnityEngine.Playables.PlayableDirector>();
+            Assert.True(AppFixture.RunUntil(() => director.time >= 4.5, 60));
+            Assert.Same(Slot(timeline, 1), Slot(timeline, 0).parent);
+            Assert.True(AppFixture.RunUntil(() => timeline.gameObject == null, 60));
+        }
+    }
+}

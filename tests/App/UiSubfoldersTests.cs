@@ -167,8 +167,13 @@ namespace Tests.App
         public void OpenCollectionPanel_AsksTheServer_MarksCollectedItems_AndShowsTheNextRewardTier()
         {
             using var scene = new Scene();
+            var props = BackPackConfigManager.Instance.MainConfig.GetConfig<BackpackTypeConfig>().Items;
+            props["9001"] = new BackpackItemsDetailsConfig { ItemName = "Pearl Dust", IconUrl = "icons/9001.png" };
             var panel = scene.Open();
+            props.Remove("9001");
 
+            Assert.Equal("Pearl Dust", UiSubfoldersKit.Slot(panel, 16).transform.Find("Name").GetComponent<Text>().text);
+            Assert.Equal("2", UiSubfoldersKit.Slot(panel, 16).transform.Find("Bottom/Text_Count").GetComponent<Text>().text);
             Assert.Equal(CollectionItemStatus.Collected, scene.Items.datas[0].status);
             Assert.Equal("未收藏: 1/2", UiSubfoldersKit.Text(scene.Tile(panel, "Pearl"), 6));
             Assert.Equal("点击收藏: 1/1", UiSubfoldersKit.Text(scene.Tile(panel, "Scallop"), 7));
@@ -398,6 +403,22 @@ namespace Tests.App
 
             Assert.Equal(collected, got);
         }
+
+        // C13, C1: a failed refresh still calls back, with what was known before.
+        [Fact]
+        public void CheckIsInPack_RefreshFailed_CallsBackWithTheKnownState()
+        {
+            using var scene = new Scene();
+            CollectionManager.Inst.InitConfigData();
+            scene.Items.datas[1].status = CollectionItemStatus.Collected;
+            var got = new List<bool>();
+
+            CollectionManager.Inst.CheckIsInPack(102, got.Add);
+            CollectionManager.Inst.CheckIsInPack(101, got.Add);
+            foreach (var call in scene.Server.Commands("#explore_coll_get_all 0").ToList()) call.Reply(NetworkErrorCode.ERROR_PROHIBITED, "");
+
+            Assert.Equal(new[] { true, false }, got);
+        }
     }
 }
 
@@ -618,6 +639,17 @@ namespace Tests.App
             Assert.True(AppFixture.RunUntil(() => WallFrameMgr.Inst.CurPhotoFrameObject != null, 5));
         }
 
+        // I8 (no caller in the layer): the style request it would send.
+        [Fact]
+        public void ReqPhotoFrameStyle_SendsTheFramesNewStyle()
+        {
+            var calls = new UiSubfoldersKit.ServerCalls();
+
+            WallFrameMgr.Inst.ReqPhotoFrameStyle(5, null);
+
+            Assert.Equal("#personal_copy_pic_frame_style 1 5", calls.Command("#personal_copy_pic_frame_style").Args[1]);
+        }
+
         // I9
         [Fact]
         public void GetPhotoAlbumData_KeepsThePhotos_AndTellsTheEditor()
@@ -822,6 +854,23 @@ namespace Tests.App
             IsvUIManager.Inst.ClosePanel();
             EngineLoop.RunFrames(60);
             Assert.False(window.activeSelf);
+        }
+
+        // S1: a list the server refuses opens nothing, and the next visit asks again.
+        [Fact]
+        public void OpenPanel_ListRefused_OpensNothing_AndAsksAgainNextTime()
+        {
+            using var scene = new Scene(app, "not json");
+            int requests = app.Server.Requests.Count;
+            app.Server.Reply = (path, body) => (500, "busy");
+
+            IsvUIManager.Inst.OpenPanel(scene.Npc, scene.Functions);
+            Assert.True(AppFixture.RunUntil(() => app.Server.Requests.Count > requests, 100));
+            EngineLoop.RunFrames(20);
+            Assert.Null(AppFixture.Window(Panel));
+
+            IsvUIManager.Inst.OpenPanel(scene.Npc, scene.Functions);
+            Assert.True(AppFixture.RunUntil(() => app.Server.Requests.Skip(requests).Count(r => r.Path.EndsWith("/isv_list")) == 2, 100));
         }
 
         // S3

@@ -491,7 +491,9 @@ namespace Tests.App
             var cabinet = (CabinetComponent)Layer.Host("Hotfix.Standard.UI.CabinetComponent", "Cabinet").Unity.DllClass;
             cabinet.cabinetObj = cabinet.gameObject;
             cabinet.cameraRoot = new GameObject("CameraRoot");
-            var panel = Prompt("CabinetComponentInteractionPanel", "UI/CabinetComponentInteractionPanel.prefab", cabinet);
+            cabinet.OpenInteractionUI(cabinet.gameObject);
+            var panel = (BaseInteractionPanel)UiSubfoldersKit.Opened("UI/CabinetComponentInteractionPanel.prefab").GetComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>().DllClass;
+            EngineLoop.RunFrame();
             using var windows = new UiSubfoldersKit.Windows("UI/CabinetEditPanel.prefab");
             try
             {

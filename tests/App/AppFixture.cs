@@ -56,6 +56,8 @@ namespace Tests.App
         private readonly HttpListener listener = new HttpListener();
         public string Url { get; }
         public ConcurrentQueue<(string Method, string Path, string Query, string Body)> Requests { get; } = new ConcurrentQueue<(string, string, string, string)>();
+        /// <summary>The headers of each request, in the order of Requests, with its path.</summary>
+        public ConcurrentQueue<(string Path, System.Collections.Specialized.NameValueCollection Headers)> Headers { get; } = new ConcurrentQueue<(string, System.Collections.Specialized.NameValueCollection)>();
         public Func<string, string, (int Status, string Body)> Reply { get; set; } = (path, body) => (200, "{\"code\":0,\"data\":{}}");
 
         public GameServer()
@@ -76,6 +78,7 @@ namespace Tests.App
             {
                 var context = await listener.GetContextAsync();
                 string body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                Headers.Enqueue((context.Request.Url.AbsolutePath, new System.Collections.Specialized.NameValueCollection(context.Request.Headers)));
                 Requests.Enqueue((context.Request.HttpMethod, context.Request.Url.AbsolutePath, context.Request.Url.Query, body));
                 var (status, reply) = Reply(context.Request.Url.AbsolutePath, body);
                 context.Response.StatusCode = status;

@@ -39,7 +39,7 @@ namespace Tests.App
         private static NetworkCall SentAfter(int before, string name) => Network.Sent.Skip(before).Last(c => c.Name == name);
 
         /// <summary>Waits for one InternalRpc reply; gives (code, param).</summary>
-        private static (int, string) Ask(InternalRpc.Type type, string param)
+        internal static (int, string) Ask(InternalRpc.Type type, string param)
         {
             (int, string)? got = null;
             InternalRpc.Send(type, param, (code, text) => got = (code, text));

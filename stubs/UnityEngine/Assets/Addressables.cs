@@ -56,6 +56,9 @@ namespace UnityEngine.AddressableAssets
         {
         }
 
+        /// <summary>Puts an asset's content in place of its blank placeholder, as the app's bundles hold it (a test supplies a config's text).</summary>
+        public static void Provide<TObject>(string key, TObject asset) => Loaded[(key, typeof(TObject))] = asset;
+
         public static bool ReleaseInstance(GameObject instance)
         {
             if (instance == null)

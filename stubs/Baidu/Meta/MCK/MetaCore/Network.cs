@@ -195,7 +195,7 @@ namespace Baidu.Meta.MCK.MetaCore
     /// <summary>The objects, players and NPCs the connection knows.</summary>
     public class NetworkSetting
     {
-        public static NetworkSetting Instance { get; } = new NetworkSetting();
+        public static NetworkSetting Instance => Baidu.VR.Singleton2<NetworkSetting>.Instance;
 
         public Dictionary<ulong, global::NetworkObject> Objects { get; } = new Dictionary<ulong, global::NetworkObject>();
         public Dictionary<ulong, NetworkPlayer> Players { get; } = new Dictionary<ulong, NetworkPlayer>();

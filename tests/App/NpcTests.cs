@@ -1,0 +1,304 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Baidu.Meta.MCK.MetaCore;
+using Baidu.Meta.MCK.MetaCore.Message;
+using Baidu.Meta.MCK.UI;
+using Baidu.Meta.MCK.World.Protocol.Defines;
+using com.ootii.Messages;
+using Hotfix;
+using Hotfix.Standard.NPC;
+using Hotfix.Standard.NPC.Behavior;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using Xunit;
+using static Tests.App.MainLogicShellKit;
+using Object = UnityEngine.Object;
+using Player = Baidu.VR.Player;
+using Utils = Baidu.Meta.MCK.UI.Utils;
+
+namespace Tests.App
+{
+    /// <summary>
+    /// The space 9101 whose NPC settings the server gives (CheckNpcInfo, as DllMain's per-space step runs it),
+    /// and one NPC spawned in it from the server's instantiate message (NPCManager.OnReceiveData, as the app calls it).
+    /// Dispose destroys the NPC and puts back the space and the server's reply.
+    /// </summary>
+    internal sealed class NpcScene : IDisposable
+    {
+        public const string Space = "9101";
+        public const string Config = @"{""code"":0,""data"":[
+{""id"":""5"",""name"":""Ada"",""show_name"":""true"",""prefab"":""NPC/Ada.prefab"",""tts_tone"":""7"",""ai_model_id"":""m1"",""ai_type"":""follow"",""audio_effects"":""a0,a1,a2,a3"",""type"":""bogus"",
+ ""config_detail"":{""def_vars"":[{""name"":""usr.speed"",""string_var"":""3""},{""name"":""npc.long_dialog.text_id"",""string_var"":""d1""},{""name"":""n"",""long_var"":4},{""long_var"":1}],
+  ""function"":{""ClickCFunction"":""npc.long_dialog.text_id|interaction_request,hello"",""ColliderCFunction"":""interaction_request,near"",""ColliderAndClickCFunction"":""EnterConversations&text,c1""}}},
+{""id"":""6"",""name"":""Bob"",""prefab"":""NPC/Bob.prefab"",""type"":""TransNpc"",""config_detail"":{""function"":{""ColliderAndClickCFunction"":""go""}}},
+{""id"":""7"",""name"":""Cy"",""prefab"":""NPC/Cy.prefab"",""config_detail"":{""function"":{""extra"":[""Hotfix.Standard.NPC.NPCLiveScreen""],""custom"":[""Dev.Script""],""ClickCFunction"":""usr.url.2dwebpage"",""EnterCFunction"":""trans_position,1,2,3""}}}]}";
+        public const string Dialogues = @"[{""id"":""d1"",""text"":""Hello"",""anim_clip"":""wave""},{""id"":""c1"",""text"":""Hi there""},{""id"":""q1"",""text"":""Ask me"",""event"":""ai_tip""}]";
+        private static bool loaded;
+        private readonly AppFixture app;
+        private readonly ulong space = GlobalData.Instance.CurSpace.id;
+        private readonly Func<string, string, (int, string)> reply;
+        public readonly InstantiateNPCMessage Message;
+        public GameObject Go;
+        public global::NetworkObject Net => Go.GetComponent<global::NetworkObject>();
+        public NPCObject Npc => Go.GetComponent<NPCObject>();
+
+        /// <summary>The space's settings, loaded once as the per-space start-up step loads them.</summary>
+        public static void Load(AppFixture app)
+        {
+            if (loaded) return;
+            Addressables.Provide("NPCSkin.json", new TextAsset(@"[{""id"":3,""name"":""Skin3"",""prefab"":""NPC/Skin3.prefab"",""showEffect"":""Fx/Skin3"",""cmdReplaces"":""go,go3""}]"));
+            Addressables.Provide("DialoguesData.json", new TextAsset(Dialogues));
+            var before = app.Server.Reply;
+            app.Server.Reply = (p, b) => p.EndsWith("npc_prefab/list", StringComparison.Ordinal) ? (200, Config) : before(p, b);
+            var step = new CheckNpcInfo(Space);
+            Assert.True(AppFixture.RunUntil(step.IsDone));
+            app.Server.Reply = before;
+            loaded = true;
+        }
+
+        public NpcScene(AppFixture app, ulong staticId, ulong instanceId, bool skinChanged = false, int skin = 0)
+        {
+            this.app = app;
+            reply = app.Server.Reply;
+            Load(app);
+            GlobalData.Instance.CurSpace.id = ulong.Parse(Space);
+            bool done = false;
+            Message = new InstantiateNPCMessage { staticId = staticId, instanceId = instanceId, skinChanged = skinChanged, onComplete = () => done = true };
+            Message.info.Id = instanceId;
+            Message.info.LocalSkinID = skin;
+            Hotfix.Standard.Singleton<NPCManager>.Inst.OnReceiveData(Message);
+            Assert.True(AppFixture.RunUntil(() => done));
+            Go = NetworkSetting.Instance.GetObject(instanceId)?.gameObject;
+            EngineLoop.RunFrames(3);
+        }
+
+        public static Collider Collider(string tag)
+        {
+            var go = new GameObject("collider") { tag = tag };
+            return go.AddComponent<CapsuleCollider>();
+        }
+
+        public void Dispose()
+        {
+            if (Go != null)
+            {
+                NetworkSetting.Instance.Objects.Remove(Message.instanceId);
+                Object.Destroy(Go);
+            }
+            EngineLoop.RunFrames(2);
+            CheckNpcInfo.ResetSpaceSkin(9101);
+            GlobalData.Instance.CurSpace.id = space;
+            app.Server.Reply = reply;
+        }
+    }
+
+    /// <summary>Standard/NPC jobs (npc.md J1–J50), each reached from the start or the app's entry.</summary>
+    [Collection("App")]
+    public class NpcTests
+    {
+        private readonly AppFixture app;
+
+        public NpcTests(AppFixture app)
+        {
+            this.app = app;
+        }
+
+        private static NPCManager Manager => Hotfix.Standard.Singleton<NPCManager>.Inst;
+        private static IEnumerable<NetworkCall> Requests(int skip) => NetworkManager.Instance.Sent.Skip(skip).Where(c => c.Name == "SendInteractionRequest");
+
+        // ---- J1 a space's NPC settings ----
+
+        [Fact]
+        public void SpaceConfig_ParsesFieldsVarsAndCommandsFromTheServer()
+        {
+            NpcScene.Load(app);
+            var ada = CheckNpcInfo.spaceNPCConf[NpcScene.Space]["5"];
+            Assert.Equal(("Ada", "true", "7", "m1", NPCType.none), (ada.name, ada.show_name, ada.tts_tone, ada.ai_model_id, ada.nowNPCType));
+            Assert.Equal(new[] { "a0", "a1", "a2", "a3" }, ada.audio_effects);
+            Assert.Equal("3", ada.allVars["usr.speed"].Var);
+            Assert.Equal(4L, ada.allVars["n"].Var);
+            Assert.Equal(3, ada.allVars.Count);
+            Assert.Equal("interaction_request,near", ada.allFunction["ColliderCFunction"]);
+            var cy = CheckNpcInfo.spaceNPCConf[NpcScene.Space]["7"];
+            Assert.Equal("Hotfix.Standard.NPC.NPCLiveScreen|Dev.Script", string.Join("|", cy.extra.Concat(cy.custom)));
+            Assert.Equal(NPCType.TransNpc, CheckNpcInfo.spaceNPCConf[NpcScene.Space]["6"].nowNPCType);
+        }
+
+        [Fact]
+        public void SpaceConfig_TheLocalFileComesFirstAndTheServerWins_AFailedServerStillFinishes()
+        {
+            Addressables.Provide("npc_9102.json", new TextAsset(@"[{""id"":""1"",""name"":""Local""},{""id"":""2"",""name"":""Kept""}]"));
+            var before = app.Server.Reply;
+            try
+            {
+                app.Server.Reply = (p, b) => p.EndsWith("npc_prefab/list", StringComparison.Ordinal) ? (200, @"{""code"":0,""data"":[{""id"":""1"",""name"":""Server""}]}") : before(p, b);
+                var step = new CheckNpcInfo("9102");
+                Assert.True(AppFixture.RunUntil(step.IsDone));
+                Assert.Equal("?space_id=9102", app.Server.Last("npc_prefab/list").Query);
+                Assert.Equal(new[] { "Server", "Kept" }, CheckNpcInfo.spaceNPCConf["9102"].Values.Select(i => i.name));
+                Assert.True(new CheckNpcInfo("9102").IsDone());
+
+                app.Server.Reply = (p, b) => (500, "down");
+                var failed = new CheckNpcInfo("9103");
+                Assert.True(AppFixture.RunUntil(failed.IsDone));
+                Assert.Empty(CheckNpcInfo.spaceNPCConf["9103"]);
+            }
+            finally
+            {
+                app.Server.Reply = before;
+            }
+        }
+
+        // ---- J2 spawn from the instantiate message ----
+
+        [Fact]
+        public void Spawn_BuildsTheNpcFromItsPrefabWithItsNetworkObjectAndVars()
+        {
+            using var heard = new Heard("NpcLoadComplete");
+            using var scene = new NpcScene(app, 5, 7001);
+            Assert.Equal("NPC/Ada.prefab", scene.Go.name.Replace("(Clone)", ""));
+            Assert.Equal(("Ada", 5UL, 7001UL), (scene.Npc.Info.name, scene.Net.StaticId, scene.Net.Id));
+            Assert.Equal("3", scene.Npc.GetVarString("usr.speed"));
+            Assert.Same(scene.Message.info, NetworkSetting.Instance.GetNearbyNPC(7001));
+            Assert.True(AppFixture.RunUntil(() => heard.Messages.Count > 0, 30));
+            Assert.Equal(7001UL, heard.Messages[0].Data);
+        }
+
+        [Fact]
+        public void Spawn_ExtraScriptsAreHostedByClassNameWithABaseNpc_AndAnUnknownNpcCompletesAtOnce()
+        {
+            using (var scene = new NpcScene(app, 7, 7002))
+            {
+                Assert.Null(scene.Go.GetComponents<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>().Select(h => h.DllClass).OfType<NPCObject>().FirstOrDefault());
+                Assert.NotNull(scene.Go.GetComponent<NPCLiveScreen>());
+                Assert.Equal("usr.url.2dwebpage", scene.Go.GetComponent<BaseNpc>().ClickCFunction);
+                Assert.Contains(scene.Go.GetComponents<Baidu.VR.Zion.DeveloperTool.ILRuntimeAddition.XRBehaviourUnity>(), h => h.scriptClassName == "Dev.Script");
+            }
+            using var unknown = new NpcScene(app, 404, 7003);
+            Assert.Null(unknown.Go);
+        }
+
+        // ---- J3 switching interaction on ----
+
+        [Fact]
+        public void Working_OnApplyActiveFinishedOutsideTheBigWorld_OrWhenAllLayersLoaded()
+        {
+            using var scene = new NpcScene(app, 5, 7004);
+            Manager.Reset();
+            int sent = NetworkManager.Instance.Sent.Count;
+            scene.Npc.OnClicked(default);
+            Assert.Empty(Requests(sent));
+            MessageDispatcher.SendMessage(RadioMsg.ApplyActiveFinished.ToString());
+            Assert.True(Manager.IsWorking);
+            Manager.Reset();
+            MessageDispatcher.SendMessage(Baidu.Meta.MCK.InfiniteMap.InfiniteMapMessage.AllLayersLoaded.ToString());
+            Assert.True(Manager.IsWorking);
+            scene.Npc.OnClicked(default);
+            Assert.Contains(Requests(sent), c => (string)c.Args[1] == "hello");
+        }
+   
+        // ---- J4 leaving a space, J5 the scene unloading ----
+
+        [Fact]
+        public void LeaveSpace_ReleasesPooledEffectsAndSkinFlags_DestroyedPoolRootResetsTheManager()
+        {
+            using (var scene = new NpcScene(app, 5, 7005))
+            {
+                Manager.npcFactory.effPoolMgr.Add("Fx/Old", new Hotfix.Standard.NPC.Core.PoolItem(true, new GameObject("fx")));
+                Manager.SkinLocalChangeBegin(7005);
+                GlobalData.SendCoreEvent(CoreEventType.LeaveSpace.ToString());
+                Assert.Null(Manager.npcFactory.effPoolMgr.Get("Fx/Old", out _));
+                Assert.False(Manager.IsLocalChangeSkin(7005));
+                Object.Destroy(GameObject.Find("NPCPool"));
+                EngineLoop.RunFrame();
+                Assert.Null(Manager.npcFactory);
+                Assert.False(Manager.IsWorking);
+            }
+            MessageDispatcher.SendMessage(RadioMsg.ApplyActiveFinished.ToString());
+        }
+
+        // ---- J6 nearby NPC update, J7 skins reset on space info ----
+
+        [Fact]
+        public void NpcInfoUpd_RefeedsVarsAndClientFunctions_SpaceinfoDropsTheSkins()
+        {
+            using var scene = new NpcScene(app, 5, 7006);
+            var info = new NpcInfo { Id = 7006 };
+            info.Pool.AllVars["usr.speed"] = new VarObj("9", false, false, false);
+            info.ClientFunctions.Add(new ClientFunction { Name = "Server Ada" });
+            GlobalData.SendCoreEvent("NpcInfoUpd", info, true);
+            Assert.Equal(("9", "Server Ada"), (scene.Npc.GetVarString("usr.speed"), scene.Npc.NPCServerName));
+
+            Manager.ModifyInfoSkin(scene.Npc.Info, 3);
+            Assert.Equal(("Skin3", "NPC/Skin3.prefab", "Ada"), (scene.Npc.Info.name, scene.Npc.Info.prefab, scene.Npc.Info.oriName));
+            GlobalData.SendCoreEvent("Spaceinfo", new WorldSpaceInfo { spaceId = 9101 }, true);
+            Assert.Equal(("Ada", "NPC/Ada.prefab", ""), (scene.Npc.Info.name, scene.Npc.Info.prefab, scene.Npc.Info.SkinID));
+        }
+
+        // ---- J8 collect start and end pushed by the server ----
+
+        [Fact]
+        public void CollectEnd_CapturedByOthersShowsTheTip_ShortPushesAreIgnored()
+        {
+            using var scene = new NpcScene(app, 5, 7009);
+            int tips = Utils.Shown.Count;
+            GlobalData.SendCoreEvent("InteractionUpd", "$collect_end 5", true);
+            GlobalData.SendCoreEvent("InteractionUpd", "$collect_end 5 0", true);
+            Assert.Equal(tips, Utils.Shown.Count);
+            GlobalData.SendCoreEvent("InteractionUpd", "$collect_end 5 " + (int)NetworkErrorCode.SCENE_CHARACTER_CAPTURED_ERROR, true);
+            Assert.Equal("已被其他⽤户采集", Utils.Shown.Last());
+        }
+
+        // ---- J9 skin-change effect on enable, J10 a local skin change ----
+
+        [Fact]
+        public void EnableNet_WithAChangedSkinPlaysItsEffectAtTheNpc_AndTurnsToThePlayerAfterALocalChange()
+        {
+            using var scene = new NpcScene(app, 5, 7007, true, 3);
+            scene.Message.info.TransInfo.Position = new Vector3(4, 0, 0);
+            Manager.SkinLocalChangeBegin(7007);
+            Baidu.VR.Singleton2<Player>.Instance.transform.position = new Vector3(4, 0, 9);
+            scene.Net.EnableNet(scene.Message);
+            Assert.False(Manager.IsLocalChangeSkin(7007));
+            ParticleSystem effect = null;
+            Assert.True(AppFixture.RunUntil(() => (effect = Object.FindObjectsOfType<ParticleSystem>().FirstOrDefault(p => p.isPlaying && p.name == "Fx/Skin3")) != null, 10));
+            Assert.Equal(new Vector3(4, 0, 0), effect.transform.position);
+            EngineLoop.RunFrames(2);
+            Assert.Equal(Vector3.forward, scene.Go.transform.forward);
+            Baidu.VR.Singleton2<Player>.Instance.transform.position = Vector3.zero;
+        }
+
+        [Fact]
+        public void SkinLocalChange_RefusesBubblesForTwoSeconds()
+        {
+            using var scene = new NpcScene(app, 5, 7008);
+            Manager.SkinLocalChangeBegin(7008);
+            Assert.False(NPCUIManager.Inst._ShowDialog(scene.Npc, EnDialogType.AirBubbles, null));
+            EngineLoop.RunFrames(101);
+            Assert.False(Manager.IsLocalChangeSkin(7008));
+        }
+
+        // ---- J11 engine transfer NPC ----
+
+        [Fact]
+        public void NetworkTransferNpc_PlayerEnteringSendsTheFirstFunction_OrTheHostsHook()
+        {
+            var go = new GameObject("portal");
+            var portal = go.AddComponent<NetworkTransferNPC>();
+            MessageDispatcher.SendMessageData(MetaEngineMsg.NetworkTransferNPCAwake.ToString(), go, 0f);
+            portal.ReceiveClientFunctions(new List<ClientFunction> { new ClientFunction { TriggerType = "trans", Name = "Hall" } });
+            var player = Baidu.VR.Singleton2<Player>.Instance.gameObject.AddComponent<CapsuleCollider>();
+            int sent = NetworkManager.Instance.Sent.Count;
+            go.GetComponent<HotFixNetworkTransNPC>().OnTriggerEnter(player);
+            Assert.Equal("#trans Hall", Requests(sent).Single().Args[1]);
+            bool hooked = false;
+            portal.OnEnter = () => hooked = true;
+            go.GetComponent<HotFixNetworkTransNPC>().OnTriggerEnter(player);
+            Assert.True(hooked);
+            Assert.Single(Requests(sent));
+            Object.Destroy(player);
+            Object.Destroy(go);
+        }
+    }
+}

@@ -38,6 +38,7 @@ namespace Tests.App
         private readonly AppFixture app;
         private readonly ulong space = GlobalData.Instance.CurSpace.id;
         private readonly Func<string, string, (int, string)> reply;
+        private readonly List<GameObject> windows = UIManager.Instance.Opened.ToList();
         public readonly InstantiateNPCMessage Message;
         public GameObject Go;
         public global::NetworkObject Net => Go.GetComponent<global::NetworkObject>();
@@ -73,6 +74,11 @@ namespace Tests.App
             EngineLoop.RunFrames(3);
         }
 
+        public string Animation => Go.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0) is var state && state.IsName("talk") ? "talk"
+            : new[] { "idle", "run", "walk", "wave", "talkloop", "talkspecial", "using", "end" }.FirstOrDefault(state.IsName);
+
+        public bool Shows(EnDialogType type) => NPCUIManager.Inst.IsAlreadyInUseDic(Npc, type);
+
         public static Collider Collider(string tag)
         {
             var go = new GameObject("collider") { tag = tag };
@@ -87,6 +93,12 @@ namespace Tests.App
                 Object.Destroy(Go);
             }
             EngineLoop.RunFrames(2);
+            foreach (var window in UIManager.Instance.Opened.Except(windows).ToList())
+            {
+                UIManager.Instance.Close(window);
+            }
+            NPCUIManager.Inst.CloseNPCDialogPanel();
+            AppFixture.RunUntil(() => NPCUIManager.Inst.CanInteractDialogue, 100);
             CheckNpcInfo.ResetSpaceSkin(9101);
             GlobalData.Instance.CurSpace.id = space;
             app.Server.Reply = reply;
@@ -299,6 +311,114 @@ namespace Tests.App
             Assert.Single(Requests(sent));
             Object.Destroy(player);
             Object.Destroy(go);
+        }
+   
+        // ---- J12 clicking an NPC ----
+
+        [Fact]
+        public void Click_OpensTheLongTextAndSendsTheRequest_OutOfRangeOnlyTips()
+        {
+            using var scene = new NpcScene(app, 5, 7010);
+            MessageDispatcher.SendMessage(RadioMsg.ApplyActiveFinished.ToString());
+            int sent = NetworkManager.Instance.Sent.Count;
+            scene.Npc.tlpEvent.onTriggerClick(default);
+            Assert.Equal("hello", Requests(sent).Single().Args[1]);
+            Assert.True(AppFixture.RunUntil(() => AppFixture.Window("UI/NPC_LongText.prefab") != null, 10));
+
+            scene.Net.ReceiveVarPool(new VarPool { AllVars = { ["npc.interaction_distance"] = new VarObj("1", false, false, false) } }, 0);
+            scene.Go.transform.position = new Vector3(0, 0, 50);
+            int tips = Utils.Shown.Count;
+            scene.Npc.OnClicked(default);
+            Assert.Single(Requests(sent));
+            Assert.Equal(tips + 1, Utils.Shown.Count);
+        }
+
+        // ---- J13 the trigger zone ----
+
+        [Fact]
+        public void Trigger_EnterSendsItsCommandsAndOpensTheDialogPanel_ExitGoesIdle()
+        {
+            using var scene = new NpcScene(app, 5, 7011);
+            MessageDispatcher.SendMessage(RadioMsg.ApplyActiveFinished.ToString());
+            var trigger = scene.Go.GetComponent<NPCTriggerCollider>();
+            var me = NpcScene.Collider("SelfPlayer");
+            int sent = NetworkManager.Instance.Sent.Count;
+            trigger.OnTriggerEnter(me);
+            Assert.Equal(new[] { "near", "near" }, Requests(sent).Select(c => c.Args[1]));
+            Assert.Equal("talk", scene.Animation);
+            Assert.True(AppFixture.RunUntil(() => AppFixture.Window("UI/NPCDialogPanel.prefab") != null, 10));
+
+            trigger.OnTriggerExit(NpcScene.Collider("Other"));
+            EngineLoop.RunFrames(2);
+            Assert.Equal("talk", scene.Animation);
+            trigger.OnTriggerExit(me);
+            EngineLoop.RunFrames(2);
+            Assert.Equal("idle", scene.Animation);
+            EngineLoop.RunFrames(30);
+            Assert.Equal(2, Requests(sent).Count());
+        }
+
+        // ---- J14 var pool, J15 server movement ----
+
+        [Fact]
+        public void VarPool_SetsSpeedMoveAnimationAndAngle_ThenMovesTowardTheServerPosition()
+        {
+            using var scene = new NpcScene(app, 5, 7012);
+            var pool = new VarPool();
+            pool.AllVars["usr.speed"] = new VarObj("2", false, false, false);
+            pool.AllVars["usr.move.type"] = new VarObj("RUN", false, false, false);
+            pool.AllVars["npc.interaction_angle"] = new VarObj("90", false, false, false);
+            scene.Net.ReceiveVarPool(pool, 0);
+            Assert.Equal(("run", 90f), (scene.Animation, scene.Npc.player2NpcAngles));
+
+            scene.Net.ApplyTransform(scene.Go.transform.position + new Vector3(6, 0, 0), Quaternion.identity);
+            EngineLoop.RunFrame();
+            Assert.Equal(3f, scene.Net.LastTweenDuration);
+        }
+
+        // ---- J16 client functions ----
+
+        [Fact]
+        public void ClientFunctions_StoreNameAndCollectDuration_AndAFollowNpcAsksToFollowInPersonSpace()
+        {
+            using var scene = new NpcScene(app, 5, 7013);
+            scene.Npc.cmdDic["interaction_request"] = "interaction_request,follow_me";
+            GlobalData.Instance.CurSpace.isPersonal = true;
+            int sent = NetworkManager.Instance.Sent.Count;
+            scene.Net.ReceiveClientFunctions(new List<ClientFunction> { new ClientFunction { Name = "Tree", Action = "collect", ActionParam = "x 3 1500" } });
+            GlobalData.Instance.CurSpace.isPersonal = false;
+            Assert.Equal(("Tree", 1.5f), (scene.Npc.NPCServerName, scene.Npc.CollectDuration));
+            Assert.Equal("follow_me", Requests(sent).Single().Args[1]);
+        }
+
+        // ---- J17 dialogs pushed by the server, J18 disconnect, J19 the name tag ----
+
+        [Fact]
+        public void InteractionUpd_BubbleShowsAndWaves_ConditionDialogOpensTheConversation()
+        {
+            using var scene = new NpcScene(app, 5, 7014);
+            scene.Net.ReceiveInteractionUpd("$bubble_dialog d1");
+            Assert.True(AppFixture.RunUntil(() => scene.Shows(EnDialogType.AirBubbles), 10));
+            Assert.Equal("wave", scene.Animation);
+            scene.Net.ReceiveInteractionUpd("$bubble_dialog nope $bubble_dialog");
+            scene.Net.ReceiveInteractionUpd(@"$condition_dialog {""dialog"":{""text_list"":[""c1"",""q1""]}}");
+            Assert.True(AppFixture.RunUntil(() => AppFixture.Window("UI/Conversations.prefab") != null, 10));
+            NPCUIManager.Inst.NPCDialogueDeneration(scene.Npc, EnDialogType.Conversations);
+            EngineLoop.RunFrames(3);
+        }
+
+        [Fact]
+        public void NameTag_ShownOnlyForShowNameTrue_AndDroppedOnDisconnect()
+        {
+            using var bob = new NpcScene(app, 6, 7015);
+            using var ada = new NpcScene(app, 5, 7016);
+            Assert.True(ada.Shows(EnDialogType.CharacterAttributes));
+            Assert.False(bob.Shows(EnDialogType.CharacterAttributes));
+            GlobalData.SendCoreEvent("Disconnected", null, true);
+            Assert.False(ada.Shows(EnDialogType.CharacterAttributes));
+            ada.Go.SetActive(false);
+            ada.Go.SetActive(true);
+            Assert.True(AppFixture.RunUntil(() => ada.Shows(EnDialogType.CharacterAttributes), 10));
         }
     }
 }

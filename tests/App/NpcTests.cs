@@ -116,6 +116,8 @@ namespace Tests.App
             this.app = app;
         }
 
+        private static Baidu.Meta.MCK.AIChat.Protocol.AIChatService AIChat => (Baidu.Meta.MCK.AIChat.Protocol.AIChatService)Baidu.APPFramework.ServiceManager.Get<Baidu.Meta.MCK.AIChat.Protocol.IAIChatService>();
+        private static T Session<T>() => AIChat.Sessions.OfType<T>().Last();
         private static NPCManager Manager => Hotfix.Standard.Singleton<NPCManager>.Inst;
         private static IEnumerable<NetworkCall> Requests(int skip) => NetworkManager.Instance.Sent.Skip(skip).Where(c => c.Name == "SendInteractionRequest");
 
@@ -419,6 +421,148 @@ namespace Tests.App
             ada.Go.SetActive(false);
             ada.Go.SetActive(true);
             Assert.True(AppFixture.RunUntil(() => ada.Shows(EnDialogType.CharacterAttributes), 10));
+        }
+   
+        // ---- J20 AI text chat, J21 a voice question ----
+
+        [Fact]
+        public void AIChat_OpensASessionWithTheModel_AnswersAreSpokenAndReported()
+        {
+            using var scene = new NpcScene(app, 5, 7017);
+            var results = new List<string>();
+            var states = new List<Hotfix.Standard.NPC.Data.AITalkState>();
+            scene.Npc.behaviorEventHandle += (msg, type) => results.Add(type + ":" + msg);
+            scene.Npc.TalkingToNpc("TALKING", states.Add);
+            var chat = Session<Baidu.Meta.MCK.AIChat.Protocol.SmartChatSession>();
+            Assert.Equal(("m1", true), (chat.SkillId, chat.Started));
+            scene.Npc.TalkingToNpc("Who are you?", states.Add);
+            Assert.Equal(@"TextChat Who are you? {""npc_draw_check"":{""npc_id"":""7017"",""role_id"":""" + GlobalData.Instance.Me.NetworkId + @""",""model_id"":""m1"",""avatar_id"":""""}}", chat.Calls.Last());
+
+            chat.Deliver(new() { Data = new() { TextResult = new() { Answer = "I am Ada" } } });
+            Assert.StartsWith("Tts I am Ada 7 ", Session<Baidu.Meta.MCK.AIChat.Protocol.TtsSession>().Calls.Last());
+            chat.Deliver(new() { Data = new() { ImageResult = new() { Url = "http://img", TaskId = "t9" } } });
+            chat.Deliver(new() { Error = new() { Code = "E1001" } });
+            Localization.Texts["ai1002"] = "busy";
+            chat.Deliver(new() { Error = new() { Code = "E1002" } });
+            Localization.Texts.Remove("ai1002");
+            scene.Npc.TalkingToNpc("CANCELREQUEST");
+            scene.Npc.TalkingToNpc("ABORT", states.Add);
+            Assert.Equal(new[] { "TYPE_TEXT:I am Ada", "TYPE_TEXT_DRAW:http://img|t9", "TYPE_RESULT_ERROR:" + DialogBehavior.MSG_RESULT_ERROR_TEXT, "TYPE_RESULT_ERROR:busy", "TYPE_CANCLE_RESULT:" + DialogBehavior.MSG_RESULT_ERROR_TEXT }, results);
+            Assert.Equal(new[] { "Waiting", "ListeningEndWaitingAnswer", "Exit" }, states.Select(s => s.ToString()));
+            Assert.Equal(new[] { "Start", "CancelChat", "Stop" }, chat.Calls.Where(c => !c.StartsWith("TextChat")));
+        }
+
+        [Fact]
+        public void AIVoice_RecordsIntoTheRecognizer_PartialAndFinalTextsAreReported_TheFinalOneAsked()
+        {
+            using var scene = new NpcScene(app, 5, 7018);
+            var results = new List<string>();
+            scene.Npc.behaviorEventHandle += (msg, type) => results.Add(type + ":" + msg);
+            var recorder = Baidu.VR.SingletonDontDestroy<Baidu.Meta.MCK.AIChat.Protocol.AudioRecordManager>.Instance;
+            scene.Npc.TalkingToNpc("TALKING");
+            scene.Npc.TalkingToNpc("INPUTTING_VOICE");
+            var asr = Session<Baidu.Meta.MCK.AIChat.Protocol.AsrRealtimeSession>();
+            Assert.Contains(Baidu.Meta.MCK.AIChat.Protocol.RecordSourceType.NPCRecorder, recorder.Recording);
+            recorder.Deliver(Baidu.Meta.MCK.AIChat.Protocol.RecordDataType.OriginData, new byte[] { 1, 2 });
+            asr.Deliver(new() { Data = new() { Result = "wh" } });
+            scene.Npc.TalkingToNpc("INPUTTING_VOICE_DONE");
+            Assert.Equal(("FinishAudio", 2), (asr.Calls.Last(), asr.Audio.Count));
+            Assert.Empty(recorder.Recording);
+            asr.Deliver(new() { Data = new() { Result = "what", EndOfAsr = true } });
+            Assert.Equal(new[] { "TYPE_VIOCE_MIDDLE:wh", "TYPE_VIOCE_RESULT:what" }, results);
+            Assert.StartsWith("TextChat what ", Session<Baidu.Meta.MCK.AIChat.Protocol.SmartChatSession>().Calls.Last());
+            scene.Npc.TalkingToNpc("ABORT");
+        }
+
+        // ---- J22 chat history, J23 saving a drawn image ----
+
+        [Fact]
+        public void History_AskedByPage_ParsedOrNull()
+        {
+            using var scene = new NpcScene(app, 5, 7019);
+            const string page = @"{""error_code"":""suc0000"",""data"":{""total_count"":3,""page_count"":2,""cur_page"":2,""page_size"":2,""list"":[{""content"":""q"",""answer"":""a"",""created_time"":1700,""avatar_id"":""3""}]}}";
+            app.Server.Reply = (p, b) => p.EndsWith("chat/history", StringComparison.Ordinal) ? (200, page) : (200, @"{""error_code"":""bad""}");
+            Hotfix.Standard.NPC.Data.NPCTalkingHistoryData data = null;
+            scene.Npc.GetNPCTalkingHistory(d => data = d, 2, 2);
+            Assert.True(AppFixture.RunUntil(() => data != null));
+            Assert.Equal("?npc_id=7019&page_size=2&cur_page=2", app.Server.Last("chat/history").Query);
+            Assert.Equal((3, 2, "q", "a", 1700000UL, 3), (data.total_count, data.page_count, data.talkingDatas[0].content, data.talkingDatas[0].answer, data.talkingDatas[0].created_time, data.talkingDatas[0].avatar_id));
+            bool called = false;
+            app.Server.Reply = (p, b) => (200, @"{""error_code"":""bad""}");
+            scene.Npc.GetNPCTalkingHistory(d => { called = true; data = d; });
+            Assert.True(AppFixture.RunUntil(() => called));
+            Assert.Null(data);
+        }
+
+        [Theory]
+        [InlineData("suc0000", "")]
+        [InlineData("err1002", "ai1002")]
+        public void SaveImageProp_PostsTheTaskAndReportsTheCode(string code, string expected)
+        {
+            using var scene = new NpcScene(app, 5, 7020);
+            app.Server.Reply = (p, b) => (200, @"{""error_code"":""" + code + @"""}");
+            string result = null;
+            scene.Npc.SaveImageProp(r => result = r, "t9");
+            Assert.True(AppFixture.RunUntil(() => result != null));
+            Assert.Equal(@"{""task_id"":""t9"",""npc_id"":""7020"",""role_id"":" + GlobalData.Instance.Me.NetworkId + ".0}", app.Server.Last("prop/create").Body);
+            Assert.Equal(expected, result);
+        }
+
+        // ---- J24 speaking a line, J25 collect life states ----
+
+        [Fact]
+        public void PlayAudio_StreamsTtsInTheNpcsTone_OrPlaysTheClip_AndReportsTheEnd()
+        {
+            using var scene = new NpcScene(app, 5, 7021);
+            var results = new List<string>();
+            scene.Npc.behaviorEventHandle += (msg, type) => results.Add(type);
+            scene.Npc.PlayAudio(new Hotfix.Standard.NPC.Data.DialogueInfo { useTTS = true, text = "Hello" });
+            var tts = Session<Baidu.Meta.MCK.AIChat.Protocol.TtsSession>();
+            Assert.Equal("Tts Hello 7", string.Join(" ", tts.Calls.Last().Split(' ').Take(3)));
+            tts.Deliver(new() { Data = new() { Index = 1, Data = new byte[] { 1 } } });
+            tts.Deliver(new() { Data = new() { Index = -2, Data = new byte[] { 2 } } });
+            EngineLoop.RunFrames(3);
+            tts.Deliver(new() { Error = new() });
+            Assert.Equal(new[] { "TYPE_TTS_FINISHED", "TYPE_TTS_ERROR" }, results);
+
+            scene.Npc.PlayAudio(new Hotfix.Standard.NPC.Data.DialogueInfo { audio = "Audio/hi" });
+            Assert.Equal("Stop", tts.Calls.Last());
+            var source = scene.Go.GetComponent<AudioSource>();
+            Assert.True(AppFixture.RunUntil(() => source.clip != null, 5));
+            Assert.Equal("Audio/hi", source.clip.name);
+            scene.Npc.StopAudio();
+            Assert.Null(source.clip);
+        }
+
+        [Fact]
+        public void LifeState_PlaysItsSoundAndAnimation_AndShowsOnlyItsChild()
+        {
+            using var scene = new NpcScene(app, 5, 7022);
+            scene.Npc.ChangeLifeState(Hotfix.Standard.NPC.Data.CollectLifeState.Using);
+            Assert.Equal("using", scene.Animation);
+            Assert.True(AppFixture.RunUntil(() => scene.Go.GetComponent<AudioSource>().clip?.name == "a1", 5));
+            Assert.Equal(new[] { false, true, false, false }, new[] { "Idle", "Using", "End", "Died" }.Select(n => scene.Go.transform.Find(n).gameObject.activeSelf));
+        }
+
+        // ---- J26 facing the NPC for a conversation ----
+
+        [Fact]
+        public void Conversation_ZoomsTheCameraOntoTheNpc_AndBack()
+        {
+            using var scene = new NpcScene(app, 5, 7023);
+            using var zoomIn = new Heard("SwitchChatChangeCamera");
+            using var zoomOut = new Heard("SwitchThirdPersonCamera");
+            var camera = Baidu.VR.Singleton2<Player>.Instance.GetComponent<PlayerThirdCamera>().GetThirdCamera();
+            scene.Go.transform.position = new Vector3(0, 0, 5);
+            NPCUIManager.Inst.ChangeNPCRotationAndCamera(scene.Npc, true);
+            Assert.Single(zoomIn.Messages);
+            Assert.False(NPCUIManager.Inst.CanInteractDialogue);
+            Assert.True(AppFixture.RunUntil(() => NPCUIManager.Inst.CanInteractDialogue, 100));
+            Assert.Equal(40f, camera.fieldOfView);
+            NPCUIManager.Inst.ChangeNPCRotationAndCamera(scene.Npc, false);
+            Assert.Single(zoomOut.Messages);
+            Assert.True(AppFixture.RunUntil(() => NPCUIManager.Inst.CanInteractDialogue, 100));
+            Assert.Equal(60f, camera.fieldOfView);
         }
     }
 }

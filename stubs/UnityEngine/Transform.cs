@@ -69,7 +69,15 @@ namespace UnityEngine
         }
 
         public int childCount => m_children.Count;
-        public Transform GetChild(int index) => m_children[index];
+        // On a placeholder the missing children up to the index are made (placeholders named after their index).
+        public Transform GetChild(int index)
+        {
+            while (index >= m_children.Count && m_gameObject.IsPlaceholder)
+            {
+                GameObject.Placeholder("Child" + m_children.Count).transform.SetParentQuiet(this, false);
+            }
+            return m_children[index];
+        }
         public IEnumerator GetEnumerator() => new List<Transform>(m_children).GetEnumerator();
 
         internal bool IsChildOf(Transform parent)

@@ -48,7 +48,7 @@ namespace Tests.App
         public static void Load(AppFixture app)
         {
             if (loaded) return;
-            Addressables.Provide("NPCSkin.json", new TextAsset(@"[{""id"":3,""name"":""Skin3"",""prefab"":""NPC/Skin3.prefab"",""showEffect"":""Fx/Skin3"",""cmdReplaces"":""go,go3""}]"));
+            Addressables.Provide("NPCSkin.json", new TextAsset(@"[{""id"":3,""name"":""Skin3"",""prefab"":""NPC/Skin3.prefab"",""showEffect"":""Fx/Skin3"",""cmdReplaces"":""c1,c3""}]"));
             Addressables.Provide("DialoguesData.json", new TextAsset(Dialogues));
             var before = app.Server.Reply;
             app.Server.Reply = (p, b) => p.EndsWith("npc_prefab/list", StringComparison.Ordinal) ? (200, Config) : before(p, b);
@@ -563,6 +563,64 @@ namespace Tests.App
             Assert.Single(zoomOut.Messages);
             Assert.True(AppFixture.RunUntil(() => NPCUIManager.Inst.CanInteractDialogue, 100));
             Assert.Equal(60f, camera.fieldOfView);
+        }
+   
+        // ---- J27 the UI root, J28 widgets, J29 closing them, J30 the AI talk window ----
+
+        [Fact]
+        public void Widgets_ShownFromThePreloadedPools_ClosedBackIntoThem_AiTalkReplacesTheNameTag()
+        {
+            using var scene = new NpcScene(app, 5, 7024);
+            Assert.True(NPCUIManager.Inst.IsLoadPrefabEnd);
+            Assert.StartsWith("Map3DNPCDialogRoot", NPCUIManager.Inst.nPCUIObject.name);
+            NPCUIManager.Inst.NPCDialogueGestruction(scene.Npc, "d1", EnDialogType.AirBubbles);
+            NPCUIManager.Inst.NPCDialogueGestruction(scene.Npc, "d1", EnDialogType.LongText);
+            Assert.True(AppFixture.RunUntil(() => scene.Shows(EnDialogType.AirBubbles) && AppFixture.Window("UI/NPC_LongText.prefab") != null, 10));
+            NPCUIManager.Inst.NPCDialogueDeneration(scene.Npc, EnDialogType.AirBubbles);
+            EngineLoop.RunFrames(2);
+            Assert.False(scene.Shows(EnDialogType.AirBubbles));
+
+            NPCUIManager.Inst.EnterAITalk(scene.Npc);
+            Assert.True(NPCUIManager.Inst.IsEnertAITalk);
+            Assert.True(AppFixture.RunUntil(() => UIManager.Instance.Opened.Any(w => w.name == "UI/NPC_AITalk.prefab"), 10));
+            typeof(NPCUIManager).GetProperty("IsEnertAITalk").SetValue(NPCUIManager.Inst, false);
+            NPCUIManager.Inst.NPCDialogueDenerationAll(scene.Npc);
+            EngineLoop.RunFrames(2);
+            Assert.False(scene.Shows(EnDialogType.CharacterAttributes));
+        }
+
+        // ---- J31 the dialog panel's entry, J32 light-off and editor mode ----
+
+        [Fact]
+        public void DialogPanelEntry_SendsTheCommandAsTheSkinRemapsIt_OrOpensTheTransferPanel()
+        {
+            using var ada = new NpcScene(app, 5, 7025);
+            using var bob = new NpcScene(app, 6, 7026);
+            MessageDispatcher.SendMessage(RadioMsg.ApplyActiveFinished.ToString());
+            Manager.ModifyInfoSkin(ada.Npc.Info, 3);
+            var me = NpcScene.Collider("SelfPlayer");
+            ada.Go.GetComponent<NPCTriggerCollider>().OnTriggerEnter(me);
+            bob.Go.GetComponent<NPCTriggerCollider>().OnTriggerEnter(me);
+            GameObject panel = null;
+            Assert.True(AppFixture.RunUntil(() => (panel = AppFixture.Window("UI/NPCDialogPanel.prefab")) != null, 10));
+            int sent = NetworkManager.Instance.Sent.Count;
+            GameObject.Find("item_7025").GetComponent<UIEventListener>().OnPointerClick(null);
+            Assert.Equal("c3", Requests(sent).Single().Args[1]);
+            GameObject.Find("item_7026").GetComponent<UIEventListener>().OnPointerClick(null);
+            Assert.True(AppFixture.RunUntil(() => AppFixture.Window("UI/NPCTransPanel.prefab") != null, 10));
+            Assert.Single(Requests(sent));
+        }
+
+        [Theory]
+        [InlineData("PersonalSpaceLightOff", "PersonalSpaceLightOn")]
+        [InlineData("InEditorMode", "ExitEditorMode")]
+        public void DialogPanel_ClosedInLightOffAndEditorMode_ReopenedAfter(string off, string on)
+        {
+            using var scene = new NpcScene(app, 5, 7027);
+            MessageDispatcher.SendMessage(off);
+            Assert.True(NPCUIManager.Inst.IsNeedCloseDialogPanel);
+            MessageDispatcher.SendMessage(on);
+            Assert.False(NPCUIManager.Inst.IsNeedCloseDialogPanel);
         }
     }
 }

@@ -39,6 +39,7 @@ namespace Tests.App
         private readonly ulong space = GlobalData.Instance.CurSpace.id;
         private readonly Func<string, string, (int, string)> reply;
         private readonly List<GameObject> windows = UIManager.Instance.Opened.ToList();
+        private readonly Vector3 origin = Baidu.VR.Singleton2<Player>.Instance.trackingOriginTransform.position;
         public readonly InstantiateNPCMessage Message;
         public GameObject Go;
         public global::NetworkObject Net => Go.GetComponent<global::NetworkObject>();
@@ -77,6 +78,9 @@ namespace Tests.App
         public string Animation => Go.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0) is var state && state.IsName("talk") ? "talk"
             : new[] { "idle", "run", "walk", "wave", "talkloop", "talkspecial", "using", "end" }.FirstOrDefault(state.IsName);
 
+        /// <summary>Whether a window of that path was opened (whatever it then did with itself).</summary>
+        public static bool Opened(string path) => AppFixture.RunUntil(() => UIManager.Instance.Opened.Any(w => w != null && w.name == path), 10);
+
         public bool Shows(EnDialogType type) => NPCUIManager.Inst.IsAlreadyInUseDic(Npc, type);
 
         public static Collider Collider(string tag)
@@ -101,6 +105,7 @@ namespace Tests.App
             AppFixture.RunUntil(() => NPCUIManager.Inst.CanInteractDialogue, 100);
             CheckNpcInfo.ResetSpaceSkin(9101);
             GlobalData.Instance.CurSpace.id = space;
+            Baidu.VR.Singleton2<Player>.Instance.trackingOriginTransform.position = origin;
             app.Server.Reply = reply;
         }
     }
@@ -582,7 +587,7 @@ namespace Tests.App
 
             NPCUIManager.Inst.EnterAITalk(scene.Npc);
             Assert.True(NPCUIManager.Inst.IsEnertAITalk);
-            Assert.True(AppFixture.RunUntil(() => UIManager.Instance.Opened.Any(w => w.name == "UI/NPC_AITalk.prefab"), 10));
+            Assert.True(NpcScene.Opened("UI/NPC_AITalk.prefab"));
             typeof(NPCUIManager).GetProperty("IsEnertAITalk").SetValue(NPCUIManager.Inst, false);
             NPCUIManager.Inst.NPCDialogueDenerationAll(scene.Npc);
             EngineLoop.RunFrames(2);
@@ -621,6 +626,59 @@ namespace Tests.App
             Assert.True(NPCUIManager.Inst.IsNeedCloseDialogPanel);
             MessageDispatcher.SendMessage(on);
             Assert.False(NPCUIManager.Inst.IsNeedCloseDialogPanel);
+        }
+   
+        // ---- J33–J35 the command-string BaseNpc ----
+
+        [Fact]
+        public void BaseNpc_EnterCommandsRunOnTheFirstPoolAndOnEachEnable()
+        {
+            using var scene = new NpcScene(app, 7, 7028);
+            Assert.Equal(new Vector3(1, 2, 3), Baidu.VR.Singleton2<Player>.Instance.trackingOriginTransform.position);
+            var npc = scene.Go.GetComponent<BaseNpc>();
+            npc.EnterCFunction = "usr.animation.name,dance&interaction_request,hi&trans_position,x,0,0";
+            int sent = NetworkManager.Instance.Sent.Count;
+            scene.Net.ReceiveVarPool(new VarPool(), 0);
+            Assert.Empty(Requests(sent));
+            scene.Go.SetActive(false);
+            scene.Go.SetActive(true);
+            Assert.Equal("hi", Requests(sent).Single().Args[1]);
+            Assert.True(scene.Go.GetComponentInChildren<Animator>().GetCurrentAnimatorStateInfo(0).IsName("dance"));
+        }
+
+        [Fact]
+        public void BaseNpc_ClickOpensTheWebPageOfItsPool_NotWhileNavigating_OrOpensTheVideo()
+        {
+            using var scene = new NpcScene(app, 7, 7029);
+            using var web = new Heard("NewOpenWeb");
+            scene.Net.ReceiveVarPool(new VarPool { AllVars = { ["usr.url.2dwebpage"] = new VarObj("http://page", false, false, false), ["usr.media.uri"] = new VarObj("{}", false, false, false) } }, 0);
+            var player = Baidu.VR.Singleton2<Player>.Instance.gameObject;
+            var navigation = player.GetComponent<Baidu.Meta.MCK.NavMap.PlayerNaviController>() ?? player.AddComponent<Baidu.Meta.MCK.NavMap.PlayerNaviController>();
+            var target = navigation.Target;
+            navigation.Target = Vector3.one;
+            scene.Go.GetComponent<TeleportEventListener>().onTriggerClick(default);
+            Assert.Empty(web.Messages);
+            navigation.Target = null;
+            scene.Go.GetComponent<TeleportEventListener>().onTriggerClick(default);
+            navigation.Target = target;
+            Assert.StartsWith("http://page?timestamp=", ((OpenWeb)web.Messages.Single().Data).url);
+
+            scene.Go.GetComponent<BaseNpc>().ClickCFunction = "usr.media.uri";
+            scene.Go.GetComponent<TeleportEventListener>().onTriggerClick(default);
+            Assert.True(NpcScene.Opened("UI/Video/PlayVideoWindow.prefab"));
+        }
+
+        [Fact]
+        public void BaseNpc_TriggerCommandsRunOnlyForTheSelfPlayer()
+        {
+            using var scene = new NpcScene(app, 7, 7030);
+            var npc = scene.Go.GetComponent<BaseNpc>();
+            (npc.ColliderEnter, npc.ColliderExit) = ("interaction_request,in", "interaction_request,out&play_animation,a,b");
+            int sent = NetworkManager.Instance.Sent.Count;
+            npc.OnTriggerEnter(NpcScene.Collider("Other"));
+            npc.OnTriggerEnter(NpcScene.Collider("SelfPlayer"));
+            npc.OnTriggerExit(NpcScene.Collider("SelfPlayer"));
+            Assert.Equal(new[] { "in", "out" }, Requests(sent).Select(c => c.Args[1]));
         }
     }
 }

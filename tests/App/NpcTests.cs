@@ -680,5 +680,69 @@ namespace Tests.App
             npc.OnTriggerExit(NpcScene.Collider("SelfPlayer"));
             Assert.Equal(new[] { "in", "out" }, Requests(sent).Select(c => c.Args[1]));
         }
+   
+        // ---- J36–J39 screens, hosted by class name as the app's scene objects host them ----
+
+        private static VarPool Media(params (string Key, object Value)[] vars)
+        {
+            var pool = new VarPool();
+            foreach (var (key, value) in vars) pool.AllVars[key] = new VarObj(value, false, false, false);
+            return pool;
+        }
+
+        [Fact]
+        public void CurvedScreen_PlaysVideoAndLiveMuted_AndAsksTheImageFromItsAddress()
+        {
+            var host = Layer.Host("Hotfix.Standard.NPC.NPCCurvedScreen");
+            var player = host.Slot(1).GetComponent<MediaPlayerCtrl>();
+            host.Go.GetComponent<global::NetworkObject>().ReceiveVarPool(Media(("usr.media.type", "video"), ("usr.media.uri", "http://v.mp4")), 0);
+            EngineLoop.RunFrames(2);
+            Assert.Equal(("http://v.mp4", true), (player.m_strFileName, player.enabled));
+            host.Go.GetComponent<global::NetworkObject>().ReceiveVarPool(Media(("usr.media.type", "image"), ("usr.media.uri", app.Server.Url + "/img/screen.png")), 0);
+            Assert.True(AppFixture.RunUntil(() => app.Server.Last("/img/screen.png").Method == "GET", 100));
+            Assert.Equal(("", false), (player.m_strFileName, player.enabled));
+            Object.Destroy(host.Go);
+        }
+
+        [Fact]
+        public void CurvedScreenX_ShowsTheCachedImage_PlaysVideo_AndClearsWhenDisabled()
+        {
+            var host = Layer.Host("Hotfix.Standard.NPC.NPCCurvedScreenX");
+            var player = host.Slot(1).GetComponent<MediaPlayerCtrlX>();
+            var material = host.Slot(3).GetComponent<Renderer>().material;
+            host.Go.GetComponent<global::NetworkObject>().ReceiveVarPool(Media(("usr.media.type", "image"), ("usr.media.uri", app.Server.Url + "/img/x.png")), 0);
+            Assert.True(AppFixture.RunUntil(() => material.GetTexture("_MainTex") != null, 100));
+            host.Go.GetComponent<global::NetworkObject>().ReceiveVarPool(Media(("usr.media.type", "video"), ("usr.media.uri", "http://x.mp4")), 0);
+            EngineLoop.RunFrames(3);
+            Assert.Equal("http://x.mp4", player.url);
+            Assert.Null(material.GetTexture("_MainTex"));
+            host.Go.SetActive(false);
+            Assert.Equal("", player.url);
+            Object.Destroy(host.Go);
+        }
+
+        [Theory]
+        [InlineData(-100, 100, "http://live")]
+        [InlineData(100, 200, null)]
+        public void LiveScreen_PlaysItsStreamOnlyInsideTheServerTimeWindow(int from, int to, string expected)
+        {
+            var host = Layer.Host("Hotfix.Standard.NPC.NPCLiveScreen");
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            host.Go.GetComponent<global::NetworkObject>().ReceiveVarPool(Media(("usr.media.uri", @"{""original"":{""2160*2160"":""http://live""}}"), ("usr.media.type", "live"), ("usr.url.allowTime", $"{now + from},{now + to}")), 0);
+            EngineLoop.RunFrames(3);
+            Assert.Equal(expected, host.Go.GetComponent<MediaPlayerCtrlX>().url);
+            Object.Destroy(host.Go);
+        }
+
+        [Fact]
+        public void ConferenceScreen_ForwardsItsObjectsVarPool()
+        {
+            using var heard = new Heard(Baidu.Meta.MCK.World.Protocol.Defines.Defines.NPC_Wigwam);
+            var host = Layer.Host("Hotfix.Standard.NPC.Conference.EasyMovieTexturePlayerController");
+            var pool = Media(("usr.media.uri", "u"));
+            host.Slot(0).GetComponent<global::NetworkObject>().ReceiveVarPool(pool, 0);
+            Assert.Same(pool, heard.Messages.Single().Data);
+            Object.Destroy(host.Go);
+        }
     }
 }

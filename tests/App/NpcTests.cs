@@ -5,6 +5,7 @@ using Baidu.Meta.MCK.MetaCore;
 using Baidu.Meta.MCK.MetaCore.Message;
 using Baidu.Meta.MCK.UI;
 using Baidu.Meta.MCK.World.Protocol.Defines;
+using Baidu.VR.Zion.Internal.ILRuntimeAddition;
 using com.ootii.Messages;
 using Hotfix;
 using Hotfix.Standard.NPC;
@@ -742,6 +743,113 @@ namespace Tests.App
             var pool = Media(("usr.media.uri", "u"));
             host.Slot(0).GetComponent<global::NetworkObject>().ReceiveVarPool(pool, 0);
             Assert.Same(pool, heard.Messages.Single().Data);
+            Object.Destroy(host.Go);
+        }
+   
+        // ---- J40–J45 transfer NPCs, hosted by class name ----
+
+        private static (XRBehaviourHost Host, global::NetworkObject Net) Portal(string className, params ClientFunction[] functions)
+        {
+            var host = Layer.Host("Hotfix.Standard.NPC." + className);
+            var net = host.Go.GetComponent<global::NetworkObject>();
+            net.ReceiveClientFunctions(functions.ToList());
+            return (host, net);
+        }
+
+        [Fact]
+        public void PortalGate_RefusesUnsupportedPlatformsAndFarNavigation_OtherwiseEnters()
+        {
+            var (host, net) = Portal("TransNpc");
+            var portal = host.Go.GetComponent<TransBaseNpc>();
+            using var entered = new Heard("OnEnterTransNpc");
+            net.ReceiveVarPool(Media(("trans_platform_available", "1,0,0,0,0")), 0);
+            portal.OnTriggerEnter(NpcScene.Collider("SelfPlayer"));
+            Assert.True(AppFixture.RunUntil(() => UIManager.Instance.Opened.Any(w => w != null && w.name.StartsWith("UI/ServiceRetaining.prefab") && w.activeSelf), 10));
+            net.ReceiveVarPool(Media(("trans_platform_available", "0,0,0,1,0")), 0);
+            var player = Baidu.VR.Singleton2<Player>.Instance.gameObject;
+            var navigation = player.GetComponent<Baidu.Meta.MCK.NavMap.PlayerNaviController>() ?? player.AddComponent<Baidu.Meta.MCK.NavMap.PlayerNaviController>();
+            navigation.Target = new Vector3(50, 0, 0);
+            portal.OnTriggerEnter(NpcScene.Collider("SelfPlayer"));
+            navigation.Target = null;
+            portal.OnTriggerEnter(NpcScene.Collider("Other"));
+            Assert.Empty(entered.Messages);
+            portal.OnTriggerEnter(NpcScene.Collider("SelfPlayer"));
+            Assert.Single(entered.Messages);
+            Object.Destroy(host.Go);
+        }
+
+        [Fact]
+        public void TransNpc_EnteringChecksTheTargetSpaceThenTransfers_TheReplyIsReported()
+        {
+            var (host, net) = Portal("TransNpc", new ClientFunction { Type = "trans", TriggerType = "trans", Name = "Hall", Param = "77 x" });
+            var before = app.Server.Reply;
+            app.Server.Reply = (p, b) => (500, "");
+            using var started = new Heard("OnStartTransNpc");
+            int sent = NetworkManager.Instance.Sent.Count;
+            host.Go.GetComponent<TransBaseNpc>().OnTriggerEnter(NpcScene.Collider("SelfPlayer"));
+            Assert.True(AppFixture.RunUntil(() => Requests(sent).Any()));
+            app.Server.Reply = before;
+            Assert.Equal(77, host.Go.GetComponent<TransBaseNpc>().TransSpaceId);
+            var call = Requests(sent).Single();
+            Assert.Equal("#trans Hall", call.Args[1]);
+            call.Reply(NetworkErrorCode.Success, "");
+            Assert.Single(started.Messages);
+            int tips = Utils.Shown.Count;
+            call.Reply(NetworkErrorCode.PerformanceRspRoleMax, "");
+            Assert.Equal("会议已满员，进入失败", Utils.Shown.Last());
+
+            var quad = host.Go.transform.Cast<Transform>().Single(t => t.name == "UI/ZoneDownload/DownloadQuad.prefab");
+            Assert.Equal((1.5f, false), (quad.position.y - host.Go.transform.position.y, quad.gameObject.activeSelf));
+            Object.Destroy(host.Go);
+        }
+
+        [Fact]
+        public void TransMultiNpc_OpensTheChooserOnEnter_ConfirmSendsTheChoiceOrRefusesTheClient()
+        {
+            var (host, net) = Portal("TransMultiNpc", new ClientFunction { TriggerType = "trans", Name = "A", TriggerParam = "x&trans_platform_available|0,0,0,1,0" });
+            var portal = host.Go.GetComponent<TransBaseNpc>();
+            portal.OnTriggerEnter(NpcScene.Collider("SelfPlayer"));
+            GameObject window = null;
+            Assert.True(AppFixture.RunUntil(() => (window = AppFixture.Window("UI/TransMultiSpaceWindow.prefab")) != null, 10));
+            int sent = NetworkManager.Instance.Sent.Count;
+            window.GetComponent<XRBehaviourUnity>().ExtralDatas[3].parama.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.Equal("#trans A", Requests(sent).Single().Args[1]);
+            portal.OnTriggerExit(NpcScene.Collider("SelfPlayer"));
+            Assert.Null(AppFixture.Window("UI/TransMultiSpaceWindow.prefab"));
+            Object.Destroy(host.Go);
+        }
+
+        [Fact]
+        public void TransMeetingNpc_ParsesMeetingsByTime_AndTransfersToTheNamedHall()
+        {
+            var (host, net) = Portal("TransMeetingNpc",
+                new ClientFunction { TriggerType = "trans", Name = "Late", Desc = "H2", TriggerParam = "time,300,400", WhiteList = "" },
+                new ClientFunction { TriggerType = "trans", Name = "Early", Desc = "H1", TriggerParam = "time,100,200|500,600&trans_platform_available|0,0,0,1,0", WhiteList = "" },
+                new ClientFunction { TriggerType = "trans", Name = "Bad", TriggerParam = "none" });
+            var meeting = host.Go.GetComponent<TransMeetingNpc>();
+            Assert.Equal(new[] { "H1:100", "H2:300", "H1:500" }, meeting.meetingItems.Select(m => m.destination + ":" + m.startTime));
+            int sent = NetworkManager.Instance.Sent.Count;
+            meeting.Transfer("H2");
+            meeting.Transfer("H9");
+            Assert.Equal("#trans Late", Requests(sent).Single().Args[1]);
+            Object.Destroy(host.Go);
+        }
+
+        [Theory]
+        [InlineData("trans_copy", false, "#trans Villa")]
+        [InlineData("trans_isv", true, "#trans Villa 42")]
+        public void MansionPortal_EnteringTransfersThroughTheEntrance(string type, bool presetSpace, string expected)
+        {
+            var (host, net) = Portal("TransMansionNpc", new ClientFunction { Type = type, TriggerType = "trans", Name = "Villa" });
+            var entrance = host.Go.AddComponent<XRBehaviourUnity>();
+            entrance.scriptClassName = "Hotfix.Standard.Mansion.MansionEntrance";
+            EngineLoop.RunFrames(2);
+            (DllMain.flutterSetSpaceId, DllMain.flutterInitSpaceId) = (presetSpace, 42);
+            int sent = NetworkManager.Instance.Sent.Count;
+            host.Go.GetComponent<TransBaseNpc>().OnTriggerEnter(NpcScene.Collider("SelfPlayer"));
+            Assert.Equal(expected, Requests(sent).Single().Args[1]);
+            Assert.False(DllMain.flutterSetSpaceId);
+            DllMain.flutterInitSpaceId = 0;
             Object.Destroy(host.Go);
         }
     }

@@ -852,5 +852,90 @@ namespace Tests.App
             DllMain.flutterInitSpaceId = 0;
             Object.Destroy(host.Go);
         }
+   
+        // ---- J46–J50 other scene behaviours, hosted by class name with the prefab's OtherData ----
+
+        private static XRBehaviourUnity Hosted(string className, string otherData)
+        {
+            GameObject go = Object.Instantiate(Resources.Load<GameObject>(className));
+            var host = go.AddComponent<XRBehaviourUnity>();
+            (host.OtherData, host.scriptClassName) = (otherData, className);
+            EngineLoop.RunFrame();
+            return host;
+        }
+
+        [Fact]
+        public void LocalNpc_ShowsWithinTwentyMetresOfTheCamera()
+        {
+            Hotfix.Standard.Zion.Instance.MainConfig.GetConfig<Baidu.Meta.MCK.Config.Define.Npc.NPCData>().NonPlayerDatas[901] = new Baidu.Meta.MCK.Config.Define.Npc.NonPlayerData();
+            var host = Hosted("Hotfix.Standard.NPC.LocalNpc", "901");
+            host.transform.position = Baidu.VR.Singleton2<Player>.Instance.GetComponent<PlayerThirdCamera>().GetThirdCamera().transform.position + new Vector3(0, 0, 30);
+            host.DllClass.Init();
+            EngineLoop.RunFrames(30);
+            Assert.False(host.gameObject.activeSelf);
+            host.transform.position -= new Vector3(0, 0, 15);
+            EngineLoop.RunFrames(30);
+            Assert.True(host.gameObject.activeSelf);
+            Object.Destroy(host.gameObject);
+        }
+
+        [Fact]
+        public void SpiderMan_PlayerEnteringPlaysTheShowAfterFourSeconds_HidingTheCanvasesUntilItEnds()
+        {
+            var host = Hosted("Hotfix.Standard.NPC.NPCSpiderMan", "swing");
+            var feet = NpcScene.Collider("SelfPlayer");
+            feet.transform.SetParent(Baidu.VR.Singleton2<Player>.Instance.transform);
+            host.DllClass.OnTriggerEnter(feet);
+            EngineLoop.RunFrames(195);
+            Assert.True(host.ExtralDatas[1].parama.gameObject.activeSelf);
+            EngineLoop.RunFrames(10);
+            Assert.True(host.ExtralDatas[0].parama.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("swing"));
+            Assert.False(host.ExtralDatas[1].parama.gameObject.activeSelf || host.ExtralDatas[2].parama.gameObject.activeSelf);
+            EngineLoop.RunFrames(47 * 50);
+            Assert.True(host.ExtralDatas[2].parama.gameObject.activeSelf);
+            Object.Destroy(feet.gameObject);
+            Object.Destroy(host.gameObject);
+        }
+
+        [Fact]
+        public void PopoutScreenAndLikeButton_ClicksOpenTheirPages()
+        {
+            using var web = new Heard("NewOpenWeb");
+            var popout = Layer.Host("Hotfix.Standard.NPC.PopoutScreenNpc");
+            popout.Slot(0).GetComponent<global::NetworkObject>().ReceiveVarPool(Media(("usr.url.2dwebpage", "http://pop")), 0);
+            popout.Slot(1).GetComponent<TeleportEventListener>().onTriggerClick(default);
+            var like = Hosted("Hotfix.Standard.NPC.DianZan", "http://like");
+            like.ExtralDatas[0].parama.GetComponent<TeleportEventListener>().onTriggerClick(default);
+            Assert.Equal(2, web.Messages.Count);
+            Assert.StartsWith("http://pop?timestamp=", ((OpenWeb)web.Messages[0].Data).url);
+            Assert.Equal("http://like", ((OpenWeb)web.Messages[1].Data).url);
+            Object.Destroy(popout.Go);
+            Object.Destroy(like.gameObject);
+        }
+
+        [Fact]
+        public void Poster_ShowsItsImageAndVotes_ThroughTheAppsHttpBridge()
+        {
+            using var http = new Heard("NewHTTP");
+            var host = Layer.Host("Hotfix.Standard.NPC.PosterNpc");
+            var npc = XRnpc.GetInstance();
+            host.Slot(0).GetComponent<global::NetworkObject>().ReceiveVarPool(Media(("usr.url.develop_haibao_url", "http://poster.png"), ("usr.url.develop_vote_id", 12L)), 0);
+            Assert.Equal("http://poster.png", npc.strUrlImagel);
+            var count = (Baidu.Meta.MCK.MetaCore.Message.HTTP)http.Messages.Single().Data;
+            Assert.EndsWith("content_detail?auto_id=12", count.url);
+            count.response(0, @"{""code"":0,""data"":{""vote_num"":5,""voted"":false}}");
+            Assert.Equal((5, false), (npc.intLikeNumber, npc.canLike));
+
+            npc.SendLikeMessage(0);
+            var vote = (Baidu.Meta.MCK.MetaCore.Message.HTTP)http.Messages.Last().Data;
+            Assert.Equal(("POST", @"{""auto_id"":12}"), (vote.method, vote.param));
+            Assert.EndsWith("/vote", vote.url);
+            vote.response(0, @"{""code"":0}");
+            Assert.Equal((6, true, true), (npc.intLikeNumber, npc.canLike, npc.likeSuccess));
+            npc.SendCancelLikeMessage(0);
+            ((Baidu.Meta.MCK.MetaCore.Message.HTTP)http.Messages.Last().Data).response(0, @"{""code"":7}");
+            Assert.Equal((6, false), (npc.intLikeNumber, npc.likeSuccess));
+            Object.Destroy(host.Go);
+        }
     }
 }

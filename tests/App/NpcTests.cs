@@ -595,10 +595,10 @@ namespace Tests.App
             Assert.False(scene.Shows(EnDialogType.CharacterAttributes));
         }
 
-        // ---- J31 the dialog panel's entry, J32 light-off and editor mode ----
+        // ---- J31 the dialog panel's entry (and J8's countdown on it), J32 light-off and editor mode ----
 
         [Fact]
-        public void DialogPanelEntry_SendsTheCommandAsTheSkinRemapsIt_OrOpensTheTransferPanel()
+        public void DialogPanelEntry_SendsTheCommandAsTheSkinRemapsIt_RunsTheCollectCountdown_OrOpensTheTransferPanel()
         {
             using var ada = new NpcScene(app, 5, 7025);
             using var bob = new NpcScene(app, 6, 7026);
@@ -612,6 +612,14 @@ namespace Tests.App
             int sent = NetworkManager.Instance.Sent.Count;
             GameObject.Find("item_7025").GetComponent<UIEventListener>().OnPointerClick(null);
             Assert.Equal("c3", Requests(sent).Single().Args[1]);
+            var slots = panel.GetComponent<XRBehaviourUnity>().ExtralDatas;
+            GlobalData.SendCoreEvent("InteractionUpd", "$collect_start 7025 3000", true);
+            Assert.Equal(("3", true), (slots[3].parama.GetComponent<UnityEngine.UI.Text>().text, slots[2].parama.gameObject.activeSelf));
+            Assert.Equal("using", ada.Animation);
+            EngineLoop.RunFrames(151);
+            Assert.Equal("0.0s", slots[3].parama.GetComponent<UnityEngine.UI.Text>().text);
+            GlobalData.SendCoreEvent("InteractionUpd", "$collect_end 7025 0", true);
+            Assert.False(slots[2].parama.gameObject.activeSelf);
             GameObject.Find("item_7026").GetComponent<UIEventListener>().OnPointerClick(null);
             Assert.True(AppFixture.RunUntil(() => AppFixture.Window("UI/NPCTransPanel.prefab") != null, 10));
             Assert.Single(Requests(sent));

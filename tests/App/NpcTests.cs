@@ -146,7 +146,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void SpaceConfig_TheLocalFileComesFirstAndTheServerWins_AFailedServerStillFinishes()
+        public void SpaceConfig_TheLocalFileComesFirstAndTheServerWins_AFailedOrUnreadableAnswerStillFinishes()
         {
             Addressables.Provide("npc_9102.json", new TextAsset(@"[{""id"":""1"",""name"":""Local""},{""id"":""2"",""name"":""Kept""}]"));
             var before = app.Server.Reply;
@@ -163,6 +163,11 @@ namespace Tests.App
                 var failed = new CheckNpcInfo("9103");
                 Assert.True(AppFixture.RunUntil(failed.IsDone));
                 Assert.Empty(CheckNpcInfo.spaceNPCConf["9103"]);
+
+                app.Server.Reply = (p, b) => (200, @"{""code"":0,""data"":[{""id"":""1""},{""id"":""2"",""audio_effects"":""a,b,c,d,e""},{""id"":""3""}]}");
+                var dropped = new CheckNpcInfo("9104");
+                Assert.True(AppFixture.RunUntil(dropped.IsDone));
+                Assert.Equal(new[] { "1" }, CheckNpcInfo.spaceNPCConf["9104"].Keys);
             }
             finally
             {
@@ -356,6 +361,14 @@ namespace Tests.App
             Assert.Equal("talk", scene.Animation);
             Assert.True(AppFixture.RunUntil(() => AppFixture.Window("UI/NPCDialogPanel.prefab") != null, 10));
 
+            scene.Net.ReceiveVarPool(Media(("npc.interaction_angle", "10")), 0);
+            var origin = Baidu.VR.Singleton2<Player>.Instance.trackingOriginTransform;
+            var rotation = origin.rotation;
+            scene.Go.transform.position = origin.position + Vector3.forward * 3;
+            origin.forward = Vector3.back;
+            trigger.OnTriggerEnter(NpcScene.Collider("Other"));
+            Assert.Equal(2, Requests(sent).Count());
+            origin.rotation = rotation;
             trigger.OnTriggerExit(NpcScene.Collider("Other"));
             EngineLoop.RunFrames(2);
             Assert.Equal("talk", scene.Animation);
@@ -397,6 +410,16 @@ namespace Tests.App
             GlobalData.Instance.CurSpace.isPersonal = false;
             Assert.Equal(("Tree", 1.5f), (scene.Npc.NPCServerName, scene.Npc.CollectDuration));
             Assert.Equal("follow_me", Requests(sent).Single().Args[1]);
+        }
+
+        [Theory]
+        [InlineData("{\"orderindex\":2}", "", "{\"orderindex\":1}", "B")]
+        [InlineData("{\"orderindex\":2}", "{\"orderindex\":3}", "{\"orderindex\":1}", "C")]
+        public void ClientFunctions_SortedByOrderIndex_NoneCountsAsZero(string a, string b, string c, string first)
+        {
+            using var scene = new NpcScene(app, 6, 7031);
+            scene.Net.ReceiveClientFunctions(new List<ClientFunction> { new() { Name = "A", ShowParams = a }, new() { Name = "B", ShowParams = b }, new() { Name = "C", ShowParams = c } });
+            Assert.Equal(first, scene.Npc.NPCServerName);
         }
 
         // ---- J17 dialogs pushed by the server, J18 disconnect, J19 the name tag ----

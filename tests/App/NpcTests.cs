@@ -278,7 +278,7 @@ namespace Tests.App
         // ---- J9 skin-change effect on enable, J10 a local skin change ----
 
         [Fact]
-        public void EnableNet_WithAChangedSkinPlaysItsEffectAtTheNpc_AndTurnsToThePlayerAfterALocalChange()
+        public void EnableNet_WithAChangedSkinPlaysItsEffectAtTheNpc_TurnsToThePlayerAfterALocalChange_AndRechecksTheSkinOnReconnect()
         {
             using var scene = new NpcScene(app, 5, 7007, true, 3);
             scene.Message.info.TransInfo.Position = new Vector3(4, 0, 0);
@@ -291,6 +291,9 @@ namespace Tests.App
             Assert.Equal(new Vector3(4, 0, 0), effect.transform.position);
             EngineLoop.RunFrames(2);
             Assert.Equal(Vector3.forward, scene.Go.transform.forward);
+            scene.Message.info.LocalSkinID = 0;
+            scene.Net.EnableNet(null);
+            Assert.Equal(("", "Ada"), (scene.Npc.Info.SkinID, scene.Npc.Info.name));
             Baidu.VR.Singleton2<Player>.Instance.transform.position = Vector3.zero;
         }
 
@@ -469,6 +472,7 @@ namespace Tests.App
 
             chat.Deliver(new() { Data = new() { TextResult = new() { Answer = "I am Ada" } } });
             Assert.StartsWith("Tts I am Ada 7 ", Session<Baidu.Meta.MCK.AIChat.Protocol.TtsSession>().Calls.Last());
+            Assert.Contains(scene.Animation, new[] { "talkloop", "talkspecial" });
             chat.Deliver(new() { Data = new() { ImageResult = new() { Url = "http://img", TaskId = "t9" } } });
             chat.Deliver(new() { Error = new() { Code = "E1001" } });
             Localization.Texts["ai1002"] = "busy";

@@ -95,6 +95,8 @@ namespace Tests.App
             if (Go != null)
             {
                 NetworkSetting.Instance.Objects.Remove(Message.instanceId);
+                NetworkSetting.Instance.Npcs.Remove(Message.instanceId);
+                NetworkSetting.Instance.NetworkNpcs.RemoveAll(n => n.Info == Message.info);
                 Object.Destroy(Go);
             }
             EngineLoop.RunFrames(2);
@@ -207,22 +209,28 @@ namespace Tests.App
         // ---- J3 switching interaction on ----
 
         [Fact]
-        public void Working_OnApplyActiveFinishedOutsideTheBigWorld_OrWhenAllLayersLoaded()
+        public void Working_OnApplyActiveFinishedOutsideTheBigWorld_OrWhenAllLayersLoadedInIt()
         {
             using var scene = new NpcScene(app, 5, 7004);
+            var world = GlobalData.Instance.CurWorld;
+            ulong bigWorld = world.bigWorldSpaceId;
             Manager.Reset();
             int sent = NetworkManager.Instance.Sent.Count;
             scene.Npc.OnClicked(default);
             Assert.Empty(Requests(sent));
+            world.bigWorldSpaceId = 9101;
             MessageDispatcher.SendMessage(RadioMsg.ApplyActiveFinished.ToString());
-            Assert.True(Manager.IsWorking);
-            Manager.Reset();
+            Assert.False(Manager.IsWorking);
             MessageDispatcher.SendMessage(Baidu.Meta.MCK.InfiniteMap.InfiniteMapMessage.AllLayersLoaded.ToString());
+            Assert.True(Manager.IsWorking);
+            world.bigWorldSpaceId = bigWorld;
+            Manager.Reset();
+            MessageDispatcher.SendMessage(RadioMsg.ApplyActiveFinished.ToString());
             Assert.True(Manager.IsWorking);
             scene.Npc.OnClicked(default);
             Assert.Contains(Requests(sent), c => (string)c.Args[1] == "hello");
         }
-   
+
         // ---- J4 leaving a space, J5 the scene unloading ----
 
         [Fact]

@@ -320,9 +320,9 @@ namespace Tests.App
         [Fact]
         public void NetworkTransferNpc_PlayerEnteringSendsTheFirstFunction_OrTheHostsHook()
         {
+            using var scene = new NpcScene(app, 5, 7032);
             var go = new GameObject("portal");
             var portal = go.AddComponent<NetworkTransferNPC>();
-            MessageDispatcher.SendMessageData(MetaEngineMsg.NetworkTransferNPCAwake.ToString(), go, 0f);
             portal.ReceiveClientFunctions(new List<ClientFunction> { new ClientFunction { TriggerType = "trans", Name = "Hall" } });
             var player = Baidu.VR.Singleton2<Player>.Instance.gameObject.AddComponent<CapsuleCollider>();
             int sent = NetworkManager.Instance.Sent.Count;

@@ -229,10 +229,12 @@ namespace Baidu.Meta.MCK.MetaCore
         public void ReceiveInteractionUpd(string data) => OnReceiveInteractionUpd?.Invoke(data);
     }
 
-    /// <summary>A transfer point on the network: entering it raises <see cref="OnEnter"/>.</summary>
+    /// <summary>A transfer point on the network: it announces itself on Awake (the data is its object); entering it raises <see cref="OnEnter"/>.</summary>
     public class NetworkTransferNPC : global::NetworkObject
     {
         public Action OnEnter;
+
+        void Awake() => com.ootii.Messages.MessageDispatcher.SendMessageData(MetaEngineMsg.NetworkTransferNPCAwake.ToString(), gameObject, 0f);
     }
 
     public class Friend

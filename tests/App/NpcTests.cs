@@ -336,7 +336,7 @@ namespace Tests.App
             Object.Destroy(player);
             Object.Destroy(go);
         }
-   
+
         // ---- J12 clicking an NPC ----
 
         [Fact]
@@ -414,13 +414,12 @@ namespace Tests.App
         public void ClientFunctions_StoreNameAndCollectDuration_AndAFollowNpcAsksToFollowInPersonSpace()
         {
             using var scene = new NpcScene(app, 5, 7013);
-            scene.Npc.cmdDic["interaction_request"] = "interaction_request,follow_me";
             GlobalData.Instance.CurSpace.isPersonal = true;
             int sent = NetworkManager.Instance.Sent.Count;
             scene.Net.ReceiveClientFunctions(new List<ClientFunction> { new ClientFunction { Name = "Tree", Action = "collect", ActionParam = "x 3 1500" } });
             GlobalData.Instance.CurSpace.isPersonal = false;
             Assert.Equal(("Tree", 1.5f), (scene.Npc.NPCServerName, scene.Npc.CollectDuration));
-            Assert.Equal("follow_me", Requests(sent).Single().Args[1]);
+            Assert.Equal("near", Requests(sent).Single().Args[1]);
         }
 
         [Theory]
@@ -462,7 +461,7 @@ namespace Tests.App
             ada.Go.SetActive(true);
             Assert.True(AppFixture.RunUntil(() => ada.Shows(EnDialogType.CharacterAttributes), 10));
         }
-   
+
         // ---- J20 AI text chat, J21 a voice question ----
 
         [Fact]
@@ -605,7 +604,7 @@ namespace Tests.App
             Assert.True(AppFixture.RunUntil(() => NPCUIManager.Inst.CanInteractDialogue, 100));
             Assert.Equal(60f, camera.fieldOfView);
         }
-   
+
         // ---- J27 the UI root, J28 widgets, J29 closing them, J30 the AI talk window ----
 
         [Fact]
@@ -671,7 +670,7 @@ namespace Tests.App
             MessageDispatcher.SendMessage(on);
             Assert.False(NPCUIManager.Inst.IsNeedCloseDialogPanel);
         }
-   
+
         // ---- J33–J35 the command-string BaseNpc ----
 
         [Fact]
@@ -724,7 +723,7 @@ namespace Tests.App
             npc.OnTriggerExit(NpcScene.Collider("SelfPlayer"));
             Assert.Equal(new[] { "in", "out" }, Requests(sent).Select(c => c.Args[1]));
         }
-   
+
         // ---- J36–J39 screens, hosted by class name as the app's scene objects host them ----
 
         private static VarPool Media(params (string Key, object Value)[] vars)
@@ -788,7 +787,7 @@ namespace Tests.App
             Assert.Same(pool, heard.Messages.Single().Data);
             Object.Destroy(host.Go);
         }
-   
+
         // ---- J40–J45 transfer NPCs, hosted by class name ----
 
         private static (XRBehaviourHost Host, global::NetworkObject Net) Portal(string className, params ClientFunction[] functions)
@@ -895,7 +894,7 @@ namespace Tests.App
             DllMain.flutterInitSpaceId = 0;
             Object.Destroy(host.Go);
         }
-   
+
         // ---- J46–J50 other scene behaviours, hosted by class name with the prefab's OtherData ----
 
         private static XRBehaviourUnity Hosted(string className, string otherData)

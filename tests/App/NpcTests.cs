@@ -291,7 +291,9 @@ namespace Tests.App
             using var scene = new NpcScene(app, 5, 7007, true, 3);
             scene.Message.info.TransInfo.Position = new Vector3(4, 0, 0);
             Manager.SkinLocalChangeBegin(7007);
-            Baidu.VR.Singleton2<Player>.Instance.transform.position = new Vector3(4, 0, 9);
+            var player = Baidu.VR.Singleton2<Player>.Instance.transform;
+            var position = player.position;
+            player.position = new Vector3(4, 0, 9);
             scene.Net.EnableNet(scene.Message);
             Assert.False(Manager.IsLocalChangeSkin(7007));
             ParticleSystem effect = null;
@@ -302,7 +304,7 @@ namespace Tests.App
             scene.Message.info.LocalSkinID = 0;
             scene.Net.EnableNet(null);
             Assert.Equal(("", "Ada"), (scene.Npc.Info.SkinID, scene.Npc.Info.name));
-            Baidu.VR.Singleton2<Player>.Instance.transform.position = Vector3.zero;
+            player.position = position;
         }
 
         [Fact]
@@ -414,10 +416,11 @@ namespace Tests.App
         public void ClientFunctions_StoreNameAndCollectDuration_AndAFollowNpcAsksToFollowInPersonSpace()
         {
             using var scene = new NpcScene(app, 5, 7013);
+            bool personal = GlobalData.Instance.CurSpace.isPersonal;
             GlobalData.Instance.CurSpace.isPersonal = true;
             int sent = NetworkManager.Instance.Sent.Count;
             scene.Net.ReceiveClientFunctions(new List<ClientFunction> { new ClientFunction { Name = "Tree", Action = "collect", ActionParam = "x 3 1500" } });
-            GlobalData.Instance.CurSpace.isPersonal = false;
+            GlobalData.Instance.CurSpace.isPersonal = personal;
             Assert.Equal(("Tree", 1.5f), (scene.Npc.NPCServerName, scene.Npc.CollectDuration));
             Assert.Equal("near", Requests(sent).Single().Args[1]);
         }
@@ -810,9 +813,10 @@ namespace Tests.App
             net.ReceiveVarPool(Media(("trans_platform_available", "0,0,0,1,0")), 0);
             var player = Baidu.VR.Singleton2<Player>.Instance.gameObject;
             var navigation = player.GetComponent<Baidu.Meta.MCK.NavMap.PlayerNaviController>() ?? player.AddComponent<Baidu.Meta.MCK.NavMap.PlayerNaviController>();
+            var target = navigation.Target;
             navigation.Target = new Vector3(50, 0, 0);
             portal.OnTriggerEnter(NpcScene.Collider("SelfPlayer"));
-            navigation.Target = null;
+            navigation.Target = target;
             portal.OnTriggerEnter(NpcScene.Collider("Other"));
             Assert.Empty(entered.Messages);
             portal.OnTriggerEnter(NpcScene.Collider("SelfPlayer"));
@@ -886,12 +890,13 @@ namespace Tests.App
             var entrance = host.Go.AddComponent<XRBehaviourUnity>();
             entrance.scriptClassName = "Hotfix.Standard.Mansion.MansionEntrance";
             EngineLoop.RunFrames(2);
+            var flutter = (DllMain.flutterSetSpaceId, DllMain.flutterInitSpaceId);
             (DllMain.flutterSetSpaceId, DllMain.flutterInitSpaceId) = (presetSpace, 42);
             int sent = NetworkManager.Instance.Sent.Count;
             host.Go.GetComponent<TransBaseNpc>().OnTriggerEnter(NpcScene.Collider("SelfPlayer"));
             Assert.Equal(expected, Requests(sent).Single().Args[1]);
             Assert.False(DllMain.flutterSetSpaceId);
-            DllMain.flutterInitSpaceId = 0;
+            (DllMain.flutterSetSpaceId, DllMain.flutterInitSpaceId) = flutter;
             Object.Destroy(host.Go);
         }
 

@@ -195,7 +195,7 @@ namespace Baidu.Meta.MCK.MetaCore
     /// <summary>The objects, players and NPCs the connection knows.</summary>
     public class NetworkSetting
     {
-        public static NetworkSetting Instance { get; } = new NetworkSetting();
+        public static NetworkSetting Instance => Baidu.VR.Singleton2<NetworkSetting>.Instance;
 
         public Dictionary<ulong, global::NetworkObject> Objects { get; } = new Dictionary<ulong, global::NetworkObject>();
         public Dictionary<ulong, NetworkPlayer> Players { get; } = new Dictionary<ulong, NetworkPlayer>();
@@ -229,10 +229,12 @@ namespace Baidu.Meta.MCK.MetaCore
         public void ReceiveInteractionUpd(string data) => OnReceiveInteractionUpd?.Invoke(data);
     }
 
-    /// <summary>A transfer point on the network: entering it raises <see cref="OnEnter"/>.</summary>
+    /// <summary>A transfer point on the network: it announces itself on Awake (the data is its object); entering it raises <see cref="OnEnter"/>.</summary>
     public class NetworkTransferNPC : global::NetworkObject
     {
         public Action OnEnter;
+
+        void Awake() => com.ootii.Messages.MessageDispatcher.SendMessageData(MetaEngineMsg.NetworkTransferNPCAwake.ToString(), gameObject, 0f);
     }
 
     public class Friend

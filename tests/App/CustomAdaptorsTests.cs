@@ -1001,9 +1001,11 @@ namespace Tests.App
             CustomAdaptorsKit.WithEntrances(0, () =>
             {
                 int before = meetings.Count;
+                var open = Baidu.Meta.MCK.UI.UIManager.Instance.Opened.ToList();
                 MainUI.GotoConferenceHaTwoPanel();
-                Assert.True(AppFixture.RunUntil(() => AppFixture.Window("UI/ServiceRetaining.prefab") != null, 10));
-                AppFixture.Window("UI/ServiceRetaining.prefab").GetComponent<Baidu.Meta.MCK.UI.CommonRemindWindow>().confirmBtn.onClick.Invoke();
+                GameObject ask = null;
+                Assert.True(AppFixture.RunUntil(() => (ask = AppFixture.Window("UI/ServiceRetaining.prefab")) != null && !open.Contains(ask), 10));
+                ask.GetComponent<Baidu.Meta.MCK.UI.CommonRemindWindow>().confirmBtn.onClick.Invoke();
                 Assert.Equal(new[] { 1 }, meetings.Skip(before));
                 MainUI.GotoConferenceHaNoPanel(1);
                 Assert.Equal(new[] { 1, 1 }, meetings.Skip(before));

@@ -808,8 +808,11 @@ namespace Tests.App
             var portal = host.Go.GetComponent<TransBaseNpc>();
             using var entered = new Heard("OnEnterTransNpc");
             net.ReceiveVarPool(Media(("trans_platform_available", "1,0,0,0,0")), 0);
+            var open = UIManager.Instance.Opened.ToList();
             portal.OnTriggerEnter(NpcScene.Collider("SelfPlayer"));
-            Assert.True(AppFixture.RunUntil(() => UIManager.Instance.Opened.Any(w => w != null && w.name.StartsWith("UI/ServiceRetaining.prefab") && w.activeSelf), 10));
+            GameObject refused = null;
+            Assert.True(AppFixture.RunUntil(() => (refused = UIManager.Instance.Opened.Except(open).FirstOrDefault(w => w != null && w.activeSelf && w.name.StartsWith("UI/ServiceRetaining.prefab"))) != null, 10));
+            refused.GetComponent<CommonRemindWindow>().confirmBtn.onClick.Invoke();
             net.ReceiveVarPool(Media(("trans_platform_available", "0,0,0,1,0")), 0);
             var player = Baidu.VR.Singleton2<Player>.Instance.gameObject;
             var navigation = player.GetComponent<Baidu.Meta.MCK.NavMap.PlayerNaviController>() ?? player.AddComponent<Baidu.Meta.MCK.NavMap.PlayerNaviController>();

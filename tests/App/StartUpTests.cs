@@ -1,3 +1,4 @@
+using System.Linq;
 using Baidu.APPFramework.Native;
 using Baidu.Meta.MCK.UI;
 using UnityEngine;
@@ -21,7 +22,8 @@ namespace Tests.App
         {
             Assert.Null(AppFixture.Window("UI/PrivacyProtection.prefab")); // the intro is not played again once its mark is set
             GameObject permission = null;
-            Assert.True(AppFixture.RunUntil(() => (permission = AppFixture.Window("UI/ServiceRetaining.prefab")) != null));
+            // The permission window opens at the start, before any window that a test opens.
+            Assert.True(AppFixture.RunUntil(() => (permission = UIManager.Instance.Opened.FirstOrDefault(w => w != null && w.activeSelf && w.name.StartsWith("UI/ServiceRetaining.prefab"))) != null));
 
             permission.GetComponent<CommonRemindWindow>().onConfirmClick.Invoke();
             Assert.Contains(PermissionType.CAMERA, Baidu.VR.Singleton2<DeviceInterface>.Instance.Requested);

@@ -1,0 +1,469 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Type = System.Type;
+using UIManager = Baidu.Meta.MCK.UI.UIManager;
+using StatusBar = Baidu.Meta.MCK.MainUI.StatusBar;
+using Baidu.Meta.MCK.MetaCore;
+using Baidu.Meta.MCK.MetaCore.Adaptor;
+using Baidu.Meta.MCK.UI;
+using Baidu.VR.Zion.Global.Message;
+using com.ootii.Messages;
+using Hotfix;
+using Hotfix.Custom.Adaptor;
+using Hotfix.Standard.UI;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static Tests.App.MainLogicShellKit;
+using Object = UnityEngine.Object;
+using Tips = Baidu.Meta.MCK.UI.Utils;
+
+namespace Tests.App
+{
+    /// <summary>The windows and managers of Standard/UI (ui-root.md), reached as the app and the layer reach them.</summary>
+    [Collection("App")]
+    public class UiRootTests
+    {
+        private readonly AppFixture app;
+
+        public UiRootTests(AppFixture app)
+        {
+            this.app = app;
+        }
+
+        internal static MainUIServiceAdaptor MainUI => (MainUIServiceAdaptor)Baidu.Meta.MCK.MetaCore.Singleton<AdaptorMgr>.Inst.Get<Baidu.Meta.MCK.MainUI.Adaptor.IMainUIServiceAdaptor>();
+
+        internal static object Field(object owner, string name) =>
+            (owner as Type ?? owner.GetType()).GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(owner is Type ? null : owner);
+
+        internal static void SetField(object owner, string name, object value) =>
+            (owner as Type ?? owner.GetType()).GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).SetValue(owner is Type ? null : owner, value);
+
+        internal static Button ButtonIn(XRBehaviourHost host, int slot) => host.Slot(slot).GetComponent<Button>();
+
+        // J35
+        [Fact]
+        public void Pop_TwoButtonDialogShowsItsTexts_LeftRunsTheCallback_AndClosesIt()
+        {
+            var adaptor = (AvatarCustomizationLogicAdaptor)Baidu.Meta.MCK.MetaCore.Singleton<AdaptorMgr>.Inst.Get<Baidu.Meta.MCK.AvatarCustomizationLogic.Adaptor.IAvatarCustomizationLogicAdaptor>();
+            int confirmed = 0;
+            adaptor.ShowPopTip("删除", "确定删除吗", () => confirmed++);
+            GameObject pop = null;
+            Assert.True(AppFixture.RunUntil(() => (pop = AppFixture.Window("UI/2ButtonPop.prefab")) != null, 10));
+            var host = pop.GetComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>();
+            Assert.Equal(new[] { "删除", "确定删除吗", "确认", "取消" }, Enumerable.Range(0, 4).Select(i => host.ExtralDatas[i].parama.GetComponent<Text>().text));
+            host.DllClass.OnUIEventListener("BtnLeft", pop);
+            Assert.Equal(1, confirmed);
+            Assert.Null(AppFixture.Window("UI/2ButtonPop.prefab"));
+
+            // A one-button dialog runs its callback on its only button; the two-button one's cancel only closes.
+            adaptor.ShowPopTipOneBtn("提示", "一个按钮", () => confirmed += 10);
+            Assert.True(AppFixture.RunUntil(() => (pop = AppFixture.Window("UI/1ButtonPop.prefab")) != null, 10));
+            pop.GetComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>().DllClass.OnUIEventListener("Btn", pop);
+            adaptor.ShowPopTip("再次", "取消", () => confirmed += 100);
+            EngineLoop.RunFrame();
+            pop = AppFixture.Window("UI/2ButtonPop.prefab");
+            pop.GetComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>().DllClass.OnUIEventListener("BtnRight", pop);
+            Assert.Equal(11, confirmed);
+            Assert.Null(AppFixture.Window("UI/1ButtonPop.prefab"));
+            Assert.Null(AppFixture.Window("UI/2ButtonPop.prefab"));
+        }
+
+        // J46
+        [Fact]
+        public void TipsQueue_ShowsTheFirstAtOnce_ThenOneEveryHalfSecond()
+        {
+            int before = Tips.Shown.Count;
+            AppFixture.RunUntil(() => false, 30); // the queue's timer finds it empty: idle
+            for (int i = 0; i < 3; i++)
+            {
+                Hotfix.Standard.Utils.ShowPropTips("道具", null, "#" + i);
+            }
+            Assert.Equal(new[] { "道具#0" }, Tips.Shown.Skip(before));
+            AppFixture.RunUntil(() => false, 26);
+            Assert.Equal(2, Tips.Shown.Count - before);
+            AppFixture.RunUntil(() => false, 26);
+            Assert.Equal(new[] { "道具#0", "道具#1", "道具#2" }, Tips.Shown.Skip(before));
+        }
+
+        // J28
+        [Fact]
+        public void FullScreenWaiting_ClosesItselfThreeSecondsAfterEachShowing()
+        {
+            var waiting = Layer.Host("Hotfix.Standard.UI.FullScreenWaiting", "UI/FullScreenWaiting/FullScreenWaiting.prefab");
+            try
+            {
+                for (int showing = 0; showing < 2; showing++)
+                {
+                    UIManager.Instance.Open(waiting.Go);
+                    EngineLoop.RunFrames(140);
+                    Assert.True(waiting.Go.activeSelf);
+                    EngineLoop.RunFrames(12);
+                    Assert.False(waiting.Go.activeSelf);
+                }
+            }
+            finally
+            {
+                Object.Destroy(waiting.Go);
+            }
+        }
+
+        // J52
+        [Theory]
+        [InlineData(1, 1)]
+        [InlineData(2, 2)]
+        [InlineData(7, 3)]
+        public void ViolationNotice_ShowsTheTextOfTheCount_AndConfirmClosesIt(int count, int text)
+        {
+            int was = NetworkManager.Instance.forbidCnt;
+            NetworkManager.Instance.forbidCnt = count;
+            try
+            {
+                MainUI.ShowViolationNoticeWindow(null);
+                GameObject notice = null;
+                Assert.True(AppFixture.RunUntil(() => (notice = AppFixture.Window("UI/ViolationNoticeWindow.prefab")) != null, 10));
+                var host = notice.GetComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>();
+                Assert.Equal(new[] { 1, 2, 3 }.Select(i => i == text), Enumerable.Range(1, 3).Select(i => host.ExtralDatas[i].parama.gameObject.activeSelf));
+                host.ExtralDatas[0].parama.GetComponent<Button>().onClick.Invoke();
+                EngineLoop.RunFrame();
+                Assert.True(notice == null);
+            }
+            finally
+            {
+                NetworkManager.Instance.forbidCnt = was;
+            }
+        }
+
+        // J54
+        [Fact]
+        public void VoiceAssistant_OpensOnTheHostMessage_AndItsCloseReportsTheTimes()
+        {
+            var voice = Layer.Host("Hotfix.Standard.UI.VoiceInteractionWindow", "UI/VoiceInteractionWindow.prefab");
+            bool working = ShortcutKeysManager.IsWorking;
+            ShortcutKeysManager.SetIsWorking(true);
+            try
+            {
+                Assert.True(voice.Go.GetComponent<VoiceInterationWindow>().FirstTipsShown > 0);
+                var window = new GameObject("voice assistant");
+                MessageDispatcher.SendMessageData("openWindow", window);
+                Assert.Contains(window, UIManager.Instance.Opened);
+                Assert.Equal(ShortcutKeysManager.KeyType.VoiceAI, Field(typeof(ShortcutKeysManager), "_currType"));
+
+                int uploads = Report.Instance.Uploads.Count;
+                Assert.False(voice.Unity.DllClass.OnUIEventListener("closeWindow", window));
+                EngineLoop.RunFrame();
+                var upload = Report.Instance.Uploads.Skip(uploads).Single();
+                Assert.Equal("1", upload["001001"]);
+                Assert.NotNull(upload["001002"]);
+                Assert.DoesNotContain(window, UIManager.Instance.Opened);
+                Assert.Equal(ShortcutKeysManager.KeyType.None, Field(typeof(ShortcutKeysManager), "_currType"));
+                Object.Destroy(window);
+            }
+            finally
+            {
+                ShortcutKeysManager.SetIsWorking(working);
+                Object.Destroy(voice.Go);
+            }
+        }
+
+        // J55
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void VoiceAssistant_AsksForTheMicrophone_OnlyWhenContinued(bool proceed)
+        {
+            var voice = Layer.Host("Hotfix.Standard.UI.VoiceInteractionWindow", "UI/VoiceInteractionWindow.prefab");
+            var device = Baidu.VR.Singleton2<Baidu.APPFramework.Native.DeviceInterface>.Instance;
+            int asked = device.Requested.Count;
+            var open = UIManager.Instance.Opened.ToList();
+            try
+            {
+                voice.Unity.DllClass.OnUIEventListener("openCheckPemission", voice.Go);
+                GameObject window = null;
+                Assert.True(AppFixture.RunUntil(() => !open.Contains(window = AppFixture.Window("UI/ServiceRetaining.prefab")), 10));
+                var remind = window.GetComponent<CommonRemindWindow>();
+                Assert.Equal("继续", remind.confirmBtnTxt.text);
+                (proceed ? remind.onConfirmClick : remind.onCancelClick).Invoke();
+                Assert.DoesNotContain(window, UIManager.Instance.Opened);
+                Assert.Equal(proceed ? new[] { Baidu.APPFramework.Native.PermissionType.MICROPHONE } : new Baidu.APPFramework.Native.PermissionType[0], device.Requested.Skip(asked));
+                Object.Destroy(window);
+            }
+            finally
+            {
+                Object.Destroy(voice.Go);
+            }
+        }
+
+        // J50, J51
+        [Fact]
+        public void UserDefinedButtons_WaitForTheCorners_GoToTheirCornerAtTheirIndex_AndGoOnLeavingTheSpace()
+        {
+            var bar = Hotfix.Standard.Singleton<UserDefinedBarMngr>.Inst;
+            var corners = Enumerable.Range(0, 6).Select(i => new GameObject("corner " + i)).ToArray();
+            new GameObject("first").transform.SetParent(corners[3].transform);
+            var button = new GameObject("diy");
+            var unsupported = new GameObject("left top");
+            var brand = new GameObject("brand");
+            bool ini = (bool)Field(bar, "_ini");
+            SetField(bar, "_ini", false);
+            try
+            {
+                MessageDispatcher.SendMessageData("Type_MainUIDIY", new Args2 { arg1 = "{\"Type\":\"DeveloperDIY_Button\",\"Index\":0,\"UserDefinedUI\":" + (int)UserDefinedUI.UserDefinedUI_RightTop + "}", arg2 = button });
+                bar.AddObj(new UserDefinedBtnData { type = UserDefinedUI.UserDefinedUI_LeftTop, obj = unsupported });
+                Assert.Null(button.transform.parent);
+                MainUI.UserDefinedBarMngr_Init(corners[0], corners[1], corners[2], corners[3], corners[4], corners[5]);
+                Assert.Same(corners[3].transform, button.transform.parent);
+                Assert.Equal(0, button.transform.GetSiblingIndex());
+                Assert.Null(unsupported.transform.parent);
+
+                Hotfix.Standard.Singleton<Hotfix.Standard.DeveloperInterface>.Inst.TopNameBrandDIY(new Message { Data = new Args1 { arg1 = brand } });
+                GlobalData.SendCoreEvent("LeaveSpace");
+                EngineLoop.RunFrames(2);
+                Assert.True(button == null);
+                Assert.True(brand == null);
+                Assert.True(unsupported != null);
+            }
+            finally
+            {
+                SetField(bar, "_ini", ini);
+                foreach (var o in corners.Append(unsupported))
+                {
+                    Object.Destroy(o);
+                }
+            }
+        }
+    }
+
+    /// <summary>The zone-download manager and its panel, rows and banner (J16–J27), with two projects served by the local listener.</summary>
+    [Collection("App")]
+    public class UiRootZoneDownloadTests
+    {
+        private const string Projects = "{\"code\":0,\"data\":[{\"project_id\":9101,\"name\":\"湖畔\",\"total_size\":2048000,\"resource_dir\":\"lake\",\"space_info\":[{\"id\":9201}],\"exitPositionInfo\":{\"start_x\":3,\"start_y\":0,\"start_z\":4}},{\"project_id\":9102,\"name\":\"山顶\",\"total_size\":1024,\"resource_dir\":\"peak\",\"space_info\":[{\"id\":9202}]}]}";
+        private static bool started;
+        private static bool createdHere;
+        private static (string Name, long Size, string Dir, Vector3 Exit, DownLoadStatus Status, bool IsNew) startLake;
+        private readonly AppFixture app;
+        private readonly Func<string, string, (int, string)> saved;
+
+        private static ZoneDownload_UIManager Manager => Hotfix.Standard.Singleton<ZoneDownload_UIManager>.Inst;
+
+        public UiRootZoneDownloadTests(AppFixture app)
+        {
+            this.app = app;
+            saved = app.Server.Reply;
+            app.Server.Reply = (path, body) => path.EndsWith("/project/list") ? (200, Projects)
+                : path.EndsWith("/project/get") ? (200, "{\"code\":0,\"data\":" + Baidu.VR.LitJson.JsonMapper.ToObject(Projects)["data"][app.Server.Requests.Last().Query.Contains("9202") ? 1 : 0].ToJson() + "}")
+                : saved(path, body);
+            if (!started)
+            {
+                started = true;
+                var store = (IDictionary)typeof(Baidu.VR.Singleton2<>).Assembly.GetType("Baidu.VR.SingletonStore").GetField("instances", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                createdHere = !store.Contains(typeof(ZoneDownload_UIManager));
+                PlayerPrefs.SetString("SpaceList", "{\"list\":[9101]}");
+                PlayerPrefs.SetString("SpaceItem_9101", "{\"status\":4,\"isNew\":true,\"curSize\":2000}");
+                _ = UiRootTests.MainUI.IsDownloading; // the main UI's first look at the downloads creates the manager
+                if (!createdHere)
+                {
+                    SpaceManager.GetNetProjectList(null);
+                    AppFixture.RunUntil(() => SpaceManager.projItems.ContainsKey(9101), 200);
+                    Hotfix.Standard.Singleton<ZoneDownload_UIManager>.Inst.CheckAddDownloadedProject(SpaceManager.projItems[9101]);
+                }
+                Assert.True(AppFixture.RunUntil(() => Manager.isInitSuccess && Manager.GetProjectData(9101) != null, 300));
+                var lake = Manager.GetProjectData(9101);
+                startLake = (lake.name, lake.totalSize, lake.resourceDir, lake.exitPosition, lake.status, lake.isNew);
+            }
+        }
+
+        private void Restore() => app.Server.Reply = saved;
+
+        // J16
+        [Fact]
+        public void Start_LoadsTheProjectList_AndKeepsTheStoredProjectsWithTheirState()
+        {
+            try
+            {
+                Assert.Equal(("湖畔", 2000L, "lake", new Vector3(3, 0, 4), DownLoadStatus.SUCCESS), (startLake.Name, startLake.Size, startLake.Dir, startLake.Exit, startLake.Status));
+                Assert.Equal(new[] { 9201L }, Manager.GetProjectData(9101).spaceIdList);
+                Assert.Equal("山顶", SpaceManager.projItems[9102].name);
+                if (createdHere)
+                {
+                    Assert.True(startLake.IsNew);
+                    Assert.Equal("?client_type=4", app.Server.Last("/xirang/api/v2/vr/client/project/list").Query);
+                }
+            }
+            finally
+            {
+                Restore();
+            }
+        }
+    
+        // J17
+        [Fact]
+        public void DownloadList_OpensOverTheManagersProjects_AndItsCloseClosesIt()
+        {
+            try
+            {
+                UiRootTests.MainUI.OpenDownloadPanel();
+                GameObject panel = null;
+                Assert.True(AppFixture.RunUntil(() => (panel = AppFixture.Window("UI/ZoneDownload/ZoneDownloadPanel.prefab")) != null, 20));
+                EngineLoop.RunFrames(2);
+                var host = new XRBehaviourHost(panel.GetComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>());
+                Assert.Same(Manager.projs, ((DynamicInfinityListRenderer)host.Slot(1).GetComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>().DllClass).GetDataProvider());
+                Assert.False(host.Slot(0).gameObject.activeSelf); // the "nothing downloaded" notice
+                host.Slot(4).GetComponent<Button>().onClick.Invoke();
+                Assert.Null(AppFixture.Window("UI/ZoneDownload/ZoneDownloadPanel.prefab"));
+            }
+            finally
+            {
+                Restore();
+            }
+        }
+    
+        private static GameObject NewTopPin(List<GameObject> before)
+        {
+            GameObject pin = null;
+            Assert.True(AppFixture.RunUntil(() => (pin = UIManager.Instance.Opened.LastOrDefault(w => w != null && w.activeSelf && w.name.StartsWith("UI/ZoneDownload/Download_TopPin.prefab") && !before.Contains(w))) != null, 30));
+            return pin;
+        }
+
+        private static Hotfix.Standard.UI.DownloadTopPin PinOf(GameObject pin) => (DownloadTopPin)pin.GetComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>().DllClass;
+
+        // J22, J23, J18, J21
+        [Fact]
+        public void Walking_ToAnUndownloadedArea_OffersIt_TheBannerDownloadsIt_ThenGoesThere()
+        {
+            var calls = NetworkManager.Instance.Sent;
+            try
+            {
+                // Auto-walking asks the area's project and whether its resources need an update (here: up to date, nothing offered).
+                int asked = app.Server.Requests.Count;
+                Baidu.Meta.MCK.NavMap.NavigationBase.area = new Baidu.Meta.MCK.NavMap.NavigationArea { name = "山顶", transCopyId = 9202 };
+                ((NavigationBaseAdaptor)Baidu.Meta.MCK.MetaCore.Singleton<AdaptorMgr>.Inst.Get<Baidu.Meta.MCK.NavMap.Adaptor.INavigationBaseAdaptor>()).OnStartAutoWalk(Vector3.zero);
+                Assert.True(AppFixture.RunUntil(() => app.Server.Requests.Skip(asked).Any(r => r.Query == "?space_id=9202&client_type=4"), 200));
+
+                // An update to offer (as CheckDownload raises it) shows the pre-download banner; its "download" downloads on Wi-Fi.
+                var open = UIManager.Instance.Opened.ToList();
+                Hotfix.Standard.Utils.Send(DownLoadMsg.DOWNLOAD_TRIGGER.ToString(), new ProjectData { projectId = 9102, name = "山顶", totalSize = 1, status = DownLoadStatus.ASK });
+                GameObject ask = NewTopPin(open);
+                var host = new XRBehaviourHost(ask.GetComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>());
+                Assert.Equal(Hotfix.Standard.Utils.GetText("ZoneDownload_PreDownload", "山顶"), host.Slot(1).GetComponent<Text>().text);
+                Assert.True(host.Slot(6).gameObject.activeSelf);
+                using var success = new Heard(DownLoadMsg.DOWNLOAD_SUCCESS_ID.ToString());
+                open = UIManager.Instance.Opened.ToList();
+                host.Slot(8).GetComponent<Button>().onClick.Invoke();
+                Assert.True(AppFixture.RunUntil(() => success.Messages.Count > 0, 100));
+                Assert.Equal(9102L, success.Messages[0].Data);
+                var peak = Manager.GetProjectData(9102);
+                Assert.Equal((DownLoadStatus.SUCCESS, true), (peak.status, peak.isNew));
+                Assert.Contains("\"status\":4", PlayerPrefs.GetString("SpaceItem_9102"));
+                GameObject done = NewTopPin(open);
+                Assert.Equal(Hotfix.Standard.Utils.GetText("ZoneDownload_DownloadSuccess", "山顶"), new XRBehaviourHost(done.GetComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>()).Slot(1).GetComponent<Text>().text);
+
+                // "go" in the big world asks where the player may be transferred, then transfers to the project's allowed space.
+                int sent = calls.Count;
+                PinOf(done).OnUIEventListener("go", done);
+                var ask2 = calls.Skip(sent).Single(c => c.Args[1] as string == "#get_condition_trans_config");
+                Assert.False(peak.isNew);
+                ask2.Reply(NetworkErrorCode.SUCCESS, "[9202]");
+                Assert.Contains(calls.Skip(sent), c => c.Args[1] as string == "#condition_transfer 9202");
+            }
+            finally
+            {
+                Baidu.Meta.MCK.NavMap.NavigationBase.area = null;
+                foreach (var pin in UIManager.Instance.Opened.Where(w => w != null && w.name.StartsWith("UI/ZoneDownload/Download_TopPin.prefab")).ToList())
+                {
+                    UIManager.Instance.Close(pin);
+                }
+                Restore();
+            }
+        }
+
+        // J19, J24
+        [Fact]
+        public void StopAll_PausesTheRunningDownload_AndCallsBackWhenTheAppCancelled()
+        {
+            try
+            {
+                using var status = new Heard("DownloadingStatus");
+                Manager.Download(9101L);
+                var lake = Manager.GetProjectData(9101);
+                Assert.Equal(DownLoadStatus.DOWNLOAD, lake.status);
+                Assert.True(UiRootTests.MainUI.IsDownloading);
+                var last = (Args2)status.Messages.Last().Data;
+                Assert.Equal(true, last.arg2);
+                int stopped = 0;
+                Manager.StopAllDownload(() => stopped++);
+                Assert.Equal(DownLoadStatus.PAUSE, lake.status);
+                Assert.False(Manager.CanGoOnDownLoad);
+                EngineLoop.RunFrames(10);
+                Assert.Equal(0, stopped);
+                GlobalData.SendCoreEvent("CancelLoad", null, true); // the app's loader has stopped
+                Assert.Equal(1, stopped);
+                Assert.False(UiRootTests.MainUI.IsDownloading);
+            }
+            finally
+            {
+                Manager.CanGoOnDownLoad = true;
+                Manager.SaveLocalProjectStatus(Manager.GetProjectData(9101), DownLoadStatus.SUCCESS);
+                Restore();
+            }
+        }
+
+        // J25, J26: a space's project comes from the cache unless its size is not known yet (then from the server)
+        [Theory]
+        [InlineData(2000L, false)]
+        [InlineData(0L, true)]
+        public void ClearNew_ClearsAndSavesTheFlag_AndTheProjectOfASpaceComesFromTheCacheWhenItsSizeIsKnown(long size, bool fetched)
+        {
+            var lake = Manager.GetProjectData(9101);
+            long sizeWas = lake.totalSize;
+            try
+            {
+                lake.isNew = true;
+                int before = UiRootTests.MainUI.GetNewCount;
+                Manager.ClearNew(9101);
+                Assert.Equal(before - 1, UiRootTests.MainUI.GetNewCount);
+                Assert.Contains("\"isNew\":false", PlayerPrefs.GetString("SpaceItem_9101"));
+
+                lake.totalSize = size;
+                ProjectData got = null;
+                int asked = app.Server.Requests.Count;
+                SpaceManager.GetProjectInfo(9201L, (error, data) => got = data);
+                Assert.True(AppFixture.RunUntil(() => got != null, 200));
+                Assert.Equal(("湖畔", fetched), (got.name, app.Server.Requests.Skip(asked).Any(r => r.Query == "?space_id=9201&client_type=4")));
+            }
+            finally
+            {
+                lake.totalSize = sizeWas;
+                Restore();
+            }
+        }
+
+        // J27
+        [Fact]
+        public void TransferBadge_FollowsItsSpacesProject_AndShowsTheWaitingIcon()
+        {
+            var badge = Layer.Host("Hotfix.Standard.UI.SpaceDownloadStatus", "UI/ZoneDownload/DownloadQuad.prefab");
+            try
+            {
+                var status = (SpaceDownloadStatus)badge.Unity.DllClass;
+                status.IniSpaceInfo(new List<Baidu.Meta.MCK.World.Protocol.Defines.ClientFunction> { new Baidu.Meta.MCK.World.Protocol.Defines.ClientFunction { Param = "9202 1" } });
+                Assert.True(AppFixture.RunUntil(() => status.CurDownloadData != null, 200));
+                Assert.Equal(9102L, status.CurDownloadData.projectId);
+                Hotfix.Standard.Utils.Send(DownLoadMsg.BTN_TASK_PAUSE.ToString(), new ProjectData { projectId = 9102, status = DownLoadStatus.WAIT });
+                Assert.True(badge.Go.activeSelf);
+                Assert.True(badge.Slot(1).gameObject.activeSelf);
+                Hotfix.Standard.Utils.Send(DownLoadMsg.DOWNLOAD_SUCCESS.ToString(), new ProjectData { projectId = 9102, status = DownLoadStatus.SUCCESS });
+                Assert.False(badge.Go.activeSelf);
+            }
+            finally
+            {
+                Object.Destroy(badge.Go);
+                Restore();
+            }
+        }
+    }
+}

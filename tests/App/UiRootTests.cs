@@ -235,6 +235,229 @@ namespace Tests.App
                 }
             }
         }
+
+        /// <summary>Keeps the shortcut keys working with no window or panel open for the span of a test; puts the app's state back.</summary>
+        internal sealed class ShortcutsFree : IDisposable
+        {
+            private readonly bool working = ShortcutKeysManager.IsWorking;
+            private readonly object type = Field(typeof(ShortcutKeysManager), "_currType");
+            private readonly IDictionary windows = (IDictionary)Field(UIManager.Instance, "windows");
+            private readonly IDictionary panels = (IDictionary)Field(UIManager.Instance, "panels");
+            private readonly Hashtable kept = new Hashtable();
+
+            public ShortcutsFree()
+            {
+                foreach (var d in new[] { windows, panels })
+                {
+                    kept[d] = new Hashtable(d);
+                    d.Clear();
+                }
+                ShortcutKeysManager.SetIsWorking(true);
+                SetField(typeof(ShortcutKeysManager), "_currType", ShortcutKeysManager.KeyType.None);
+            }
+
+            public void Dispose()
+            {
+                foreach (var d in new[] { windows, panels })
+                {
+                    d.Clear();
+                    foreach (DictionaryEntry e in (Hashtable)kept[d]) d[e.Key] = e.Value;
+                }
+                SetField(typeof(ShortcutKeysManager), "_currType", type);
+                ShortcutKeysManager.SetIsWorking(working);
+            }
+        }
+
+        // J43: a key opens its panel through the status bar when nothing is open, and closes the panel it opened
+        [Theory]
+        [InlineData("Bag", "OpenBackpack", "ShortcutKey_Bag")]
+        [InlineData("Radio", "Open_RadioFeature", "ShortcutKey_Radio")]
+        [InlineData("Album", "Open_Photo", "ShortcutKey_Album")]
+        [InlineData("Profile", "OpenIntegratedPanel", "ShortcutKey_Profile")]
+        [InlineData("Setting", "OnSettingsBtnClicked", "ShortcutKey_Setting")]
+        [InlineData("VoiceAI", "WakeUpXiaodu", null)]
+        public void ShortcutKey_OpensItsPanel_AndTheSameKeyClosesIt(string key, string opened, string closeMessage)
+        {
+            using var free = new ShortcutsFree();
+            var bar = StatusBar.Instance;
+            int events = bar.Events.Count;
+            MainUI.ShortKeySwitchOnOff(key);
+            Assert.Equal(new[] { opened }, bar.Events.Skip(events));
+            MainUI.ShowShortKeyWindow(key); // the panel tells it opened
+            if (closeMessage != null)
+            {
+                using var close = new Heard(closeMessage);
+                MainUI.ShortKeySwitchOnOff(key);
+                Assert.Single(close.Messages);
+            }
+            Assert.Single(bar.Events.Skip(events));
+        }
+
+        // J43: the map and the microphone; other open UI blocks keys, an open map is adopted so that M closes it
+        [Fact]
+        public void ShortcutKey_MapShowsAndHides_MicrophoneToggles_AndOpenUiBlocks()
+        {
+            using var free = new ShortcutsFree();
+            using var show = new Heard(ShortcutKeysManager.KEY_MAP_SHOW);
+            using var hide = new Heard(ShortcutKeysManager.KEY_MAP_HIDE);
+            MainUI.ShortKeySwitchOnOff("Map");
+            MainUI.ShowShortKeyWindow("Map");
+            MainUI.ShortKeySwitchOnOff("Map");
+            Assert.Equal((1, 1), (show.Messages.Count, hide.Messages.Count));
+
+            bool mic = StatusBar.Instance.micEnabled;
+            MainUI.ShortKeySwitchOnOff("Microphone");
+            Assert.Equal(!mic, StatusBar.Instance.micEnabled);
+            MainUI.ShortKeySwitchOnOff("Microphone");
+
+            var map = new GameObject("TinyMapPanel");
+            map.transform.SetParent(UIManager.Instance.panelTrans);
+            var other = new GameObject("Other");
+            try
+            {
+                UIManager.Instance.OpenPanel("UI/TinyMapPanel.prefab", map);
+                UIManager.Instance.OpenPanel("UI/Other.prefab", other);
+                int events = StatusBar.Instance.Events.Count;
+                MainUI.ShortKeySwitchOnOff("Bag");
+                Assert.Equal(events, StatusBar.Instance.Events.Count);
+                MainUI.ShortKeySwitchOnOff("Map");
+                Assert.Equal(2, hide.Messages.Count);
+            }
+            finally
+            {
+                UIManager.Instance.Close(map);
+                UIManager.Instance.Close(other);
+                Object.Destroy(map);
+                Object.Destroy(other);
+            }
+        }
+
+        // J44, J45, J43 (panels closing tell it by "HidingWindow")
+        [Fact]
+        public void Enter_OpensChat_EscClosesIt_AndInOnesOwnSpaceGoMySpaceConfirmReturnsToTheStart()
+        {
+            using var free = new ShortcutsFree();
+            using var chat = new Heard(ShortcutKeysManager.KEY_CHAT);
+            int events = StatusBar.Instance.Events.Count;
+            MainUI.ShortKeyOnConfirm();
+            Assert.Equal(new[] { "Open_FriendChat" }, StatusBar.Instance.Events.Skip(events));
+            MainUI.ShortKeyOnEscTriggered();
+            Assert.Single(chat.Messages);
+            MessageDispatcher.SendMessageData("HidingWindow", "Chat");
+            MainUI.ShortKeyOnEscTriggered();
+            Assert.Single(chat.Messages);
+
+            var space = GlobalData.Instance.CurSpace;
+            GlobalData.Instance.CurSpace = new Space { id = space.id, isPersonal = true };
+            try
+            {
+                var sent = NetworkManager.Instance.Sent;
+                int calls = sent.Count;
+                MainUI.ShowShortKeyWindow("GoMySpace");
+                MainUI.ShortKeyOnConfirm();
+                Assert.Equal("已经在自己的空间了", Tips.Shown.Last());
+                Assert.Equal("#get_space_start_pos", sent.Skip(calls).Single().Args[1]);
+                Assert.Equal(ShortcutKeysManager.KeyType.None, Field(typeof(ShortcutKeysManager), "_currType"));
+            }
+            finally
+            {
+                GlobalData.Instance.CurSpace = space;
+            }
+        }
+
+        // J39, J40
+        [Fact]
+        public void PersonalSpaceInfo_ShowsTheIdOwnerAndName_CopiesTheId_AndCloses()
+        {
+            var network = NetworkManager.Instance;
+            ulong copy = network.CurSpaceCopyId;
+            var vars = network.CurrentSpace.Pool.AllVars;
+            network.CurSpaceCopyId = 4242;
+            vars["space.personal_copy.usr_info"] = new VarObj("{\"host\":\"山中那座小屋的主人\",\"usrid\":\"77\"}", false, false, false);
+            var saved = app.Server.Reply;
+            app.Server.Reply = (path, body) => path.EndsWith("/project/get") ? (200, "{\"code\":0,\"data\":{\"project_id\":5,\"name\":\"我的小屋\",\"space_info\":[]}}") : saved(path, body);
+            try
+            {
+                UiRootZoneDownloadTests.StartManager(app);
+                MainUI.ShowPersonalSpaceInfoWindow();
+                GameObject window = null;
+                Assert.True(AppFixture.RunUntil(() => (window = AppFixture.Window("UI/PersonalSpaceInfoWindow.prefab")) != null, 10));
+                var host = new XRBehaviourHost(window.GetComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>());
+                Assert.Equal("4242", host.Slot(2).GetComponent<Text>().text);
+                Assert.Equal(("山中那座小屋的主人", 32), (host.Slot(8).GetComponent<Text>().text, host.Slot(8).GetComponent<Text>().fontSize));
+                Assert.True(AppFixture.RunUntil(() => host.Slot(0).GetComponent<Text>().text == "我的小屋", 200));
+
+                ButtonIn(host, 3).onClick.Invoke();
+                Assert.Equal(("4242", "已复制空间ID"), (GUIUtility.systemCopyBuffer, Tips.Shown.Last()));
+                ButtonIn(host, 10).onClick.Invoke();
+                EngineLoop.RunFrame();
+                Assert.True(window == null);
+            }
+            finally
+            {
+                network.CurSpaceCopyId = copy;
+                vars.Remove("space.personal_copy.usr_info");
+                app.Server.Reply = saved;
+            }
+        }
+
+        // J3, J4: the scene's objects announce themselves; the manager adds their behaviour or mounts the board's display
+        [Fact]
+        public void InteractiveObjects_GetTheirBehaviour_AndBoardsTheirDisplay()
+        {
+            var chair = new GameObject("chair");
+            var camChair = new GameObject("camera chair");
+            var board = new GameObject("board");
+            try
+            {
+                Hotfix.Standard.Utils.Send(InteractiveObj.InteractiveObj_Chair40.ToString(), chair);
+                Hotfix.Standard.Utils.Send(InteractiveObj.InteractiveObj_Chair40SwitchCamera.ToString(), camChair);
+                Hotfix.Standard.Utils.Send(InteractiveObj.InteractiveObj_HotEventsBoard.ToString(), board);
+                Assert.IsType<Chair40>(chair.GetComponent<Chair40>());
+                Assert.IsType<Chair40SwitchCamera>(camChair.GetComponent<Chair40>());
+                Assert.True(AppFixture.RunUntil(() => board.transform.childCount == 1, 5));
+                var display = board.transform.GetChild(0);
+                Assert.Equal(("UI/HotEventsDisplayBoard.prefab", new Vector3(0, 0, -0.02f)), (display.name, display.localPosition));
+            }
+            finally
+            {
+                Object.Destroy(chair);
+                Object.Destroy(camChair);
+                Object.Destroy(board);
+            }
+        }
+
+        // J6: the panel's button sits the player on the seat; moving the stick stands them up; a camera seat switches back to third person
+        [Fact]
+        public void Chair_SitsThePlayer_AndMovingStandsThemUp()
+        {
+            var self = Baidu.Meta.MCK.AvatarLogic.SelfAvatarModel.Model;
+            var avatar = Baidu.Meta.MCK.AvatarLogic.SelfAvatarModel.Model = new GameObject("Self").AddComponent<Baidu.Meta.MCK.AvatarLogic.SelfAvatarModel>();
+            var seat = new GameObject("seat");
+            try
+            {
+                Hotfix.Standard.Utils.Send(InteractiveObj.InteractiveObj_Chair40SwitchCamera.ToString(), seat);
+                var chair = seat.GetComponent<Chair40>();
+                chair.DoAction(true);
+                Assert.Same(seat.transform, avatar.SitPoint);
+                EngineLoop.RunFrames(10);
+                Assert.True(avatar.CheckDoingSit());
+                using var third = new Heard(Baidu.Meta.MCK.MetaCore.MessageKey.SwitchThirdPersonCamera.ToString());
+                Input.Held.Add(KeyCode.W);
+                EngineLoop.RunFrames(6);
+                Input.Held.Remove(KeyCode.W);
+                Assert.Equal(Baidu.Meta.MCK.AvatarLogic.PlayerAnimationState.PLAYER_STAND, avatar.State);
+                Assert.False(chair.IsOn);
+                Assert.Single(third.Messages);
+            }
+            finally
+            {
+                Input.Held.Remove(KeyCode.W);
+                Object.Destroy(seat);
+                Object.Destroy(avatar.gameObject);
+                Baidu.Meta.MCK.AvatarLogic.SelfAvatarModel.Model = self;
+            }
+        }
     }
 
     /// <summary>The zone-download manager and its panel, rows and banner (J16–J27), with two projects served by the local listener.</summary>
@@ -257,23 +480,39 @@ namespace Tests.App
             app.Server.Reply = (path, body) => path.EndsWith("/project/list") ? (200, Projects)
                 : path.EndsWith("/project/get") ? (200, "{\"code\":0,\"data\":" + Baidu.VR.LitJson.JsonMapper.ToObject(Projects)["data"][app.Server.Requests.Last().Query.Contains("9202") ? 1 : 0].ToJson() + "}")
                 : saved(path, body);
-            if (!started)
+            StartManager(app);
+        }
+
+        /// <summary>The main UI's first look at the downloads creates the manager, which loads the served list and the stored projects (once).</summary>
+        internal static void StartManager(AppFixture app)
+        {
+            if (started)
             {
-                started = true;
+                return;
+            }
+            started = true;
+            var saved = app.Server.Reply;
+            app.Server.Reply = (path, body) => path.EndsWith("/project/list") ? (200, Projects) : saved(path, body);
+            try
+            {
                 var store = (IDictionary)typeof(Baidu.VR.Singleton2<>).Assembly.GetType("Baidu.VR.SingletonStore").GetField("instances", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
                 createdHere = !store.Contains(typeof(ZoneDownload_UIManager));
                 PlayerPrefs.SetString("SpaceList", "{\"list\":[9101]}");
                 PlayerPrefs.SetString("SpaceItem_9101", "{\"status\":4,\"isNew\":true,\"curSize\":2000}");
-                _ = UiRootTests.MainUI.IsDownloading; // the main UI's first look at the downloads creates the manager
+                _ = UiRootTests.MainUI.IsDownloading;
                 if (!createdHere)
                 {
                     SpaceManager.GetNetProjectList(null);
                     AppFixture.RunUntil(() => SpaceManager.projItems.ContainsKey(9101), 200);
-                    Hotfix.Standard.Singleton<ZoneDownload_UIManager>.Inst.CheckAddDownloadedProject(SpaceManager.projItems[9101]);
+                    Manager.CheckAddDownloadedProject(SpaceManager.projItems[9101]);
                 }
                 Assert.True(AppFixture.RunUntil(() => Manager.isInitSuccess && Manager.GetProjectData(9101) != null, 300));
                 var lake = Manager.GetProjectData(9101);
                 startLake = (lake.name, lake.totalSize, lake.resourceDir, lake.exitPosition, lake.status, lake.isNew);
+            }
+            finally
+            {
+                app.Server.Reply = saved;
             }
         }
 

@@ -458,6 +458,106 @@ namespace Tests.App
                 Baidu.Meta.MCK.AvatarLogic.SelfAvatarModel.Model = self;
             }
         }
+
+        // J5
+        [Fact]
+        public void LeavingTheSpace_StandsUpFromTheSeatInUse()
+        {
+            var self = Baidu.Meta.MCK.AvatarLogic.SelfAvatarModel.Model;
+            var avatar = Baidu.Meta.MCK.AvatarLogic.SelfAvatarModel.Model = new GameObject("Self").AddComponent<Baidu.Meta.MCK.AvatarLogic.SelfAvatarModel>();
+            var seat = new GameObject("seat");
+            var manager = Hotfix.Standard.Singleton<InteractiveMngr>.Inst;
+            try
+            {
+                Hotfix.Standard.Utils.Send(InteractiveObj.InteractiveObj_Chair40.ToString(), seat);
+                var chair = seat.GetComponent<Chair40>();
+                manager.CurInteractiveObj = chair; // the seat the player walked into
+                chair.DoAction(true);
+                Hotfix.Standard.Utils.Send(Baidu.Meta.MCK.Friend.LogicMsg.LeaveSpace.ToString());
+                Assert.Equal((false, Baidu.Meta.MCK.AvatarLogic.PlayerAnimationState.PLAYER_STAND), (chair.IsOn, avatar.State));
+                Assert.Null(manager.CurInteractiveObj);
+            }
+            finally
+            {
+                manager.CurInteractiveObj = null;
+                Object.Destroy(seat);
+                Object.Destroy(avatar.gameObject);
+                Baidu.Meta.MCK.AvatarLogic.SelfAvatarModel.Model = self;
+            }
+        }
+
+        // J15: the window posts the code; the reply's code decides the outcome
+        [Theory]
+        [InlineData("0", "Coupon_InputSuccess", false)]
+        [InlineData("-58", "Coupon_RepeatTimeExceed", true)]
+        [InlineData("-59", "Coupon_Used", true)]
+        [InlineData("-61", "Coupon_InputLater", true)] // a wrong code locks the input for a 5 s countdown
+        [InlineData("5", "Coupon_OtherError", true)]
+        public void Coupon_PostsTheCode_AndShowsTheOutcomeOfTheReply(string code, string text, bool stays)
+        {
+            var saved = app.Server.Reply;
+            app.Server.Reply = (path, body) => path.EndsWith("/ticket/exchange") ? (200, "{\"code\":" + code + "}") : saved(path, body);
+            using var awsd = new Heard("ConferenceDisableAWSD");
+            var window = Layer.Host("Hotfix.Standard.UI.CouponInputWindow", "UI/CouponInputWindow.prefab");
+            try
+            {
+                UIManager.Instance.Open(window.Go);
+                var input = window.Slot(0).GetComponent<InputField>();
+                var confirm = ButtonIn(window, 2);
+                Assert.False(confirm.interactable);
+                input.text = "VIP-2024";
+                Assert.True(confirm.interactable);
+                int tips = Tips.Shown.Count;
+                confirm.onClick.Invoke();
+                Assert.True(AppFixture.RunUntil(() => !window.Go.activeSelf || window.Slot(4).gameObject.activeSelf, 200));
+                Assert.Equal("{\"coupon_id\":\"VIP-2024\"}", app.Server.Last("/xirang/api/v2/vr/client/ticket/exchange").Body);
+                Assert.Equal(stays, window.Go.activeSelf);
+                Assert.Equal(Hotfix.Standard.Utils.GetText(text), stays ? window.Slot(4).GetComponent<Text>().text : Tips.Shown.Last());
+                if (code == "-61")
+                {
+                    EngineLoop.RunFrame();
+                    Assert.False(input.interactable);
+                    Assert.True(AppFixture.RunUntil(() => input.interactable, 300));
+                }
+                Assert.NotEmpty(awsd.Messages);
+            }
+            finally
+            {
+                app.Server.Reply = saved;
+                Object.Destroy(window.Go);
+            }
+        }
+
+        // J29, J30
+        [Fact]
+        public void InviteCode_ConfirmSendsTheCodeToBind_AndBackLogsOutAndQuits()
+        {
+            var panel = Layer.Host("Hotfix.Standard.UI.InviteCodePanel", "UI/InviteCodePanel.prefab");
+            var quit = typeof(Application).GetField("QuitRequested", BindingFlags.Static | BindingFlags.NonPublic);
+            var login = (Baidu.Meta.MCK.Login.LoginService)Baidu.Meta.MCK.Login.ILoginService.Service;
+            bool loggedIn = login.IsLogin;
+            try
+            {
+                Assert.Same(panel.Go, Baidu.Meta.MCK.MainUI.UIManager.Instance.GetPanel("InviteCodePanel"));
+                var input = panel.Slot(0).GetComponent<InputField>();
+                input.text = "XR1234";
+                Assert.True(panel.Slot(2).GetComponent<Button>().interactable);
+                using var bind = new Heard(Baidu.Meta.MCK.Config.Define.MetaMsg.NetMsg.InviteCodeBind.ToString());
+                panel.Unity.DllClass.OnUIEventListener("InviteCode_Confirm", panel.Go);
+                Assert.Equal("XR1234", ((Baidu.Meta.MCK.MetaCore.Message.InviteCodeBind)bind.Messages.Single().Data).code);
+
+                int calls = login.Calls.Count;
+                panel.Unity.DllClass.OnUIEventListener("InviteCode_Back", panel.Go);
+                Assert.Equal(new[] { "Logout" }, login.Calls.Skip(calls));
+                Assert.True((bool)quit.GetValue(null));
+            }
+            finally
+            {
+                quit.SetValue(null, false);
+                login.IsLogin = loggedIn;
+                Object.Destroy(panel.Go);
+            }
+        }
     }
 
     /// <summary>The zone-download manager and its panel, rows and banner (J16–J27), with two projects served by the local listener.</summary>

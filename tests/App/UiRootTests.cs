@@ -558,6 +558,98 @@ namespace Tests.App
                 Object.Destroy(panel.Go);
             }
         }
+
+        /// <summary>A placeholder hosting the named layer behaviour, with the host's OtherData or a label text set as the prefab sets them.</summary>
+        private static XRBehaviourHost HostWith(string className, string asset, string otherData = null, string text = null)
+        {
+            GameObject go = Object.Instantiate(Resources.Load<GameObject>(asset));
+            go.name = asset;
+            if (text != null) go.AddComponent<Text>().text = text;
+            var host = go.AddComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>();
+            host.OtherData = otherData;
+            host.scriptClassName = className;
+            EngineLoop.RunFrame();
+            return new XRBehaviourHost(host);
+        }
+
+        // J47
+        [Fact]
+        public void MultiSpaceTransfer_ListsTheNpcsSpaces_FirstChosen_ConfirmTransfers_CancelCloses()
+        {
+            var npc = Layer.Host("Hotfix.Standard.NPC.TransMultiNpc", "TransMultiNpc");
+            var player = new GameObject("player") { tag = "SelfPlayer" };
+            try
+            {
+                npc.Go.GetComponent<NetworkObject>().ReceiveClientFunctions(new List<Baidu.Meta.MCK.World.Protocol.Defines.ClientFunction>
+                {
+                    new Baidu.Meta.MCK.World.Protocol.Defines.ClientFunction { Name = "hall", TriggerType = "trans_copy", Desc = "大厅|主会场|FFCC00" },
+                    new Baidu.Meta.MCK.World.Protocol.Defines.ClientFunction { Name = "gallery", TriggerType = "trans_copy", Desc = "展厅" },
+                });
+                npc.Unity.DllClass.OnTriggerEnter(player.AddComponent<Collider>());
+                GameObject window = null;
+                Assert.True(AppFixture.RunUntil(() => (window = AppFixture.Window("UI/TransMultiSpaceWindow.prefab")) != null, 10));
+                var host = new XRBehaviourHost(window.GetComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>());
+                var rows = host.Slot(2).GetComponentsInChildren<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>(true).Where(h => h.DllClass is TransMultiSpaceItem).Select(h => new XRBehaviourHost(h)).ToList();
+                Assert.Equal(new[] { "<color=#FFCC00>大厅</color>", "展厅" }, rows.Select(r => r.Slot(1).GetComponent<Text>().text));
+                Assert.Equal("主会场", rows[0].Slot(2).GetComponent<Text>().text);
+                Assert.True(rows[0].Slot(3).gameObject.activeSelf);
+
+                ButtonIn(rows[1], 0).onClick.Invoke();
+                Assert.Equal(new[] { false, true }, rows.Select(r => r.Slot(3).gameObject.activeSelf));
+                int sent = NetworkManager.Instance.Sent.Count;
+                ButtonIn(host, 3).onClick.Invoke();
+                Assert.Equal("#trans_copy gallery", NetworkManager.Instance.Sent.Skip(sent).Single().Args[1]);
+                ButtonIn(host, 4).onClick.Invoke();
+                EngineLoop.RunFrame();
+                Assert.True(window == null);
+            }
+            finally
+            {
+                Object.Destroy(player);
+                Object.Destroy(npc.Go);
+            }
+        }
+
+        // J41: the popup loads the URL into its own player after 0.1 s; its close runs the caller's close callback
+        [Fact]
+        public void VideoPopup_PlaysTheUrl_AndItsCloseRunsTheCallback()
+        {
+            int opened = 0, closed = 0;
+            Hotfix.Standard.Utils.OpenVideo("http://127.0.0.1/v.mp4", null, () => opened++, () => closed++);
+            GameObject window = null;
+            Assert.True(AppFixture.RunUntil(() => (window = AppFixture.Window("UI/Video/PlayVideoWindow.prefab")) != null, 10));
+            var host = new XRBehaviourHost(window.GetComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>());
+            EngineLoop.RunFrames(6);
+            Assert.Equal((1, "http://127.0.0.1/v.mp4"), (opened, host.Slot(1).GetComponent<MediaPlayerCtrlX>().url));
+            host.Unity.DllClass.OnUIEventListener("btnPlay", window);
+            Assert.True(host.Slot(5).gameObject.activeSelf);
+            host.Unity.DllClass.OnUIEventListener("close", window);
+            Assert.Equal(1, closed);
+            Assert.False(window.activeSelf);
+        }
+
+        // J48, J49: a button that opens the panel its prefab names; a label shown in the app's language
+        [Fact]
+        public void PanelButton_OpensItsNamedPanel_AndALabelIsLocalised()
+        {
+            var button = HostWith("Hotfix.Standard.UI.UIOpenPanelHelper", "ShopButton", otherData: "UI/UiRootShop.prefab");
+            Localization.Texts["UiRoot_Label"] = "商店";
+            var label = HostWith("Hotfix.Standard.UI.LocalizationHelper", "ShopLabel", text: "UiRoot_Label");
+            try
+            {
+                EngineLoop.RunFrames(20);
+                button.Unity.DllClass.OnUIEventListener("click", button.Go);
+                Assert.True(AppFixture.RunUntil(() => AppFixture.Window("UI/UiRootShop.prefab") != null, 5));
+                Assert.Equal("商店", label.Go.GetComponent<Text>().text);
+            }
+            finally
+            {
+                Localization.Texts.Remove("UiRoot_Label");
+                UIManager.Instance.Close(AppFixture.Window("UI/UiRootShop.prefab"));
+                Object.Destroy(button.Go);
+                Object.Destroy(label.Go);
+            }
+        }
     }
 
     /// <summary>The zone-download manager and its panel, rows and banner (J16–J27), with two projects served by the local listener.</summary>

@@ -183,7 +183,7 @@ namespace Tests.App
             {
                 voice.Unity.DllClass.OnUIEventListener("openCheckPemission", voice.Go);
                 GameObject window = null;
-                Assert.True(AppFixture.RunUntil(() => !open.Contains(window = AppFixture.Window("UI/ServiceRetaining.prefab")), 10));
+                Assert.True(AppFixture.RunUntil(() => (window = AppFixture.Window("UI/ServiceRetaining.prefab")) != null && !open.Contains(window), 10));
                 var remind = window.GetComponent<CommonRemindWindow>();
                 Assert.Equal("继续", remind.confirmBtnTxt.text);
                 (proceed ? remind.onConfirmClick : remind.onCancelClick).Invoke();
@@ -648,6 +648,95 @@ namespace Tests.App
                 UIManager.Instance.Close(AppFixture.Window("UI/UiRootShop.prefab"));
                 Object.Destroy(button.Go);
                 Object.Destroy(label.Go);
+            }
+        }
+
+        // J53: text and at least one picked picture enable the commit; a picture can be deleted
+        [Fact]
+        public void ViolationReport_NeedsTextAndAPicture_ThenCommitsWithThanks()
+        {
+            string png = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "uiroot-report.png");
+            System.IO.File.WriteAllBytes(png, new Texture2D(4, 4).EncodeToPNG());
+            var report = Layer.Host("Hotfix.Standard.UI.ViolationReportWindow", "UI/ViolationReportWindow.prefab");
+            try
+            {
+                UIManager.Instance.Open(report.Go);
+                var commit = ButtonIn(report, 2);
+                report.Slot(0).GetComponent<InputField>().text = "他在骂人";
+                Assert.Equal(("4/200", false), (report.Slot(6).GetComponent<Text>().text, commit.interactable));
+                NativeGallery.Picked = new[] { png, png };
+                ButtonIn(report, 5).onClick.Invoke();
+                Assert.Equal(("2/9", true), (report.Slot(7).GetComponent<Text>().text, commit.interactable));
+                report.Slot(4).GetChild(0).Find("Delete").GetComponent<Button>().onClick.Invoke();
+                Assert.Equal("1/9", report.Slot(7).GetComponent<Text>().text);
+                commit.onClick.Invoke();
+                Assert.False(report.Go.activeSelf);
+                Assert.StartsWith("举报已提交", Tips.Shown.Last());
+            }
+            finally
+            {
+                NativeGallery.Picked = null;
+                Object.Destroy(report.Go);
+            }
+        }
+
+        // J56: the host list hands each choice its data and selection
+        [Fact]
+        public void AvatarChoices_ShowTheirPartSkinColourAndSelection()
+        {
+            var part = Layer.Host("Hotfix.Standard.UI.PartsItem", "PartsItem");
+            var skin = Layer.Host("Hotfix.Standard.UI.SkinItem", "SkinItem");
+            var list = Layer.Host("Hotfix.Standard.UI.PartsList", "PartsList");
+            try
+            {
+                var partItem = (ItemBase)part.Unity.DllClass;
+                partItem.data = new Baidu.Meta.MCK.Config.Define.Avatar.CharacterPartData { partName = "发型" };
+                partItem.selected = true;
+                Assert.Equal(("发型", true, false), (part.Slot(0).GetComponent<Text>().text, part.Slot(0).gameObject.activeSelf, part.Slot(1).gameObject.activeSelf));
+
+                var skinItem = (ItemBase)skin.Unity.DllClass;
+                skinItem.data = new Baidu.Meta.MCK.Config.Define.Avatar.SkinColor { r = 1, g = 0.5f, b = 0.25f };
+                skinItem.selected = false;
+                Assert.Equal((new Color(1, 0.5f, 0.25f), false), (skin.Slot(1).GetComponent<Image>().color, skin.Slot(1).gameObject.activeSelf));
+                skin.Unity.DllClass.OnUIEventListener("HoverEnter", skin.Go);
+                Assert.True(skin.Slot(2).gameObject.activeSelf);
+
+                var parts = new Baidu.Meta.MCK.Config.Protocol.ZData();
+                ((PartsList)list.Unity.DllClass).SetData(parts);
+                var render = list.Go.GetComponent<Baidu.Meta.MCK.Config.Protocol.ListDataRender>();
+                Assert.Equal((parts, list.Go.transform.GetChild(0).gameObject), (render.Data, render.SelectedItem));
+            }
+            finally
+            {
+                Object.Destroy(part.Go);
+                Object.Destroy(skin.Go);
+                Object.Destroy(list.Go);
+            }
+        }
+
+        // J38: the notice's agreement and privacy links open the web view, whose close closes it
+        [Theory]
+        [InlineData(2, "/agreement/user")]
+        [InlineData(3, "/agreement/privacy")]
+        public void PermissionNotice_OpensTheAgreementPages(int button, string page)
+        {
+            var notice = Layer.Host("Hotfix.Standard.UI.PermissionWindow", "UI/PermissionWindow.prefab");
+            var open = UIManager.Instance.Opened.ToList();
+            try
+            {
+                Assert.Equal("permission_content", notice.Slot(0).GetComponent<TMPro.TextMeshProUGUI>().text);
+                ButtonIn(notice, button).onClick.Invoke();
+                GameObject view = null;
+                Assert.True(AppFixture.RunUntil(() => (view = AppFixture.Window("UI/ProtocolWebView.prefab")) != null && !open.Contains(view), 10));
+                var web = view.GetComponent<Baidu.Vuplex.CommonWebView>();
+                Assert.Equal(app.Server.Url + page, web.url);
+                web.closeClickEvent();
+                EngineLoop.RunFrame();
+                Assert.True(view == null);
+            }
+            finally
+            {
+                Object.Destroy(notice.Go);
             }
         }
     }

@@ -13,9 +13,17 @@ public static class NativeGallery
 
     public delegate void MediaPickMultipleCallback(string[] paths);
 
+    /// <summary>The files the user picks in the gallery; none picked (null) leaves the gallery closed.</summary>
+    public static string[] Picked;
+
     public static Permission GetImagesFromGallery(MediaPickMultipleCallback callback, string title = "", string mime = "image/*")
     {
-        return Permission.Denied;
+        if (Picked == null)
+        {
+            return Permission.Denied;
+        }
+        callback?.Invoke(Picked);
+        return Permission.Granted;
     }
 
     public static Texture2D LoadImageAtPath(string imagePath, int maxSize = -1, bool markTextureNonReadable = true, bool generateMipmaps = true, bool linearColorSpace = false)

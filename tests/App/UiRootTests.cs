@@ -739,6 +739,79 @@ namespace Tests.App
                 Object.Destroy(notice.Go);
             }
         }
+
+        // J36, J37: the layer's canvas (built by Zion at start) puts a UI on the layer of its mode; going back reopens the previous panel; on VR it follows the head
+        [Fact]
+        public void Canvas_PutsUiOnItsLayer_GoesBackToThePreviousPanel_AndFollowsTheHeadOnVr()
+        {
+            var canvas = Hotfix.Standard.Zion.Instance.uiCanvas;
+            var uis = new[] { "first panel", "second panel", "window" }.Select(n => new GameObject(n).AddComponent<Baidu.Meta.MCK.UI.Protocol.BaseUI>()).ToArray();
+            uis[0].uiMode = uis[1].uiMode = Baidu.Meta.MCK.UI.Protocol.UIMode.PANEL;
+            uis[2].uiMode = Baidu.Meta.MCK.UI.Protocol.UIMode.WINDOW;
+            int platform = DllMain.curPlatform;
+            var head = Baidu.APPFramework.InputSDK.Player.Instance.hmdTransform;
+            var (at, turned, canvasAt) = (head.position, head.rotation, canvas.transform.position);
+            try
+            {
+                canvas.Open(uis[0]);
+                canvas.Open(uis[1]);
+                canvas.Open(uis[2]);
+                Assert.Equal((canvas.panelTrans, canvas.panelTrans, canvas.windowTrans), (uis[0].transform.parent, uis[1].transform.parent, uis[2].transform.parent));
+                uis[0].gameObject.SetActive(false);
+                canvas.Close(uis[1]);
+                Assert.Equal((true, false), (uis[0].gameObject.activeSelf, uis[1].gameObject.activeSelf));
+
+                head.position = new Vector3(10, 1.5f, 0);
+                head.rotation = Quaternion.identity;
+                DllMain.curPlatform = Baidu.APPFramework.Utility.LoggerUtils.RuntimePlatform.VR;
+                EngineLoop.RunFrames(51);
+                Assert.Equal(new Vector3(10, 1.5f, 3), canvas.transform.position);
+            }
+            finally
+            {
+                DllMain.curPlatform = platform;
+                (head.position, head.rotation, canvas.transform.position) = (at, turned, canvasAt);
+                foreach (var ui in uis) Object.Destroy(ui.gameObject);
+            }
+        }
+
+        // J1, J2: the board's interaction opens the detail of its activities; next turns the page; goto walks to the activity's place
+        [Fact]
+        public void ActivityDetail_ShowsTheBoardsActivities_TurnsPages_AndGoesToThePlace()
+        {
+            var saved = app.Server.Reply;
+            app.Server.Reply = (path, body) => path.EndsWith("/activity_list/list") ? (200, "{\"code\":0,\"data\":["
+                + "{\"activity_name\":\"灯会\",\"activity_desc\":\"看灯\",\"position_name\":\"广场\"},"
+                + "{\"activity_name\":\"音乐节\",\"activity_desc\":\"听歌\",\"associated_place\":\"1,5,0,8\"}]}") : saved(path, body);
+            var board = Layer.Host("Hotfix.Standard.BigWorld.ActivityDisplayBoard.HotEventsBoard", "UI/HotEventsDisplayBoard.prefab");
+            var map = Baidu.Meta.MCK.MetaCore.Singleton<Baidu.Meta.MCK.NavMap.TinyMapManager>.Inst;
+            try
+            {
+                Assert.True(AppFixture.RunUntil(() => app.Server.Requests.Any(r => r.Query == "?type_desc=hot_events"), 100));
+                EngineLoop.RunFrames(5);
+                ((BaseInteractiveObj)board.Unity.DllClass).DoAction(true);
+                GameObject panel = null;
+                Assert.True(AppFixture.RunUntil(() => (panel = AppFixture.Window("mobile/UI/ActivityBoardDetailPanel.prefab")) != null, 10));
+                var detail = new XRBehaviourHost(panel.GetComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>());
+                string Text(int slot) => detail.Slot(slot).GetComponent<Text>().text;
+                Assert.True(AppFixture.RunUntil(() => Text(3) == "灯会", 5));
+                Assert.Equal(("热门活动", "地点:广场", "活动介绍:看灯", "1/2", false), (Text(2), Text(5), Text(7), Text(6), detail.Slot(10).gameObject.activeSelf));
+
+                ButtonIn(detail, 9).onClick.Invoke();
+                Assert.Equal(("音乐节", "", "2/2", true), (Text(3), Text(5), Text(6), detail.Slot(10).gameObject.activeSelf));
+                EngineLoop.RunFrames(26);
+                int went = map.Destinations.Count;
+                ButtonIn(detail, 10).onClick.Invoke();
+                Assert.Equal(new Vector3(5, 0, 8), map.Destinations.Skip(went).Single());
+                EngineLoop.RunFrame();
+                Assert.True(panel == null);
+            }
+            finally
+            {
+                app.Server.Reply = saved;
+                Object.Destroy(board.Go);
+            }
+        }
     }
 
     /// <summary>The zone-download manager and its panel, rows and banner (J16–J27), with two projects served by the local listener.</summary>

@@ -812,6 +812,78 @@ namespace Tests.App
                 Object.Destroy(board.Go);
             }
         }
+
+        // J7, J8, J9: the wall's interaction opens the preview of the frame's style (and reports it); the editor button swaps it for the editor; close closes it
+        [Fact]
+        public void PhotoWall_PreviewsTheFramesStyle_OpensTheEditor_AndCloses()
+        {
+            var walls = Hotfix.Standard.Singleton<Hotfix.Standard.UI.Interactive.WallFrameMgr>.Inst;
+            var styles = Hotfix.Standard.Zion.Instance.MainConfig.GetConfig<Baidu.Meta.MCK.Config.Define.PhotoFrame.PhotoFrameConfig>().config;
+            var style = new Baidu.Meta.MCK.Config.Define.PhotoFrame.PhotoFrameStyle { id = 907, name = "木框", pic_num = 1, ui_path = "UI/PhotoFrameStyleSingle.prefab", scale_display = 1 };
+            styles.Add(style);
+            var wall = new GameObject("photo wall");
+            int frames = walls.PersonalPhotoFrameList.Count;
+            try
+            {
+                walls.SetSpaceFramePhotoInfo("{\"id\":1,\"style\":907,\"pic\":[]}");
+                Hotfix.Standard.Utils.Send(InteractiveObj.InteractiveObj_WallFrame.ToString(), wall);
+                int uploads = Report.Instance.Uploads.Count;
+                wall.GetComponent<WallFrame>().DoAction(true);
+                GameObject preview = null;
+                Assert.True(AppFixture.RunUntil(() => (preview = AppFixture.Window("UI/PhotoFrameModelPanel.prefab")) != null, 10));
+                var host = new XRBehaviourHost(preview.GetComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>());
+                Assert.Equal("木框", host.Slot(3).GetComponent<Text>().text);
+                EngineLoop.RunFrame();
+                var report = Report.Instance.Uploads.Skip(uploads).First();
+                Assert.Equal(("1", true), (report["action"], ((string)report["data"]).Contains("\"style\":907")));
+                Assert.True(AppFixture.RunUntil(() => host.Slot(6).childCount == 1, 5)); // the style's own layout, under the preview
+
+                using var sync = new Heard("NewSyncObject");
+                ButtonIn(host, 5).onClick.Invoke();
+                GameObject editor = null;
+                Assert.True(AppFixture.RunUntil(() => (editor = AppFixture.Window("UI/PhotoFrameEditorPanel.prefab")) != null, 10));
+                Assert.False(preview.activeSelf);
+                var edit = new XRBehaviourHost(editor.GetComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>());
+                Assert.Equal("木框", edit.Slot(3).GetComponent<Text>().text);
+
+                // J10: saving waits for the album and the collection, then sends the frame's style and pictures as the game server's command
+                ButtonIn(edit, 9).onClick.Invoke();
+                Assert.Equal("请稍等，数据加载中", Tips.Shown.Last());
+                Baidu.Meta.MCK.CameraShoot.PhotoDefine.PendingMaterialLists.Last()(0, new Baidu.Meta.MCK.RestApi.Protocol.UserMaterialListResponse { data = new Baidu.Meta.MCK.RestApi.Protocol.UserMaterialList() });
+                var collection = (Baidu.Meta.MCK.MetaCore.Message.SyncObject)sync.Messages.Single().Data;
+                Assert.Equal("#explore_coll_get_all 0", collection.cmd);
+                collection.response(NetworkErrorCode.ERROR_PROHIBITED, "");
+                EngineLoop.RunFrame();
+                uploads = Report.Instance.Uploads.Count;
+                ButtonIn(edit, 9).onClick.Invoke();
+                var save = (Baidu.Meta.MCK.MetaCore.Message.SyncObject)sync.Messages.Last().Data;
+                Assert.StartsWith("#personal_copy_pic_frame_set 1 {\"style\":\"907\",\"pic\":[{\"index\":1", save.cmd);
+                save.response(NetworkErrorCode.SUCCESS, "");
+                EngineLoop.RunFrame();
+                Assert.Equal(("保存成功", "2"), (Tips.Shown.Last(), Report.Instance.Uploads.Skip(uploads).Single()["action"]));
+
+                // J11: the help button shows the frame-editing tips, whose confirm closes them
+                ButtonIn(edit, 15).onClick.Invoke();
+                GameObject help = null;
+                Assert.True(AppFixture.RunUntil(() => (help = UIManager.Instance.Opened.LastOrDefault(w => w != null && w.name.StartsWith("UI/ServiceRetaining.prefab"))) != null && help.GetComponent<CommonRemindWindow>().titleText != null, 10));
+                help.GetComponent<CommonRemindWindow>().confirmBtn.onClick.Invoke();
+                EngineLoop.RunFrame();
+                Assert.True(help == null);
+
+                UIManager.Instance.Close(editor);
+                Object.Destroy(editor);
+                UIManager.Instance.Open(preview);
+                ButtonIn(host, 4).onClick.Invoke();
+                EngineLoop.RunFrame();
+                Assert.True(preview == null);
+            }
+            finally
+            {
+                styles.Remove(style);
+                walls.PersonalPhotoFrameList.RemoveRange(frames, walls.PersonalPhotoFrameList.Count - frames);
+                Object.Destroy(wall);
+            }
+        }
     }
 
     /// <summary>The zone-download manager and its panel, rows and banner (J16–J27), with two projects served by the local listener.</summary>

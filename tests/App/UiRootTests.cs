@@ -1046,6 +1046,28 @@ namespace Tests.App
             }
         }
 
+        // J23: a banner closes itself about ten seconds after it showed, unless its zone is still downloading
+        [Theory]
+        [InlineData(DownLoadStatus.FAIL, false)]
+        [InlineData(DownLoadStatus.DOWNLOAD, true)]
+        public void Banner_ClosesItselfAfterTenSeconds_UnlessItsZoneIsDownloading(DownLoadStatus status, bool stays)
+        {
+            try
+            {
+                var open = UIManager.Instance.Opened.ToList();
+                Hotfix.Standard.Utils.Send(DownLoadMsg.DOWNLOAD_FAIL.ToString(), new ProjectData { projectId = 9199, name = "旧城", status = status });
+                GameObject pin = NewTopPin(open);
+                EngineLoop.RunFrames(500);
+                Assert.True(pin.activeSelf);
+                EngineLoop.RunFrames(100);
+                Assert.Equal(stays, pin != null && pin.activeSelf);
+            }
+            finally
+            {
+                Restore();
+            }
+        }
+
         // J19, J24
         [Fact]
         public void StopAll_PausesTheRunningDownload_AndCallsBackWhenTheAppCancelled()

@@ -282,8 +282,8 @@ namespace Hotfix.Standard.UI
         }
 
         /// <summary>
-        /// Runs once after one second. The counter starts at 10 and is only reduced here, so with a
-        /// single call the banner is not closed by this path.
+        /// Runs every second. The counter starts at 10 and is reduced here; at 0 the banner closes
+        /// unless its zone is still downloading.
         /// </summary>
         private void DelayInvke()
         {
@@ -312,7 +312,7 @@ namespace Hotfix.Standard.UI
         private void _waitToClose()
         {
             _timeToClose = 10;
-            Invoke("DelayInvke", 1);
+            InvokeRepeating("DelayInvke", 1, 1);
         }
 
         /// <summary>

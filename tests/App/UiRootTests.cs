@@ -1068,6 +1068,71 @@ namespace Tests.App
             }
         }
 
+        // J18: one zone downloads at a time; a second one waits, then starts when the first is done
+        [Fact]
+        public void Downloads_TakeOneSlot_TheNextWaitsAndFollows()
+        {
+            try
+            {
+                using var waiting = new Heard(DownLoadMsg.DOWNLOAD_WAIT.ToString());
+                using var done = new Heard(DownLoadMsg.DOWNLOAD_SUCCESS_ID.ToString());
+                Manager.Download(9101L);
+                Manager.Download(9102L);
+                var (lake, peak) = (Manager.GetProjectData(9101), Manager.GetProjectData(9102));
+                Assert.Equal((DownLoadStatus.DOWNLOAD, DownLoadStatus.WAIT), (lake.status, peak.status));
+                Assert.Same(peak, waiting.Messages.Single().Data);
+                Assert.True(AppFixture.RunUntil(() => done.Messages.Count == 2, 100));
+                Assert.Equal(new object[] { 9101L, 9102L }, done.Messages.Select(m => m.Data));
+                Assert.Equal((DownLoadStatus.SUCCESS, DownLoadStatus.SUCCESS), (lake.status, peak.status));
+            }
+            finally
+            {
+                Restore();
+            }
+        }
+
+        // J21: going to a zone from a personal space asks the transfer panel; from a copy it is refused
+        [Theory]
+        [InlineData(true, "不能前往此副本")]
+        [InlineData(false, "副本内不支持导航")]
+        public void GoTo_FromAPersonalSpaceOrACopy(bool personal, string tip)
+        {
+            var space = GlobalData.Instance.CurSpace;
+            GlobalData.Instance.CurSpace = new Space { id = 777, isPersonal = personal };
+            try
+            {
+                Hotfix.Standard.Utils.Send(DownLoadMsg.BTN_GOTO.ToString(), Manager.GetProjectData(9101));
+                Assert.Equal(tip, Tips.Shown.Last());
+            }
+            finally
+            {
+                GlobalData.Instance.CurSpace = space;
+                Restore();
+            }
+        }
+
+        // J19: entering a space pauses the running download and starts it again
+        [Fact]
+        public void EnteringASpace_PausesTheRunningDownload_AndStartsItAgain()
+        {
+            try
+            {
+                using var paused = new Heard(DownLoadMsg.BTN_TASK_PAUSE.ToString());
+                using var done = new Heard(DownLoadMsg.DOWNLOAD_SUCCESS_ID.ToString());
+                Manager.Download(9101L);
+                GlobalData.SendCoreEvent("EnterSpace");
+                var lake = Manager.GetProjectData(9101);
+                Assert.Same(lake, paused.Messages.Single().Data);
+                Assert.Equal(DownLoadStatus.DOWNLOAD, lake.status);
+                Assert.True(AppFixture.RunUntil(() => done.Messages.Count > 0 && lake.status == DownLoadStatus.SUCCESS, 100));
+            }
+            finally
+            {
+                Manager.CanGoOnDownLoad = true;
+                Restore();
+            }
+        }
+
         // J19, J24
         [Fact]
         public void StopAll_PausesTheRunningDownload_AndCallsBackWhenTheAppCancelled()

@@ -1140,7 +1140,12 @@ namespace Tests.App
             try
             {
                 using var status = new Heard("DownloadingStatus");
+                Localization.Texts["ZoneDownload_Setting1"] = "{0}个下载中";
+                var tip = Layer.Host("Hotfix.Standard.UI.VRSettingTipInfo", "VRSettingTipInfo");
+                Assert.Equal("", tip.Go.GetComponent<Text>().text);
                 Manager.Download(9101L);
+                Assert.Equal("1个下载中", tip.Go.GetComponent<Text>().text);
+                Object.Destroy(tip.Go);
                 var lake = Manager.GetProjectData(9101);
                 Assert.Equal(DownLoadStatus.DOWNLOAD, lake.status);
                 Assert.True(UiRootTests.MainUI.IsDownloading);
@@ -1158,6 +1163,7 @@ namespace Tests.App
             }
             finally
             {
+                Localization.Texts.Remove("ZoneDownload_Setting1");
                 Manager.CanGoOnDownLoad = true;
                 Manager.SaveLocalProjectStatus(Manager.GetProjectData(9101), DownLoadStatus.SUCCESS);
                 Restore();

@@ -762,10 +762,10 @@ namespace Tests.App
                 Assert.Equal((true, false), (uis[0].gameObject.activeSelf, uis[1].gameObject.activeSelf));
 
                 head.position = new Vector3(10, 1.5f, 0);
-                head.rotation = Quaternion.identity;
+                head.rotation = Quaternion.Euler(60, 0, 0); // looking down: the canvas still stands 3 m ahead at head height
                 DllMain.curPlatform = Baidu.APPFramework.Utility.LoggerUtils.RuntimePlatform.VR;
                 EngineLoop.RunFrames(51);
-                Assert.Equal(new Vector3(10, 1.5f, 3), canvas.transform.position);
+                Assert.True(Vector3.Distance(new Vector3(10, 1.5f, 3), canvas.transform.position) < 1e-4f);
             }
             finally
             {

@@ -119,9 +119,11 @@ public class UICanvas : XRBehaviour {
         Vector3 targetPos = hmdTransform.position + hmdTransform.forward * UI_FAR * DISTANCE;
         switch (m_VRUILocationType) {
             case VRUILocationType.FixPos:
-                // The yaw-only rotation is undone on the next line before any value uses it, so
-                // FixPos still follows full head pitch for the forward point.
+                // The forward point is taken with the yaw-only rotation (as Open does), so head
+                // pitch does not pull the canvas nearer.
                 hmdTransform.eulerAngles = new Vector3(0, hmdTransform.rotation.eulerAngles.y, 0);
+                hmdPos = hmdTransform.position + hmdTransform.forward * UI_FAR;
+                targetPos = hmdTransform.position + hmdTransform.forward * UI_FAR * DISTANCE;
                 hmdTransform.eulerAngles = oldEuler;
                 // FixPos keeps the canvas at head height; FixCenter keeps the height of the point
                 // ahead, so looking up or down moves it.

@@ -438,7 +438,11 @@ namespace Tests.App
             {
                 Hotfix.Standard.Utils.Send(InteractiveObj.InteractiveObj_Chair40SwitchCamera.ToString(), seat);
                 var chair = seat.GetComponent<Chair40>();
+                using var first = new Heard(Baidu.Meta.MCK.MetaCore.MessageKey.SwitchFakeFirstPersonCamera.ToString());
+                GlobalData.Instance.Me.IsOnVehicle = true; // sitting down from a vehicle switches to the first-person camera
                 chair.DoAction(true);
+                GlobalData.Instance.Me.IsOnVehicle = false;
+                Assert.Single(first.Messages);
                 Assert.Same(seat.transform, avatar.SitPoint);
                 EngineLoop.RunFrames(10);
                 Assert.True(avatar.CheckDoingSit());
@@ -452,6 +456,7 @@ namespace Tests.App
             }
             finally
             {
+                GlobalData.Instance.Me.IsOnVehicle = false;
                 Input.Held.Remove(KeyCode.W);
                 Object.Destroy(seat);
                 Object.Destroy(avatar.gameObject);
@@ -493,10 +498,11 @@ namespace Tests.App
         [InlineData("-59", "Coupon_Used", true)]
         [InlineData("-61", "Coupon_InputLater", true)] // a wrong code locks the input for a 5 s countdown
         [InlineData("5", "Coupon_OtherError", true)]
+        [InlineData(null, "Coupon_OtherError", true)] // the server fails
         public void Coupon_PostsTheCode_AndShowsTheOutcomeOfTheReply(string code, string text, bool stays)
         {
             var saved = app.Server.Reply;
-            app.Server.Reply = (path, body) => path.EndsWith("/ticket/exchange") ? (200, "{\"code\":" + code + "}") : saved(path, body);
+            app.Server.Reply = (path, body) => path.EndsWith("/ticket/exchange") ? (code == null ? 500 : 200, "{\"code\":" + code + "}") : saved(path, body);
             using var awsd = new Heard("ConferenceDisableAWSD");
             var window = Layer.Host("Hotfix.Standard.UI.CouponInputWindow", "UI/CouponInputWindow.prefab");
             try
@@ -1192,6 +1198,14 @@ namespace Tests.App
                 SpaceManager.GetProjectInfo(9201L, (error, data) => got = data);
                 Assert.True(AppFixture.RunUntil(() => got != null, 200));
                 Assert.Equal(("湖畔", fetched), (got.name, app.Server.Requests.Skip(asked).Any(r => r.Query == "?space_id=9201&client_type=4")));
+
+                // A failed request answers with no project.
+                app.Server.Reply = (path, body) => (500, "down");
+                int error = 0;
+                got = lake;
+                SpaceManager.GetNetProjectInfo(9201L, (e, data) => (error, got) = (e, data));
+                Assert.True(AppFixture.RunUntil(() => error != 0, 200));
+                Assert.Null(got);
             }
             finally
             {

@@ -929,14 +929,17 @@ namespace Tests.App
             {
                 var store = (IDictionary)typeof(Baidu.VR.Singleton2<>).Assembly.GetType("Baidu.VR.SingletonStore").GetField("instances", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
                 createdHere = !store.Contains(typeof(ZoneDownload_UIManager));
-                PlayerPrefs.SetString("SpaceList", "{\"list\":[9101]}");
-                PlayerPrefs.SetString("SpaceItem_9101", "{\"status\":4,\"isNew\":true,\"curSize\":2000}");
-                _ = UiRootTests.MainUI.IsDownloading;
-                if (!createdHere)
+                if (createdHere)
+                {
+                    PlayerPrefs.SetString("SpaceList", "{\"list\":[9101]}");
+                    PlayerPrefs.SetString("SpaceItem_9101", "{\"status\":4,\"isNew\":true,\"curSize\":2000}");
+                    _ = UiRootTests.MainUI.IsDownloading;
+                }
+                else
                 {
                     SpaceManager.GetNetProjectList(null);
                     AppFixture.RunUntil(() => SpaceManager.projItems.ContainsKey(9101), 200);
-                    Manager.CheckAddDownloadedProject(SpaceManager.projItems[9101]);
+                    SpaceManager.GetProjectInfo(9201L); // as the manager adds the current space's project
                 }
                 Assert.True(AppFixture.RunUntil(() => Manager.isInitSuccess && Manager.GetProjectData(9101) != null, 300));
                 var lake = Manager.GetProjectData(9101);

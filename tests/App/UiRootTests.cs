@@ -83,9 +83,13 @@ namespace Tests.App
                 Hotfix.Standard.Utils.ShowPropTips("道具", null, "#" + i);
             }
             Assert.Equal(new[] { "道具#0" }, Tips.Shown.Skip(before));
-            AppFixture.RunUntil(() => false, 26);
-            Assert.Equal(2, Tips.Shown.Count - before);
-            AppFixture.RunUntil(() => false, 26);
+            Assert.True(AppFixture.RunUntil(() => Tips.Shown.Count - before == 2, 26));
+            int frames = 0;
+            while (Tips.Shown.Count - before < 3 && frames++ < 30)
+            {
+                EngineLoop.RunFrame();
+            }
+            Assert.InRange(frames, 24, 26); // 0.5 s apart
             Assert.Equal(new[] { "道具#0", "道具#1", "道具#2" }, Tips.Shown.Skip(before));
         }
 
@@ -207,7 +211,7 @@ namespace Tests.App
             var button = new GameObject("diy");
             var unsupported = new GameObject("left top");
             var brand = new GameObject("brand");
-            bool ini = (bool)Field(bar, "_ini");
+            var kept = new[] { "_ini", "_leftTop", "_leftMiddle", "_leftBottom", "_rightTop", "_rightMiddle", "_rightBottom" }.ToDictionary(f => f, f => Field(bar, f));
             SetField(bar, "_ini", false);
             try
             {
@@ -228,7 +232,7 @@ namespace Tests.App
             }
             finally
             {
-                SetField(bar, "_ini", ini);
+                foreach (var f in kept) SetField(bar, f.Key, f.Value);
                 foreach (var o in corners.Append(unsupported))
                 {
                     Object.Destroy(o);
@@ -590,21 +594,30 @@ namespace Tests.App
                 {
                     new Baidu.Meta.MCK.World.Protocol.Defines.ClientFunction { Name = "hall", TriggerType = "trans_copy", Desc = "大厅|主会场|FFCC00" },
                     new Baidu.Meta.MCK.World.Protocol.Defines.ClientFunction { Name = "gallery", TriggerType = "trans_copy", Desc = "展厅" },
+                    new Baidu.Meta.MCK.World.Protocol.Defines.ClientFunction { Name = "lab", TriggerType = "trans_copy", Desc = "实验室", TriggerParam = "lab&trans_platform_available|1,1,1,0,1" },
                 });
                 npc.Unity.DllClass.OnTriggerEnter(player.AddComponent<Collider>());
                 GameObject window = null;
                 Assert.True(AppFixture.RunUntil(() => (window = AppFixture.Window("UI/TransMultiSpaceWindow.prefab")) != null, 10));
                 var host = new XRBehaviourHost(window.GetComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>());
                 var rows = host.Slot(2).GetComponentsInChildren<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>(true).Where(h => h.DllClass is TransMultiSpaceItem).Select(h => new XRBehaviourHost(h)).ToList();
-                Assert.Equal(new[] { "<color=#FFCC00>大厅</color>", "展厅" }, rows.Select(r => r.Slot(1).GetComponent<Text>().text));
+                Assert.Equal(new[] { "<color=#FFCC00>大厅</color>", "展厅", "实验室" }, rows.Select(r => r.Slot(1).GetComponent<Text>().text));
                 Assert.Equal("主会场", rows[0].Slot(2).GetComponent<Text>().text);
                 Assert.True(rows[0].Slot(3).gameObject.activeSelf);
 
                 ButtonIn(rows[1], 0).onClick.Invoke();
-                Assert.Equal(new[] { false, true }, rows.Select(r => r.Slot(3).gameObject.activeSelf));
+                Assert.Equal((false, true), (rows[0].Slot(3).gameObject.activeSelf, rows[1].Slot(3).gameObject.activeSelf));
                 int sent = NetworkManager.Instance.Sent.Count;
                 ButtonIn(host, 3).onClick.Invoke();
                 Assert.Equal("#trans_copy gallery", NetworkManager.Instance.Sent.Skip(sent).Single().Args[1]);
+
+                // A space this client may not enter is refused with a notice.
+                ButtonIn(rows[2], 0).onClick.Invoke();
+                ButtonIn(host, 3).onClick.Invoke();
+                GameObject refused = null;
+                Assert.True(AppFixture.RunUntil(() => (refused = UIManager.Instance.Opened.LastOrDefault(w => w != null && w.name.StartsWith("UI/ServiceRetaining.prefab") && w.GetComponent<CommonRemindWindow>().content?.text?.StartsWith("当前客户端不支持该项目") == true)) != null, 10));
+                Assert.Equal(sent + 1, NetworkManager.Instance.Sent.Count);
+                refused.GetComponent<CommonRemindWindow>().confirmBtn.onClick.Invoke();
                 ButtonIn(host, 4).onClick.Invoke();
                 EngineLoop.RunFrame();
                 Assert.True(window == null);

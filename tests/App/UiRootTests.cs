@@ -903,6 +903,45 @@ namespace Tests.App
                 Object.Destroy(wall);
             }
         }
+
+        // J32, J33: the local-NPC debug window, as its check shows it: buttons send the NPC commands, the profiler shows FPS and device, hide and quit
+        [Fact]
+        public void LocalNpcDebugWindow_SendsTheNpcCommands_ShowsTheProfiler_AndHides()
+        {
+            var window = Layer.Host("Hotfix.Standard.UI.LocalNpcDebugWindow", "UI/LocalNpcDebugWindow.prefab");
+            var me = GlobalData.Instance.Me;
+            var avatar = me.Avatar;
+            me.Avatar = new GameObject("me").AddComponent<NetworkAvatar>();
+            var sent = NetworkManager.Instance.Sent;
+            try
+            {
+                ((LocalNpcDebugWindow)window.Unity.DllClass).Show();
+                Assert.Contains(window.Go, UIManager.Instance.Opened);
+                int calls = sent.Count;
+                foreach (int button in new[] { 5, 6, 7 }) ButtonIn(window, button).onClick.Invoke();
+                Assert.Equal(new object[] { "#server_command create_local_npc 1", "#server_command del_local_npc 10", "#server_command del_local_npc" }, sent.Skip(calls).Select(c => c.Args[1]));
+                int tips = Tips.Shown.Count;
+                sent[calls].Reply((NetworkErrorCode)1290, "");
+                Assert.Equal(tips + 1, Tips.Shown.Count); // too many NPCs
+
+                ButtonIn(window, 2).onClick.Invoke();
+                EngineLoop.RunFrame();
+                Assert.Equal((true, "50"), (window.Slot(1).gameObject.activeSelf, window.Slot(12).GetComponent<Text>().text));
+                ButtonIn(window, 8).onClick.Invoke();
+                Assert.True(LocalNpcDebug.Inst.IsNpcDebugPanelHidden);
+                Assert.DoesNotContain(window.Go, UIManager.Instance.Opened);
+                ButtonIn(window, 9).onClick.Invoke();
+                EngineLoop.RunFrame();
+                Assert.False(LocalNpcDebug.Inst.IsNpcDebugPanelHidden);
+                Assert.True(window.Go == null);
+            }
+            finally
+            {
+                Object.Destroy(me.Avatar.gameObject);
+                me.Avatar = avatar;
+                if (window.Go != null) Object.Destroy(window.Go);
+            }
+        }
     }
 
     /// <summary>The zone-download manager and its panel, rows and banner (J16–J27), with two projects served by the local listener.</summary>

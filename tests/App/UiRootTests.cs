@@ -1041,6 +1041,12 @@ namespace Tests.App
                 Assert.False(host.Slot(0).gameObject.activeSelf); // the "nothing downloaded" notice
                 host.Slot(4).GetComponent<Button>().onClick.Invoke();
                 Assert.Null(AppFixture.Window("UI/ZoneDownload/ZoneDownloadPanel.prefab"));
+
+                // Going to a zone closes the list too.
+                UiRootTests.MainUI.OpenDownloadPanel();
+                Assert.True(AppFixture.RunUntil(() => AppFixture.Window("UI/ZoneDownload/ZoneDownloadPanel.prefab") != null, 20));
+                Hotfix.Standard.Utils.Send(DownLoadMsg.BTN_GOTO.ToString(), null);
+                Assert.Null(AppFixture.Window("UI/ZoneDownload/ZoneDownloadPanel.prefab"));
             }
             finally
             {

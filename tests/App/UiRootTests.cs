@@ -412,6 +412,7 @@ namespace Tests.App
             var chair = new GameObject("chair");
             var camChair = new GameObject("camera chair");
             var board = new GameObject("board");
+            var recommended = new GameObject("recommendation board");
             try
             {
                 Hotfix.Standard.Utils.Send(InteractiveObj.InteractiveObj_Chair40.ToString(), chair);
@@ -422,9 +423,13 @@ namespace Tests.App
                 Assert.True(AppFixture.RunUntil(() => board.transform.childCount == 1, 5));
                 var display = board.transform.GetChild(0);
                 Assert.Equal(("UI/HotEventsDisplayBoard.prefab", new Vector3(0, 0, -0.02f)), (display.name, display.localPosition));
+                Hotfix.Standard.Utils.Send(InteractiveObj.InteractiveObj_PopularRecommendationBoard.ToString(), recommended);
+                Assert.True(AppFixture.RunUntil(() => recommended.transform.childCount == 1, 5));
+                Assert.Equal("UI/PopularRecommendationDisplayBoard.prefab", recommended.transform.GetChild(0).name);
             }
             finally
             {
+                Object.Destroy(recommended);
                 Object.Destroy(chair);
                 Object.Destroy(camChair);
                 Object.Destroy(board);

@@ -807,11 +807,12 @@ namespace Tests.App
             app.Server.Reply = (path, body) => path.EndsWith("/activity_list/list") ? (200, "{\"code\":0,\"data\":["
                 + "{\"activity_name\":\"灯会\",\"activity_desc\":\"看灯\",\"position_name\":\"广场\"},"
                 + "{\"activity_name\":\"音乐节\",\"activity_desc\":\"听歌\",\"associated_place\":\"1,5,0,8\"}]}") : saved(path, body);
+            int asked = app.Server.Requests.Count(r => r.Query == "?type_desc=hot_events"); // other tests' boards asked before
             var board = Layer.Host("Hotfix.Standard.BigWorld.ActivityDisplayBoard.HotEventsBoard", "UI/HotEventsDisplayBoard.prefab");
             var map = Baidu.Meta.MCK.MetaCore.Singleton<Baidu.Meta.MCK.NavMap.TinyMapManager>.Inst;
             try
             {
-                Assert.True(AppFixture.RunUntil(() => app.Server.Requests.Any(r => r.Query == "?type_desc=hot_events"), 100));
+                Assert.True(AppFixture.RunUntil(() => app.Server.Requests.Count(r => r.Query == "?type_desc=hot_events") > asked, 100));
                 EngineLoop.RunFrames(5);
                 ((BaseInteractiveObj)board.Unity.DllClass).DoAction(true);
                 GameObject panel = null;
@@ -951,7 +952,7 @@ namespace Tests.App
 
     /// <summary>The zone-download manager and its panel, rows and banner (J16–J27), with two projects served by the local listener.</summary>
     [Collection("App")]
-    public class UiRootZoneDownloadTests
+    public class UiRootZoneDownloadTests : IDisposable
     {
         private const string Projects = "{\"code\":0,\"data\":[{\"project_id\":9101,\"name\":\"湖畔\",\"total_size\":2048000,\"resource_dir\":\"lake\",\"space_info\":[{\"id\":9201}],\"exitPositionInfo\":{\"start_x\":3,\"start_y\":0,\"start_z\":4}},{\"project_id\":9102,\"name\":\"山顶\",\"total_size\":1024,\"resource_dir\":\"peak\",\"space_info\":[{\"id\":9202}]}]}";
         private static bool started;
@@ -1009,6 +1010,9 @@ namespace Tests.App
         }
 
         private void Restore() => app.Server.Reply = saved;
+
+        /// <summary>Downloads (and the stored state StartManager loads) mark these projects new; other tests' new count starts from none.</summary>
+        public void Dispose() => Manager.projs.ForEach(p => p.isNew = false);
 
         // J16
         [Fact]

@@ -42,6 +42,10 @@ namespace Baidu.VR.Zion
         // AddComponent<SomeHotfixBehaviour>(): adds the host of the script's family and returns the script.
         static object AddScript(GameObject go, Type type)
         {
+            if (go.IsPlaceholder)
+            {
+                type = Named(type, go.name) ?? type;
+            }
             if (typeof(Internal.ILRuntimeAddition.XRBehaviour).IsAssignableFrom(type))
             {
                 var host = go.AddComponent<Internal.ILRuntimeAddition.XRBehaviourUnity>();
@@ -58,6 +62,14 @@ namespace Baidu.VR.Zion
             }
             Debug.LogError($"AddComponent: {type.FullName} is not a hot-update behaviour");
             return null;
+        }
+
+        // A prefab asked for a base class hosts the subclass that its key names, as the prefab would (UI/NPC_LongText.prefab: ...LongText).
+        static Type Named(Type type, string key)
+        {
+            string stem = System.IO.Path.GetFileNameWithoutExtension(key ?? "");
+            stem = stem.Substring(stem.LastIndexOf('_') + 1);
+            return stem.Length == 0 ? null : Array.Find(type.Assembly.GetTypes(), t => t.IsSubclassOf(type) && t.Name.EndsWith(stem, StringComparison.Ordinal));
         }
 
         internal static Type Resolve(string className)
@@ -102,12 +114,12 @@ namespace Baidu.VR.Zion
             if (s.hostAwake && !s.awake)
             {
                 s.awake = true;
-                script.Awake();
+                Call(script, "Awake");
             }
             if (s.hostOn && s.awake && !s.on)
             {
                 s.on = true;
-                script.OnEnable();
+                Call(script, "OnEnable");
             }
         }
 
@@ -117,7 +129,7 @@ namespace Baidu.VR.Zion
             if (script != null && s.on && !s.started)
             {
                 s.started = true;
-                script.Start();
+                Call(script, "Start");
             }
         }
 
@@ -127,7 +139,7 @@ namespace Baidu.VR.Zion
             if (script != null && s.on)
             {
                 s.on = false;
-                script.OnDisable();
+                Call(script, "OnDisable");
             }
         }
 
@@ -136,18 +148,14 @@ namespace Baidu.VR.Zion
             if (script != null && s.awake && !s.destroyed)
             {
                 s.destroyed = true;
-                script.OnDestroy();
+                Call(script, "OnDestroy");
             }
         }
 
         // Invoke/InvokeRepeating of a hosted script: the named method of the script, run by a coroutine of its host.
         internal static void Invoke(object script, ScriptState s, MonoBehaviour host, string method, float time, float repeat)
         {
-            MethodInfo m = null;
-            for (Type t = script.GetType(); t != null && m == null; t = t.BaseType)
-            {
-                m = t.GetMethod(method, BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
-            }
+            MethodInfo m = Find(script, method);
             if (m == null || host == null)
             {
                 Debug.LogError($"Trying to Invoke method: {script.GetType().Name}.{method} couldn't be called.");
@@ -155,6 +163,19 @@ namespace Baidu.VR.Zion
             }
             s.invokes.Add((method, host.StartCoroutine(Invoking(script, m, time, repeat))));
         }
+
+        // The host calls a script's life-cycle and invoked methods by name: the most derived one, even where it hides the base's.
+        static MethodInfo Find(object script, string method)
+        {
+            MethodInfo m = null;
+            for (Type t = script.GetType(); t != null && m == null; t = t.BaseType)
+            {
+                m = t.GetMethod(method, BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+            }
+            return m;
+        }
+
+        static void Call(object script, string method) => Find(script, method).Invoke(script, BindingFlags.DoNotWrapExceptions, null, null, null);
 
         static IEnumerator Invoking(object script, MethodInfo m, float time, float repeat)
         {

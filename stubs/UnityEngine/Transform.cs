@@ -69,7 +69,15 @@ namespace UnityEngine
         }
 
         public int childCount => m_children.Count;
-        public Transform GetChild(int index) => m_children[index];
+        public Transform GetChild(int index)
+        {
+            // On a placeholder a missing child is made, as Find makes one.
+            while (m_gameObject.IsPlaceholder && index >= m_children.Count)
+            {
+                GameObject.Placeholder("Child" + m_children.Count).transform.SetParentQuiet(this, false);
+            }
+            return m_children[index];
+        }
         public IEnumerator GetEnumerator() => new List<Transform>(m_children).GetEnumerator();
 
         internal bool IsChildOf(Transform parent)

@@ -71,12 +71,61 @@ namespace Tests.App
         /// <summary>Pushes a branching conversation and waits until its 2D window shows and the camera has turned.</summary>
         public static GameObject Conversation(string json)
         {
+            EngineLoop.RunFrames(3); // a window closed just before hands its NPC back a frame later, then turns the camera back
+            AppFixture.RunUntil(() => NPCUIManager.Inst.CanInteractDialogue);
             Net.ReceiveInteractionUpd("$condition_dialog " + json);
             GameObject window = null;
             Assert.True(AppFixture.RunUntil(() => (window = AppFixture.Window("UI/Conversations.prefab")) != null));
             EngineLoop.RunFrames(2);
             AppFixture.RunUntil(() => NPCUIManager.Inst.CanInteractDialogue);
             return window;
+        }
+
+        public const string Consent = "HousekeeperUseAgree";
+        public const string AiOption = "{\"dialog\":{\"text_list\":[\"d1\",\"g1\"]},\"option\":[{\"id\":\"12\",\"text_id\":\"o2\"},{\"id\":\"13\",\"text_id\":\"q1\"}]}";
+
+        public static Baidu.Meta.MCK.AIChat.Protocol.SmartChatSession Chat =>
+            ((Baidu.Meta.MCK.AIChat.Protocol.AIChatService)Baidu.APPFramework.ServiceManager.Get<Baidu.Meta.MCK.AIChat.Protocol.IAIChatService>())
+                .Sessions.OfType<Baidu.Meta.MCK.AIChat.Protocol.SmartChatSession>().LastOrDefault();
+
+        /// <summary>The AI chat window, entered from a conversation's "aitalk" option with the consent already given.</summary>
+        public static GameObject EnterAiTalk()
+        {
+            PlayerPrefs.SetString(Consent, "True");
+            GameObject conversation = Conversation(AiOption);
+            UiNpcWorld.Slot(conversation, 2).GetComponent<Button>().onClick.Invoke();
+            int sent = NetworkManager.Instance.Sent.Count;
+            Click(Options(conversation)[0]);
+            Request(sent, "#talk 12").Reply(NetworkErrorCode.OK, "");
+            GameObject window = null;
+            Assert.True(AppFixture.RunUntil(() => (window = AppFixture.Window("UI/NPC_AITalk.prefab")) != null));
+            EngineLoop.RunFrames(2);
+            return window;
+        }
+
+        /// <summary>The consent window, opened by a conversation's "aitalk" option without the consent.</summary>
+        public static (GameObject Conversation, GameObject Consent) OpenConsent()
+        {
+            PlayerPrefs.SetString(Consent, "false");
+            GameObject conversation = Conversation(AiOption);
+            Slot(conversation, 2).GetComponent<Button>().onClick.Invoke();
+            Click(Options(conversation)[0]);
+            GameObject consent = null;
+            Assert.True(AppFixture.RunUntil(() => (consent = AppFixture.Window("Assets/Prefabs/Mobile/UI/HousekeeperProtection.prefab")) != null));
+            return (conversation, consent);
+        }
+
+        /// <summary>Closes the conversation window.</summary>
+        public static void CloseConversation(GameObject conversation)
+        {
+            conversation.GetComponent<NPCUIItemConversations>().Close();
+        }
+
+        /// <summary>Leaves the AI chat by its leave button and takes the consent back.</summary>
+        public static void LeaveAiTalk(GameObject window)
+        {
+            Click(Slot(window, 4));
+            PlayerPrefs.SetString(Consent, "false");
         }
 
         public static List<UIEventListener> Options(GameObject window) =>
@@ -116,6 +165,85 @@ namespace Tests.App
             UiNpcWorld.Request(sent, "#talk 0").Reply(NetworkErrorCode.OK, "");
             Assert.True(AppFixture.RunUntil(() => AppFixture.Window("UI/Conversations.prefab") == null));
             Assert.Single(enable.Messages);
+        }
+
+        // J1, J23, J7, J13: without consent the AI option opens the consent window; agreeing stores it, opens the AI chat and sends the option.
+        [Fact]
+        public void J1_J23_AiOptionWithoutConsent_AgreeStoresIt_OpensTheAiChatAndSendsTheOption_LeaveEndsTheSession()
+        {
+            int sent = NetworkManager.Instance.Sent.Count;
+            var (conversation, consent) = UiNpcWorld.OpenConsent();
+            Assert.Null(UiNpcWorld.Request(sent, "#talk 12"));
+
+            UiNpcWorld.Slot(consent, 1).GetComponent<Button>().onClick.Invoke();
+            Assert.Equal("True", PlayerPrefs.GetString(UiNpcWorld.Consent, ""));
+            Assert.Null(AppFixture.Window("Assets/Prefabs/Mobile/UI/HousekeeperProtection.prefab"));
+            UiNpcWorld.Request(sent, "#talk 12").Reply(NetworkErrorCode.OK, "");
+            GameObject talk = null;
+            Assert.True(AppFixture.RunUntil(() => (talk = AppFixture.Window("UI/NPC_AITalk.prefab")) != null));
+            EngineLoop.RunFrames(2);
+            // J7: the NPC's name, the AI greeting, its AI session started, the other AI lines as tip buttons.
+            Assert.Equal(("Ann", "Ask me anything"), (UiNpcWorld.Text(talk, 0), UiNpcWorld.Slot(talk, 3).GetComponent<ScrollRect>().content.GetComponent<Text>().text));
+            Assert.True(UiNpcWorld.Chat.Started);
+            Assert.Contains(talk.GetComponentsInChildren<Text>(), t => t.text == "Why?");
+
+            using var enable = new Heard("ConferenceEnableAWSD");
+            UiNpcWorld.LeaveAiTalk(talk);
+            Assert.Null(AppFixture.Window("UI/NPC_AITalk.prefab"));
+            Assert.False(UiNpcWorld.Chat.Started);
+            Assert.NotEmpty(enable.Messages);
+            UiNpcWorld.CloseConversation(conversation);
+        }
+
+        // J1: disagree (3) or close (2) only closes the consent window.
+        [Theory]
+        [InlineData(3)]
+        [InlineData(2)]
+        public void J1_DisagreeOrClose_OnlyClosesTheConsent(int button)
+        {
+            int sent = NetworkManager.Instance.Sent.Count;
+            var (conversation, consent) = UiNpcWorld.OpenConsent();
+            UiNpcWorld.Slot(consent, button).GetComponent<Button>().onClick.Invoke();
+            EngineLoop.RunFrames(2);
+            Assert.Null(AppFixture.Window("Assets/Prefabs/Mobile/UI/HousekeeperProtection.prefab"));
+            Assert.Null(AppFixture.Window("UI/NPC_AITalk.prefab"));
+            Assert.Null(UiNpcWorld.Request(sent, "#talk 12"));
+            Assert.Equal("false", PlayerPrefs.GetString(UiNpcWorld.Consent, ""));
+            UiNpcWorld.CloseConversation(conversation);
+        }
+
+        // J2: the agreement and privacy links: the Flutter page on phones (2, 3), a web-view window on PC (4), nothing elsewhere.
+        [Theory]
+        [InlineData(2, 4, "/agreement/housekeeper", null)]
+        [InlineData(3, 5, "/agreement/housekeeper/privacy", null)]
+        [InlineData(4, 4, "/agreement/housekeeper", "Assets/Prefabs/PC/UI/HousekeeperPrivacyWebView.prefab")]
+        [InlineData(4, 5, "/agreement/housekeeper/privacy", "Assets/Prefabs/PC/UI/HousekeeperWebView.prefab")]
+        [InlineData(1, 4, null, null)]
+        public void J2_AgreementLinks_OpenByPlatform(int platform, int button, string page, string webView)
+        {
+            int before = DllMain.curPlatform;
+            int flutter = WebView.Opened.Count;
+            var (conversation, consent) = UiNpcWorld.OpenConsent();
+            DllMain.curPlatform = platform;
+            try
+            {
+                UiNpcWorld.Slot(consent, button).GetComponent<Button>().onClick.Invoke();
+                EngineLoop.RunFrames(2);
+            }
+            finally
+            {
+                DllMain.curPlatform = before;
+            }
+            Assert.Equal(platform is 2 or 3 ? page : null, WebView.Opened.Skip(flutter).Select(u => u.Substring(u.IndexOf("/agreement"))).SingleOrDefault());
+            if (webView != null)
+            {
+                GameObject web = AppFixture.Window(webView);
+                Assert.EndsWith(page, web.GetComponent<Baidu.Vuplex.CommonWebView>().url);
+                web.GetComponent<Baidu.Vuplex.CommonWebView>().closeClickEvent();
+                Assert.Null(AppFixture.Window(webView));
+            }
+            Baidu.VR.Singleton2<Baidu.Meta.MCK.UI.UIManager>.Instance.Close(consent);
+            UiNpcWorld.CloseConversation(conversation);
         }
     }
 }

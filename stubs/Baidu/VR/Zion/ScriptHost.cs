@@ -98,8 +98,11 @@ namespace Baidu.VR.Zion
             }
             for (int i = 0; i < PlaceholderSlots; i++)
             {
+                // Each slot sits in a group of its own, so a slot's parent (a bar, a panel) is not the whole object.
+                GameObject group = GameObject.Placeholder("ExtralDataGroup" + i);
+                group.transform.SetParent(go.transform, false);
                 GameObject slot = GameObject.Placeholder("ExtralData" + i);
-                slot.transform.SetParent(go.transform, false);
+                slot.transform.SetParent(group.transform, false);
                 list.Add(make(slot.transform));
             }
         }

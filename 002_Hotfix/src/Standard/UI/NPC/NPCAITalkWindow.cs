@@ -767,9 +767,7 @@ namespace Hotfix.Standard.UI.NPC
             interruptGenerationBtn.transform.SetParent(this.transform);
             Utils.SetActive(interruptGenerationBtn, false);
             nowNPCScrollViewControl?.ChangeScrollRecetEnable(chooseItemBtns.Count + 1);
-            // Dereferenced before the null-conditional below, so a send button with no child would
-            // throw here.
-            if (btnSendChildObj.activeInHierarchy)
+            if (btnSendChildObj?.activeInHierarchy == true)
             {
                 btnSendChildObj?.SetActive(false);
             }

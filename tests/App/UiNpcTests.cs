@@ -89,7 +89,7 @@ namespace Tests.App
                 .Sessions.OfType<Baidu.Meta.MCK.AIChat.Protocol.SmartChatSession>().LastOrDefault();
 
         /// <summary>The AI chat window, entered from a conversation's "aitalk" option with the consent already given.</summary>
-        public static GameObject EnterAiTalk()
+        public static (GameObject Window, GameObject Conversation) EnterAiTalk()
         {
             PlayerPrefs.SetString(Consent, "True");
             GameObject conversation = Conversation(AiOption);
@@ -100,7 +100,7 @@ namespace Tests.App
             GameObject window = null;
             Assert.True(AppFixture.RunUntil(() => (window = AppFixture.Window("UI/NPC_AITalk.prefab")) != null));
             EngineLoop.RunFrames(2);
-            return window;
+            return (window, conversation);
         }
 
         /// <summary>The consent window, opened by a conversation's "aitalk" option without the consent.</summary>
@@ -115,16 +115,33 @@ namespace Tests.App
             return (conversation, consent);
         }
 
+        /// <summary>Drops the consent window: each opening adds its listeners to the window's buttons, so the next test gets a new one.</summary>
+        public static void DropConsent(GameObject consent)
+        {
+            Baidu.VR.Singleton2<Baidu.Meta.MCK.UI.UIManager>.Instance.Close(consent);
+            UnityEngine.Object.Destroy(consent);
+        }
+
         /// <summary>Closes the conversation window.</summary>
         public static void CloseConversation(GameObject conversation)
         {
             conversation.GetComponent<NPCUIItemConversations>().Close();
         }
 
-        /// <summary>Leaves the AI chat by its leave button and takes the consent back.</summary>
-        public static void LeaveAiTalk(GameObject window)
+        public static Text Answer(GameObject window) => Slot(window, 3).GetComponent<ScrollRect>().content.GetComponent<Text>();
+
+        /// <summary>The AI chat's answer, delivered by the app's chat session.</summary>
+        public static void Reply(string answer) =>
+            Chat.Deliver(new Baidu.Meta.MCK.AIChat.Protocol.AIResult<Baidu.Meta.MCK.AIChat.Protocol.SmartChatResult>
+            {
+                Data = new Baidu.Meta.MCK.AIChat.Protocol.SmartChatResult { TextResult = new Baidu.Meta.MCK.AIChat.Protocol.SmartChatTextResult { Answer = answer } },
+            });
+
+        /// <summary>Leaves the AI chat by its leave button, closes the conversation under it and takes the consent back.</summary>
+        public static void LeaveAiTalk(GameObject window, GameObject conversation = null)
         {
             Click(Slot(window, 4));
+            if (conversation != null) CloseConversation(conversation);
             PlayerPrefs.SetString(Consent, "false");
         }
 
@@ -178,21 +195,21 @@ namespace Tests.App
             UiNpcWorld.Slot(consent, 1).GetComponent<Button>().onClick.Invoke();
             Assert.Equal("True", PlayerPrefs.GetString(UiNpcWorld.Consent, ""));
             Assert.Null(AppFixture.Window("Assets/Prefabs/Mobile/UI/HousekeeperProtection.prefab"));
+            UiNpcWorld.DropConsent(consent);
             UiNpcWorld.Request(sent, "#talk 12").Reply(NetworkErrorCode.OK, "");
             GameObject talk = null;
             Assert.True(AppFixture.RunUntil(() => (talk = AppFixture.Window("UI/NPC_AITalk.prefab")) != null));
             EngineLoop.RunFrames(2);
             // J7: the NPC's name, the AI greeting, its AI session started, the other AI lines as tip buttons.
-            Assert.Equal(("Ann", "Ask me anything"), (UiNpcWorld.Text(talk, 0), UiNpcWorld.Slot(talk, 3).GetComponent<ScrollRect>().content.GetComponent<Text>().text));
+            Assert.Equal(("Ann", "Ask me anything"), (UiNpcWorld.Text(talk, 0), UiNpcWorld.Answer(talk).text));
             Assert.True(UiNpcWorld.Chat.Started);
             Assert.Contains(talk.GetComponentsInChildren<Text>(), t => t.text == "Why?");
 
             using var enable = new Heard("ConferenceEnableAWSD");
-            UiNpcWorld.LeaveAiTalk(talk);
+            UiNpcWorld.LeaveAiTalk(talk, conversation);
             Assert.Null(AppFixture.Window("UI/NPC_AITalk.prefab"));
             Assert.False(UiNpcWorld.Chat.Started);
             Assert.NotEmpty(enable.Messages);
-            UiNpcWorld.CloseConversation(conversation);
         }
 
         // J1: disagree (3) or close (2) only closes the consent window.
@@ -209,6 +226,7 @@ namespace Tests.App
             Assert.Null(AppFixture.Window("UI/NPC_AITalk.prefab"));
             Assert.Null(UiNpcWorld.Request(sent, "#talk 12"));
             Assert.Equal("false", PlayerPrefs.GetString(UiNpcWorld.Consent, ""));
+            UiNpcWorld.DropConsent(consent);
             UiNpcWorld.CloseConversation(conversation);
         }
 
@@ -242,8 +260,67 @@ namespace Tests.App
                 web.GetComponent<Baidu.Vuplex.CommonWebView>().closeClickEvent();
                 Assert.Null(AppFixture.Window(webView));
             }
-            Baidu.VR.Singleton2<Baidu.Meta.MCK.UI.UIManager>.Instance.Close(consent);
+            UiNpcWorld.DropConsent(consent);
             UiNpcWorld.CloseConversation(conversation);
         }
-    }
+    
+        // J24: a skin option marks the NPC's local skin change, sends the option and closes the panel at once.
+        [Fact]
+        public void J24_ChangeSkinOption_MarksTheSkinChange_SendsTheOption_AndCloses()
+        {
+            GameObject window = UiNpcWorld.Conversation("{\"option\":[{\"id\":\"14\",\"text_id\":\"o3\"}]}");
+            int sent = NetworkManager.Instance.Sent.Count;
+            UiNpcWorld.Click(UiNpcWorld.Options(window)[0]);
+            Assert.True(NPCManager.Inst.IsLocalChangeSkin(7001));
+            Assert.NotNull(UiNpcWorld.Request(sent, "#talk 14"));
+            Assert.Null(AppFixture.Window("UI/Conversations.prefab"));
+            NPCManager.Inst.SkinLocalChangeEnd(7001);
+        }
+
+        // J8: a typed question goes to the chat session; the answer is typed out at 8 characters a second. J12: interrupt stops the typing.
+        [Fact]
+        public void J8_TypedQuestion_IsAsked_TheAnswerTypesOut()
+        {
+            var (talk, conversation) = UiNpcWorld.EnterAiTalk();
+            UiNpcWorld.Slot(talk, 12).GetComponent<InputField>().text = "hi there";
+            UiNpcWorld.Slot(talk, 8).GetComponent<Button>().onClick.Invoke();
+            Assert.StartsWith("TextChat hi there {\"npc_draw_check\":{\"npc_id\":\"7001\"", UiNpcWorld.Chat.Calls.Last());
+            Assert.Equal("让我想想...", UiNpcWorld.Answer(talk).text);
+            Assert.Equal("", UiNpcWorld.Slot(talk, 12).GetComponent<InputField>().text);
+
+            UiNpcWorld.Reply("Sure thing");
+            EngineLoop.RunFrames(25 + 63); // 0.5 s delay, then 10 characters at 8 a second
+            Assert.Equal("Sure\u00A0thing", UiNpcWorld.Answer(talk).text);
+            UiNpcWorld.LeaveAiTalk(talk, conversation);
+        }
+
+        [Fact]
+        public void J12_Interrupt_StopsTheTypingWhereItIs()
+        {
+            var (talk, conversation) = UiNpcWorld.EnterAiTalk();
+            UiNpcWorld.Slot(talk, 12).GetComponent<InputField>().text = "hi";
+            UiNpcWorld.Slot(talk, 8).GetComponent<Button>().onClick.Invoke();
+            UiNpcWorld.Reply("One two three four");
+            EngineLoop.RunFrames(25 + 50);
+            UiNpcWorld.Click(UiNpcWorld.Slot(talk, 14));
+            EngineLoop.RunFrames(100);
+            Assert.Equal("One\u00A0two\u00A0", UiNpcWorld.Answer(talk).text);
+            UiNpcWorld.LeaveAiTalk(talk, conversation);
+        }
+
+        // J9: a tip button asks its question; while the answer is awaited another ask is refused with a tip.
+        [Fact]
+        public void J9_TipButton_AsksItsQuestion_RefusedWhileWaiting()
+        {
+            var (talk, conversation) = UiNpcWorld.EnterAiTalk();
+            var tip = talk.GetComponentsInChildren<Text>().First(t => t.text == "Why?").GetComponentInParent<UIEventListener>();
+            UiNpcWorld.Click(tip);
+            Assert.StartsWith("TextChat Why? ", UiNpcWorld.Chat.Calls.Last());
+            int calls = UiNpcWorld.Chat.Calls.Count;
+            UiNpcWorld.Click(tip);
+            Assert.Equal(calls, UiNpcWorld.Chat.Calls.Count);
+            Assert.Equal(NPCAITalkWindow.MSG_AITALK_PONDERING, Tips.Shown.Last());
+            UiNpcWorld.LeaveAiTalk(talk, conversation);
+        }
+}
 }

@@ -23,7 +23,8 @@ namespace Tests.App
         public const string Space = "9110";
         // The space's NPC list as the npc_prefab/list server gives it (CheckNpcInfo).
         private const string Config = "{\"code\":0,\"data\":[{\"id\":\"501\",\"name\":\"Ann\",\"title\":\"Guide\",\"show_name\":\"true\",\"prefab\":\"npc/ann\"," +
-            "\"config_detail\":{\"function\":{\"ColliderCFunction\":\"EnterConversations&interaction_request,#talk\"}}}]}";
+            "\"config_detail\":{\"function\":{\"ColliderCFunction\":\"EnterConversations&interaction_request,#talk\",\"ClickCFunction\":\"interaction_request,#wave\"," +
+            "\"EnterCFunction\":\"npc.long_dialog.text_id\"}}}]}";
         private static NetworkObject net;
 
         public static NetworkObject Net => net;
@@ -58,6 +59,38 @@ namespace Tests.App
             return net;
         }
 
+        /// <summary>The NPC's overhead item of a kind (badge, bubble) that the NPC UI manager shows.</summary>
+        public static T Item<T>() where T : NPCUIItemBase =>
+            UnityEngine.Object.FindObjectsOfType<XRBehaviourUnity>().Select(h => h.DllClass).OfType<T>().FirstOrDefault(i => i.nowNPC == Npc);
+
+        /// <summary>Waits while the camera turns back: no NPC item shows meanwhile. A window closed just before hands its NPC back a frame later, then turns it.</summary>
+        public static void Settle()
+        {
+            EngineLoop.RunFrames(3);
+            AppFixture.RunUntil(() => NPCUIManager.Inst.CanInteractDialogue);
+        }
+
+        /// <summary>The NPC's name badge, built anew by hiding and showing the NPC (its dialog behaviour hands all its items back, then shows the badge).</summary>
+        public static NPCUIItemCharacterAttributes Badge()
+        {
+            Settle();
+            Npc.gameObject.SetActive(false);
+            Npc.gameObject.SetActive(true);
+            NPCUIItemCharacterAttributes badge = null;
+            Assert.True(AppFixture.RunUntil(() => (badge = Item<NPCUIItemCharacterAttributes>()) != null));
+            EngineLoop.RunFrames(15);
+            return badge;
+        }
+
+        public static Transform Slot(NPCUIItemBase item, int i) => item.BaseMono.ExtralDatas[i].parama;
+
+        public static void SetVar(string name, string value)
+        {
+            var pool = new VarPool();
+            pool.AllVars[name] = new VarObj(value, true, false, false);
+            Net.ReceiveVarPool(pool, 0);
+        }
+
         public static Transform Slot(GameObject window, int i) => window.GetComponent<XRBehaviourUnity>().ExtralDatas[i].parama;
 
         public static string Text(GameObject window, int i) => Slot(window, i).GetComponent<Text>().text;
@@ -71,8 +104,7 @@ namespace Tests.App
         /// <summary>Pushes a branching conversation and waits until its 2D window shows and the camera has turned.</summary>
         public static GameObject Conversation(string json)
         {
-            EngineLoop.RunFrames(3); // a window closed just before hands its NPC back a frame later, then turns the camera back
-            AppFixture.RunUntil(() => NPCUIManager.Inst.CanInteractDialogue);
+            Settle();
             Net.ReceiveInteractionUpd("$condition_dialog " + json);
             GameObject window = null;
             Assert.True(AppFixture.RunUntil(() => (window = AppFixture.Window("UI/Conversations.prefab")) != null));
@@ -320,7 +352,77 @@ namespace Tests.App
             UiNpcWorld.Click(tip);
             Assert.Equal(calls, UiNpcWorld.Chat.Calls.Count);
             Assert.Equal(NPCAITalkWindow.MSG_AITALK_PONDERING, Tips.Shown.Last());
+            UiNpcWorld.Reply("Because");
             UiNpcWorld.LeaveAiTalk(talk, conversation);
+        }
+
+        // J19: a bubble push plays its '|' parts, each 2 s + 0.2 s a character, then hands the bubble back.
+        [Fact]
+        public void J19_BubblePush_PlaysEachPart_ThenHidesTheBubble()
+        {
+            UiNpcWorld.Settle();
+            UiNpcWorld.Net.ReceiveInteractionUpd("$bubble_dialog b1");
+            NPCUIItemAirBubbles bubble = null;
+            Assert.True(AppFixture.RunUntil(() => (bubble = UiNpcWorld.Item<NPCUIItemAirBubbles>()) != null));
+            Text text = UiNpcWorld.Slot(bubble, 0).GetComponent<Text>();
+            Assert.Equal("Hi", text.text);
+            EngineLoop.RunFrames(125);
+            Assert.Equal("Bye", text.text);
+            Assert.True(AppFixture.RunUntil(() => bubble.nowNPC == null, 200));
+        }
+
+        // J19: a bubble without text shows the face icon.
+        [Fact]
+        public void J19_BubbleWithoutText_ShowsTheFaceIcon()
+        {
+            UiNpcWorld.Settle();
+            UiNpcWorld.Net.ReceiveInteractionUpd("$bubble_dialog b2");
+            NPCUIItemAirBubbles bubble = null;
+            Assert.True(AppFixture.RunUntil(() => (bubble = UiNpcWorld.Item<NPCUIItemAirBubbles>()) != null && UiNpcWorld.Slot(bubble, 2).GetComponent<Image>().sprite != null));
+            Assert.Equal("face/smile", UiNpcWorld.Slot(bubble, 2).GetComponent<Image>().sprite.name);
+            NPCUIManager.Inst.NPCDialogueDeneration(UiNpcWorld.Npc, EnDialogType.AirBubbles);
+            EngineLoop.RunFrames(3);
+        }
+
+        // J20: the name badge shows name and title; by distance: all within Distance − 5, the rank icon only up to Distance, nothing beyond (the rest left as it was).
+        [Theory]
+        [InlineData(5f, true, false, true)]
+        [InlineData(12f, false, true, true)]
+        [InlineData(20f, true, false, false)]
+        public void J20_NameBadge_ShowsByDistance(float distance, bool detail, bool icon, bool shown)
+        {
+            var badge = UiNpcWorld.Badge();
+            Assert.Equal(("Ann", "Guide"), (UiNpcWorld.Slot(badge, 3).GetComponent<Text>().text, UiNpcWorld.Slot(badge, 1).GetComponent<Text>().text));
+            Transform npc = UiNpcWorld.Npc.transform;
+            Vector3 at = npc.position;
+            npc.position = badge.Player.position + new Vector3(0, 0, distance);
+            EngineLoop.RunFrames(15);
+            (bool, bool, bool) seen = (UiNpcWorld.Slot(badge, 0).parent.gameObject.activeSelf, UiNpcWorld.Slot(badge, 2).gameObject.activeSelf, badge.gameObject.activeSelf);
+            npc.position = at;
+            EngineLoop.RunFrames(15);
+            Assert.Equal((detail, icon, shown), seen);
+        }
+
+        // J21: a click or gaze on the badge runs the NPC's click function.
+        [Fact]
+        public void J21_BadgeClick_RunsTheNpcsClickFunction()
+        {
+            int sent = NetworkManager.Instance.Sent.Count;
+            UiNpcWorld.Slot(UiNpcWorld.Badge(), 4).GetComponent<TeleportEventListener>().onTriggerClick(Teleport.GazeType.GazeLeft);
+            Assert.NotNull(UiNpcWorld.Request(sent, "#wave"));
+        }
+
+        // J26: the long-text variable opens the long text with name, title and text; its close button closes it.
+        [Fact]
+        public void J26_LongTextVariable_OpensTheText_CloseButtonClosesIt()
+        {
+            UiNpcWorld.SetVar("npc.long_dialog.text_id", "l1");
+            GameObject window = null;
+            Assert.True(AppFixture.RunUntil(() => (window = AppFixture.Window("UI/NPC_LongText.prefab")) != null && UiNpcWorld.Text(window, 2) != ""));
+            Assert.Equal(("Ann", "Guide", "A long story"), (UiNpcWorld.Text(window, 0), UiNpcWorld.Text(window, 1), UiNpcWorld.Text(window, 2)));
+            UiNpcWorld.Slot(window, 3).GetComponent<Button>().onClick.Invoke();
+            Assert.True(AppFixture.RunUntil(() => AppFixture.Window("UI/NPC_LongText.prefab") == null));
+            UiNpcWorld.SetVar("npc.long_dialog.text_id", "");
         }
 }
 }

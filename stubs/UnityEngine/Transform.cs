@@ -69,10 +69,10 @@ namespace UnityEngine
         }
 
         public int childCount => m_children.Count;
+        // On a placeholder the missing children up to the index are made (placeholders named after their index).
         public Transform GetChild(int index)
         {
-            // On a placeholder a missing child is made, as Find makes one.
-            while (m_gameObject.IsPlaceholder && index >= m_children.Count)
+            while (index >= m_children.Count && m_gameObject.IsPlaceholder)
             {
                 GameObject.Placeholder("Child" + m_children.Count).transform.SetParentQuiet(this, false);
             }

@@ -9,6 +9,7 @@ using Hotfix;
 using Hotfix.Standard.NPC;
 using Hotfix.Standard.UI.NPC;
 using UnityEngine;
+using UnityEngine.AddressableAssets;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
@@ -25,6 +26,11 @@ namespace Tests.App
         private const string Config = "{\"code\":0,\"data\":[{\"id\":\"501\",\"name\":\"Ann\",\"title\":\"Guide\",\"show_name\":\"true\",\"prefab\":\"npc/ann\"," +
             "\"config_detail\":{\"function\":{\"ColliderCFunction\":\"EnterConversations&interaction_request,#talk\",\"ClickCFunction\":\"interaction_request,#wave\"," +
             "\"EnterCFunction\":\"npc.long_dialog.text_id\"}}}]}";
+        private const string Skins = "[{\"id\":3,\"name\":\"Skin3\",\"prefab\":\"NPC/Skin3.prefab\",\"showEffect\":\"Fx/Skin3\",\"cmdReplaces\":\"c1,c3\"}]";
+        private const string Dialogues = "[{\"id\":\"d1\",\"text\":\"Hello\",\"anim_clip\":\"wave\"},{\"id\":\"c1\",\"text\":\"Hi there\"},{\"id\":\"q1\",\"text\":\"Ask me\",\"event\":\"ai_tip\"}," +
+            "{\"id\":\"ud1\",\"text\":\"Hello|Welcome\",\"use_tts\":\"true\"},{\"id\":\"uo1\",\"text\":\"Tell me more\"},{\"id\":\"uo2\",\"text\":\"Chat\",\"event\":\"aitalk\"}," +
+            "{\"id\":\"uo3\",\"text\":\"New look\",\"event\":\"changeskin\"},{\"id\":\"uq1\",\"text\":\"Why?\",\"event\":\"ai_q\"},{\"id\":\"ug1\",\"text\":\"Ask me anything\",\"event\":\"aigreet\"}," +
+            "{\"id\":\"ub1\",\"text\":\"Hi|Bye\",\"anim_clip\":\"wave\"},{\"id\":\"ub2\",\"face_icon\":\"face/smile\"},{\"id\":\"ul1\",\"text\":\"A long story\"}]";
         private static NetworkObject net;
 
         public static NetworkObject Net => net;
@@ -40,6 +46,11 @@ namespace Tests.App
             GlobalData.Instance.CurSpace.id = ulong.Parse(Space);
             try
             {
+                // The app's dialogue and skin tables, shared with the other NPC tests (theirs and these), then the
+                // NPC data read anew, as after a scene unload (NPCManagerObjct), so that these tables hold.
+                Addressables.Provide("NPCSkin.json", new TextAsset(Skins));
+                Addressables.Provide("DialoguesData.json", new TextAsset(Dialogues));
+                NPCManager.Inst.Reset();
                 new CheckNpcInfo(Space);
                 var message = new InstantiateNPCMessage { staticId = 501, instanceId = 7001 };
                 message.info.Id = 7001;
@@ -114,7 +125,7 @@ namespace Tests.App
         }
 
         public const string Consent = "HousekeeperUseAgree";
-        public const string AiOption = "{\"dialog\":{\"text_list\":[\"d1\",\"g1\"]},\"option\":[{\"id\":\"12\",\"text_id\":\"o2\"},{\"id\":\"13\",\"text_id\":\"q1\"}]}";
+        public const string AiOption = "{\"dialog\":{\"text_list\":[\"ud1\",\"ug1\"]},\"option\":[{\"id\":\"12\",\"text_id\":\"uo2\"},{\"id\":\"13\",\"text_id\":\"uq1\"}]}";
 
         public static Baidu.Meta.MCK.AIChat.Protocol.SmartChatSession Chat =>
             ((Baidu.Meta.MCK.AIChat.Protocol.AIChatService)Baidu.APPFramework.ServiceManager.Get<Baidu.Meta.MCK.AIChat.Protocol.IAIChatService>())
@@ -185,7 +196,7 @@ namespace Tests.App
     [Collection("App")]
     public class UiNpcTests
     {
-        private const string Dialog = "{\"dialog\":{\"text_list\":[\"d1\"],\"next_id\":\"5\"},\"option\":[{\"id\":\"0\",\"text_id\":\"o1\"}]}";
+        private const string Dialog = "{\"dialog\":{\"text_list\":[\"ud1\"],\"next_id\":\"5\"},\"option\":[{\"id\":\"0\",\"text_id\":\"uo1\"}]}";
         private readonly AppFixture app;
 
         public UiNpcTests(AppFixture app)
@@ -300,7 +311,7 @@ namespace Tests.App
         [Fact]
         public void J24_ChangeSkinOption_MarksTheSkinChange_SendsTheOption_AndCloses()
         {
-            GameObject window = UiNpcWorld.Conversation("{\"option\":[{\"id\":\"14\",\"text_id\":\"o3\"}]}");
+            GameObject window = UiNpcWorld.Conversation("{\"option\":[{\"id\":\"14\",\"text_id\":\"uo3\"}]}");
             int sent = NetworkManager.Instance.Sent.Count;
             UiNpcWorld.Click(UiNpcWorld.Options(window)[0]);
             Assert.True(NPCManager.Inst.IsLocalChangeSkin(7001));
@@ -361,7 +372,7 @@ namespace Tests.App
         public void J19_BubblePush_PlaysEachPart_ThenHidesTheBubble()
         {
             UiNpcWorld.Settle();
-            UiNpcWorld.Net.ReceiveInteractionUpd("$bubble_dialog b1");
+            UiNpcWorld.Net.ReceiveInteractionUpd("$bubble_dialog ub1");
             NPCUIItemAirBubbles bubble = null;
             Assert.True(AppFixture.RunUntil(() => (bubble = UiNpcWorld.Item<NPCUIItemAirBubbles>()) != null));
             Text text = UiNpcWorld.Slot(bubble, 0).GetComponent<Text>();
@@ -376,7 +387,7 @@ namespace Tests.App
         public void J19_BubbleWithoutText_ShowsTheFaceIcon()
         {
             UiNpcWorld.Settle();
-            UiNpcWorld.Net.ReceiveInteractionUpd("$bubble_dialog b2");
+            UiNpcWorld.Net.ReceiveInteractionUpd("$bubble_dialog ub2");
             NPCUIItemAirBubbles bubble = null;
             Assert.True(AppFixture.RunUntil(() => (bubble = UiNpcWorld.Item<NPCUIItemAirBubbles>()) != null && UiNpcWorld.Slot(bubble, 2).GetComponent<Image>().sprite != null));
             Assert.Equal("face/smile", UiNpcWorld.Slot(bubble, 2).GetComponent<Image>().sprite.name);
@@ -416,7 +427,7 @@ namespace Tests.App
         [Fact]
         public void J26_LongTextVariable_OpensTheText_CloseButtonClosesIt()
         {
-            UiNpcWorld.SetVar("npc.long_dialog.text_id", "l1");
+            UiNpcWorld.SetVar("npc.long_dialog.text_id", "ul1");
             GameObject window = null;
             Assert.True(AppFixture.RunUntil(() => (window = AppFixture.Window("UI/NPC_LongText.prefab")) != null && UiNpcWorld.Text(window, 2) != ""));
             Assert.Equal(("Ann", "Guide", "A long story"), (UiNpcWorld.Text(window, 0), UiNpcWorld.Text(window, 1), UiNpcWorld.Text(window, 2)));

@@ -1,4 +1,4 @@
-// Stand-in of the Addressables system (and the app's InternalAddressable): an asset loaded by key is a blank placeholder named after the key (a text asset found in the data folder is read from it), ready on the next frame.
+// Stand-in of the Addressables system (and the app's InternalAddressable): an asset loaded by key is a blank placeholder named after the key, ready on the next frame.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -56,6 +56,9 @@ namespace UnityEngine.AddressableAssets
         {
         }
 
+        /// <summary>Puts an asset's content in place of its blank placeholder, as the app's bundles hold it (a test supplies a config's text).</summary>
+        public static void Provide<TObject>(string key, TObject asset) => Loaded[(key, typeof(TObject))] = asset;
+
         public static bool ReleaseInstance(GameObject instance)
         {
             if (instance == null)
@@ -65,9 +68,6 @@ namespace UnityEngine.AddressableAssets
             Object.Destroy(instance);
             return true;
         }
-
-        /// <summary>Where the app's text assets (JSON configs) are read from, by key: setting ASSET_DATA, default AssetData beside the program.</summary>
-        static string DataFolder => Environment.GetEnvironmentVariable("ASSET_DATA") ?? System.IO.Path.Combine(AppContext.BaseDirectory, "AssetData");
 
         static TObject LoadAsset<TObject>(string key)
         {
@@ -79,11 +79,6 @@ namespace UnityEngine.AddressableAssets
             if (typeof(TObject) == typeof(GameObject))
             {
                 asset = GameObject.Placeholder(key);
-            }
-            else if (typeof(TObject) == typeof(TextAsset) && System.IO.File.Exists(System.IO.Path.Combine(DataFolder, key)))
-            {
-                asset = new TextAsset(System.IO.File.ReadAllText(System.IO.Path.Combine(DataFolder, key)));
-                ((TextAsset)asset).name = key;
             }
             else
             {

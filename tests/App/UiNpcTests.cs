@@ -93,6 +93,24 @@ namespace Tests.App
             return badge;
         }
 
+        /// <summary>The player walks into (or out of) the NPC's trigger.</summary>
+        public static void Trigger(bool enter)
+        {
+            var me = new GameObject("me") { tag = "SelfPlayer" }.AddComponent<CapsuleCollider>();
+            var trigger = Npc.GetComponentInChildren<NPCTriggerCollider>();
+            if (enter) trigger.OnTriggerEnter(me); else trigger.OnTriggerExit(me);
+            UnityEngine.Object.Destroy(me.gameObject);
+        }
+
+        /// <summary>The nearby-NPC list, opened by walking into the NPC's trigger; its button for the NPC.</summary>
+        public static (GameObject Panel, UIEventListener Button) DialogPanel()
+        {
+            Trigger(true);
+            GameObject panel = null;
+            Assert.True(AppFixture.RunUntil(() => (panel = AppFixture.Window("UI/NPCDialogPanel.prefab")) != null));
+            return (panel, panel.GetComponentsInChildren<UIEventListener>().Single(l => l.name == "item_7001"));
+        }
+
         public static Transform Slot(NPCUIItemBase item, int i) => item.BaseMono.ExtralDatas[i].parama;
 
         public static void SetVar(string name, string value)
@@ -434,6 +452,52 @@ namespace Tests.App
             UiNpcWorld.Slot(window, 3).GetComponent<Button>().onClick.Invoke();
             Assert.True(AppFixture.RunUntil(() => AppFixture.Window("UI/NPC_LongText.prefab") == null));
             UiNpcWorld.SetVar("npc.long_dialog.text_id", "");
+        }
+
+        // J15: walking into the NPC's trigger lists it by name; a click sends its command; walking out empties and closes the list.
+        [Fact]
+        public void J15_TriggerEnter_ListsTheNpc_ClickSendsItsCommand_ExitCloses()
+        {
+            var (panel, button) = UiNpcWorld.DialogPanel();
+            Assert.Equal("Ann", button.GetComponentInChildren<Text>().text);
+            int sent = NetworkManager.Instance.Sent.Count;
+            UiNpcWorld.Click(button);
+            Assert.NotNull(UiNpcWorld.Request(sent, "#talk"));
+            UiNpcWorld.Trigger(false);
+            Assert.False(panel.activeSelf);
+        }
+
+        // J16: the server's collect start runs the countdown; a manual move sends the stop; the collect end hides the countdown.
+        [Fact]
+        public void J16_CollectStart_CountsDown_ManualMoveSendsStop_CollectEndEnds()
+        {
+            var (panel, button) = UiNpcWorld.DialogPanel();
+            UiNpcWorld.Click(button);
+            GlobalData.SendCoreEvent("InteractionUpd", "$collect_start 7001 3000", true);
+            EngineLoop.RunFrames(76);
+            Assert.Equal("1.5s", UiNpcWorld.Text(panel, 3));
+            Assert.True(UiNpcWorld.Slot(panel, 2).gameObject.activeSelf);
+
+            int sent = NetworkManager.Instance.Sent.Count;
+            com.ootii.Messages.MessageDispatcher.SendMessage("UserManualMove");
+            Assert.NotNull(UiNpcWorld.Request(sent, "#collect_stop"));
+            GlobalData.SendCoreEvent("InteractionUpd", "$collect_end 7001 0", true);
+            EngineLoop.RunFrames(2);
+            Assert.False(UiNpcWorld.Slot(panel, 2).gameObject.activeSelf);
+            UiNpcWorld.Trigger(false);
+        }
+
+        // J17: the 3D map hides the list and shows it again.
+        [Fact]
+        public void J17_TinyMap_HidesTheListAndShowsItAgain()
+        {
+            var (panel, _) = UiNpcWorld.DialogPanel();
+            Transform list = panel.transform.GetChild(0);
+            com.ootii.Messages.MessageDispatcher.SendMessage("Open3DTinyMap");
+            Assert.False(list.gameObject.activeSelf);
+            com.ootii.Messages.MessageDispatcher.SendMessage("Close3DTinyMap");
+            Assert.True(list.gameObject.activeSelf);
+            UiNpcWorld.Trigger(false);
         }
 }
 }

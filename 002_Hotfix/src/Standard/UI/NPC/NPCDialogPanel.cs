@@ -405,7 +405,7 @@ namespace Hotfix.Standard.UI.NPC
                 // The tween is completed before it is killed, so the fill and text land on their
                 // final values rather than freezing partway.
                 seqTween.Complete(true);
-                seqTween.Kill();
+                seqTween?.Kill();
                 seqTween = null;
             }
         }

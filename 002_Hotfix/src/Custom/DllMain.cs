@@ -336,6 +336,7 @@ namespace Hotfix
             _ = Standard.Singleton<HotfixUtilsMngr>.Inst;
             _ = Standard.Singleton<DeveloperInterface>.Inst;
             _ = Standard.Singleton<ReconnectManager>.Inst;
+            _ = Standard.Singleton<Standard.UI.NPCSteward.NpcStewardManager>.Inst;
             interLayer = new InterLayerBCH();
             Coroutines.StartCoroutine(UpdateInterLayer());
             Zion.Instance.InitAsync(() => Coroutines.StartCoroutine(StartSteps()));

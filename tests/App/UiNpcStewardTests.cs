@@ -95,13 +95,14 @@ namespace Tests.App
             config.ActionItems.Remove("a1");
         }
 
-        // J39: a finished exploration shows Claim; Claim asks the app for the reward and opens the reward popup, whose close button closes it.
-        [Fact]
-        public void J39_FinishedExploration_ClaimOpensTheReward()
+        /// <summary>A finished exploration of event e1 with action a1; Claim pressed; the reward popup.</summary>
+        private static GameObject Claim(Heard claim)
         {
+            var config = Hotfix.Standard.Zion.Instance.MainConfig.GetConfig<Baidu.Meta.MCK.Config.Define.Npc.NPCExplore>();
+            config.EventItems["e1"] = new Baidu.Meta.MCK.Config.Define.Npc.AssistStewardEventItem { Title = "Lake trip" };
+            config.ActionItems["a1"] = new Baidu.Meta.MCK.Config.Define.Npc.AssistStewardActionItem { Summary = "Saw a duck" };
             using var reward = new Heard("ExploreToRewardStateMsg");
-            using var claim = new Heard("SendGetAssistRewardCmd");
-            GameObject page = State("{\"state\":\"explore\",\"explore_info\":{\"finish_time\":" + (Now - 5) + ",\"action\":[{\"id\":\"a1\",\"time\":" + (Now - 60) + "}]}}");
+            GameObject page = State("{\"state\":\"explore\",\"explore_info\":{\"event_id\":\"e1\",\"finish_time\":" + (Now - 5) + ",\"action\":[{\"id\":\"a1\",\"time\":" + (Now - 60) + "}]}}");
             Assert.Single(reward.Messages);
             Assert.True(Shown(page, 2));
             Button(page, 2).onClick.Invoke();
@@ -109,6 +110,37 @@ namespace Tests.App
             Assert.Single(claim.Messages);
             GameObject popup = null;
             Assert.True(AppFixture.RunUntil(() => (popup = AppFixture.Window("UI/AssistSteward/AssistReward.prefab")) != null));
+            config.EventItems.Remove("e1");
+            config.ActionItems.Remove("a1");
+            return popup;
+        }
+
+        // J39: a finished exploration shows Claim; Claim asks the app for the reward and opens the popup with the event and action summaries; close closes it.
+        [Fact]
+        public void J39_FinishedExploration_ClaimOpensTheReward_CloseClosesIt()
+        {
+            using var claim = new Heard("SendGetAssistRewardCmd");
+            GameObject popup = Claim(claim);
+            Assert.Equal(("Lake trip", "Saw a duck\r\n"), (UiNpcWorld.Text(popup, 0), UiNpcWorld.Text(popup, 2)));
+            Button(popup, 1).onClick.Invoke();
+            Assert.Null(AppFixture.Window("UI/AssistSteward/AssistReward.prefab"));
+            UnityEngine.Object.Destroy(popup);
+        }
+
+        // J40: exit closes the popup and asks the server to move the reward to the collection; add opens the collection.
+        [Fact]
+        public void J40_Exit_SendsTheCollectionTransfer_AddOpensTheCollection()
+        {
+            using var claim = new Heard("SendGetAssistRewardCmd");
+            GameObject popup = Claim(claim);
+            Button(popup, 7).onClick.Invoke();
+            Assert.True(AppFixture.RunUntil(() => AppFixture.Window("UI/Collection/CollectionPanel.prefab") != null, 10));
+            Baidu.Meta.MCK.UI.UIManager.Instance.Close(AppFixture.Window("UI/Collection/CollectionPanel.prefab"));
+            using var sync = new Heard("NewSyncObject");
+            Button(popup, 6).onClick.Invoke();
+            Assert.Null(AppFixture.Window("UI/AssistSteward/AssistReward.prefab"));
+            Assert.Equal("#explore_coll_trans 0", ((Baidu.Meta.MCK.MetaCore.Message.SyncObject)sync.Messages[0].Data).cmd);
+            UnityEngine.Object.Destroy(popup); // its buttons gain listeners at each opening: the next test gets a new one
         }
     }
 }

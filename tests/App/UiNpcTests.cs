@@ -198,6 +198,20 @@ namespace Tests.App
                 Data = new Baidu.Meta.MCK.AIChat.Protocol.SmartChatResult { TextResult = new Baidu.Meta.MCK.AIChat.Protocol.SmartChatTextResult { Answer = answer } },
             });
 
+        /// <summary>An AI drawing delivered by the app's chat session: a picture file and its task id; the drawing window that shows it.</summary>
+        public static GameObject Drawing(string taskId)
+        {
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "uinpc_draw.png");
+            System.IO.File.WriteAllBytes(file, new Texture2D(32, 18).EncodeToPNG());
+            Chat.Deliver(new Baidu.Meta.MCK.AIChat.Protocol.AIResult<Baidu.Meta.MCK.AIChat.Protocol.SmartChatResult>
+            {
+                Data = new Baidu.Meta.MCK.AIChat.Protocol.SmartChatResult { ImageResult = new Baidu.Meta.MCK.AIChat.Protocol.SmartChatImageResult { Url = file, TaskId = taskId } },
+            });
+            GameObject draw = null;
+            Assert.True(AppFixture.RunUntil(() => (draw = AppFixture.Window("UI/NPC_AIDraw.prefab")) != null && Slot(draw, 0).GetComponent<RawImage>().texture != null));
+            return draw;
+        }
+
         /// <summary>Leaves the AI chat by its leave button, closes the conversation under it and takes the consent back.</summary>
         public static void LeaveAiTalk(GameObject window, GameObject conversation = null)
         {
@@ -498,6 +512,59 @@ namespace Tests.App
             com.ootii.Messages.MessageDispatcher.SendMessage("Close3DTinyMap");
             Assert.True(list.gameObject.activeSelf);
             UiNpcWorld.Trigger(false);
+        }
+
+        // J35: the app's reset-scene call asks the server for the space's start point and puts the player there.
+        [Fact]
+        public void J35_ResetScene_PutsThePlayerAtTheSpacesStartPoint()
+        {
+            Transform origin = Baidu.VR.Player.Instance.trackingOriginTransform;
+            (Vector3 position, Vector3 angles) = (origin.position, origin.eulerAngles);
+            int sent = NetworkManager.Instance.Sent.Count;
+            DllMain.ResetScene();
+            UiNpcWorld.Request(sent, "#get_space_start_pos").Reply(NetworkErrorCode.Success, "{\"x\":1,\"y\":2,\"z\":3,\"dx\":0,\"dy\":90,\"dz\":0}");
+            Assert.Equal((new Vector3(1, 2, 3), 90f), (origin.position, (float)Math.Round(origin.eulerAngles.y)));
+            (origin.position, origin.eulerAngles) = (position, angles);
+        }
+
+        // J3, J4: an AI drawing opens the drawing window with the picture; saving it to the bag posts the task; close returns to the chat.
+        [Theory]
+        [InlineData("suc0000", "MSG_DRAW_SAVEINBAG")]
+        [InlineData("err1002", "ai1002")]
+        public void J3_J4_AiDrawing_ShowsThePicture_SaveInBagPostsTheTask(string code, string tip)
+        {
+            var reply = app.Server.Reply;
+            app.Server.Reply = (path, body) => path.EndsWith("/ai/smart/prop/create") ? (200, "{\"error_code\":\"" + code + "\"}") : reply(path, body);
+            var (talk, conversation) = UiNpcWorld.EnterAiTalk();
+            GameObject draw = UiNpcWorld.Drawing("t9");
+            Assert.Equal(32, UiNpcWorld.Slot(draw, 0).GetComponent<RawImage>().texture.width);
+            UiNpcWorld.Slot(draw, 1).GetComponent<Button>().onClick.Invoke();
+            Assert.True(AppFixture.RunUntil(() => Tips.Shown.LastOrDefault() == tip));
+            app.Server.Reply = reply;
+            Assert.Contains("\"task_id\":\"t9\"", app.Server.Last("/ai/smart/prop/create").Body);
+
+            UiNpcWorld.Slot(draw, 4).GetComponent<Button>().onClick.Invoke();
+            Assert.Null(AppFixture.Window("UI/NPC_AIDraw.prefab"));
+            UiNpcWorld.LeaveAiTalk(talk, conversation);
+        }
+
+        // J5, J6: saving and uploading, or downloading, writes the picture to the textures folder.
+        [Theory]
+        [InlineData(2, "MSG_DRAW_SAVEINGRAY")]
+        [InlineData(3, null)]
+        public void J5_J6_SaveAndUploadOrDownload_WriteThePicture(int button, string tip)
+        {
+            var (talk, conversation) = UiNpcWorld.EnterAiTalk();
+            GameObject draw = UiNpcWorld.Drawing("t" + button);
+            string file = System.IO.Path.Combine(PathUtils.TexturesFolderPath, "t" + button + ".png");
+            System.IO.Directory.CreateDirectory(PathUtils.TexturesFolderPath); // the app's textures folder
+            System.IO.File.Delete(file);
+            int tips = Tips.Shown.Count;
+            UiNpcWorld.Slot(draw, button).GetComponent<Button>().onClick.Invoke();
+            Assert.True(System.IO.File.Exists(file));
+            Assert.Equal(tip, Tips.Shown.Skip(tips).LastOrDefault());
+            UiNpcWorld.Slot(draw, 4).GetComponent<Button>().onClick.Invoke();
+            UiNpcWorld.LeaveAiTalk(talk, conversation);
         }
 }
 }

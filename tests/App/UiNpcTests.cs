@@ -459,6 +459,7 @@ namespace Tests.App
         [Fact]
         public void J26_LongTextVariable_OpensTheText_CloseButtonClosesIt()
         {
+            UiNpcWorld.Settle();
             UiNpcWorld.SetVar("npc.long_dialog.text_id", "ul1");
             GameObject window = null;
             Assert.True(AppFixture.RunUntil(() => (window = AppFixture.Window("UI/NPC_LongText.prefab")) != null && UiNpcWorld.Text(window, 2) != ""));
@@ -564,6 +565,27 @@ namespace Tests.App
             Assert.True(System.IO.File.Exists(file));
             Assert.Equal(tip, Tips.Shown.Skip(tips).LastOrDefault());
             UiNpcWorld.Slot(draw, 4).GetComponent<Button>().onClick.Invoke();
+            UiNpcWorld.LeaveAiTalk(talk, conversation);
+        }
+
+        // J14: the history button fetches the first page (5 rows) and lists question and answer, spaces kept from wrapping; close slides back to the chat.
+        [Fact]
+        public void J14_History_FetchesThePage_ListsQuestionAndAnswer_CloseReturnsToTheChat()
+        {
+            var reply = app.Server.Reply;
+            app.Server.Reply = (path, body) => path.EndsWith("/ai/smart/chat/history") ? (200, "{\"error_code\":\"suc0000\",\"data\":{\"total_count\":1,\"page_count\":1,\"cur_page\":1,\"page_size\":5," +
+                "\"list\":[{\"npc_id\":\"7001\",\"content\":\"hi\",\"answer\":\"hello there\",\"created_time\":1700000000}]}}") : reply(path, body);
+            var (talk, conversation) = UiNpcWorld.EnterAiTalk();
+            UiNpcWorld.Slot(talk, 19).GetComponent<Button>().onClick.Invoke();
+            Transform history = UiNpcWorld.Slot(talk, 20);
+            Assert.True(AppFixture.RunUntil(() => history.GetComponentsInChildren<Text>().Any(t => t.text == "hello\u00A0there")));
+            app.Server.Reply = reply;
+            Assert.Equal("?npc_id=7001&page_size=5&cur_page=1", app.Server.Last("/ai/smart/chat/history").Query);
+            Assert.Contains(history.GetComponentsInChildren<Text>(), t => t.text == "hi");
+            Assert.Contains(history.GetComponentsInChildren<Text>(), t => t.text == "我");
+
+            history.GetComponent<XRBehaviourUnity>().ExtralDatas[1].parama.GetComponent<Button>().onClick.Invoke();
+            Assert.False(history.gameObject.activeSelf);
             UiNpcWorld.LeaveAiTalk(talk, conversation);
         }
 }

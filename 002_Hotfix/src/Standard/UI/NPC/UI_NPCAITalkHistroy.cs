@@ -343,8 +343,8 @@ namespace Hotfix.Standard.UI.NPC
                 Utils.SetActive(speakTxt, true);
                 if(speakstr.Contains(" "))
                 {
-                    // Spaces are replaced with U+0A00 so that Text does not wrap lines at them.
-                    speakstr        = speakstr.Replace(" ", "\u0A00");
+                    // Spaces are replaced with no-break spaces so that Text does not wrap lines at them.
+                    speakstr        = speakstr.Replace(" ", "\u00A0");
                 }
                 speakTxt.text       = speakstr;
                 // The vertical fit is applied right away so the item's height is correct when it

@@ -25,7 +25,7 @@ namespace Tests.App
         // The space's NPC list as the npc_prefab/list server gives it (CheckNpcInfo).
         private const string Config = "{\"code\":0,\"data\":[{\"id\":\"501\",\"name\":\"Ann\",\"title\":\"Guide\",\"show_name\":\"true\",\"prefab\":\"npc/ann\"," +
             "\"config_detail\":{\"function\":{\"ColliderCFunction\":\"EnterConversations&interaction_request,#talk\",\"ClickCFunction\":\"interaction_request,#wave\"," +
-            "\"EnterCFunction\":\"npc.long_dialog.text_id\"}}}]}";
+            "\"EnterCFunction\":\"npc.long_dialog.text_id\"}}},{\"id\":\"502\",\"name\":\"Gate\",\"type\":\"TransNpc\",\"prefab\":\"npc/gate\"}]}";
         private const string Skins = "[{\"id\":3,\"name\":\"Skin3\",\"prefab\":\"NPC/Skin3.prefab\",\"showEffect\":\"Fx/Skin3\",\"cmdReplaces\":\"c1,c3\"}]";
         private const string Dialogues = "[{\"id\":\"d1\",\"text\":\"Hello\",\"anim_clip\":\"wave\"},{\"id\":\"c1\",\"text\":\"Hi there\"},{\"id\":\"q1\",\"text\":\"Ask me\",\"event\":\"ai_tip\"}," +
             "{\"id\":\"ud1\",\"text\":\"Hello|Welcome\",\"use_tts\":\"true\"},{\"id\":\"uo1\",\"text\":\"Tell me more\"},{\"id\":\"uo2\",\"text\":\"Chat\",\"event\":\"aitalk\"}," +
@@ -35,6 +35,7 @@ namespace Tests.App
 
         public static NetworkObject Net => net;
         public static NPCObject Npc => net.GetComponent<NPCObject>();
+        public static NetworkObject Gate => Singleton2<NetworkSetting>.Instance.GetObject(7002);
 
         /// <summary>The space's NPC step (as the start runs it on EnterSpace), then the server's instantiate message through NPCManager.OnReceiveData.</summary>
         public static NetworkObject Spawn(AppFixture app)
@@ -52,12 +53,15 @@ namespace Tests.App
                 Addressables.Provide("DialoguesData.json", new TextAsset(Dialogues));
                 NPCManager.Inst.Reset();
                 new CheckNpcInfo(Space);
-                var message = new InstantiateNPCMessage { staticId = 501, instanceId = 7001 };
-                message.info.Id = 7001;
-                bool done = false;
-                message.onComplete = () => done = true;
-                NPCManager.Inst.OnReceiveData(message);
-                Assert.True(AppFixture.RunUntil(() => done && NPCUIManager.Inst.IsLoadPrefabEnd));
+                foreach (ulong id in new ulong[] { 501, 502 })
+                {
+                    var message = new InstantiateNPCMessage { staticId = id, instanceId = id + 6500 };
+                    message.info.Id = id + 6500;
+                    bool done = false;
+                    message.onComplete = () => done = true;
+                    NPCManager.Inst.OnReceiveData(message);
+                    Assert.True(AppFixture.RunUntil(() => done && NPCUIManager.Inst.IsLoadPrefabEnd));
+                }
                 com.ootii.Messages.MessageDispatcher.SendMessage(RadioMsg.ApplyActiveFinished.ToString());
             }
             finally
@@ -587,6 +591,61 @@ namespace Tests.App
             history.GetComponent<XRBehaviourUnity>().ExtralDatas[1].parama.GetComponent<Button>().onClick.Invoke();
             Assert.False(history.gameObject.activeSelf);
             UiNpcWorld.LeaveAiTalk(talk, conversation);
+        }
+
+        // J28, J29, J32: the transfer NPC's functions become destinations (project info from the server); its panel shows the first
+        // one's name, description and package size; travelling needs the package, then sends the function's command.
+        [Fact]
+        public void J28_J29_J30_J32_TransferNpc_DestinationsFromItsFunctions_PanelShowsTheFirst_ProgressThenTravel()
+        {
+            var reply = app.Server.Reply;
+            app.Server.Reply = (path, body) => path.EndsWith("/project/get") ? (200, "{\"code\":0,\"data\":{\"project_id\":88,\"name\":\"Lake\",\"total_size\":3145728}}") : reply(path, body);
+            UiNpcWorld.Gate.ReceiveClientFunctions(new List<Baidu.Meta.MCK.World.Protocol.Defines.ClientFunction>
+            {
+                new Baidu.Meta.MCK.World.Protocol.Defines.ClientFunction { Param = "88 x", Desc = "Lake|Special|A quiet lake", TriggerType = "trans", Name = "go" },
+            });
+            Assert.True(AppFixture.RunUntil(() => app.Server.Last("/project/get").Query == "?space_id=88&client_type=" + DllMain.curPlatform));
+            EngineLoop.RunFrames(5);
+            app.Server.Reply = reply;
+
+            XRBehaviourHost panel = Layer.Host("Hotfix.Standard.UI.NPCTrans.NPCUITranSpacePanel", "UI/NPCTransPanel.prefab");
+            EngineLoop.RunFrames(3);
+            Assert.Equal(("Lake", "A quiet lake"), (panel.Slot(11).GetComponent<Text>().text, panel.Slot(19).GetComponent<Text>().text));
+            Assert.Equal("进入该副本需下载地图包(约3MB）", panel.Slot(8).GetComponent<Text>().text);
+
+            int sent = NetworkManager.Instance.Sent.Count;
+            panel.Unity.DllClass.OnUIEventListener("GOTO_SPACE", null);
+            Assert.Null(UiNpcWorld.Request(sent, "#trans go 88"));
+
+            // J30: the download's progress reaches the panel; once downloaded, travel goes.
+            var project = new Hotfix.Standard.UI.ProjectData { projectId = 88, status = Hotfix.Standard.UI.DownLoadStatus.DOWNLOAD, totalSize = 3145728, curSize = 1572864 };
+            Baidu.Meta.MCK.MetaCore.Utils.Send(Hotfix.Standard.UI.DownLoadMsg.ZONE_DOWNLOADING.ToString(), project);
+            Assert.Equal("空间下载中：50%", panel.Slot(9).GetComponent<Text>().text);
+            project.status = Hotfix.Standard.UI.DownLoadStatus.SUCCESS;
+            Baidu.Meta.MCK.MetaCore.Utils.Send(Hotfix.Standard.UI.DownLoadMsg.DOWNLOAD_SUCCESS.ToString(), project);
+            panel.Unity.DllClass.OnUIEventListener("GOTO_SPACE", null);
+            Assert.NotNull(UiNpcWorld.Request(sent, "#trans go 88"));
+            UnityEngine.Object.Destroy(panel.Go);
+        }
+
+        // J33: the personal-space tab visits a space by its id; a refused visit, the space one is in, or no id each tells so.
+        [Theory]
+        [InlineData("123", "#personal_copy_visit 123", "进入空间失败")]
+        [InlineData("77", null, "您正在此空间")]
+        [InlineData("", null, "请输入正确的空间ID")]
+        public void J33_PersonalSpaceTab_VisitsBySpaceId(string id, string command, string tip)
+        {
+            XRBehaviourHost panel = Layer.Host("Hotfix.Standard.UI.NPCTrans.NPCUITranSpacePanel", "UI/NPCTransPanel.prefab");
+            ulong copy = NetworkManager.Instance.CurSpaceCopyId;
+            NetworkManager.Instance.CurSpaceCopyId = 77;
+            panel.Unity.DllClass.OnUIEventListener("PERSON_SPACE_CLICK", null);
+            panel.Slot(14).GetComponent<InputField>().text = id;
+            int sent = NetworkManager.Instance.Sent.Count;
+            panel.Unity.DllClass.OnUIEventListener("GOTO_PERSON", null);
+            UiNpcWorld.Request(sent, command ?? "-")?.Reply(NetworkErrorCode.Success, "full");
+            Assert.Equal(tip, Tips.Shown.Last());
+            NetworkManager.Instance.CurSpaceCopyId = copy;
+            UnityEngine.Object.Destroy(panel.Go);
         }
 }
 }

@@ -647,5 +647,43 @@ namespace Tests.App
             NetworkManager.Instance.CurSpaceCopyId = copy;
             UnityEngine.Object.Destroy(panel.Go);
         }
+
+        // J11: a click on the answer while it types shows it whole at once.
+        [Fact]
+        public void J11_ClickOnTheTypingAnswer_ShowsItWhole()
+        {
+            var (talk, conversation) = UiNpcWorld.EnterAiTalk();
+            UiNpcWorld.Slot(talk, 12).GetComponent<InputField>().text = "hi";
+            UiNpcWorld.Slot(talk, 8).GetComponent<Button>().onClick.Invoke();
+            UiNpcWorld.Reply("One two three four");
+            EngineLoop.RunFrames(35);
+            UiNpcWorld.Slot(talk, 3).GetComponent<EventTrigger>().OnPointerClick(new PointerEventData());
+            Assert.Equal("One\u00A0two\u00A0three\u00A0four", UiNpcWorld.Answer(talk).text);
+            UiNpcWorld.LeaveAiTalk(talk, conversation);
+        }
+
+        // J10: holding the record button starts the speech session; the partial and final transcripts show; release finishes; the final text is asked.
+        [Fact]
+        public void J10_HoldToTalk_TranscriptShows_TheFinalTextIsAsked()
+        {
+            var device = Baidu.APPFramework.Native.DeviceInterface.Instance;
+            bool granted = device.Granted.Contains(Baidu.APPFramework.Native.PermissionType.kAudio);
+            device.Granted.Add(Baidu.APPFramework.Native.PermissionType.kAudio);
+            var (talk, conversation) = UiNpcWorld.EnterAiTalk();
+            var record = UiNpcWorld.Slot(talk, 6).GetComponent<EventTrigger>();
+            record.OnPointerDown(new PointerEventData());
+            var asr = ((Baidu.Meta.MCK.AIChat.Protocol.AIChatService)Baidu.APPFramework.ServiceManager.Get<Baidu.Meta.MCK.AIChat.Protocol.IAIChatService>())
+                .Sessions.OfType<Baidu.Meta.MCK.AIChat.Protocol.AsrRealtimeSession>().Last();
+            Assert.True(asr.Started);
+            asr.Deliver(new Baidu.Meta.MCK.AIChat.Protocol.AIResult<Baidu.Meta.MCK.AIChat.Protocol.AsrResult> { Data = new Baidu.Meta.MCK.AIChat.Protocol.AsrResult { Result = "what is" } });
+            Assert.Equal("what is", UiNpcWorld.Slot(talk, 17).GetComponentInChildren<Text>().text);
+            record.OnPointerUp(new PointerEventData());
+            Assert.Contains("FinishAudio", asr.Calls);
+            asr.Deliver(new Baidu.Meta.MCK.AIChat.Protocol.AIResult<Baidu.Meta.MCK.AIChat.Protocol.AsrResult> { Data = new Baidu.Meta.MCK.AIChat.Protocol.AsrResult { Result = "what is it", EndOfAsr = true } });
+            Assert.StartsWith("TextChat what is it ", UiNpcWorld.Chat.Calls.Last());
+            UiNpcWorld.Reply("A lake");
+            if (!granted) device.Granted.Remove(Baidu.APPFramework.Native.PermissionType.kAudio);
+            UiNpcWorld.LeaveAiTalk(talk, conversation);
+        }
 }
 }

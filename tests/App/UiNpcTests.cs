@@ -25,7 +25,8 @@ namespace Tests.App
         // The space's NPC list as the npc_prefab/list server gives it (CheckNpcInfo).
         private const string Config = "{\"code\":0,\"data\":[{\"id\":\"501\",\"name\":\"Ann\",\"title\":\"Guide\",\"show_name\":\"true\",\"prefab\":\"npc/ann\"," +
             "\"config_detail\":{\"function\":{\"ColliderCFunction\":\"EnterConversations&interaction_request,#talk\",\"ClickCFunction\":\"interaction_request,#wave\"," +
-            "\"EnterCFunction\":\"npc.long_dialog.text_id\"}}},{\"id\":\"502\",\"name\":\"Gate\",\"type\":\"TransNpc\",\"prefab\":\"npc/gate\"}]}";
+            "\"EnterCFunction\":\"npc.long_dialog.text_id\"}}},{\"id\":\"502\",\"name\":\"Gate\",\"type\":\"TransNpc\",\"prefab\":\"npc/gate\"," +
+            "\"config_detail\":{\"function\":{\"ColliderCFunction\":\"EnterConversations&interaction_request,#gate\"}}}]}";
         private const string Skins = "[{\"id\":3,\"name\":\"Skin3\",\"prefab\":\"NPC/Skin3.prefab\",\"showEffect\":\"Fx/Skin3\",\"cmdReplaces\":\"c1,c3\"}]";
         private const string Dialogues = "[{\"id\":\"d1\",\"text\":\"Hello\",\"anim_clip\":\"wave\"},{\"id\":\"c1\",\"text\":\"Hi there\"},{\"id\":\"q1\",\"text\":\"Ask me\",\"event\":\"ai_tip\"}," +
             "{\"id\":\"ud1\",\"text\":\"Hello|Welcome\",\"use_tts\":\"true\"},{\"id\":\"uo1\",\"text\":\"Tell me more\"},{\"id\":\"uo2\",\"text\":\"Chat\",\"event\":\"aitalk\"}," +
@@ -98,10 +99,10 @@ namespace Tests.App
         }
 
         /// <summary>The player walks into (or out of) the NPC's trigger.</summary>
-        public static void Trigger(bool enter)
+        public static void Trigger(bool enter, NetworkObject npc = null)
         {
             var me = new GameObject("me") { tag = "SelfPlayer" }.AddComponent<CapsuleCollider>();
-            var trigger = Npc.GetComponentInChildren<NPCTriggerCollider>();
+            var trigger = (npc ?? Net).GetComponentInChildren<NPCTriggerCollider>();
             if (enter) trigger.OnTriggerEnter(me); else trigger.OnTriggerExit(me);
             UnityEngine.Object.Destroy(me.gameObject);
         }
@@ -684,6 +685,37 @@ namespace Tests.App
             UiNpcWorld.Reply("A lake");
             if (!granted) device.Granted.Remove(Baidu.APPFramework.Native.PermissionType.kAudio);
             UiNpcWorld.LeaveAiTalk(talk, conversation);
+        }
+
+        // J15, J29: a transfer NPC in the list opens the transfer panel instead of sending its command.
+        [Fact]
+        public void J15_J29_TransferNpcInTheList_OpensTheTransferPanel()
+        {
+            UiNpcWorld.Trigger(true, UiNpcWorld.Gate);
+            GameObject panel = null;
+            Assert.True(AppFixture.RunUntil(() => (panel = AppFixture.Window("UI/NPCDialogPanel.prefab")) != null));
+            int sent = NetworkManager.Instance.Sent.Count;
+            UiNpcWorld.Click(panel.GetComponentsInChildren<UIEventListener>().Single(l => l.name == "item_7002"));
+            GameObject trans = null;
+            Assert.True(AppFixture.RunUntil(() => (trans = AppFixture.Window("UI/NPCTransPanel.prefab")) != null, 10));
+            Assert.Null(UiNpcWorld.Request(sent, "#gate"));
+            Baidu.Meta.MCK.UI.UIManager.Instance.Close(trans);
+            UiNpcWorld.Trigger(false, UiNpcWorld.Gate);
+        }
+
+        // J13: the restart message, or the NPC's leaving (its items handed back), also leaves the AI chat and ends its session.
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void J13_RestartOrTheNpcLeaving_LeavesTheAiChat(bool restart)
+        {
+            var (talk, conversation) = UiNpcWorld.EnterAiTalk();
+            if (restart) com.ootii.Messages.MessageDispatcher.SendMessage(Baidu.Meta.MCK.Friend.LogicMsg.NPCRESTART.ToString());
+            else UiNpcWorld.Trigger(false);
+            Assert.Null(AppFixture.Window("UI/NPC_AITalk.prefab"));
+            Assert.False(UiNpcWorld.Chat.Started);
+            if (restart) UiNpcWorld.CloseConversation(conversation);
+            PlayerPrefs.SetString(UiNpcWorld.Consent, "false");
         }
 }
 }

@@ -105,12 +105,8 @@ namespace Baidu.Meta.MCK.UI
             {
                 if (!into.TryGetValue(path, out var ui) || ui == null)
                 {
-                    // A new window's behaviours wake (here: when the callback asks for them) before it shows.
                     ui = GameObject.Placeholder(path).GetComponent<BaseUI>();
                     into[path] = ui;
-                    callback?.Invoke(ui);
-                    Open(ui);
-                    return;
                 }
                 Open(ui);
                 callback?.Invoke(ui);

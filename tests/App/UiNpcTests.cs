@@ -594,10 +594,8 @@ namespace Tests.App
             UiNpcWorld.LeaveAiTalk(talk, conversation);
         }
 
-        // J28, J29, J32: the transfer NPC's functions become destinations (project info from the server); its panel shows the first
-        // one's name, description and package size; travelling needs the package, then sends the function's command.
-        [Fact]
-        public void J28_J29_J30_J32_TransferNpc_DestinationsFromItsFunctions_PanelShowsTheFirst_ProgressThenTravel()
+        /// <summary>The server pushes the transfer NPC's functions (one destination, space 88, whose project info the server gives).</summary>
+        private void Destinations()
         {
             var reply = app.Server.Reply;
             app.Server.Reply = (path, body) => path.EndsWith("/project/get") ? (200, "{\"code\":0,\"data\":{\"project_id\":88,\"name\":\"Lake\",\"total_size\":3145728}}") : reply(path, body);
@@ -608,6 +606,36 @@ namespace Tests.App
             Assert.True(AppFixture.RunUntil(() => app.Server.Last("/project/get").Query == "?space_id=88&client_type=" + DllMain.curPlatform));
             EngineLoop.RunFrames(5);
             app.Server.Reply = reply;
+        }
+
+        // J31, J34: the panel's detail button opens the download manager, whose go button in a personal space goes to the
+        // destination of that project, or tells that it cannot.
+        [Theory]
+        [InlineData(88, "#trans go 88", null)]
+        [InlineData(99, null, "不能前往此副本")]
+        public void J31_J34_DownloadManager_GoesToTheTransferDestination(long project, string command, string tip)
+        {
+            Destinations();
+            XRBehaviourHost panel = Layer.Host("Hotfix.Standard.UI.NPCTrans.NPCUITranSpacePanel", "UI/NPCTransPanel.prefab");
+            panel.Unity.DllClass.OnUIEventListener("LOOK_DETAIL", null);
+            Assert.True(AppFixture.RunUntil(() => AppFixture.Window("UI/ZoneDownload/ZoneDownloadPanel.prefab") != null, 10));
+            bool personal = GlobalData.Instance.CurSpace.isPersonal;
+            GlobalData.Instance.CurSpace.isPersonal = true;
+            int sent = NetworkManager.Instance.Sent.Count, tips = Tips.Shown.Count;
+            Baidu.Meta.MCK.MetaCore.Utils.Send(Hotfix.Standard.UI.DownLoadMsg.BTN_GOTO.ToString(), new Hotfix.Standard.UI.ProjectData { projectId = project });
+            GlobalData.Instance.CurSpace.isPersonal = personal;
+            Assert.Equal(command != null, UiNpcWorld.Request(sent, command ?? "-") != null);
+            Assert.Equal(tip, Tips.Shown.Skip(tips).LastOrDefault());
+            Baidu.Meta.MCK.UI.UIManager.Instance.Close(AppFixture.Window("UI/ZoneDownload/ZoneDownloadPanel.prefab"));
+            UnityEngine.Object.Destroy(panel.Go);
+        }
+
+        // J28, J29, J32: the transfer NPC's functions become destinations (project info from the server); its panel shows the first
+        // one's name, description and package size; travelling needs the package, then sends the function's command.
+        [Fact]
+        public void J28_J29_J30_J32_TransferNpc_DestinationsFromItsFunctions_PanelShowsTheFirst_ProgressThenTravel()
+        {
+            Destinations();
 
             XRBehaviourHost panel = Layer.Host("Hotfix.Standard.UI.NPCTrans.NPCUITranSpacePanel", "UI/NPCTransPanel.prefab");
             EngineLoop.RunFrames(3);

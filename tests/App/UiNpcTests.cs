@@ -745,5 +745,23 @@ namespace Tests.App
             if (restart) UiNpcWorld.CloseConversation(conversation);
             PlayerPrefs.SetString(UiNpcWorld.Consent, "false");
         }
+
+        // J22: with no options, Next after the last line asks for the next node once; a refused request keeps the panel on its line.
+        [Fact]
+        public void J22_NextAfterTheLastLine_AsksForTheNextNodeOnce_ARefusalKeepsThePanel()
+        {
+            GameObject window = UiNpcWorld.Conversation("{\"dialog\":{\"text_list\":[\"ud1\"],\"next_id\":\"5\"}}");
+            Button next = UiNpcWorld.Slot(window, 2).GetComponent<Button>();
+            next.onClick.Invoke();
+            int sent = NetworkManager.Instance.Sent.Count;
+            next.onClick.Invoke();
+            var asked = NetworkManager.Instance.Sent.Skip(sent).Where(c => c.Name == "SendInteractionRequest").ToList();
+            Assert.Equal("#talk 5", (string)Assert.Single(asked).Args[1]);
+            asked[0].Reply(NetworkErrorCode.NetworkErrorCode_MSG_NPCInteractive, "");
+            Assert.Equal("Welcome", UiNpcWorld.Text(window, 5));
+            Assert.NotNull(AppFixture.Window("UI/Conversations.prefab"));
+            asked[0].Reply(NetworkErrorCode.OK, "");
+            UiNpcWorld.CloseConversation(window);
+        }
 }
 }

@@ -71,7 +71,6 @@ namespace Hotfix.Standard.UI.NPC
             if (!ShowConversation())
             {
                 GotoBtnClick(nextID, nowUseDialogueInfo?.diaEvent, nowUseDialogueInfo?.diaEventArgs);
-                GoToNext(nextID);
             }
         }
 

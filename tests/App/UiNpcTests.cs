@@ -763,5 +763,21 @@ namespace Tests.App
             asked[0].Reply(NetworkErrorCode.OK, "");
             UiNpcWorld.CloseConversation(window);
         }
+
+        // J8: an answer with neither text nor picture, or no answer within 30 s (the request is then cancelled), shows the apology.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void J8_AnEmptyAnswerOrNoneIn30Seconds_ShowsTheApology(bool timeout)
+        {
+            var (talk, conversation) = UiNpcWorld.EnterAiTalk();
+            UiNpcWorld.Slot(talk, 12).GetComponent<InputField>().text = "hi";
+            UiNpcWorld.Slot(talk, 8).GetComponent<Button>().onClick.Invoke();
+            if (timeout) EngineLoop.RunFrames(1501);
+            else UiNpcWorld.Chat.Deliver(new Baidu.Meta.MCK.AIChat.Protocol.AIResult<Baidu.Meta.MCK.AIChat.Protocol.SmartChatResult> { Data = new Baidu.Meta.MCK.AIChat.Protocol.SmartChatResult() });
+            Assert.Equal("我刚刚开小差了，不好意思……能再说一遍吗", UiNpcWorld.Answer(talk).text);
+            Assert.Equal(timeout, UiNpcWorld.Chat.Calls.Contains("CancelChat"));
+            UiNpcWorld.LeaveAiTalk(talk, conversation);
+        }
 }
 }

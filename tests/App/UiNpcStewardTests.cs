@@ -44,7 +44,7 @@ namespace Tests.App
             EngineLoop.RunFrames(2);
         }
 
-        // J36, J37: normal state shows the Explore button in the area; Explore asks the app to send the command; a failure shows its tip.
+        // J36, J37: normal state shows the Explore button in the area; Explore asks the app to send the command; a failure shows its tip; out of the area it hides.
         [Fact]
         public void J36_J37_NormalState_ShowsExplore_WhichSendsTheAssistCommand()
         {
@@ -58,6 +58,8 @@ namespace Tests.App
             Assert.Single(command.Messages);
             MessageDispatcher.SendMessageData("AssistCmdFailed", "busy");
             Assert.Equal("busy", Tips.Shown.Last());
+            MessageDispatcher.SendMessageData("TriggerNPCMsg", false); // leaving the area hides the items
+            Assert.False(Shown(page, 1));
         }
 
         // J36, J38: in cd the gray button explains why, then after cd_finish the Explore button is back.

@@ -365,6 +365,7 @@ namespace Hotfix
             _ = Standard.Singleton<ReconnectManager>.Inst;
             _ = Standard.Singleton<Standard.UI.InteractiveMngr>.Inst;
             Standard.UI.ShortcutKeysManager.Init();
+            _ = Standard.Singleton<Standard.UI.NPCSteward.NpcStewardManager>.Inst;
             interLayer = new InterLayerBCH();
             Coroutines.StartCoroutine(UpdateInterLayer());
             Zion.Instance.InitAsync(() => Coroutines.StartCoroutine(StartSteps()));

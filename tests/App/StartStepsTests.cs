@@ -755,6 +755,7 @@ namespace Tests.App
             int got = 0;
             MessageHandler h = m => got++;
             MessageDispatcher.AddListener(message, h, true);
+            bool closed = Hotfix.Standard.NPC.NPCUIManager.Inst.IsNeedCloseDialogPanel;
             try
             {
                 MessageDispatcher.SendMessageData("Type_MainUIDIY", Diy("DeveloperDIY_IsEdiotrMode", on));
@@ -763,6 +764,7 @@ namespace Tests.App
             finally
             {
                 MessageDispatcher.RemoveListener(message, h, true);
+                Hotfix.Standard.NPC.NPCUIManager.Inst.IsNeedCloseDialogPanel = closed; // the NPC panel would stay hidden for later tests
             }
             Assert.Equal(1, got);
         }

@@ -1524,7 +1524,7 @@ namespace Tests.App
             using var windows = new UiSubfoldersKit.Windows(Window);
 
             var window = OpenGiftCenter();
-            Image code = window.transform.Find("ExtralData0").GetComponent<Image>();
+            Image code = window.GetComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>().ExtralDatas[0].parama.GetComponent<Image>();
             Assert.True(Wait(() => code.sprite != null));
 
             var (url, body) = proxy.Requests.Single();
@@ -1552,7 +1552,7 @@ namespace Tests.App
             Assert.True(Wait(() => proxy.Requests.Count == 1));
             System.Threading.Thread.Sleep(100);
             EngineLoop.RunFrames(5);
-            Assert.Null(window.transform.Find("ExtralData0").GetComponent<Image>().sprite);
+            Assert.Null(window.GetComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>().ExtralDatas[0].parama.GetComponent<Image>().sprite);
 
             window.GetComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>().DllClass.OnUIEventListener("Close", window);
             OpenGiftCenter();

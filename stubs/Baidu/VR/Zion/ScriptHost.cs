@@ -64,12 +64,13 @@ namespace Baidu.VR.Zion
             return null;
         }
 
-        // A prefab asked for a base class hosts the subclass that its key names, as the prefab would (UI/NPC_LongText.prefab: ...LongText).
+        // A prefab asked for a base class hosts the subclass that its key names, as the prefab would (UI/NPC_LongText.prefab: ...LongText);
+        // a class the key names already is hosted itself (Download_TopPin.prefab: DownloadTopPin, not its VRDownloadTopPin).
         static Type Named(Type type, string key)
         {
             string stem = System.IO.Path.GetFileNameWithoutExtension(key ?? "");
             stem = stem.Substring(stem.LastIndexOf('_') + 1);
-            return stem.Length == 0 ? null : Array.Find(type.Assembly.GetTypes(), t => t.IsSubclassOf(type) && t.Name.EndsWith(stem, StringComparison.Ordinal));
+            return stem.Length == 0 || type.Name.EndsWith(stem, StringComparison.Ordinal) ? null : Array.Find(type.Assembly.GetTypes(), t => t.IsSubclassOf(type) && t.Name.EndsWith(stem, StringComparison.Ordinal));
         }
 
         internal static Type Resolve(string className)

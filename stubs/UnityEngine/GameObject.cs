@@ -121,7 +121,7 @@ namespace UnityEngine
         {
             if (!typeof(Component).IsAssignableFrom(type))
             {
-                if (ScriptHosting.Add == null || type.IsAbstract || type.IsInterface)
+                if (ScriptHosting.Add == null || (type.IsAbstract && !IsPlaceholder) || type.IsInterface)
                 {
                     Debug.LogError($"AddComponent: cannot add {type.FullName} to {m_name}");
                     return null;
@@ -197,16 +197,10 @@ namespace UnityEngine
         internal object Get(Type type)
         {
             object found = Find(type);
-            if (found == null && IsPlaceholder && !type.IsAbstract && !type.IsInterface)
+            // An abstract hot-update behaviour too: the prefab hosts the class its key names.
+            if (found == null && IsPlaceholder && !type.IsInterface && (!type.IsAbstract || !typeof(Component).IsAssignableFrom(type)))
             {
                 found = AddAny(type);
-            }
-            else if (found == null && IsPlaceholder && type.IsAbstract && !typeof(Component).IsAssignableFrom(type))
-            {
-                // An abstract hot-update behaviour: the prefab named after one of its classes carries that class.
-                string file = System.IO.Path.GetFileNameWithoutExtension(m_name);
-                Type named = Array.Find(type.Assembly.GetTypes(), t => t.Name == file && !t.IsAbstract && type.IsAssignableFrom(t));
-                found = named == null ? null : AddAny(named);
             }
             return found;
         }

@@ -46,21 +46,21 @@ namespace Baidu.VR.Zion
             {
                 type = Named(type, go.name) ?? type;
             }
-            if (typeof(Internal.ILRuntimeAddition.XRBehaviour).IsAssignableFrom(type))
+            if (!type.IsAbstract && typeof(Internal.ILRuntimeAddition.XRBehaviour).IsAssignableFrom(type))
             {
                 var host = go.AddComponent<Internal.ILRuntimeAddition.XRBehaviourUnity>();
                 host.scriptClassName = type.FullName;
                 host.Create(type);
                 return host.DllClass;
             }
-            if (typeof(DeveloperTool.ILRuntimeAddition.XRBehaviour).IsAssignableFrom(type))
+            if (!type.IsAbstract && typeof(DeveloperTool.ILRuntimeAddition.XRBehaviour).IsAssignableFrom(type))
             {
                 var host = go.AddComponent<DeveloperTool.ILRuntimeAddition.XRBehaviourUnity>();
                 host.scriptClassName = type.FullName;
                 host.Create(type);
                 return host.DllClass;
             }
-            Debug.LogError($"AddComponent: {type.FullName} is not a hot-update behaviour");
+            Debug.LogError($"AddComponent: {type.FullName} is not a hot-update behaviour that can be made");
             return null;
         }
 

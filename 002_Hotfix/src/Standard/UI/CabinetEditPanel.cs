@@ -381,7 +381,6 @@ namespace Hotfix.Standard.UI
         public void SetSelected(CabinetCollectionItem item)
         {
             selectedItem?.SetSelected(false);
-            ShowDetail(item);
             // Re-selecting the same item leaves the button state alone, while a new item enables
             // Place only when no model is loading.
             if (item != selectedItem)
@@ -389,6 +388,7 @@ namespace Hotfix.Standard.UI
                 placeBtn.interactable = !isLoadingModel;
             }
             selectedItem = item;
+            ShowDetail(item);
             selectedItem?.SetSelected(true);
         }
     }

@@ -1,0 +1,169 @@
+using System;
+using System.Linq;
+using Baidu.Meta.MCK.BackPack;
+using Baidu.Meta.MCK.Config.Define.BackPack;
+using Baidu.Meta.MCK.MetaCore;
+using com.ootii.Messages;
+using Hotfix.Standard.SCComponent;
+using Hotfix.Standard.UI;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Layer = Tests.App.MainLogicShellKit.Layer;
+using Object = UnityEngine.Object;
+
+namespace Tests.App
+{
+    /// <summary>The display cabinet of the personal space (ui-root.md J12–J14): its prompt, its stored item and its editor's lists.</summary>
+    [Collection("App")]
+    public class UiRootCabinetTests
+    {
+        private readonly AppFixture app;
+
+        public UiRootCabinetTests(AppFixture app)
+        {
+            this.app = app;
+        }
+
+        private static SCManager Manager => Hotfix.Standard.Singleton<SCManager>.Inst;
+
+        /// <summary>A cabinet of the scene as the app's component object hosts it, with a root for its item.</summary>
+        private static CabinetComponent Cabinet(string objId)
+        {
+            var cabinet = (CabinetComponent)Layer.Host("Hotfix.Standard.UI.CabinetComponent", "Cabinet-" + objId).Unity.DllClass;
+            cabinet.cabinetObj = cabinet.gameObject;
+            cabinet.cameraRoot = new GameObject("CameraRoot-" + objId);
+            cabinet.itemRoot = new GameObject("ItemRoot-" + objId);
+            cabinet.itemRoot.transform.SetParent(cabinet.transform);
+            cabinet.ComponentObjId = objId;
+            return cabinet;
+        }
+
+        /// <summary>Sets the copy the player is in and their own copy; gives back a way to put them back.</summary>
+        private static Action InCopy(ulong current, ulong mine)
+        {
+            var network = NetworkManager.Instance;
+            var (was, wasMine) = (network.CurSpaceCopyId, network.MySpaceCopyId);
+            (network.CurSpaceCopyId, network.MySpaceCopyId) = (current, mine);
+            return () => (network.CurSpaceCopyId, network.MySpaceCopyId) = (was, wasMine);
+        }
+
+        // J12: the player's entry waits for the copy to be known; only the owner's cabinet offers the editor; leaving takes the offer away
+        [Theory]
+        [InlineData(12UL, true)]
+        [InlineData(13UL, false)]
+        public void Entering_OffersTheEditorOnlyInYourOwnCopy_AndLeavingClosesTheOffer(ulong copy, bool offered)
+        {
+            var cabinet = Cabinet("obj-12");
+            var me = NpcScene.Collider("SelfPlayer");
+            var putBack = InCopy(0, 12);
+            try
+            {
+                cabinet.OnTriggerEnter(me);
+                AppFixture.RunUntil(() => false, 5);
+                Assert.Null(cabinet.interactivePanel);
+                NetworkManager.Instance.CurSpaceCopyId = copy;
+                AppFixture.RunUntil(() => cabinet.interactivePanel != null, 10);
+                Assert.Equal(offered, cabinet.interactivePanel != null && Baidu.Meta.MCK.UI.UIManager.Instance.Opened.Contains(cabinet.interactivePanel));
+                cabinet.OnTriggerExit(me);
+                Assert.Null(cabinet.interactivePanel);
+                Assert.Null(Hotfix.Standard.Singleton<InteractiveMngr>.Inst.CurInteractiveObj);
+            }
+            finally
+            {
+                putBack();
+                Hotfix.Standard.Singleton<InteractiveMngr>.Inst.CurInteractiveObj = null;
+                Object.Destroy(cabinet.gameObject);
+                Object.Destroy(cabinet.cameraRoot);
+                Object.Destroy(me.gameObject);
+                EngineLoop.RunFrame();
+            }
+        }
+
+        // J13: after the scene loads, the owner's cabinet shows its item from the item's own config, a visitor's from the stored model
+        [Theory]
+        [InlineData(13UL, "Cabinet/Cup13.prefab")]
+        [InlineData(14UL, "Cabinet/Vase13.prefab")]
+        public void SceneLoad_ShowsTheStoredItem_ByItemIdInYourOwnCopy_ElseFromTheStoredModel(ulong mine, string shown)
+        {
+            var items = Baidu.VR.Singleton<BackPackConfigManager>.Instance.MainConfig.GetConfig<BackpackTypeConfig>().Items;
+            items["131"] = new PropItemConfig { ItemName = "cup", ItemUrl = "[bundle],Cabinet/Cup13.prefab", SubType = 8 };
+            var saved = app.Server.Reply;
+            app.Server.Reply = (path, body) => path.EndsWith("/association/query") ? (200, "{\"error_code\":\"suc0000\",\"data\":{\"association_config\":{\"components\":[{\"id\":\"obj-13\",\"itemStaticId\":\"131\",\"itemId\":\"1310\",\"itemType\":\"Souvenir\",\"model\":{\"bundle\":\"Cabinet/Vase13.prefab\"}}]}}}") : saved(path, body);
+            var cabinet = Cabinet("obj-13");
+            var putBack = InCopy(13, mine);
+            try
+            {
+                MessageDispatcher.SendMessageData("sceneLoadCompleteMessage", null);
+                Assert.True(AppFixture.RunUntil(() => cabinet.itemRoot.transform.childCount > 0, 300));
+                Assert.StartsWith(shown, cabinet.itemRoot.transform.GetChild(0).name);
+                Assert.Equal(mine == 13 ? ("131", "1310") : ("", ""), (cabinet.StaticId, cabinet.NId));
+            }
+            finally
+            {
+                putBack();
+                app.Server.Reply = saved;
+                items.Remove("131");
+                Object.Destroy(cabinet.gameObject);
+                Object.Destroy(cabinet.cameraRoot);
+                Manager.AssociationConfigDic.Clear();
+                EngineLoop.RunFrame();
+            }
+        }
+
+        // J14: with no collectible to show the editor asks for the collectible tables and lists them when they come; a cell shows its
+        // details and time left; a souvenir without a limit says so, and placing it puts its model in the cabinet
+        [Fact]
+        public void Editor_ListsCollectiblesWhenTheirTablesCome_ShowsTheChosenItem_AndPlacesItsModel()
+        {
+            var nftCfg = new PropNFTConfig { ItemName = "鼎", Desc = "青铜鼎", highModelUrl = "http://127.0.0.1/ding.glb" };
+            var nft = new PackItemZData { nId = 1400, staticId = 140, count = 1, limitTime = (ulong)DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 7200, cfg = nftCfg };
+            var souvenir = new PackItemZData { nId = 1410, staticId = 141, count = 1, cfg = new PropItemConfig { SubType = 8, ItemName = "杯", Desc = "纪念杯", ItemUrl = "[bundle],Cabinet/Cup14.prefab" } };
+            var (nfts, props) = (BackpackDataManager.Instance.GetDataList(3), BackpackDataManager.Instance.GetDataList(1));
+            props.Add(souvenir);
+            var cabinet = Cabinet("obj-14");
+            var saved = app.Server.Reply;
+            try
+            {
+                int downloads = NftConfigManager.Instance.Downloads;
+                var before = Baidu.Meta.MCK.UI.UIManager.Instance.Opened.ToList();
+                cabinet.DoAction();
+                var window = CoreEventsRpcTests.NewWindow("UI/CabinetEditPanel.prefab", before).transform;
+                Assert.Equal(downloads + 1, NftConfigManager.Instance.Downloads);
+                Assert.Equal(0, window.Find("NFTContent").childCount);
+
+                nft.NFTCfg = nftCfg;
+                nfts.Add(nft);
+                MessageDispatcher.SendMessageData(PropMsg.GLB_NFT_REFRESH.ToString(), null);
+                Assert.Equal(1, window.Find("NFTContent").childCount);
+                window.Find("NFTToggle").GetComponent<Toggle>().isOn = true;
+                Assert.Equal((true, false), (window.Find("NFTScrollView").gameObject.activeSelf, window.Find("SouvenirScrollView").gameObject.activeSelf));
+
+                window.Find("NFTContent").GetChild(0).GetComponent<Button>().onClick.Invoke();
+                Assert.True(window.Find("CabinetItemDetail").gameObject.activeSelf);
+                Assert.Equal(("鼎", "青铜鼎"), (window.Find("BG/Name").GetComponent<Text>().text, window.Find("BG/Desc").GetComponent<Text>().text));
+                string left = window.Find("BG/ExpireTime").GetComponent<Text>().text;
+                Assert.Equal(Hotfix.Standard.Utils.GetCDShowTime(TimeSpan.FromSeconds(7199)).Substring(0, 2), left.Substring(0, 2));
+
+                window.Find("SouvenirContent").GetChild(0).GetComponent<Button>().onClick.Invoke();
+                Assert.Equal(Hotfix.Standard.Utils.GetText("Prop_NoLimitTime"), window.Find("BG/ExpireTime").GetComponent<Text>().text);
+                window.Find("Place").GetComponent<Button>().onClick.Invoke();
+                Assert.True(window.Find("LoadStatus/Loading").gameObject.activeSelf);
+                Assert.True(AppFixture.RunUntil(() => cabinet.itemRoot.transform.childCount > 0, 10));
+                Assert.StartsWith("Cabinet/Cup14.prefab", cabinet.itemRoot.transform.GetChild(0).name);
+                Assert.False(window.Find("LoadStatus/Loading").gameObject.activeSelf);
+                window.Find("CloseBtn").GetComponent<Button>().onClick.Invoke();
+            }
+            finally
+            {
+                app.Server.Reply = saved;
+                nfts.Remove(nft);
+                props.Remove(souvenir);
+                Object.Destroy(cabinet.gameObject);
+                Object.Destroy(cabinet.cameraRoot);
+                Manager.AssociationConfigDic.Clear();
+                EngineLoop.RunFrame();
+            }
+        }
+    }
+}

@@ -165,5 +165,50 @@ namespace Tests.App
                 EngineLoop.RunFrame();
             }
         }
+
+        // J20, the part after the row (the row cannot draw on the stand-ins: its buttons are not children of its button area, and
+        // the list's template holds no DownloadItem): the confirmed delete, as the row sends it, takes the zone off the list, resets
+        // it, and its removal forgets it and deletes its downloaded files
+        [Fact]
+        public void ConfirmedDelete_TakesTheZoneOffTheList_ForgetsIt_AndDeletesItsFiles()
+        {
+            UiRootZoneDownloadTests.StartManager(app);
+            var manager = Hotfix.Standard.Singleton<ZoneDownload_UIManager>.Inst;
+            var zone = new ProjectData { projectId = 9103, name = "林间", totalSize = 1024, curSize = 1024, resourceDir = "wood", status = DownLoadStatus.SUCCESS, isNew = true };
+            SpaceManager.projItems[9103] = zone;
+            SpaceManager.AddLocalProject(9103, null);
+            manager.SaveLocalProjectStatus(zone, DownLoadStatus.SUCCESS);
+            manager.projs.Add(zone);
+            string dir = Baidu.VR.Zion.Internal.ILRuntimeAddition.PathUtils.GetPersistentDataPath("wood");
+            System.IO.Directory.CreateDirectory(dir);
+            System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "scene.bin"), "x");
+            var row = Layer.Host("Hotfix.Standard.UI.DownloadItem", "UI/ZoneDownload/DownloadItem.prefab");
+            var item = (DownloadItem)row.Unity.DllClass;
+            item.info = zone;
+            try
+            {
+                UiRootTests.MainUI.OpenDownloadPanel();
+                Assert.True(AppFixture.RunUntil(() => AppFixture.Window("UI/ZoneDownload/ZoneDownloadPanel.prefab") != null, 20));
+                EngineLoop.RunFrames(2);
+                Hotfix.Standard.Utils.Send(DownLoadMsg.BTN_AFFIRM_DELETE.ToString(), item);
+                Hotfix.Standard.Utils.Send(DownLoadMsg.DELETE_ITEM.ToString(), zone);
+                Assert.DoesNotContain(zone, manager.projs);
+                Assert.Equal((DownLoadStatus.DEFAULT, false), (zone.status, zone.isNew));
+                SpaceManager.RemoveLocalProject(9103);
+                Assert.DoesNotContain(9103L, SpaceManager.localProjects);
+                Assert.Equal("", PlayerPrefs.GetString("SpaceItem_9103"));
+                Assert.True(AppFixture.RunUntil(() => !System.IO.Directory.Exists(dir), 60));
+            }
+            finally
+            {
+                var panel = AppFixture.Window("UI/ZoneDownload/ZoneDownloadPanel.prefab");
+                if (panel != null) Baidu.Meta.MCK.UI.UIManager.Instance.Close(panel);
+                manager.projs.Remove(zone);
+                SpaceManager.projItems.Remove(9103);
+                SpaceManager.localProjects.Remove(9103);
+                Object.Destroy(row.Go);
+                EngineLoop.RunFrame();
+            }
+        }
     }
 }

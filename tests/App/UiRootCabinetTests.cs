@@ -80,14 +80,49 @@ namespace Tests.App
             }
         }
 
+        // J12: a cabinet taken away while the copy is not yet known offers nothing later, and its object is noted as removed
+        [Fact]
+        public void CabinetRemovedWhileWaiting_OffersNothing_AndIsNotedAsRemoved()
+        {
+            var cabinet = Cabinet("obj-12b");
+            var me = NpcScene.Collider("SelfPlayer");
+            var putBack = InCopy(0, 12);
+            int opened = Baidu.Meta.MCK.UI.UIManager.Instance.Opened.Count;
+            try
+            {
+                cabinet.OnTriggerEnter(me);
+                Object.Destroy(cabinet.gameObject);
+                EngineLoop.RunFrame();
+                NetworkManager.Instance.CurSpaceCopyId = 12;
+                AppFixture.RunUntil(() => false, 10);
+                Assert.Equal(opened, Baidu.Meta.MCK.UI.UIManager.Instance.Opened.Count);
+                Assert.Null(cabinet.interactivePanel);
+                Assert.DoesNotContain(cabinet, Manager.cabinetComponents);
+                Assert.Contains("obj-12b", Manager.removedComponentObjIds);
+            }
+            finally
+            {
+                putBack();
+                Hotfix.Standard.Singleton<InteractiveMngr>.Inst.CurInteractiveObj = null;
+                Manager.removedComponentObjIds.Remove("obj-12b");
+                Object.Destroy(cabinet.cameraRoot);
+                Object.Destroy(me.gameObject);
+            }
+        }
+
         // J13: after the scene loads, the owner's cabinet shows its item from the item's own config, a visitor's from the stored model
+        // (an item the backpack tables do not know shows nothing, even with a stored model)
         [Theory]
-        [InlineData(13UL, "Cabinet/Cup13.prefab")]
-        [InlineData(14UL, "Cabinet/Vase13.prefab")]
-        public void SceneLoad_ShowsTheStoredItem_ByItemIdInYourOwnCopy_ElseFromTheStoredModel(ulong mine, string shown)
+        [InlineData(13UL, true, "Cabinet/Cup13.prefab")]
+        [InlineData(14UL, true, "Cabinet/Vase13.prefab")]
+        [InlineData(13UL, false, null)]
+        public void SceneLoad_ShowsTheStoredItem_ByItemIdInYourOwnCopy_ElseFromTheStoredModel(ulong mine, bool known, string shown)
         {
             var items = Baidu.VR.Singleton<BackPackConfigManager>.Instance.MainConfig.GetConfig<BackpackTypeConfig>().Items;
-            items["131"] = new PropItemConfig { ItemName = "cup", ItemUrl = "[bundle],Cabinet/Cup13.prefab", SubType = 8 };
+            if (known)
+            {
+                items["131"] = new PropItemConfig { ItemName = "cup", ItemUrl = "[bundle],Cabinet/Cup13.prefab", SubType = 8 };
+            }
             var saved = app.Server.Reply;
             app.Server.Reply = (path, body) => path.EndsWith("/association/query") ? (200, "{\"error_code\":\"suc0000\",\"data\":{\"association_config\":{\"components\":[{\"id\":\"obj-13\",\"itemStaticId\":\"131\",\"itemId\":\"1310\",\"itemType\":\"Souvenir\",\"model\":{\"bundle\":\"Cabinet/Vase13.prefab\"}}]}}}") : saved(path, body);
             var cabinet = Cabinet("obj-13");
@@ -95,7 +130,13 @@ namespace Tests.App
             try
             {
                 MessageDispatcher.SendMessageData("sceneLoadCompleteMessage", null);
-                Assert.True(AppFixture.RunUntil(() => cabinet.itemRoot.transform.childCount > 0, 300));
+                Assert.True(AppFixture.RunUntil(() => cabinet.itemRoot.transform.childCount > 0, known ? 300 : 60) || shown == null);
+                if (shown == null)
+                {
+                    Assert.True(Manager.AssociationConfigDic.ContainsKey("obj-13"));
+                    Assert.Equal(0, cabinet.itemRoot.transform.childCount);
+                    return;
+                }
                 Assert.StartsWith(shown, cabinet.itemRoot.transform.GetChild(0).name);
                 Assert.Equal(mine == 13 ? ("131", "1310") : ("", ""), (cabinet.StaticId, cabinet.NId));
             }
@@ -147,6 +188,8 @@ namespace Tests.App
 
                 window.Find("SouvenirContent").GetChild(0).GetComponent<Button>().onClick.Invoke();
                 Assert.Equal(Hotfix.Standard.Utils.GetText("Prop_NoLimitTime"), window.Find("BG/ExpireTime").GetComponent<Text>().text);
+                window.Find("OutsideClick").GetComponent<Button>().onClick.Invoke();
+                Assert.False(window.Find("CabinetItemDetail").gameObject.activeSelf);
                 window.Find("Place").GetComponent<Button>().onClick.Invoke();
                 Assert.True(window.Find("LoadStatus/Loading").gameObject.activeSelf);
                 Assert.True(AppFixture.RunUntil(() => cabinet.itemRoot.transform.childCount > 0, 10));

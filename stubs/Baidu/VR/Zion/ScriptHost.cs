@@ -65,11 +65,14 @@ namespace Baidu.VR.Zion
         }
 
         // A prefab asked for a base class hosts the subclass that its key names, as the prefab would (UI/NPC_LongText.prefab: ...LongText);
-        // a class the key names already is hosted itself (Download_TopPin.prefab: DownloadTopPin, not its VRDownloadTopPin).
+        // a class the key names already is hosted itself (Download_TopPin.prefab: DownloadTopPin, not its VRDownloadTopPin);
+        // on the VR app the key's prefab is the VR one, which carries the VR class of that name (UI/Conversations.prefab: ...ConversationsVR).
         static Type Named(Type type, string key)
         {
             string stem = System.IO.Path.GetFileNameWithoutExtension(key ?? "");
             stem = stem.Substring(stem.LastIndexOf('_') + 1);
+            Type vr = Baidu.APPFramework.Utility.App.IsVR && stem.Length > 0 ? Array.Find(type.Assembly.GetTypes(), t => t.IsSubclassOf(type) && t.Name.EndsWith(stem + "VR", StringComparison.Ordinal)) : null;
+            if (vr != null) return vr;
             return stem.Length == 0 || type.Name.EndsWith(stem, StringComparison.Ordinal) ? null : Array.Find(type.Assembly.GetTypes(), t => t.IsSubclassOf(type) && t.Name.EndsWith(stem, StringComparison.Ordinal));
         }
 

@@ -65,8 +65,8 @@ namespace Tests.App
             npc.ReceiveClientFunctions(new List<ClientFunction> { new ClientFunction { Name = name, Action = "collect", ActionParam = param } });
 
         // J18: walking into an NPC whose collider-and-click function names a command (NpcScene's Ada: "c1") shows its card;
-        // holding the button sends the command and counts the collect down; letting go stops it; a gaze press sends again
-        // and the server's end resets the card.
+        // holding the button sends the command and counts the collect down; letting go, or moving, stops it; a gaze press
+        // sends again and the server's end resets the card.
         [Fact]
         public void J18_VrCard_HoldToCollect_ReleaseStops_GazePressEndsByTheServer()
         {
@@ -99,6 +99,10 @@ namespace Tests.App
                 sent = NetworkManager.Instance.Sent.Count;
                 ada.Npc.tlpEvent.onTriggerDown(Teleport.GazeType.GazeLeft);
                 Assert.NotNull(UiNpcWorld.Request(sent, "c1"));
+                com.ootii.Messages.MessageDispatcher.SendMessage("UserManualMove");
+                Assert.NotNull(UiNpcWorld.Request(sent, "#collect_stop"));
+                Assert.Equal((false, false), (countDown.activeSelf, card.IsPoint));
+                ada.Npc.tlpEvent.onTriggerDown(Teleport.GazeType.GazeLeft);
                 Assert.True(countDown.activeSelf);
                 GlobalData.SendCoreEvent("InteractionUpd", "$collect_end 7090 0", true);
                 Assert.Equal((false, false), (countDown.activeSelf, card.IsPoint));
@@ -141,6 +145,32 @@ namespace Tests.App
                 }
                 UiNpcWorld.Request(sent, "#client_cmd Ann 0").Reply(NetworkErrorCode.OK, "");
                 Assert.True(AppFixture.RunUntil(() => conversation.nowNPC == null && !conversation.gameObject.activeSelf));
+                Functions(UiNpcWorld.Net, null, "");
+            });
+        }
+
+        // J25: without options, Next after the last line asks for the next node; a refusal keeps the line, an accepted
+        // node other than "0" clears the panel without closing it.
+        [Fact]
+        public void J25_VrConversation_NextAfterTheLastLine_AsksForTheNextNode()
+        {
+            OnVr(() =>
+            {
+                Functions(UiNpcWorld.Net, "Ann", "");
+                UiNpcWorld.Net.ReceiveInteractionUpd("$condition_dialog {\"dialog\":{\"text_list\":[\"ud1\"],\"next_id\":\"5\"}}");
+                NPCUIItemConversationsVR conversation = null;
+                Assert.True(AppFixture.RunUntil(() => (conversation = UiNpcWorld.Item<NPCUIItemConversationsVR>()) != null));
+                Button next = UiNpcWorld.Slot(conversation, 1).GetComponent<Button>();
+                next.onClick.Invoke();
+                int sent = NetworkManager.Instance.Sent.Count;
+                next.onClick.Invoke();
+                var asked = UiNpcWorld.Request(sent, "#client_cmd Ann 5");
+                asked.Reply(NetworkErrorCode.NetworkErrorCode_MSG_NPCInteractive, "");
+                Assert.Equal("Welcome", UiNpcWorld.Slot(conversation, 0).GetComponent<Text>().text);
+                asked.Reply(NetworkErrorCode.OK, "");
+                Assert.True(string.IsNullOrEmpty(UiNpcWorld.Slot(conversation, 0).GetComponent<Text>().text));
+                EngineLoop.RunFrames(3);
+                Assert.Same(UiNpcWorld.Npc, conversation.nowNPC);
                 Functions(UiNpcWorld.Net, null, "");
             });
         }

@@ -233,7 +233,7 @@ namespace Tests.App
     [Collection("App")]
     public class UiNpcTests
     {
-        private const string Dialog = "{\"dialog\":{\"text_list\":[\"ud1\"],\"next_id\":\"5\"},\"option\":[{\"id\":\"0\",\"text_id\":\"uo1\"}]}";
+        internal const string Dialog = "{\"dialog\":{\"text_list\":[\"ud1\"],\"next_id\":\"5\"},\"option\":[{\"id\":\"0\",\"text_id\":\"uo1\"}]}";
         private readonly AppFixture app;
 
         public UiNpcTests(AppFixture app)

@@ -21,8 +21,6 @@ namespace Tests.App
     [Collection("App")]
     public class UiNpcVrTests
     {
-        private const string Dialog = "{\"dialog\":{\"text_list\":[\"ud1\"],\"next_id\":\"5\"},\"option\":[{\"id\":\"0\",\"text_id\":\"uo1\"}]}";
-
         private readonly AppFixture app;
 
         public UiNpcVrTests(AppFixture app)
@@ -122,7 +120,7 @@ namespace Tests.App
             OnVr(() =>
             {
                 Functions(UiNpcWorld.Net, "Ann", "");
-                UiNpcWorld.Net.ReceiveInteractionUpd("$condition_dialog " + Dialog);
+                UiNpcWorld.Net.ReceiveInteractionUpd("$condition_dialog " + UiNpcTests.Dialog);
                 NPCUIItemConversationsVR conversation = null;
                 Assert.True(AppFixture.RunUntil(() => (conversation = UiNpcWorld.Item<NPCUIItemConversationsVR>()) != null));
                 Text line = UiNpcWorld.Slot(conversation, 0).GetComponent<Text>();

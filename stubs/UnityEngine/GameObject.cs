@@ -15,6 +15,8 @@ namespace UnityEngine
     {
         // Set by the app's hosting stand-in: adds the host component for the script type and returns the script.
         internal static Func<GameObject, Type, object> Add;
+        // Set by the same stand-in: hosts on a new placeholder what the app's prefab of that key holds.
+        internal static Action<GameObject> Made;
     }
 
     public sealed class GameObject : Object
@@ -54,6 +56,7 @@ namespace UnityEngine
         {
             var go = new GameObject(name) { m_placeholder = true, m_asset = asset };
             go.transform.ReplaceWith(new RectTransform());
+            ScriptHosting.Made?.Invoke(go);
             return go;
         }
 

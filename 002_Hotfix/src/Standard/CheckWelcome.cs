@@ -1,7 +1,6 @@
 using Baidu.Meta.MCK.Login;
 using Baidu.Meta.MCK.UI;
 using Baidu.VR;
-using Hotfix.Custom.UI.WelcomeSpeech;
 using UnityEngine;
 
 namespace Hotfix.Standard
@@ -21,7 +20,6 @@ namespace Hotfix.Standard
                 .LoadAssetAsync<GameObject>(Singleton<AssetsCenter>.Instance.GetAssetsPath("UI/WelcomeSpeech.prefab")).Completed += obj =>
             {
                 window = Object.Instantiate(obj.Result);
-                window.GetComponent<WelcomeSpeechWindow>();
                 Singleton<UIManager>.Instance.Open(window);
             };
         }

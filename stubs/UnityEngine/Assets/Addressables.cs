@@ -78,7 +78,7 @@ namespace UnityEngine.AddressableAssets
             object asset;
             if (typeof(TObject) == typeof(GameObject))
             {
-                asset = GameObject.Placeholder(key);
+                asset = GameObject.Placeholder(key, true);
             }
             else
             {

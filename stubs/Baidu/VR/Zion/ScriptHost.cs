@@ -27,6 +27,7 @@ namespace Baidu.VR.Zion
         void LateUpdate();
         void OnDisable();
         void OnDestroy();
+        List<Internal.ILRuntimeAddition.BehaviourParamas> ExtralDatas { get; }
     }
 
     internal static class ScriptHostGlue
@@ -37,6 +38,13 @@ namespace Baidu.VR.Zion
         internal static void Install()
         {
             ScriptHosting.Add = AddScript;
+            ScriptHosting.Made = go =>
+            {
+                if (Holds.TryGetValue(go.name, out string held))
+                {
+                    AddScript(go, Resolve(held));
+                }
+            };
         }
 
         // AddComponent<SomeHotfixBehaviour>(): adds the host of the script's family and returns the script.
@@ -76,6 +84,51 @@ namespace Baidu.VR.Zion
             return stem.Length == 0 || type.Name.EndsWith(stem, StringComparison.Ordinal) ? null : Array.Find(type.Assembly.GetTypes(), t => t.IsSubclassOf(type) && t.Name.EndsWith(stem, StringComparison.Ordinal));
         }
 
+        // What the app's prefabs hold where the rule above falls short: a key, or a hosted class's slots ("Class/0 1") or child
+        // ("Class/Name", "Class/0/Name" under slot 0), → the class hosted there, or → the slot they sit under.
+        static readonly Dictionary<string, string> Holds = new Dictionary<string, string>
+        {
+            ["UI/InteractionPanel.prefab"] = "Hotfix.Standard.UI.Interactive.Chair40InteractionPanel",
+            ["UI/InteractPhotoFrame.prefab"] = "Hotfix.Standard.UI.Interactive.WallFrameInteractionPanel",
+            ["UI/HotEventsDisplayBoard.prefab"] = "Hotfix.Standard.BigWorld.ActivityDisplayBoard.HotEventsBoard",
+            ["UI/PopularRecommendationDisplayBoard.prefab"] = "Hotfix.Standard.BigWorld.ActivityDisplayBoard.PopularRecommendationBoard",
+            ["UI/WelcomeSpeech.prefab"] = "Hotfix.Custom.UI.WelcomeSpeech.WelcomeSpeechWindow",
+            ["UI/NPCTransPanel.prefab"] = "Hotfix.Standard.UI.NPCTrans.NPCUITranSpacePanel",
+            ["Hotfix.Standard.UI.NPCTrans.NPCUITranSpacePanel/0"] = "Hotfix.Standard.UI.NPCTrans.NPCUITranSpaceItemUI",
+            ["Hotfix.Standard.UI.ISV.IsvPanel/ShowPanel"] = "Hotfix.Standard.UI.ISV.IsvShowPanel",
+            ["Hotfix.Standard.UI.ISV.IsvShowPanel/0"] = "Hotfix.Standard.UI.ISV.IsvItemUi",
+            ["Hotfix.Standard.Mansion.MansionPanel/0/Item"] = "Hotfix.Standard.Mansion.MansionItemUI",
+            ["Hotfix.Standard.UI.ZoneDownloadPanel/3"] = "Hotfix.Standard.UI.DownloadItem",
+            ["Hotfix.Standard.UI.DownloadItem/10 11 12 13 14"] = "0",
+            ["Hotfix.Standard.UI.DownloadItem/6 7 8 16"] = "3",
+        };
+
+        // A class hosted on a placeholder lays out and hosts what the table says its slots and children hold.
+        static void Hold(GameObject go, string owner, List<Internal.ILRuntimeAddition.BehaviourParamas> slots)
+        {
+            foreach (var (key, held) in Holds)
+            {
+                if (!key.StartsWith(owner + "/", StringComparison.Ordinal))
+                {
+                    continue;
+                }
+                string[] at = key.Substring(owner.Length + 1).Split('/', 2);
+                foreach (string part in at[0].Split(' '))
+                {
+                    Transform t = int.TryParse(part, out int i) ? slots[i].parama : go.transform.Find(part);
+                    t = at.Length > 1 ? t.Find(at[1]) : t;
+                    if (int.TryParse(held, out int under))
+                    {
+                        t.SetParent(slots[under].parama, false);
+                    }
+                    else if (t.gameObject.Find(typeof(IScriptHost)) == null) // a copy has it already
+                    {
+                        AddScript(t.gameObject, Resolve(held));
+                    }
+                }
+            }
+        }
+
         internal static Type Resolve(string className)
         {
             Type type = ServiceManager.Get<IInternalAssetsManager>()?.GetHotfixType(className);
@@ -90,6 +143,10 @@ namespace Baidu.VR.Zion
         {
             object script = Activator.CreateInstance(type, true);
             ((IHostedScript)script).Attach(host);
+            if (host.gameObject.IsPlaceholder)
+            {
+                Hold(host.gameObject, type.FullName, ((IHostedScript)script).ExtralDatas);
+            }
             return script;
         }
 

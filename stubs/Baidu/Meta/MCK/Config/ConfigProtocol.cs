@@ -54,12 +54,30 @@ namespace Baidu.Meta.MCK.Config.Protocol
         }
     }
 
-    /// <summary>A list control filled from configuration rows.</summary>
+    /// <summary>A list control filled from configuration rows: a copy of its row template (the child "Item") per row, handed its row.</summary>
     public class ListDataRender : MonoBehaviour
     {
+        private readonly List<GameObject> rows = new List<GameObject>();
         public ZData Data { get; private set; }
         public GameObject SelectedItem { get; private set; }
-        public void setData(ZData data) => Data = data;
+
+        public void setData(ZData data)
+        {
+            Data = data;
+            rows.ForEach(Destroy);
+            rows.Clear();
+            GameObject item = transform.Find("Item").gameObject;
+            item.SetActive(false);
+            foreach (ZData row in data.GetList())
+            {
+                GameObject copy = Instantiate(item, transform);
+                copy.SetActive(true);
+                rows.Add(copy);
+                object script = copy.GetComponent<IScriptHost>()?.Script;
+                script?.GetType().GetProperty("data")?.SetValue(script, row);
+            }
+        }
+
         public void SetSelectedItem(GameObject item) => SelectedItem = item;
     }
 }

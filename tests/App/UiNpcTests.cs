@@ -594,18 +594,40 @@ namespace Tests.App
             UiNpcWorld.LeaveAiTalk(talk, conversation);
         }
 
-        /// <summary>The server pushes the transfer NPC's functions (one destination, space 88, whose project info the server gives).</summary>
+        /// <summary>The server pushes the transfer NPC's functions (destinations: spaces 88 and 89, whose project info the server gives).</summary>
         private void Destinations()
         {
             var reply = app.Server.Reply;
-            app.Server.Reply = (path, body) => path.EndsWith("/project/get") ? (200, "{\"code\":0,\"data\":{\"project_id\":88,\"name\":\"Lake\",\"total_size\":3145728}}") : reply(path, body);
+            app.Server.Reply = (path, body) => path.EndsWith("/project/get") ? (200, "{\"code\":0,\"data\":{\"project_id\":" + (app.Server.Requests.Last().Query.Contains("=89") ? 89 : 88) + ",\"total_size\":3145728}}") : reply(path, body);
             UiNpcWorld.Gate.ReceiveClientFunctions(new List<Baidu.Meta.MCK.World.Protocol.Defines.ClientFunction>
             {
                 new Baidu.Meta.MCK.World.Protocol.Defines.ClientFunction { Param = "88 x", Desc = "Lake|Special|A quiet lake", TriggerType = "trans", Name = "go" },
+                new Baidu.Meta.MCK.World.Protocol.Defines.ClientFunction { Param = "89 x", Desc = "Hill||A green hill", TriggerType = "trans", Name = "go" },
             });
-            Assert.True(AppFixture.RunUntil(() => app.Server.Last("/project/get").Query == "?space_id=88&client_type=" + DllMain.curPlatform));
+            Assert.True(AppFixture.RunUntil(() => app.Server.Last("/project/get").Query == "?space_id=89&client_type=" + DllMain.curPlatform));
             EngineLoop.RunFrames(5);
             app.Server.Reply = reply;
+        }
+
+        /// <summary>The transfer panel that the transfer NPC's button in the nearby-NPC list opens (its destinations pushed first); the requests' count at the click.</summary>
+        private (XRBehaviourHost Panel, int Sent) TransPanel()
+        {
+            Destinations();
+            UiNpcWorld.Trigger(true, UiNpcWorld.Gate);
+            GameObject list = null, trans = null;
+            Assert.True(AppFixture.RunUntil(() => (list = AppFixture.Window("UI/NPCDialogPanel.prefab")) != null));
+            int sent = NetworkManager.Instance.Sent.Count;
+            UiNpcWorld.Click(list.GetComponentsInChildren<UIEventListener>().Single(l => l.name == "item_7002"));
+            Assert.True(AppFixture.RunUntil(() => (trans = AppFixture.Window("UI/NPCTransPanel.prefab")) != null, 10));
+            EngineLoop.RunFrames(3);
+            return (new XRBehaviourHost(trans.GetComponent<XRBehaviourUnity>()), sent);
+        }
+
+        private static void Close(XRBehaviourHost panel)
+        {
+            Baidu.Meta.MCK.UI.UIManager.Instance.Close(panel.Go);
+            UnityEngine.Object.Destroy(panel.Go);
+            UiNpcWorld.Trigger(false, UiNpcWorld.Gate);
         }
 
         // J31, J34: the panel's detail button opens the download manager, whose go button in a personal space goes to the
@@ -615,8 +637,7 @@ namespace Tests.App
         [InlineData(99, null, "不能前往此副本")]
         public void J31_J34_DownloadManager_GoesToTheTransferDestination(long project, string command, string tip)
         {
-            Destinations();
-            XRBehaviourHost panel = Layer.Host("Hotfix.Standard.UI.NPCTrans.NPCUITranSpacePanel", "UI/NPCTransPanel.prefab");
+            var (panel, _) = TransPanel();
             panel.Unity.DllClass.OnUIEventListener("LOOK_DETAIL", null);
             Assert.True(AppFixture.RunUntil(() => AppFixture.Window("UI/ZoneDownload/ZoneDownloadPanel.prefab") != null, 10));
             bool personal = GlobalData.Instance.CurSpace.isPersonal;
@@ -627,7 +648,7 @@ namespace Tests.App
             Assert.Equal(command != null, UiNpcWorld.Request(sent, command ?? "-") != null);
             Assert.Equal(tip, Tips.Shown.Skip(tips).LastOrDefault());
             Baidu.Meta.MCK.UI.UIManager.Instance.Close(AppFixture.Window("UI/ZoneDownload/ZoneDownloadPanel.prefab"));
-            UnityEngine.Object.Destroy(panel.Go);
+            Close(panel);
         }
 
         // J28, J29, J32: the transfer NPC's functions become destinations (project info from the server); its panel shows the first
@@ -635,10 +656,7 @@ namespace Tests.App
         [Fact]
         public void J28_J29_J30_J32_TransferNpc_DestinationsFromItsFunctions_PanelShowsTheFirst_ProgressThenTravel()
         {
-            Destinations();
-
-            XRBehaviourHost panel = Layer.Host("Hotfix.Standard.UI.NPCTrans.NPCUITranSpacePanel", "UI/NPCTransPanel.prefab");
-            EngineLoop.RunFrames(3);
+            var (panel, _) = TransPanel();
             Assert.Equal(("Lake", "A quiet lake"), (panel.Slot(11).GetComponent<Text>().text, panel.Slot(19).GetComponent<Text>().text));
             Assert.Equal("进入该副本需下载地图包(约3MB）", panel.Slot(8).GetComponent<Text>().text);
 
@@ -654,7 +672,7 @@ namespace Tests.App
             Baidu.Meta.MCK.MetaCore.Utils.Send(Hotfix.Standard.UI.DownLoadMsg.DOWNLOAD_SUCCESS.ToString(), project);
             panel.Unity.DllClass.OnUIEventListener("GOTO_SPACE", null);
             Assert.NotNull(UiNpcWorld.Request(sent, "#trans go 88"));
-            UnityEngine.Object.Destroy(panel.Go);
+            Close(panel);
         }
 
         // J33: the personal-space tab visits a space by its id; a refused visit, the space one is in, or no id each tells so.
@@ -664,7 +682,7 @@ namespace Tests.App
         [InlineData("", null, "请输入正确的空间ID")]
         public void J33_PersonalSpaceTab_VisitsBySpaceId(string id, string command, string tip)
         {
-            XRBehaviourHost panel = Layer.Host("Hotfix.Standard.UI.NPCTrans.NPCUITranSpacePanel", "UI/NPCTransPanel.prefab");
+            var (panel, _) = TransPanel();
             ulong copy = NetworkManager.Instance.CurSpaceCopyId;
             NetworkManager.Instance.CurSpaceCopyId = 77;
             panel.Unity.DllClass.OnUIEventListener("PERSON_SPACE_CLICK", null);
@@ -674,7 +692,7 @@ namespace Tests.App
             UiNpcWorld.Request(sent, command ?? "-")?.Reply(NetworkErrorCode.Success, "full");
             Assert.Equal(tip, Tips.Shown.Last());
             NetworkManager.Instance.CurSpaceCopyId = copy;
-            UnityEngine.Object.Destroy(panel.Go);
+            Close(panel);
         }
 
         // J11: a click on the answer while it types shows it whole at once.
@@ -715,20 +733,20 @@ namespace Tests.App
             UiNpcWorld.LeaveAiTalk(talk, conversation);
         }
 
-        // J15, J29: a transfer NPC in the list opens the transfer panel instead of sending its command.
+        // J15, J29: a transfer NPC in the list opens the transfer panel instead of sending its command; a row click shows that space's detail.
         [Fact]
-        public void J15_J29_TransferNpcInTheList_OpensTheTransferPanel()
+        public void J15_J29_TransferNpcInTheList_OpensTheTransferPanel_WhoseRowClickShowsThatSpace()
         {
-            UiNpcWorld.Trigger(true, UiNpcWorld.Gate);
-            GameObject panel = null;
-            Assert.True(AppFixture.RunUntil(() => (panel = AppFixture.Window("UI/NPCDialogPanel.prefab")) != null));
-            int sent = NetworkManager.Instance.Sent.Count;
-            UiNpcWorld.Click(panel.GetComponentsInChildren<UIEventListener>().Single(l => l.name == "item_7002"));
-            GameObject trans = null;
-            Assert.True(AppFixture.RunUntil(() => (trans = AppFixture.Window("UI/NPCTransPanel.prefab")) != null, 10));
+            var (panel, sent) = TransPanel();
             Assert.Null(UiNpcWorld.Request(sent, "#gate"));
-            Baidu.Meta.MCK.UI.UIManager.Instance.Close(trans);
-            UiNpcWorld.Trigger(false, UiNpcWorld.Gate);
+            var rows = panel.Go.GetComponentsInChildren<XRBehaviourUnity>().Select(h => h.DllClass).Where(c => c.GetType().Name == "NPCUITranSpaceItemUI").ToArray();
+            Assert.Equal(2, rows.Length);
+            foreach (var (row, name, detail) in new[] { (rows[1], "Hill", "A green hill"), (rows[0], "Lake", "A quiet lake") })
+            {
+                row.OnUIEventListener("TRANS_NPC_CLICK", row.gameObject);
+                Assert.Equal((name, detail), (panel.Slot(11).GetComponent<Text>().text, panel.Slot(19).GetComponent<Text>().text));
+            }
+            Close(panel);
         }
 
         // J13: the restart message, or the NPC's leaving (its items handed back), also leaves the AI chat and ends its session.

@@ -209,48 +209,85 @@ namespace Tests.App
             }
         }
 
-        // J20, the part after the row (the row cannot draw on the stand-ins: its buttons are not children of its button area, and
-        // the list's template holds no DownloadItem): the confirmed delete, as the row sends it, takes the zone off the list, resets
-        // it, and its removal forgets it and deletes its downloaded files
-        [Fact]
-        public void ConfirmedDelete_TakesTheZoneOffTheList_ForgetsIt_AndDeletesItsFiles()
+        private System.Collections.Generic.List<ProjectData> zones;
+
+        /// <summary>The zone list as the main UI opens it, listing this zone alone (the manager's zones put back by CloseZones), and its row.</summary>
+        private DownloadItem ZoneRow(ProjectData zone)
         {
             UiRootZoneDownloadTests.StartManager(app);
-            var manager = Hotfix.Standard.Singleton<ZoneDownload_UIManager>.Inst;
+            var projs = Hotfix.Standard.Singleton<ZoneDownload_UIManager>.Inst.projs;
+            zones = projs.ToList();
+            projs.Clear();
+            projs.Add(zone);
+            UiRootTests.MainUI.OpenDownloadPanel();
+            GameObject panel = null;
+            Assert.True(AppFixture.RunUntil(() => (panel = AppFixture.Window("UI/ZoneDownload/ZoneDownloadPanel.prefab")) != null, 20));
+            EngineLoop.RunFrames(2);
+            return panel.GetComponentsInChildren<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>().Select(h => h.DllClass).OfType<DownloadItem>().Single(r => r.info == zone);
+        }
+
+        private void CloseZones()
+        {
+            var panel = AppFixture.Window("UI/ZoneDownload/ZoneDownloadPanel.prefab");
+            if (panel != null) Baidu.Meta.MCK.UI.UIManager.Instance.Close(panel);
+            if (zones != null)
+            {
+                var projs = Hotfix.Standard.Singleton<ZoneDownload_UIManager>.Inst.projs;
+                projs.Clear();
+                projs.AddRange(zones);
+            }
+            EngineLoop.RunFrame();
+        }
+
+        private static Transform Slot(DownloadItem row, int i) => row.BaseMono.ExtralDatas[i].parama;
+
+        // J20: a zone row's delete, confirmed, takes the zone off the list and resets it, forgets it and deletes its downloaded files
+        [Fact]
+        public void ZoneRow_ConfirmedDelete_TakesTheZoneOffTheList_ForgetsIt_AndDeletesItsFiles()
+        {
             var zone = new ProjectData { projectId = 9103, name = "林间", totalSize = 1024, curSize = 1024, resourceDir = "wood", status = DownLoadStatus.SUCCESS, isNew = true };
             SpaceManager.projItems[9103] = zone;
             SpaceManager.AddLocalProject(9103, null);
-            manager.SaveLocalProjectStatus(zone, DownLoadStatus.SUCCESS);
-            manager.projs.Add(zone);
             string dir = Baidu.VR.Zion.Internal.ILRuntimeAddition.PathUtils.GetPersistentDataPath("wood");
             System.IO.Directory.CreateDirectory(dir);
             System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "scene.bin"), "x");
-            var row = Layer.Host("Hotfix.Standard.UI.DownloadItem", "UI/ZoneDownload/DownloadItem.prefab");
-            var item = (DownloadItem)row.Unity.DllClass;
-            item.info = zone;
             try
             {
-                UiRootTests.MainUI.OpenDownloadPanel();
-                Assert.True(AppFixture.RunUntil(() => AppFixture.Window("UI/ZoneDownload/ZoneDownloadPanel.prefab") != null, 20));
-                EngineLoop.RunFrames(2);
-                Hotfix.Standard.Utils.Send(DownLoadMsg.BTN_AFFIRM_DELETE.ToString(), item);
-                Hotfix.Standard.Utils.Send(DownLoadMsg.DELETE_ITEM.ToString(), zone);
-                Assert.DoesNotContain(zone, manager.projs);
+                var row = ZoneRow(zone);
+                Hotfix.Standard.Singleton<ZoneDownload_UIManager>.Inst.SaveLocalProjectStatus(zone, DownLoadStatus.SUCCESS);
+                row.OnUIEventListener("Btn_Delete", row.gameObject);
+                Assert.Equal((true, false), (Slot(row, 1).gameObject.activeSelf, Slot(row, 0).gameObject.activeSelf));
+                row.OnUIEventListener("Btn_AffirmDelete", row.gameObject);
+                Assert.DoesNotContain(zone, Hotfix.Standard.Singleton<ZoneDownload_UIManager>.Inst.projs);
                 Assert.Equal((DownLoadStatus.DEFAULT, false), (zone.status, zone.isNew));
-                SpaceManager.RemoveLocalProject(9103);
                 Assert.DoesNotContain(9103L, SpaceManager.localProjects);
                 Assert.Equal("", PlayerPrefs.GetString("SpaceItem_9103"));
                 Assert.True(AppFixture.RunUntil(() => !System.IO.Directory.Exists(dir), 60));
             }
             finally
             {
-                var panel = AppFixture.Window("UI/ZoneDownload/ZoneDownloadPanel.prefab");
-                if (panel != null) Baidu.Meta.MCK.UI.UIManager.Instance.Close(panel);
-                manager.projs.Remove(zone);
+                CloseZones();
                 SpaceManager.projItems.Remove(9103);
                 SpaceManager.localProjects.Remove(9103);
-                Object.Destroy(row.Go);
-                EngineLoop.RunFrame();
+            }
+        }
+
+        // J20: a zone row's status change, as the download messages bring it, redraws its button (download while paused, pause while downloading)
+        [Fact]
+        public void ZoneRow_StatusChange_RedrawsItsButton()
+        {
+            var zone = new ProjectData { projectId = 9104, name = "溪谷", totalSize = 2048, curSize = 512, status = DownLoadStatus.PAUSE };
+            try
+            {
+                var row = ZoneRow(zone);
+                Transform buttons = Slot(row, 0);
+                Assert.Equal((Slot(row, 10), true), (buttons.GetChild(buttons.childCount - 1), Slot(row, 10).gameObject.activeSelf));
+                Hotfix.Standard.Utils.Send(DownLoadMsg.ZONE_DOWNLOADING.ToString(), new ProjectData { projectId = 9104, name = "溪谷", totalSize = 2048, curSize = 1024, status = DownLoadStatus.DOWNLOAD });
+                Assert.Equal((Slot(row, 12), true, false), (buttons.GetChild(buttons.childCount - 1), Slot(row, 12).gameObject.activeSelf, Slot(row, 10).gameObject.activeSelf));
+            }
+            finally
+            {
+                CloseZones();
             }
         }
     }

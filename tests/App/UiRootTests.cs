@@ -808,7 +808,10 @@ namespace Tests.App
                 + "{\"activity_name\":\"灯会\",\"activity_desc\":\"看灯\",\"position_name\":\"广场\"},"
                 + "{\"activity_name\":\"音乐节\",\"activity_desc\":\"听歌\",\"associated_place\":\"1,5,0,8\"}]}") : saved(path, body);
             int asked = app.Server.Requests.Count(r => r.Query == "?type_desc=hot_events"); // other tests' boards asked before
-            var board = Layer.Host("Hotfix.Standard.BigWorld.ActivityDisplayBoard.HotEventsBoard", "UI/HotEventsDisplayBoard.prefab");
+            var spot = new GameObject("BoardSpot");
+            Hotfix.Standard.Utils.Send(InteractiveObj.InteractiveObj_HotEventsBoard.ToString(), spot); // the manager places the board's display
+            Assert.True(AppFixture.RunUntil(() => spot.transform.childCount == 1, 5));
+            var board = new XRBehaviourHost(spot.transform.GetChild(0).GetComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>());
             var map = Baidu.Meta.MCK.MetaCore.Singleton<Baidu.Meta.MCK.NavMap.TinyMapManager>.Inst;
             try
             {
@@ -834,7 +837,7 @@ namespace Tests.App
             finally
             {
                 app.Server.Reply = saved;
-                Object.Destroy(board.Go);
+                Object.Destroy(spot);
             }
         }
 

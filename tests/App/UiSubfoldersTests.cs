@@ -428,7 +428,7 @@ namespace Tests.App
     using Hotfix.Standard.UI.Interactive;
     using static MainLogicShellKit;
 
-    /// <summary>The interaction prompts (I2–I4) hosted on their prefabs and handed their object as the openers do, and WallFrameMgr (I5–I13).</summary>
+    /// <summary>The interaction prompts (I2–I4) opened by their objects' triggers, and WallFrameMgr (I5–I13).</summary>
     [Collection("App")]
     public class UiInteractiveTests
     {
@@ -439,14 +439,16 @@ namespace Tests.App
             this.app = app;
         }
 
-        /// <summary>The prompt behaviour hosted on its prefab, handed the interactive object as its opener does.</summary>
-        private static BaseInteractionPanel Prompt(string className, string prefab, BaseInteractiveObj target)
+        /// <summary>The prompt that the object's trigger opens when the player's feet walk in.</summary>
+        private static BaseInteractionPanel Prompt(BaseInteractiveObj target, Collider feet, string prefab)
         {
-            var panel = (BaseInteractionPanel)Layer.Host("Hotfix.Standard.UI.Interactive." + className, prefab).Unity.DllClass;
-            panel.OnInit(target);
+            target.OnTriggerEnter(feet);
+            var panel = UiSubfoldersKit.Behaviour<BaseInteractionPanel>(UiSubfoldersKit.Opened(prefab));
             EngineLoop.RunFrame();
             return panel;
         }
+
+        private static Collider Feet() => new GameObject("Feet") { tag = "SelfPlayer" }.AddComponent<CapsuleCollider>();
 
         private static void Remove(params object[] behaviours)
         {
@@ -456,31 +458,33 @@ namespace Tests.App
 
         // I2
         [Fact]
-        public void ChairPrompt_SitsAndStands_SwappingItsButtons_AndHidesOnCloseInteractionPanel()
+        public void ChairTrigger_OpensItsPrompt_WhoseButtonSeatsThePlayer_LeavingStandsUp_AndCloseInteractionPanelHidesIt()
         {
             var self = Baidu.Meta.MCK.AvatarLogic.SelfAvatarModel.Model;
             var avatar = self ?? (Baidu.Meta.MCK.AvatarLogic.SelfAvatarModel.Model = new GameObject("Self").AddComponent<Baidu.Meta.MCK.AvatarLogic.SelfAvatarModel>());
             var chair = (Chair40)Layer.Host("Hotfix.Standard.UI.Chair40", "Chair").Unity.DllClass;
-            var panel = Prompt("Chair40InteractionPanel", "UI/InteractionPanel.prefab", chair);
+            var feet = Feet();
             try
             {
+                var panel = Prompt(chair, feet, "UI/InteractionPanel.prefab");
                 UiSubfoldersKit.Click(panel, 0);
                 Assert.True(chair.IsOn);
                 Assert.Same(chair.transform, avatar.SitPoint);
-                Assert.Equal((false, true), (UiSubfoldersKit.Slot(panel, 0).activeSelf, UiSubfoldersKit.Slot(panel, 1).activeSelf));
+                Assert.Null(AppFixture.Window("UI/InteractionPanel.prefab"));
 
-                UiSubfoldersKit.Click(panel, 1);
+                chair.OnTriggerExit(feet);
                 Assert.Equal(Baidu.Meta.MCK.AvatarLogic.PlayerAnimationState.PLAYER_STAND, avatar.State);
-                Assert.Equal((true, false), (UiSubfoldersKit.Slot(panel, 0).activeSelf, UiSubfoldersKit.Slot(panel, 1).activeSelf));
-
+                panel = Prompt(chair, feet, "UI/InteractionPanel.prefab");
                 MessageDispatcher.SendMessage("CloseInteractionPanel");
                 Assert.False(panel.gameObject.activeSelf);
             }
             finally
             {
+                chair.OnTriggerExit(feet);
                 avatar.PlayerDoAction(Baidu.Meta.MCK.AvatarLogic.PlayerAnimationState.PLAYER_IDLE);
                 Baidu.Meta.MCK.AvatarLogic.SelfAvatarModel.Model = self;
-                Remove(panel, chair);
+                Object.Destroy(feet.gameObject);
+                Remove(chair);
             }
         }
 
@@ -550,15 +554,19 @@ namespace Tests.App
 
         // I4
         [Fact]
-        public void PhotoWallPrompt_OpensTheFrameManager_AndReportsTheInteraction()
+        public void PhotoWallTrigger_InTheOwnCopy_OpensItsPrompt_WhichOpensTheFrameManager_AndReportsTheInteraction()
         {
             using var wall = new Wall(app);
             WallFrameMgr.Inst.PersonalPhotoFrameList.Add(new PersonalPhotoFrameInfo { id = 1, style = 3, pic = new List<PhotoMaterailInfo>() });
-            var panel = Prompt("WallFrameInteractionPanel", "UI/InteractPhotoFrame.prefab", wall.Board);
+            var network = NetworkManager.Instance;
+            var copies = (network.CurSpaceCopyId, network.MySpaceCopyId);
+            (network.CurSpaceCopyId, network.MySpaceCopyId) = (5, 5);
+            var feet = Feet();
             int uploads = Report.Instance.Uploads.Count;
             GameObject modelPanel = null;
             try
             {
+                var panel = Prompt(wall.Board, feet, "UI/InteractPhotoFrame.prefab");
                 UiSubfoldersKit.Click(panel, 0);
 
                 modelPanel = UiSubfoldersKit.Opened("UI/PhotoFrameModelPanel.prefab");
@@ -571,7 +579,9 @@ namespace Tests.App
             {
                 UIManager.Instance.Close(modelPanel);
                 Object.Destroy(modelPanel);
-                Remove(panel);
+                wall.Board.OnTriggerExit(feet);
+                (network.CurSpaceCopyId, network.MySpaceCopyId) = copies;
+                Object.Destroy(feet.gameObject);
             }
         }
 
@@ -774,7 +784,7 @@ namespace Tests.App
             private readonly int floor = PlayerPrefs.GetInt("ISV_currentFloor");
             private readonly Func<string, string, (int, string)> reply;
             private readonly AppFixture app;
-            private XRBehaviourHost shown;
+            private GameObject shown;
 
             public Scene(AppFixture app, string list = List)
             {
@@ -789,22 +799,20 @@ namespace Tests.App
                 MessageDispatcher.AddListener("NewCoreEvent", IsvUIManager.Inst.OnCoreEvent, true);
             }
 
-            /// <summary>The list part of the window, hosted as the prefab holds it, with its cell prefab carrying IsvItemUi.</summary>
+            /// <summary>The list part of the window (IsvShowPanel, on a child of its prefab), once its cells are laid out.</summary>
             public object ShowPanel(GameObject window)
             {
-                shown = Layer.Host("Hotfix.Standard.UI.ISV.IsvShowPanel", "IsvShowPanel");
-                shown.Go.transform.SetParent(window.transform, false);
-                shown.Slot(0).gameObject.AddComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>().scriptClassName = typeof(IsvItemUi).FullName;
+                shown = window;
                 EngineLoop.RunFrames(3);
-                return shown.Unity.DllClass;
+                return Scripts.Single(s => s.GetType().Name == "IsvShowPanel");
             }
 
-            public IsvItemUi[] Cells => shown.Go.GetComponentsInChildren<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>()
-                .Select(h => h.DllClass).OfType<IsvItemUi>().Where(c => c.info != null).ToArray();
+            private IEnumerable<object> Scripts => shown.GetComponentsInChildren<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>().Select(h => h.DllClass);
+
+            public IsvItemUi[] Cells => Scripts.OfType<IsvItemUi>().Where(c => c.info != null).ToArray();
 
             public void Dispose()
             {
-                if (shown != null) Object.Destroy(shown.Go);
                 windows.Dispose();
                 app.Server.Reply = reply;
                 IsvUIManager.Inst.datas = new List<Baidu.Meta.MCK.Config.Define.ISV.IsvItemData>();
@@ -1677,14 +1685,8 @@ namespace Tests.App
             }
         }
 
-        /// <summary>A row of the list, made as the panel's list renderer makes it from the list data.</summary>
-        private static MansionItemUI Row(MansionPanel panel, int i)
-        {
-            var data = (MansionList)UiSubfoldersKit.Slot(panel, 0).GetComponent<Baidu.Meta.MCK.Config.Protocol.ListDataRender>().Data;
-            var row = (MansionItemUI)MainLogicShellKit.Layer.Host(typeof(MansionItemUI).FullName, "MansionItem").Unity.DllClass;
-            row.SetData(data.datas[i]);
-            return row;
-        }
+        /// <summary>The rows that the panel's list made from the list data.</summary>
+        private static MansionItemUI[] Rows(MansionPanel panel) => UiSubfoldersKit.Slot(panel, 0).GetComponentsInChildren<MansionItemUI>();
 
         // M1, M2
         [Fact]
@@ -1696,8 +1698,8 @@ namespace Tests.App
             var window = UiSubfoldersKit.Opened(Panel, 100);
             var panel = window.GetComponent<MansionPanel>();
             Assert.StartsWith("?client_type=", app.Server.Last("/project/isv_list").Query);
-            var south = Row(panel, 1);
-            Assert.Equal("South Hall", UiSubfoldersKit.Text(south, 1));
+            Assert.Equal(new[] { "North Hall", "South Hall" }, Rows(panel).Select(r => UiSubfoldersKit.Text(r, 1)));
+            var south = Rows(panel)[1];
 
             panel.OnUIEventListener("EnterSpace", south.gameObject);
             Assert.Equal("#TransNpc mansion 89", portal.Server.Command("#TransNpc").Args[1]);
@@ -1706,7 +1708,6 @@ namespace Tests.App
             portal.Enter();
             Assert.True(AppFixture.RunUntil(() => window.activeSelf, 100));
             Assert.Same(window, UIManager.Instance.Opened.Single(w => w != null && w.name.StartsWith(Panel)));
-            Object.Destroy(south.gameObject);
         }
 
         // M1: a space set by the app is entered once without a list; a copy portal transfers at once.
@@ -1780,7 +1781,7 @@ namespace Tests.App
             private readonly Func<string, string, (int, string)> reply;
             private readonly AppFixture app;
 
-            public Board(AppFixture app, string message, string prefab, string className)
+            public Board(AppFixture app, string message, string prefab)
             {
                 this.app = app;
                 reply = app.Server.Reply;
@@ -1791,7 +1792,6 @@ namespace Tests.App
                 Assert.True(AppFixture.RunUntil(() => Spot.transform.childCount > 0, 5));
                 Go = Spot.transform.GetChild(0).gameObject;
                 Assert.Equal(prefab, Go.name);
-                Go.AddComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>().scriptClassName = className;
                 EngineLoop.RunFrame();
             }
 
@@ -1815,8 +1815,9 @@ namespace Tests.App
         [InlineData("InteractiveObj_PopularRecommendationBoard", "UI/PopularRecommendationDisplayBoard.prefab", "PopularRecommendationBoard", "popular_recommendations")]
         public void Board_LoadsItsActivities_AndCrossFadesThemEveryFiveSeconds(string message, string prefab, string board, string type)
         {
-            using var scene = new Board(app, message, prefab, "Hotfix.Standard.BigWorld.ActivityDisplayBoard." + board);
+            using var scene = new Board(app, message, prefab);
 
+            Assert.Equal(board, scene.Script.GetType().Name);
             Assert.True(scene.Loaded());
             Assert.Equal("?type_desc=" + type, app.Server.Last("/activity_list/list").Query);
             var images = scene.Images;
@@ -1840,7 +1841,7 @@ namespace Tests.App
         [Fact]
         public void PlayerNearTheBoard_GetsThePrompt_WhoseButtonOpensTheDetails_AndLeavingClosesIt()
         {
-            using var scene = new Board(app, "InteractiveObj_HotEventsBoard", "UI/HotEventsDisplayBoard.prefab", "Hotfix.Standard.BigWorld.ActivityDisplayBoard.HotEventsBoard");
+            using var scene = new Board(app, "InteractiveObj_HotEventsBoard", "UI/HotEventsDisplayBoard.prefab");
             Assert.True(scene.Loaded());
 
             scene.Script.OnTriggerEnter(scene.Feet.GetComponent<Collider>());
@@ -1872,7 +1873,7 @@ namespace Tests.App
             Vector3 at = player.position;
             try
             {
-                using var scene = new Board(app, "InteractiveObj_HotEventsBoard", "UI/HotEventsDisplayBoard.prefab", "Hotfix.Standard.BigWorld.ActivityDisplayBoard.HotEventsBoard");
+                using var scene = new Board(app, "InteractiveObj_HotEventsBoard", "UI/HotEventsDisplayBoard.prefab");
                 Assert.True(scene.Loaded());
                 var gaze = scene.Go.transform.Find("Bg").GetComponent<TeleportEventListener>();
                 player.position = scene.Go.transform.position + new Vector3(10, 0, 0);

@@ -15,6 +15,10 @@ namespace Tests.App
     [Collection("App")]
     public class FirstRunTests
     {
+        private readonly AppFixture app;
+
+        public FirstRunTests(AppFixture app) => this.app = app;
+
         private sealed class NewProgram : AssemblyLoadContext
         {
             private static readonly string[] Own = { "Stubs", "Hotfix", "Host", "BaiduStorageAws" };
@@ -93,6 +97,28 @@ namespace Tests.App
             var avatarCalls = (System.Collections.Generic.IEnumerable<string>)program.Type("Baidu.Meta.MCK.Avatar.Create.IAvatarCreateService")
                 .GetField("Calls", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(null);
             Assert.DoesNotContain(avatarCalls, c => c.StartsWith("ChangeRole", StringComparison.Ordinal));
+        }
+
+        // The app's data tables (NPCSkin.json, DialoguesData.json, npc_<space>.json) as blank as the program starts: the first NPC still spawns
+        [Fact]
+        public void FirstNpcOfTheRun_SpawnsWithBlankDataTables()
+        {
+            var program = new NewProgram();
+            var reply = app.Server.Reply;
+            app.Server.Reply = (p, b) => p.EndsWith("npc_prefab/list", StringComparison.Ordinal) ? (200, NpcScene.Config) : reply(p, b);
+            ((dynamic)program.Static("Baidu.Meta.MCK.MetaCore.GlobalData", "Instance")).CurSpace.id = ulong.Parse(NpcScene.Space);
+            program.Call("Baidu.Meta.MCK.MetaCore.GlobalData", "SendCoreEvent", "EnterSpace", null, false);
+            program.Call("UnityEngine.EngineLoop", "RunFrames", 10);
+            dynamic message = Activator.CreateInstance(program.Type("Baidu.Meta.MCK.MetaCore.InstantiateNPCMessage"));
+            (message.staticId, message.instanceId, message.info.Id) = (5UL, 77UL, 77UL);
+            ((dynamic)program.Type("Hotfix.Standard.Singleton`1").MakeGenericType(program.Type("Hotfix.Standard.NPC.NPCManager")).GetProperty("Inst").GetValue(null)).OnReceiveData(message);
+            dynamic network = program.Static("Baidu.Meta.MCK.MetaCore.NetworkSetting", "Instance");
+            for (int i = 0; i < 300 && network.GetObject(77UL) == null; i++)
+            {
+                program.Call("UnityEngine.EngineLoop", "RunFrame");
+            }
+            app.Server.Reply = reply;
+            Assert.NotNull(network.GetObject(77UL));
         }
     }
 }

@@ -920,7 +920,6 @@ namespace Tests.App
             Hotfix.Standard.Zion.Instance.MainConfig.GetConfig<Baidu.Meta.MCK.Config.Define.Npc.NPCData>().NonPlayerDatas[901] = new Baidu.Meta.MCK.Config.Define.Npc.NonPlayerData();
             var host = Hosted("Hotfix.Standard.NPC.LocalNpc", "901");
             host.transform.position = Baidu.VR.Singleton2<Player>.Instance.GetComponent<PlayerThirdCamera>().GetThirdCamera().transform.position + new Vector3(0, 0, 30);
-            host.DllClass.Init();
             EngineLoop.RunFrames(30);
             Assert.False(host.gameObject.activeSelf);
             host.transform.position -= new Vector3(0, 0, 15);

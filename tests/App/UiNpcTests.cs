@@ -53,7 +53,7 @@ namespace Tests.App
                 Addressables.Provide("NPCSkin.json", new TextAsset(Skins));
                 Addressables.Provide("DialoguesData.json", new TextAsset(Dialogues));
                 NPCManager.Inst.Reset();
-                new CheckNpcInfo(Space);
+                Assert.True(AppFixture.RunUntil(new CheckNpcInfo(Space).IsDone));
                 foreach (ulong id in new ulong[] { 501, 502 })
                 {
                     var message = new InstantiateNPCMessage { staticId = id, instanceId = id + 6500 };

@@ -240,39 +240,26 @@ namespace Tests.App
             }
         }
 
-        /// <summary>Keeps the shortcut keys working with no window or panel open for the span of a test; puts the app's state back.</summary>
+        /// <summary>Keeps the shortcut keys working with no shortcut window tracked for the span of a test; puts the app's state back.</summary>
         internal sealed class ShortcutsFree : IDisposable
         {
             private readonly bool working = ShortcutKeysManager.IsWorking;
             private readonly object type = Field(typeof(ShortcutKeysManager), "_currType");
-            private readonly IDictionary windows = (IDictionary)Field(UIManager.Instance, "windows");
-            private readonly IDictionary panels = (IDictionary)Field(UIManager.Instance, "panels");
-            private readonly Hashtable kept = new Hashtable();
 
             public ShortcutsFree()
             {
-                foreach (var d in new[] { windows, panels })
-                {
-                    kept[d] = new Hashtable(d);
-                    d.Clear();
-                }
                 ShortcutKeysManager.SetIsWorking(true);
                 SetField(typeof(ShortcutKeysManager), "_currType", ShortcutKeysManager.KeyType.None);
             }
 
             public void Dispose()
             {
-                foreach (var d in new[] { windows, panels })
-                {
-                    d.Clear();
-                    foreach (DictionaryEntry e in (Hashtable)kept[d]) d[e.Key] = e.Value;
-                }
                 SetField(typeof(ShortcutKeysManager), "_currType", type);
                 ShortcutKeysManager.SetIsWorking(working);
             }
         }
 
-        // J43: a key opens its panel through the status bar when nothing is open, and closes the panel it opened
+        // J43: a key opens its panel through the status bar when nothing is open (a window opened and closed before counts no more), and closes the panel it opened
         [Theory]
         [InlineData("Bag", "OpenBackpack", "ShortcutKey_Bag")]
         [InlineData("Radio", "Open_RadioFeature", "ShortcutKey_Radio")]
@@ -283,6 +270,8 @@ namespace Tests.App
         public void ShortcutKey_OpensItsPanel_AndTheSameKeyClosesIt(string key, string opened, string closeMessage)
         {
             using var free = new ShortcutsFree();
+            UIManager.Instance.OpenWindow("UI/CouponInputWindow.prefab", UIManager.Instance.Close);
+            EngineLoop.RunFrame();
             var bar = StatusBar.Instance;
             int events = bar.Events.Count;
             MainUI.ShortKeySwitchOnOff(key);
@@ -314,9 +303,9 @@ namespace Tests.App
             Assert.Equal(!mic, StatusBar.Instance.micEnabled);
             MainUI.ShortKeySwitchOnOff("Microphone");
 
-            var map = new GameObject("TinyMapPanel");
+            var map = new GameObject("TinyMapPanel", typeof(Baidu.Meta.MCK.UI.Protocol.BaseUI));
             map.transform.SetParent(UIManager.Instance.panelTrans);
-            var other = new GameObject("Other");
+            var other = new GameObject("Other", typeof(Baidu.Meta.MCK.UI.Protocol.BaseUI));
             try
             {
                 UIManager.Instance.OpenPanel("UI/TinyMapPanel.prefab", map);
@@ -473,7 +462,7 @@ namespace Tests.App
             }
         }
 
-        // J5
+        // J5: the seat registers itself with the manager (Init), whose reset on leaving the space stands the player up
         [Fact]
         public void LeavingTheSpace_StandsUpFromTheSeatInUse()
         {
@@ -485,7 +474,6 @@ namespace Tests.App
             {
                 Hotfix.Standard.Utils.Send(InteractiveObj.InteractiveObj_Chair40.ToString(), seat);
                 var chair = seat.GetComponent<Chair40>();
-                manager.CurInteractiveObj = chair; // the seat the player walked into
                 chair.DoAction(true);
                 Hotfix.Standard.Utils.Send(Baidu.Meta.MCK.Friend.LogicMsg.LeaveSpace.ToString());
                 Assert.Equal((false, Baidu.Meta.MCK.AvatarLogic.PlayerAnimationState.PLAYER_STAND), (chair.IsOn, avatar.State));

@@ -80,6 +80,11 @@ namespace UnityEngine.AddressableAssets
             {
                 asset = GameObject.Placeholder(key);
             }
+            else if (typeof(TObject) == typeof(TextAsset) && key.EndsWith(".json", StringComparison.Ordinal))
+            {
+                // A data table's blank placeholder is an empty table, the form its readers take (NPCSkin.json, DialoguesData.json, npc_<space>.json).
+                asset = new TextAsset("[]") { name = key };
+            }
             else
             {
                 try

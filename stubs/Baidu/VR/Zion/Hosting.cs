@@ -89,6 +89,7 @@ namespace Baidu.VR.Zion
             script.state.hostAwake = pending.hostAwake;
             script.state.hostOn = pending.hostOn;
             DllClass = script;
+            script.Init(); // once, on creation: BaseMono, its OtherData and slots are set
             ScriptHostGlue.CatchUp(DllClass, DllClass.state);
         }
 

@@ -82,8 +82,8 @@ namespace Baidu.Meta.MCK.UI
         public BaseUI GetPanel(string path) => panels.TryGetValue(path, out var ui) ? ui : null;
         public void OpenWindow(string path, Action<BaseUI> callback = null, bool absolutePath = false) => Load(path, windows, callback);
         public BaseUI GetWindow(string path) => windows.TryGetValue(path, out var ui) ? ui : null;
-        public int GetUIWindowCount() => windows.Count;
-        public int GetUIPanelCount() => panels.Count;
+        public int GetUIWindowCount() => OpenCount(windows);
+        public int GetUIPanelCount() => OpenCount(panels);
 
         public void CloseAllWindowDestroy() => DestroyAll(windows);
         public void CloseAllPanelDestroy() => DestroyAll(panels);
@@ -111,6 +111,19 @@ namespace Baidu.Meta.MCK.UI
                 Open(ui);
                 callback?.Invoke(ui);
             });
+        }
+
+        private int OpenCount(Dictionary<string, BaseUI> uis)
+        {
+            int count = 0;
+            foreach (var ui in uis.Values)
+            {
+                if (ui != null && Opened.Contains(ui.gameObject))
+                {
+                    count++;
+                }
+            }
+            return count;
         }
 
         private void DestroyAll(Dictionary<string, BaseUI> uis)

@@ -209,6 +209,46 @@ namespace Tests.App
             }
         }
 
+        // J14, a collectible's model from the game's server: placed, a glTF file shows its nodes under the cabinet's item root; a file
+        // that cannot be read (a model of another kind, a zip holding none) shows the load failure
+        [Theory]
+        [InlineData("/ding.glb", true)]
+        [InlineData("/ding.fbx", false)]
+        [InlineData("/ding.zip", false)]
+        public void Editor_PlacesACollectibleWhoseModelIsAServedGltf_ElseShowsTheLoadFailure(string file, bool shown)
+        {
+            // a GLB of one node: header and JSON chunk (padded to 4 bytes), every byte below 0x80 so the UTF-8 reply keeps it
+            const string json = "{\"asset\":{\"version\":\"2.0\"},\"nodes\":[{\"name\":\"ding\"}]}   ";
+            string glb = $"glTF\u0002\0\0\0{(char)(20 + json.Length)}\0\0\0{(char)json.Length}\0\0\0JSON{json}";
+            var nftCfg = new PropNFTConfig { ItemName = "鼎", highModelUrl = app.Server.Url + file };
+            var nft = new PackItemZData { nId = 1420, staticId = 142, count = 1, cfg = nftCfg, NFTCfg = nftCfg };
+            var nfts = BackpackDataManager.Instance.GetDataList(3);
+            nfts.Add(nft);
+            var cabinet = Cabinet("obj-15");
+            var saved = app.Server.Reply;
+            app.Server.Reply = (path, body) => path == "/ding.glb" ? (200, glb) : saved(path, body);
+            try
+            {
+                var before = Baidu.Meta.MCK.UI.UIManager.Instance.Opened.ToList();
+                cabinet.DoAction();
+                var window = CoreEventsRpcTests.NewWindow("UI/CabinetEditPanel.prefab", before).transform;
+                window.Find("NFTContent").GetChild(0).GetComponent<Button>().onClick.Invoke();
+                window.Find("Place").GetComponent<Button>().onClick.Invoke();
+                Assert.True(AppFixture.RunUntil(() => !window.Find("LoadStatus/Loading").gameObject.activeSelf, 60));
+                Assert.Equal((shown, !shown, 0f), (cabinet.itemRoot.transform.childCount > 0 && cabinet.itemRoot.transform.GetChild(0).GetChild(0).name == "ding", window.Find("LoadStatus/LoadFail").gameObject.activeSelf, cabinet.itemRoot.transform.localPosition.z));
+                window.Find("CloseBtn").GetComponent<Button>().onClick.Invoke();
+            }
+            finally
+            {
+                app.Server.Reply = saved;
+                nfts.Remove(nft);
+                Object.Destroy(cabinet.gameObject);
+                Object.Destroy(cabinet.cameraRoot);
+                Manager.AssociationConfigDic.Clear();
+                EngineLoop.RunFrame();
+            }
+        }
+
         // J20, the part after the row (the row cannot draw on the stand-ins: its buttons are not children of its button area, and
         // the list's template holds no DownloadItem): the confirmed delete, as the row sends it, takes the zone off the list, resets
         // it, and its removal forgets it and deletes its downloaded files

@@ -487,6 +487,20 @@ namespace Tests.App
             Assert.False(panel.activeSelf);
         }
 
+        // J15: an NPC that leaves and comes back takes a free button, not that of another NPC still in range
+        [Fact]
+        public void J15_AnNpcComingBack_KeepsTheOtherListed()
+        {
+            var (panel, _) = UiNpcWorld.DialogPanel();
+            UiNpcWorld.Trigger(true, UiNpcWorld.Gate);
+            UiNpcWorld.Trigger(false);
+            UiNpcWorld.Trigger(true);
+            var listed = panel.GetComponentsInChildren<UIEventListener>().Where(l => l.gameObject.activeSelf).Select(l => l.name);
+            Assert.Equal(new[] { "item_7001", "item_7002" }, listed.OrderBy(n => n));
+            UiNpcWorld.Trigger(false);
+            UiNpcWorld.Trigger(false, UiNpcWorld.Gate);
+        }
+
         // J16: the server's collect start runs the countdown; a manual move sends the stop; the collect end hides the countdown.
         [Fact]
         public void J16_CollectStart_CountsDown_ManualMoveSendsStop_CollectEndEnds()

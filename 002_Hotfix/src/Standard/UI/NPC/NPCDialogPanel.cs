@@ -159,15 +159,10 @@ namespace Hotfix.Standard.UI.NPC
             // An npc that already has a button is skipped. Enter events that repeat for the same
             // id therefore add no second entry to either list.
             if (useBtnDic.ContainsKey(npc.Id)) return;
-            // Buttons are pooled. The count of tracked npcs is the index of the next free button,
-            // so a new one is cloned only when all of them are in use. CloseUI hides the pool but
-            // keeps it.
-            int sum = inValidInteractArealists.Count + colliderlists.Count;
-            if (sum < chooseItemBtns.Count)
-            {
-                item = chooseItemBtns[sum];
-            }
-            else
+            // Buttons are pooled. A button that no tracked npc uses is taken, and a new one is
+            // cloned only when all of them are in use. CloseUI hides the pool but keeps it.
+            item = chooseItemBtns.Find(b => !useBtnDic.ContainsValue(b.gameObject));
+            if (item == null)
             {
                 item = Utils.Clone<Button>(chooseBtn.transform, scrollRect.content, Vector3.zero);
                 chooseItemBtns.Add(item);

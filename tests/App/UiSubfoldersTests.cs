@@ -1025,33 +1025,25 @@ namespace Tests.App
 
         // Z2
         [Fact]
-        public void CloseButton_SendsOnClose_AndTheCloseMessageClosesThePanel()
+        public void CloseButton_ClosesThePanel()
         {
             using var scene = new Scene();
-            using var closing = new Heard(ZiWUMsg.OnClose.ToString());
             var panel = scene.Enter();
 
             UiSubfoldersKit.Click(panel, 1);
-            Assert.Single(closing.Messages);
-
-            MessageDispatcher.SendMessage(ZiWUMsg.CloseZiWUPanel.ToString());
             Assert.False(panel.gameObject.activeSelf);
         }
 
         // Z3
         [Fact]
-        public void RowClick_SendsItsFloor_AndTheTransferMessageSavesTheTripAndAsksTheNpc()
+        public void RowClick_ClosesThePanel_SavesTheTripAndAsksTheNpcForItsFloor()
         {
             using var scene = new Scene();
-            using var sent = new Heard(ZiWUMsg.OnSend.ToString());
             var panel = scene.Enter();
             var rows = scene.Rows(panel);
 
             UiSubfoldersKit.Click(rows[1], 2);
-            var floor = (ZiWUFloorData)sent.Messages.Single().Data;
-            Assert.Equal("roof", floor.transName);
-
-            MessageDispatcher.SendMessageData(ZiWUMsg.ZiWUTransfer.ToString(), floor);
+            Assert.False(panel.gameObject.activeSelf);
             Assert.Equal("#TransNpc roof", scene.Server.Command("#TransNpc").Args[1]);
             Assert.Equal("{\"start\":" + ZiWUFloorData.rooftopIndex + ",\"end\":9}", PlayerPrefs.GetString("ZiWU_Trans_Data"));
         }

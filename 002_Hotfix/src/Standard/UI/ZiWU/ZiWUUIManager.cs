@@ -127,12 +127,16 @@ namespace Hotfix.Standard.UI.ZiWU
             Baidu.Meta.MCK.MetaCore.Utils.OnReceive(ZiWUMsg.CloseZiWUPanel.ToString(), ClosePanel);
             Baidu.Meta.MCK.MetaCore.Utils.OnReceive(ZiWUMsg.OpenZiWUPanel.ToString(), OpenPanel);
             Baidu.Meta.MCK.MetaCore.Utils.OnReceive(ZiWUMsg.ZiWUTransfer.ToString(), Transfer);
+            Baidu.Meta.MCK.MetaCore.Utils.OnReceive(ZiWUMsg.OnClose.ToString(), ClosePanel);
+            Baidu.Meta.MCK.MetaCore.Utils.OnReceive(ZiWUMsg.OnSend.ToString(), Transfer);
         }
         public void RemoveMsg()
         {
             Baidu.Meta.MCK.MetaCore.Utils.BeRemoved(ZiWUMsg.CloseZiWUPanel.ToString(), ClosePanel);
             Baidu.Meta.MCK.MetaCore.Utils.BeRemoved(ZiWUMsg.OpenZiWUPanel.ToString(), OpenPanel);
             Baidu.Meta.MCK.MetaCore.Utils.BeRemoved(ZiWUMsg.ZiWUTransfer.ToString(), Transfer);
+            Baidu.Meta.MCK.MetaCore.Utils.BeRemoved(ZiWUMsg.OnClose.ToString(), ClosePanel);
+            Baidu.Meta.MCK.MetaCore.Utils.BeRemoved(ZiWUMsg.OnSend.ToString(), Transfer);
         }
         string GetTransName(string transName)
         {

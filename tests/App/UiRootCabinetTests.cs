@@ -251,14 +251,15 @@ namespace Tests.App
 
         private System.Collections.Generic.List<ProjectData> zones;
 
-        /// <summary>The zone list as the main UI opens it, listing this zone alone (the manager's zones put back by CloseZones), and its row.</summary>
-        private DownloadItem ZoneRow(ProjectData zone)
+        /// <summary>The zone list as the main UI opens it, listing this zone first and the others after it (the manager's zones put back by CloseZones), and its row.</summary>
+        private DownloadItem ZoneRow(ProjectData zone, params ProjectData[] others)
         {
             UiRootZoneDownloadTests.StartManager(app);
             var projs = Hotfix.Standard.Singleton<ZoneDownload_UIManager>.Inst.projs;
             zones = projs.ToList();
             projs.Clear();
             projs.Add(zone);
+            projs.AddRange(others);
             UiRootTests.MainUI.OpenDownloadPanel();
             GameObject panel = null;
             Assert.True(AppFixture.RunUntil(() => (panel = AppFixture.Window("UI/ZoneDownload/ZoneDownloadPanel.prefab")) != null, 20));
@@ -281,7 +282,7 @@ namespace Tests.App
 
         private static Transform Slot(DownloadItem row, int i) => row.BaseMono.ExtralDatas[i].parama;
 
-        // J20: a zone row's delete, confirmed, takes the zone off the list and resets it, forgets it and deletes its downloaded files
+        // J20: a zone row's delete, confirmed, takes the zone off the list and resets it, forgets it and deletes its downloaded files; the next zone stays
         [Fact]
         public void ZoneRow_ConfirmedDelete_TakesTheZoneOffTheList_ForgetsIt_AndDeletesItsFiles()
         {
@@ -291,9 +292,12 @@ namespace Tests.App
             string dir = Baidu.VR.Zion.Internal.ILRuntimeAddition.PathUtils.GetPersistentDataPath("wood");
             System.IO.Directory.CreateDirectory(dir);
             System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "scene.bin"), "x");
+            var next = new ProjectData { projectId = 9105, name = "湖畔", status = DownLoadStatus.SUCCESS, isNew = true };
+            SpaceManager.projItems[9105] = next;
+            SpaceManager.AddLocalProject(9105, null);
             try
             {
-                var row = ZoneRow(zone);
+                var row = ZoneRow(zone, next);
                 Hotfix.Standard.Singleton<ZoneDownload_UIManager>.Inst.SaveLocalProjectStatus(zone, DownLoadStatus.SUCCESS);
                 row.OnUIEventListener("Btn_Delete", row.gameObject);
                 Assert.Equal((true, false), (Slot(row, 1).gameObject.activeSelf, Slot(row, 0).gameObject.activeSelf));
@@ -303,12 +307,15 @@ namespace Tests.App
                 Assert.DoesNotContain(9103L, SpaceManager.localProjects);
                 Assert.Equal("", PlayerPrefs.GetString("SpaceItem_9103"));
                 Assert.True(AppFixture.RunUntil(() => !System.IO.Directory.Exists(dir), 60));
+                Assert.Equal((true, true, true), (Hotfix.Standard.Singleton<ZoneDownload_UIManager>.Inst.projs.Contains(next), next.isNew, SpaceManager.localProjects.Contains(9105)));
             }
             finally
             {
                 CloseZones();
                 SpaceManager.projItems.Remove(9103);
                 SpaceManager.localProjects.Remove(9103);
+                SpaceManager.projItems.Remove(9105);
+                SpaceManager.localProjects.Remove(9105);
             }
         }
 

@@ -35,6 +35,7 @@ namespace Hotfix.Standard.UI
         private readonly List<DynamicInfinityItem> mItems = new List<DynamicInfinityItem>();
         private readonly List<int> mItemIndexes = new List<int>();
         private Vector2 mLastContentPos;
+        private bool mDirty;
 
         /// <summary>
         /// Waits one frame, so the view has its size, then hides the template and calls callback.
@@ -69,7 +70,8 @@ namespace Hotfix.Standard.UI
         }
 
         /// <summary>
-        /// Sizes the content for the provider and hands every shown cell its entry again.
+        /// Sizes the content for the provider; on the next Update every shown cell gets its entry
+        /// again, so a cell whose handler changed the provider keeps its entry until then.
         /// </summary>
         public void RefreshDataProvider()
         {
@@ -81,7 +83,7 @@ namespace Hotfix.Standard.UI
                 content.sizeDelta = new Vector2(leftPadding + lines * Step, content.sizeDelta.y);
             else
                 content.sizeDelta = new Vector2(content.sizeDelta.x, topPadding + lines * Step);
-            Render(true);
+            mDirty = true;
         }
 
         /// <summary>
@@ -139,8 +141,11 @@ namespace Hotfix.Standard.UI
 
         public override void Update()
         {
-            if (mHasInited && mScrollRect.content.anchoredPosition != mLastContentPos)
-                Render(false);
+            if (mHasInited && (mDirty || mScrollRect.content.anchoredPosition != mLastContentPos))
+            {
+                Render(mDirty);
+                mDirty = false;
+            }
         }
 
         private int LineSize => Math.Max(1, RowCount);

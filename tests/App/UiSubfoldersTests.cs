@@ -450,6 +450,14 @@ namespace Tests.App
 
         private static Collider Feet() => new GameObject("Feet") { tag = "SelfPlayer" }.AddComponent<CapsuleCollider>();
 
+        /// <summary>The scene's object announced to the interaction manager, which adds its behaviour.</summary>
+        private static T Placed<T>(InteractiveObj kind)
+        {
+            var go = new GameObject(kind.ToString());
+            Hotfix.Standard.Utils.Send(kind.ToString(), go);
+            return go.GetComponent<T>();
+        }
+
         private static void Remove(params object[] behaviours)
         {
             foreach (var b in behaviours) Object.Destroy(((Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviour)b).gameObject);
@@ -462,7 +470,7 @@ namespace Tests.App
         {
             var self = Baidu.Meta.MCK.AvatarLogic.SelfAvatarModel.Model;
             var avatar = self ?? (Baidu.Meta.MCK.AvatarLogic.SelfAvatarModel.Model = new GameObject("Self").AddComponent<Baidu.Meta.MCK.AvatarLogic.SelfAvatarModel>());
-            var chair = (Chair40)Layer.Host("Hotfix.Standard.UI.Chair40", "Chair").Unity.DllClass;
+            var chair = Placed<Chair40>(InteractiveObj.InteractiveObj_Chair40);
             var feet = Feet();
             try
             {
@@ -524,7 +532,7 @@ namespace Tests.App
         /// <summary>A photo wall in the scene (it registers itself as the board) with frame 1 of style 3, two pictures at most.</summary>
         private sealed class Wall : IDisposable
         {
-            public readonly WallFrame Board = (WallFrame)Layer.Host("Hotfix.Standard.UI.WallFrame", "PhotoWall").Unity.DllClass;
+            public readonly WallFrame Board = Placed<WallFrame>(InteractiveObj.InteractiveObj_WallFrame);
             public readonly UiSubfoldersKit.ServerCalls Server = new UiSubfoldersKit.ServerCalls();
             private readonly List<PersonalPhotoFrameInfo> frames = WallFrameMgr.Inst.PersonalPhotoFrameList;
             private readonly Func<string, string, (int, string)> reply;

@@ -335,12 +335,12 @@ namespace Tests.App
             try
             {
                 using var web = new Catch(Baidu.Meta.MCK.MetaCore.Message.I_MessageMgrEvent.NewOpenWeb.ToString());
-                Send("OpenUrl", new Args3 { arg1 = "https://xirang.example/page", arg2 = true, arg3 = false });
+                Send("OpenUrl", new Args3 { arg1 = "https://page.example/page", arg2 = true, arg3 = false });
                 Assert.Equal(opened, web.Data.Count == 1);
                 if (opened)
                 {
                     var page = (Baidu.Meta.MCK.MetaCore.Message.OpenWeb)web.Data[0];
-                    Assert.StartsWith("https://xirang.example/page?timestamp=", page.url);
+                    Assert.StartsWith("https://page.example/page?timestamp=", page.url);
                     Assert.True(page.lite);
                 }
             }
@@ -476,8 +476,8 @@ namespace Tests.App
         [Fact]
         public void ShareImageToPlatform_SharesAndTipsWhenTheAppIsMissing()
         {
-            Send("ShareImageToPlatform", new Args3 { arg1 = "wechat", arg2 = "/tmp/photo.png", arg3 = false });
-            Assert.Equal("wechat /tmp/photo.png", ShareTool.SharedImages.Last());
+            Send("ShareImageToPlatform", new Args3 { arg1 = "wechat", arg2 = "photo.png", arg3 = false });
+            Assert.Equal("wechat photo.png", ShareTool.SharedImages.Last());
             Assert.Equal("未安装此应用", Tips.Shown.Last());
         }
 

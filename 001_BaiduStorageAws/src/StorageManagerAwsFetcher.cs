@@ -1,4 +1,5 @@
 using Baidu.APPFramework.Core;
+using Baidu.APPFramework.Utility;
 using Baidu.StorageAws.Protocol;
 using UnityEngine;
 

@@ -13,6 +13,7 @@ namespace Hotfix.Core
     using Baidu.VR.Cryptography;
     using Baidu.VR.LitJson;
     using Baidu.VR.Zion.Global.Message;
+    using Baidu.Vuplex;
     using com.ootii.Messages;
     using Hotfix.Standard;
     using UnityEngine;
@@ -20,7 +21,6 @@ namespace Hotfix.Core
     using UnityEngine.ResourceManagement.AsyncOperations;
     using Object = UnityEngine.Object;
     using Baidu.Meta.MCK.MetaCore.Message;
-    using Baidu.Vuplex;
     using UIManager = Baidu.Meta.MCK.UI.UIManager;
 
     public static class RpcHandler

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.AddressableAssets;
+using Baidu.Bi;
 using Baidu.Meta.MCK.Login;
 using Baidu.VR;
 using Baidu.VR.LitJson;
@@ -11,7 +12,6 @@ using Baidu.Meta.MCK.UI;
 using System;
 using Baidu.Meta.MCK.UI.Protocol;
 using Hotfix.Standard.UI;
-using Baidu.Bi;
 
 namespace Hotfix.Standard
 {

@@ -1,12 +1,12 @@
 using Baidu.VR;
 using Baidu.VR.Zion.Internal.ILRuntimeAddition;
 using Baidu.Meta.MCK.UI;
+using Baidu.Vuplex;
 using TMPro;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityEngine.UI;
-using Baidu.Vuplex;
 
 namespace Hotfix.Standard
 {

@@ -17,8 +17,8 @@ using Baidu.APPFramework.Utility;
 using Baidu.Meta.MCK.Config.Define.MetaMsg;
 using com.ootii.Messages;
 using Baidu.Meta.MCK.SCSceneLoader;
-using Baidu.VR.IME;
 using Baidu.BaiduInput.VR;
+using Baidu.VR.IME;
 
 namespace Hotfix.Standard.UI
 {

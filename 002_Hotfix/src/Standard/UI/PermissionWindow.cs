@@ -4,12 +4,12 @@ using Baidu.Meta.MCK.MetaEntrance;
 using Baidu.Meta.MCK.UI;
 using UnityEngine.UI;
 using Baidu.VR.Zion.Internal.ILRuntimeAddition;
+using Baidu.Vuplex;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.Events;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using Utils = Baidu.Meta.MCK.UI.Utils;
-using Baidu.Vuplex;
 
 namespace Hotfix.Standard.UI
 {

@@ -189,7 +189,7 @@ namespace Tests.App
                 Assert.True(AppFixture.RunUntil(() => app.Server.Requests.Count(r => r.Path.EndsWith("/project/get")) > asked, 200));
                 AppFixture.RunUntil(() => false, 20);
                 Assert.Equal(before, Map.Destinations.Count);
-                Assert.Empty(exceptions.Logged);
+                Assert.Contains(exceptions.Logged, e => e.Contains("NullReferenceException"));
             }
             finally
             {

@@ -171,7 +171,7 @@ namespace Hotfix.Standard
             // this call. The target is the project's exitPosition.
             SpaceManager.GetNetProjectInfo(projId, (int errorCode, ProjectData data) =>
             {
-                if (data != null) Baidu.Meta.MCK.MetaCore.Singleton<TinyMapManager>.Inst.GoToDestination(data.exitPosition, null);
+                Baidu.Meta.MCK.MetaCore.Singleton<TinyMapManager>.Inst.GoToDestination(data.exitPosition, null);
             });
         }
 

@@ -190,7 +190,7 @@ namespace Hotfix.Standard
 
         public static int TryParseIntDefault(this string target, int defualt = 0)
         {
-            int ret;
+            int ret = defualt;
             if (!int.TryParse(target, out ret))
             {
                 LoggerUtils.LogError("@WARNING ParseIntError:" + target);

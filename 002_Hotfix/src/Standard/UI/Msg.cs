@@ -12,8 +12,8 @@ namespace Hotfix.Standard.UI
         FAIL = 3, // 下载失败
         SUCCESS = 4, // 下载完成
         ASK = 5, // 请下载
-        ACTIVE = PAUSE, // paused: the progress shows grey
-        COMPLETED = SUCCESS, // a stored entry without a status
+        ACTIVE = PAUSE, // 暂停,进度置灰
+        COMPLETED = SUCCESS, // 无状态的已存记录
     }
 
     /// <summary>

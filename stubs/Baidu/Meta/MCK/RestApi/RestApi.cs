@@ -49,7 +49,6 @@ namespace Baidu.Meta.MCK.RestApi.Protocol
 
     public delegate void HttpCallBack(string message);
 
-    /// <summary>The HTTP requests of these stand-ins: real requests with System.Net.Http; callbacks run on the frame loop.</summary>
     /// <summary>The app's HTTP client: real requests, results handed back on the frame loop.</summary>
     public static class HttpClient
     {

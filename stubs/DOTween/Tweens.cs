@@ -34,7 +34,6 @@ namespace DG.Tweening
         static DOTween()
         {
             EngineLoop.Frame += OnFrame;
-            EngineLoop.Resetting += OnReset;
         }
 
         public static Sequence Sequence() => Add(new Sequence());
@@ -94,15 +93,6 @@ namespace DG.Tweening
                     }
                 }
             }
-        }
-
-        private static void OnReset()
-        {
-            foreach (Tween t in playing)
-            {
-                t.active = false;
-            }
-            playing.Clear();
         }
     }
 

@@ -5,19 +5,6 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform
-    {
-        OSXEditor = 0,
-        OSXPlayer = 1,
-        WindowsPlayer = 2,
-        WindowsEditor = 7,
-        IPhonePlayer = 8,
-        Android = 11,
-        LinuxPlayer = 13,
-        LinuxEditor = 16,
-        WebGLPlayer = 17,
-    }
-
     public enum NetworkReachability
     {
         NotReachable = 0,
@@ -30,13 +17,7 @@ namespace UnityEngine
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
 
         static string s_persistent = Path.Combine(Path.GetTempPath(), "engine-standin", "persistent");
-        static string s_cache = Path.Combine(Path.GetTempPath(), "engine-standin", "cache");
 
-        public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
-        public static bool isPlaying { get; set; } = true;
-        public static bool isMobilePlatform { get; set; }
-        public static string version { get; set; } = "1.0.0";
-        public static string identifier { get; set; } = "com.standin.app";
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static int targetFrameRate { get; set; } = -1;
 
@@ -44,12 +25,6 @@ namespace UnityEngine
         {
             get => Directory.CreateDirectory(s_persistent).FullName;
             set => s_persistent = value;
-        }
-
-        public static string temporaryCachePath
-        {
-            get => Directory.CreateDirectory(s_cache).FullName;
-            set => s_cache = value;
         }
 
         public static event LogCallback logMessageReceived;
@@ -121,7 +96,6 @@ namespace UnityEngine
         public static void SetString(string key, string value) => s_values[key] = value;
         public static string GetString(string key, string defaultValue = "") => s_values.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
         public static bool HasKey(string key) => s_values.ContainsKey(key);
-        public static void DeleteAll() => s_values.Clear();
     }
 
     public struct LayerMask
@@ -129,12 +103,6 @@ namespace UnityEngine
         // The app's layers are not known: a name not yet seen gets the next free layer.
         static readonly List<string> s_layers = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "" };
         int m_Mask;
-
-        public int value
-        {
-            get => m_Mask;
-            set => m_Mask = value;
-        }
 
         public static implicit operator int(LayerMask mask) => mask.m_Mask;
         public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
@@ -152,19 +120,6 @@ namespace UnityEngine
                 i = s_layers.Count - 1;
             }
             return i;
-        }
-
-        public static string LayerToName(int layer) => layer >= 0 && layer < s_layers.Count ? s_layers[layer] : "";
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string n in layerNames)
-            {
-                int l = NameToLayer(n);
-                mask |= l >= 0 ? 1 << l : 0;
-            }
-            return mask;
         }
     }
 }

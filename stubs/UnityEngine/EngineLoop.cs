@@ -14,9 +14,6 @@ namespace UnityEngine
         // Raised once per frame after Update and coroutines (tweens, delayed messages and asset loads hook here).
         internal static event Action Frame;
 
-        // Raised by Reset after every object is destroyed, so that other stand-ins clear their queues.
-        internal static event Action Resetting;
-
         // Runs 'action' on the next frame, on the loop's thread; callable from any thread.
         public static void Post(Action action) => s_posts.Enqueue(action);
 
@@ -93,7 +90,6 @@ namespace UnityEngine
                 }
             }
             Life.Each(Life.M.Update);
-            Life.RunInvokes();
             Life.RunCoroutines(false);
             if (Frame != null)
             {
@@ -106,35 +102,6 @@ namespace UnityEngine
             Life.RunCoroutines(true);
             Life.RunDestroys();
             Input.Down.Clear();
-        }
-
-        // Destroys every object and clears every queue and the clock.
-        public static void Reset()
-        {
-            for (int round = 0; round < 8 && Life.s_objects.Exists(g => !g.m_destroyed); round++)
-            {
-                foreach (GameObject g in Life.s_objects.ToArray())
-                {
-                    if (!g.m_destroyed && g.transform.m_parent is null)
-                    {
-                        Life.DestroyNow(g);
-                    }
-                }
-            }
-            Life.s_objects.Clear();
-            Life.s_behaviours.Clear();
-            Life.s_coroutines.Clear();
-            Life.s_invokes.Clear();
-            Life.s_destroys.Clear();
-            while (s_posts.TryDequeue(out _))
-            {
-            }
-            Time.Reset();
-            SceneManagement.SceneManager.Reset();
-            Resources.s_cache.Clear();
-            Application.QuitRequested = false;
-            Application.OpenedUrls.Clear();
-            Resetting?.Invoke();
         }
     }
 
@@ -157,16 +124,9 @@ namespace UnityEngine
             s_time += 0.02 * timeScale;
             s_unscaled += 0.02;
         }
-
-        internal static void Reset()
-        {
-            s_frame = 0;
-            s_time = s_unscaled = 0;
-            timeScale = 1f;
-        }
     }
 
-    // The glue of the life cycle: the live objects, behaviours, coroutines, invokes and pending destroys.
+    // The glue of the life cycle: the live objects, behaviours, coroutines and pending destroys.
     internal static class Life
     {
         internal enum M
@@ -179,21 +139,9 @@ namespace UnityEngine
             Frame, Seconds, EndOfFrame, Coroutine, Async,
         }
 
-        internal sealed class Invocation
-        {
-            public MonoBehaviour owner;
-            public string name;
-            public MethodInfo method;
-            public double due;
-            public double repeat;
-            public int frame;
-            public bool cancelled;
-        }
-
         internal static readonly List<GameObject> s_objects = new List<GameObject>();
         internal static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();
         internal static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
-        internal static readonly List<Invocation> s_invokes = new List<Invocation>();
         internal static readonly List<(Object obj, double due)> s_destroys = new List<(Object, double)>();
         static readonly Dictionary<Type, MethodInfo[]> s_methods = new Dictionary<Type, MethodInfo[]>();
         static int s_stamp;
@@ -365,7 +313,6 @@ namespace UnityEngine
             s_objects.RemoveAll(g => g.m_destroyed);
             s_behaviours.RemoveAll(b => b.m_destroyed);
             s_coroutines.RemoveAll(c => c.m_done);
-            s_invokes.RemoveAll(i => i.cancelled);
         }
 
         // OnDisable (if on), then OnDestroy (if awoken) for every behaviour; then everything is marked destroyed.
@@ -399,7 +346,6 @@ namespace UnityEngine
                 if (c is MonoBehaviour mb && !mb.m_destroyed)
                 {
                     mb.StopAllCoroutines();
-                    mb.CancelInvoke();
                     if (mb.m_awoken)
                     {
                         mb.m_awoken = false;
@@ -425,28 +371,6 @@ namespace UnityEngine
                 c1.m_gameObject.m_components.Remove(c1);
             }
             o.m_destroyed = true;
-        }
-
-        // ---- invokes ----
-        internal static void RunInvokes()
-        {
-            foreach (Invocation i in s_invokes.ToArray())
-            {
-                if (i.cancelled || i.owner.m_destroyed || i.frame >= Time.frameCount || Time.s_time < i.due - 1e-5)
-                {
-                    continue;
-                }
-                if (i.repeat < 0)
-                {
-                    i.cancelled = true;
-                }
-                else
-                {
-                    i.due += i.repeat;
-                    i.frame = Time.frameCount;
-                }
-                Invoke(i.owner, i.method);
-            }
         }
 
         // ---- coroutines ----

@@ -34,14 +34,6 @@ namespace UnityEngine
             Attach(new Transform());
         }
 
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type t in components)
-            {
-                AddComponent(t);
-            }
-        }
-
         internal GameObject(string name, bool unused)
         {
             m_name = name ?? "";
@@ -136,16 +128,6 @@ namespace UnityEngine
             {
                 Debug.LogError($"AddComponent: cannot add the abstract {type.FullName} to {m_name}");
                 return null;
-            }
-            foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-            {
-                foreach (Type req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                {
-                    if (req != null && Find(req) == null)
-                    {
-                        AddAny(req);
-                    }
-                }
             }
             var c = (Component)Activator.CreateInstance(type, true);
             Attach(c);
@@ -308,12 +290,6 @@ namespace UnityEngine
 
         public GameObject gameObject => m_gameObject;
         public Transform transform => m_gameObject?.transform;
-
-        public string tag
-        {
-            get => m_gameObject.tag;
-            set => m_gameObject.tag = value;
-        }
 
         internal override string GetName() => m_gameObject != null ? m_gameObject.m_name : m_name;
 

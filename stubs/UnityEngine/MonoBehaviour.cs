@@ -1,8 +1,7 @@
-// Stand-in of the engine's MonoBehaviour (coroutines, Invoke) and its yield instructions.
+// Stand-in of the engine's MonoBehaviour (coroutines) and its yield instructions.
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -56,52 +55,6 @@ namespace UnityEngine
                     c.m_done = true;
                 }
             }
-        }
-
-        // ---- Invoke ----
-        public void Invoke(string methodName, float time) => AddInvoke(methodName, time, -1);
-
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => AddInvoke(methodName, time, repeatRate);
-
-        void AddInvoke(string methodName, float time, double repeat)
-        {
-            MethodInfo m = Life.FindMethod(GetType(), methodName, 0);
-            if (m == null)
-            {
-                Debug.LogError($"Trying to Invoke method: {GetType().Name}.{methodName} couldn't be called.");
-                return;
-            }
-            Life.s_invokes.Add(new Life.Invocation
-            {
-                owner = this, name = methodName, method = m, due = Time.s_time + time, repeat = repeat, frame = Time.frameCount,
-            });
-        }
-
-        public void CancelInvoke() => CancelInvoke(null);
-
-        public void CancelInvoke(string methodName)
-        {
-            foreach (Life.Invocation i in Life.s_invokes)
-            {
-                if (i.owner == (object)this && (methodName == null || i.name == methodName))
-                {
-                    i.cancelled = true;
-                }
-            }
-        }
-
-        public bool IsInvoking() => IsInvoking(null);
-
-        public bool IsInvoking(string methodName)
-        {
-            foreach (Life.Invocation i in Life.s_invokes)
-            {
-                if (!i.cancelled && i.owner == (object)this && (methodName == null || i.name == methodName))
-                {
-                    return true;
-                }
-            }
-            return false;
         }
     }
 
@@ -160,98 +113,16 @@ namespace UnityEngine
         public override bool keepWaiting => !m_predicate();
     }
 
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            m_predicate = predicate;
-        }
-
-        public override bool keepWaiting => m_predicate();
-    }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        double m_until = -1;
-
-        public WaitForSecondsRealtime(float time)
-        {
-            waitTime = time;
-        }
-
-        public float waitTime { get; set; }
-
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (m_until < 0)
-                {
-                    m_until = Time.s_unscaled + waitTime;
-                }
-                if (Time.s_unscaled >= m_until - 1e-5)
-                {
-                    m_until = -1;
-                    return false;
-                }
-                return true;
-            }
-        }
-    }
-
-    // An operation that completes on a later frame (scene loads, resource loads, unloads).
+    // An operation that completes on a later frame (web requests, unloads).
     public class AsyncOperation : YieldInstruction
     {
-        Action<AsyncOperation> m_completed;
-        bool m_allow = true;
-        internal Action m_held;
-
         public bool isDone { get; internal set; }
         public float progress { get; internal set; }
-        public int priority { get; set; }
-
-        public bool allowSceneActivation
-        {
-            get => m_allow;
-            set
-            {
-                m_allow = value;
-                if (value && m_held != null)
-                {
-                    EngineLoop.Post(m_held);
-                    m_held = null;
-                }
-            }
-        }
-
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (isDone)
-                {
-                    value?.Invoke(this);
-                }
-                else
-                {
-                    m_completed += value;
-                }
-            }
-            remove => m_completed -= value;
-        }
 
         internal void Complete()
         {
             isDone = true;
             progress = 1f;
-            Action<AsyncOperation> c = m_completed;
-            m_completed = null;
-            if (c != null)
-            {
-                Life.Safe(() => c(this));
-            }
         }
     }
 }

@@ -9,7 +9,6 @@ namespace UnityEngine
     {
         internal static readonly Dictionary<(string, Type), Object> s_cache = new Dictionary<(string, Type), Object>();
 
-        public static Object Load(string path) => Load(path, typeof(Object));
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
 
         public static Object Load(string path, Type systemTypeInstance)
@@ -21,16 +20,6 @@ namespace UnityEngine
                 s_cache[(path, systemTypeInstance)] = asset;
             }
             return asset;
-        }
-
-        public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
-
-        public static ResourceRequest LoadAsync(string path, Type type)
-        {
-            var r = new ResourceRequest { asset = Load(path, type) };
-            EngineLoop.Post(r.Complete);
-            return r;
         }
 
         public static AsyncOperation UnloadUnusedAssets()
@@ -66,11 +55,6 @@ namespace UnityEngine
             o.name = name;
             return o;
         }
-    }
-
-    public class ResourceRequest : AsyncOperation
-    {
-        public Object asset { get; internal set; }
     }
 
     public class ScriptableObject : Object

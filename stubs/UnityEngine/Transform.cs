@@ -144,14 +144,6 @@ namespace UnityEngine
 
         static float Div(float a, float b) => b == 0f ? 0f : a / b;
 
-        public void DetachChildren()
-        {
-            foreach (Transform c in new List<Transform>(m_children))
-            {
-                c.SetParent(null, true);
-            }
-        }
-
         public int GetSiblingIndex() => m_parent is null ? 0 : m_parent.m_children.IndexOf(this);
 
         public void SetSiblingIndex(int index)
@@ -166,7 +158,6 @@ namespace UnityEngine
         }
 
         public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
         // Finds a descendant by path "a/b"; on a placeholder the missing children are made (placeholders too).
         public Transform Find(string path)

@@ -40,7 +40,6 @@ namespace com.ootii.Messages
         static MessageDispatcher()
         {
             EngineLoop.Frame += OnFrame;
-            EngineLoop.Resetting += delayed.Clear;
         }
 
         // The flag says whether the engine adds the listener at once or after the current send; here it is always at once.

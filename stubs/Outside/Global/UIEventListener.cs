@@ -17,8 +17,6 @@ public class UIEventListener : MonoBehaviour
         listeners = null;
     }
 
-    public void OnPointerEnter(PointerEventData eventData) => listeners?.Invoke(EventTriggerType.PointerEnter, eventData);
-    public void OnPointerExit(PointerEventData eventData) => listeners?.Invoke(EventTriggerType.PointerExit, eventData);
     public void OnPointerDown(PointerEventData eventData) => listeners?.Invoke(EventTriggerType.PointerDown, eventData);
     public void OnPointerUp(PointerEventData eventData) => listeners?.Invoke(EventTriggerType.PointerUp, eventData);
     public void OnPointerClick(PointerEventData eventData) => listeners?.Invoke(EventTriggerType.PointerClick, eventData);

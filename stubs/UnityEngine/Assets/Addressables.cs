@@ -10,11 +10,6 @@ namespace UnityEngine.AddressableAssets
     {
         static readonly Dictionary<(string, Type), object> Loaded = new Dictionary<(string, Type), object>();
 
-        static Addressables()
-        {
-            EngineLoop.Resetting += Loaded.Clear;
-        }
-
         public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key)
         {
             var op = new AssetOperation<TObject>();

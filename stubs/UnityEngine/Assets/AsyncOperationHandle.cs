@@ -31,7 +31,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public TObject Result => op == null ? default : op.Result;
         public AsyncOperationStatus Status => op == null ? AsyncOperationStatus.None : op.Status;
         public bool IsDone => op != null && op.Status != AsyncOperationStatus.None;
-        public Task<TObject> Task => op.Source.Task;
 
         object IEnumerator.Current => null;
 

@@ -9,8 +9,6 @@ namespace UnityEngine
         private bool _instanced;
         private MaterialPropertyBlock _block;
 
-        public bool enabled { get; set; } = true;
-
         public Material sharedMaterial
         {
             get => _material;

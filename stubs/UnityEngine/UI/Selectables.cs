@@ -22,15 +22,6 @@ namespace UnityEngine.UI
     public class Button : Selectable
     {
         public UnityEvent onClick { get; set; } = new UnityEvent();
-
-        // What the event system calls on a click: an active, interactable button raises onClick.
-        public void OnPointerClick(PointerEventData eventData)
-        {
-            if (enabled && gameObject.activeInHierarchy && interactable)
-            {
-                onClick.Invoke();
-            }
-        }
     }
 
     public class Toggle : Selectable

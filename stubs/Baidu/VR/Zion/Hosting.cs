@@ -20,7 +20,6 @@ namespace Baidu.VR.Zion
         public GameObject gameObject => BaseMono == null ? null : BaseMono.gameObject;
         public Transform transform => BaseMono == null ? null : BaseMono.transform;
         public string name { get => gameObject?.name; set => gameObject.name = value; }
-        public bool enabled { get => BaseMono != null && BaseMono.enabled; set => BaseMono.enabled = value; }
         public bool isActiveAndEnabled => BaseMono != null && BaseMono.isActiveAndEnabled;
 
         void IHostedScript.Attach(MonoBehaviour host) => BaseMono = (THost)host;
@@ -44,18 +43,13 @@ namespace Baidu.VR.Zion
         public Coroutine StartCoroutine(IEnumerator routine) => BaseMono.StartCoroutine(routine);
         public void StopCoroutine(Coroutine routine) => BaseMono?.StopCoroutine(routine);
         public void StopCoroutine(IEnumerator routine) => BaseMono?.StopCoroutine(routine);
-        public void StopAllCoroutines() => BaseMono?.StopAllCoroutines();
 
-        public void Invoke(string methodName, float time) => ScriptHostGlue.Invoke(this, state, BaseMono, methodName, time, 0);
         public void InvokeRepeating(string methodName, float time, float repeatRate) => ScriptHostGlue.Invoke(this, state, BaseMono, methodName, time, repeatRate);
-        public void CancelInvoke() => ScriptHostGlue.CancelInvoke(state, BaseMono, null);
         public void CancelInvoke(string methodName) => ScriptHostGlue.CancelInvoke(state, BaseMono, methodName);
 
         public static T Instantiate<T>(T original) where T : Object => Object.Instantiate(original);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Object.Instantiate(original, parent);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => Object.Instantiate(original, parent, worldPositionStays);
         public static void Destroy(Object obj) => Object.Destroy(obj);
-        public static void Destroy(Object obj, float t) => Object.Destroy(obj, t);
         public static void DestroyImmediate(Object obj) => Object.DestroyImmediate(obj);
         public static void DontDestroyOnLoad(Object target) => Object.DontDestroyOnLoad(target);
     }
@@ -70,7 +64,6 @@ namespace Baidu.VR.Zion
         public List<BehaviourParamas> ExtralDatas = new List<BehaviourParamas>();
         public string OtherData;
 
-        public THost BaseMono => (THost)this;
         object IScriptHost.Script => DllClass;
         ScriptState State => DllClass?.state ?? pending;
         ScriptState pending = new ScriptState();

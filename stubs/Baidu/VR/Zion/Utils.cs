@@ -6,7 +6,6 @@ namespace Baidu.VR.Zion.Utils
     public static class LoggerUtils
     {
         public static void Log(object message, string tag = null) => AppLogger.Log(message, tag);
-        public static void LogWarning(object message, string tag = null) => AppLogger.LogWarning(message, tag);
         public static void LogError(object message, string tag = null) => AppLogger.LogError(message, tag);
     }
 }

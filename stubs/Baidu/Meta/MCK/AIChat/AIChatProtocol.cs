@@ -24,7 +24,6 @@ namespace Baidu.Meta.MCK.AIChat.Protocol
     public class AIError
     {
         public string Code;
-        public string Message;
     }
 
     /// <summary>One reply of a session: Data, or Error when the server refused.</summary>

@@ -59,9 +59,6 @@ namespace Baidu.Meta.MCK.AvatarLogic
 
         public void AutoShowAvatarEquipment(string equipment, string special, string extra = null)
             => Equipment = extra ?? special ?? equipment;
-
-        /// <summary>Raises SetColliderCallBack, as the model does once its collider size is known.</summary>
-        public void RaiseColliderCallBack() => SetColliderCallBack?.Invoke();
     }
 
     /// <summary>The avatar's material effects.</summary>

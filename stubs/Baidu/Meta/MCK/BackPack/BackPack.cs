@@ -9,9 +9,7 @@ namespace Baidu.Meta.MCK.BackPack
     /// <summary>The backpack tabs.</summary>
     public static class BackpackTabIndex
     {
-        public const int Prop = 1;
         public const int Game = 2;
-        public const int NFT = 3;
     }
 
     /// <summary>The player's items, by tab; counts are stored and returned.</summary>
@@ -34,8 +32,6 @@ namespace Baidu.Meta.MCK.BackPack
                     if (item.staticId == staticId) n += item.count;
             return n;
         }
-
-        public int GetItemNum(long staticId) => GetItemNum((ulong)staticId);
     }
 
     public class BackPackConfigManager : ModuleConfigManager

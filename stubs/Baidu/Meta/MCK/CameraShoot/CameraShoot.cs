@@ -72,8 +72,6 @@ namespace Baidu.Meta.MCK.CameraShoot
         {
         }
 
-        public int Pending => tasks.Count;
-
         public void Add(IEnumerator task)
         {
             tasks.Enqueue(task);

@@ -230,9 +230,6 @@ namespace Baidu.Meta.MCK.Config.Define.BackPack
             Items.TryGetValue(id ?? "", out var cfg);
             callback?.Invoke(cfg == null ? PropConfigSrc.REMOTE : cfg.CfgSrc, cfg);
         }
-
-        public void GetItemsConfig(long id, Action<PropConfigSrc, BackpackItemsDetailsConfig> callback) => GetItemsConfig(id.ToString(), callback);
-        public void GetItemsConfig(ulong id, Action<PropConfigSrc, BackpackItemsDetailsConfig> callback) => GetItemsConfig(id.ToString(), callback);
     }
 }
 

@@ -17,7 +17,6 @@ namespace Baidu.Meta.MCK.Config.Protocol
         public string Path;
         public List<string> Delays;
         public override bool keepWaiting => false;
-        public bool isDone => true;
     }
 
     public interface IConfigManager

@@ -20,7 +20,6 @@ namespace Baidu.Meta.MCK.Loading
     {
         public ulong SpaceId;
         public OpenExtra_SceneSwitch(ulong spaceId) { SpaceId = spaceId; }
-        public OpenExtra_SceneSwitch(long spaceId) { SpaceId = (ulong)spaceId; }
     }
 
     [ServiceReference("MCK.Loading", "LoadingService")]

@@ -111,20 +111,16 @@ namespace Baidu.Meta.MCK.MetaCore.Message
     public class InviteCodeBind
     {
         public string code;
-        public Action<int, string> response;
     }
 
     public class WorldSpaceInfo
     {
-        public ulong worldId;
         public ulong spaceId;
     }
 
     public class OpenWeb
     {
         public string url;
-        public string domain;
-        public bool hor;
         public bool lite;
     }
 
@@ -203,10 +199,6 @@ namespace Baidu.Meta.MCK.MetaCore.Message
 
     public class GetMapNaviData
     {
-        public ulong spaceId;
-        public ulong areaId;
-        public bool useSpaceId;
-        public bool useAreaId;
         public Vector3 startPos;
         public Vector3 endPos;
         public Action<int, object> response;
@@ -239,7 +231,6 @@ namespace Baidu.Meta.MCK.MetaCore.Message
     public class SceneLoading
     {
         public SceneLoadingStatus status;
-        public float progress;
     }
 
     /// <summary>A remote procedure call from the app: its id, type and parameter (JSON).</summary>
@@ -266,7 +257,6 @@ namespace Baidu.Meta.MCK.MetaCore.Message
         public string url;
         public string method;
         public string param;
-        public Dictionary<string, string> headers;
         public Action<int, string> response;
     }
 }

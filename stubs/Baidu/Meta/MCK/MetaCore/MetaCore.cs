@@ -1,4 +1,4 @@
-// Stand-in of the app's MetaCore module: singletons, global data, message helpers, localisation, timers and player controllers.
+// Stand-in of the app's MetaCore module: singletons, global data, message helpers, localisation and player controllers.
 using System;
 using System.Collections.Generic;
 using com.ootii.Messages;
@@ -28,31 +28,8 @@ namespace Baidu.Meta.MCK.MetaCore
             DG.Tweening.DOTween.Sequence().AppendInterval(seconds).AppendCallback(() => action?.Invoke());
     }
 
-    /// <summary>Delayed calls driven by the frame loop.</summary>
     public static class Timer
     {
-        private static readonly List<(float at, Action action)> pending = new List<(float, Action)>();
-        private static bool hooked;
-
-        public static void DelayInvoke(float seconds, Action action)
-        {
-            if (!hooked)
-            {
-                hooked = true;
-                EngineLoop.Frame += Tick;
-            }
-            pending.Add((Time.time + seconds, action));
-        }
-
-        private static void Tick()
-        {
-            var due = pending.FindAll(p => p.at <= Time.time);
-            pending.RemoveAll(p => p.at <= Time.time);
-            foreach (var p in due)
-            {
-                p.action?.Invoke();
-            }
-        }
     }
 
     public class Lang
@@ -309,7 +286,6 @@ namespace Baidu.Meta.MCK.MetaCore
 
     public static class XRPlatform
     {
-        public const int PC = 0;
         public const int VR = 1;
     }
 
@@ -413,7 +389,6 @@ namespace Baidu.Meta.MCK.MetaCore
     /// <summary>The map of a space (the address of its map picture).</summary>
     public class SpaceMapData
     {
-        public ulong spaceId;
         public string map = "";
     }
 

@@ -121,7 +121,6 @@ namespace Baidu.Meta.MCK.MetaCore
     public class ObjectInfo
     {
         public ulong Id { get; set; }
-        public ulong StaticId { get; set; }
         public ulong OwnerId { get; set; }
         public VarPool Pool { get; set; } = new VarPool();
     }
@@ -182,14 +181,12 @@ namespace Baidu.Meta.MCK.MetaCore
 
     public class NetworkPlayer
     {
-        public ulong Id { get; set; }
         public NetworkAvatar Avatar { get; set; }
     }
 
     public class PlayerInfomation
     {
         public ulong UserId { get; set; }
-        public string Name { get; set; } = "";
     }
 
     /// <summary>The objects, players and NPCs the connection knows.</summary>
@@ -239,9 +236,6 @@ namespace Baidu.Meta.MCK.MetaCore
 
     public class Friend
     {
-        public ulong id;
-        public string name = "";
-        public string icon = "";
     }
 
     public class FriendList

@@ -71,7 +71,6 @@ public class NetworkObject : MonoBehaviour
     /// <summary>Starts the server-driven move of the object (recorded; the stand-in does not move it).</summary>
     public void TweenMove(float duration, float speed) => LastTweenDuration = duration;
     public void EnableNet(InstantiateNPCMessage message) => onEnableNet?.Invoke(message);
-    public void DisableNet() => onDisableNet?.Invoke();
 
     public void SendInteractionRequest(string cmd, Action<NetworkErrorCode, string> response = null) => NetworkManager.Instance.SendInteractionRequest(Id, cmd, 0, response);
 }

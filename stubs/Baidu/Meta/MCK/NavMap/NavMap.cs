@@ -14,9 +14,7 @@ namespace Baidu.Meta.MCK.NavMap
 
     public static class PlatformPath
     {
-        public const int PC = 0;
         public const int VR = 1;
-        public const int Phone = 2;
     }
 
     public static class Utils

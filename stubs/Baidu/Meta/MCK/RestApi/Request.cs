@@ -9,7 +9,6 @@ namespace Baidu.Meta.MCK.RestApi.Request
             public static string CUSTOM_BUSINESS_DOMAIN => Baidu.Meta.MCK.RestApi.Protocol.HttpProtocol.CUSTOM_BUSINESS_DOMAIN;
             public static string VRFE_DOMAIN => Baidu.Meta.MCK.RestApi.Protocol.HttpProtocol.VRFE_DOMAIN;
             public static string SHOP_DOMAIN => Baidu.Meta.MCK.RestApi.Protocol.HttpProtocol.SHOP_DOMAIN;
-            public static string SHELL_ACTIVE => Baidu.Meta.MCK.RestApi.Protocol.HttpProtocol.SHELL_ACTIVE;
         }
     }
 }

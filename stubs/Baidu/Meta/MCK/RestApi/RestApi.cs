@@ -189,35 +189,29 @@ namespace Baidu.Meta.MCK.RestApi.Protocol
     public class UserMaterialList
     {
         public List<UserMaterial> list = new List<UserMaterial>();
-        public int total;
     }
 
     public class UserMaterialListResponse
     {
         public int code;
-        public string message;
         public UserMaterialList data;
     }
 
     public class UserMaterialDetailResponse
     {
         public int code;
-        public string message;
         public UserMaterialDetail data;
     }
 
     public class UserMaterialUploadResponse
     {
         public int code;
-        public string message;
         public UserMaterialDetail data;
     }
 
     /// <summary>A file of the developer's project.</summary>
     public class DevelopMaterial
     {
-        public string name;
-        public string url;
     }
 
     public class DevelopMaterialListResponse

@@ -213,7 +213,6 @@ namespace Baidu.Meta.MCK.UI
     {
         public UnityEvent onAgreeClick = new UnityEvent();
         public UnityEvent onDisagreeClick = new UnityEvent();
-        public UnityEvent onCloseClick = new UnityEvent();
     }
 
     /// <summary>The queue window shown while waiting to enter.</summary>
@@ -265,6 +264,5 @@ namespace Baidu.Meta.MCK.UI
     public class UIDragHandler : MonoBehaviour
     {
         public Action<PointerEventData> onDrag;
-        public void OnDrag(PointerEventData eventData) => onDrag?.Invoke(eventData);
     }
 }

@@ -13,7 +13,6 @@ namespace Baidu.Meta.MCK.World.Protocol.Defines
         public string Name = "";
         public string TriggerType = "";
         public string TriggerParam = "";
-        public string FuncData = "";
         public string Param = "";
         public string Desc = "";
         public string Action = "";

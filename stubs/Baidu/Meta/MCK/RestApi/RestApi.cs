@@ -49,7 +49,6 @@ namespace Baidu.Meta.MCK.RestApi.Protocol
 
     public delegate void HttpCallBack(string message);
 
-    /// <summary>The HTTP requests of these stand-ins: real requests with System.Net.Http; callbacks run on the frame loop.</summary>
     /// <summary>The app's HTTP client: real requests, results handed back on the frame loop.</summary>
     public static class HttpClient
     {
@@ -190,35 +189,29 @@ namespace Baidu.Meta.MCK.RestApi.Protocol
     public class UserMaterialList
     {
         public List<UserMaterial> list = new List<UserMaterial>();
-        public int total;
     }
 
     public class UserMaterialListResponse
     {
         public int code;
-        public string message;
         public UserMaterialList data;
     }
 
     public class UserMaterialDetailResponse
     {
         public int code;
-        public string message;
         public UserMaterialDetail data;
     }
 
     public class UserMaterialUploadResponse
     {
         public int code;
-        public string message;
         public UserMaterialDetail data;
     }
 
     /// <summary>A file of the developer's project.</summary>
     public class DevelopMaterial
     {
-        public string name;
-        public string url;
     }
 
     public class DevelopMaterialListResponse

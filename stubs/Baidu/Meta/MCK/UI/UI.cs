@@ -226,7 +226,6 @@ namespace Baidu.Meta.MCK.UI
     {
         public UnityEvent onAgreeClick = new UnityEvent();
         public UnityEvent onDisagreeClick = new UnityEvent();
-        public UnityEvent onCloseClick = new UnityEvent();
     }
 
     /// <summary>The queue window shown while waiting to enter.</summary>
@@ -278,6 +277,5 @@ namespace Baidu.Meta.MCK.UI
     public class UIDragHandler : MonoBehaviour
     {
         public Action<PointerEventData> onDrag;
-        public void OnDrag(PointerEventData eventData) => onDrag?.Invoke(eventData);
     }
 }

@@ -116,13 +116,37 @@ namespace UnityEngine
     // An operation that completes on a later frame (web requests, unloads).
     public class AsyncOperation : YieldInstruction
     {
+        Action<AsyncOperation> m_completed;
+
         public bool isDone { get; internal set; }
         public float progress { get; internal set; }
+
+        public event Action<AsyncOperation> completed
+        {
+            add
+            {
+                if (isDone)
+                {
+                    value?.Invoke(this);
+                }
+                else
+                {
+                    m_completed += value;
+                }
+            }
+            remove => m_completed -= value;
+        }
 
         internal void Complete()
         {
             isDone = true;
             progress = 1f;
+            Action<AsyncOperation> c = m_completed;
+            m_completed = null;
+            if (c != null)
+            {
+                Life.Safe(() => c(this));
+            }
         }
     }
 }

@@ -303,9 +303,9 @@ namespace Tests.App
             Assert.Equal(!mic, StatusBar.Instance.micEnabled);
             MainUI.ShortKeySwitchOnOff("Microphone");
 
-            var map = new GameObject("TinyMapPanel", typeof(Baidu.Meta.MCK.UI.Protocol.BaseUI));
+            var map = new GameObject("TinyMapPanel").AddComponent<Baidu.Meta.MCK.UI.Protocol.BaseUI>().gameObject;
             map.transform.SetParent(UIManager.Instance.panelTrans);
-            var other = new GameObject("Other", typeof(Baidu.Meta.MCK.UI.Protocol.BaseUI));
+            var other = new GameObject("Other").AddComponent<Baidu.Meta.MCK.UI.Protocol.BaseUI>().gameObject;
             try
             {
                 UIManager.Instance.OpenPanel("UI/TinyMapPanel.prefab", map);

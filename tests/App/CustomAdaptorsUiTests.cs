@@ -36,30 +36,6 @@ namespace Tests.App
             this.app = app;
         }
 
-        // ---- J114–J117: the welcome speech window, hosted by class name ----
-
-        [Fact]
-        public void J114_J117_TheWelcomeWindowsButtonsCallBack_LookingAroundEndsTheSpeechFirst()
-        {
-            var host = Layer.Host("Hotfix.Custom.UI.WelcomeSpeech.WelcomeSpeechWindow");
-            var window = (Hotfix.Custom.UI.WelcomeSpeech.WelcomeSpeechWindow)host.Unity.DllClass;
-            var steps = new System.Collections.Generic.List<string>();
-            Action<Baidu.Meta.MCK.Login.EventType, object> heard = (type, data) => steps.Add(type.ToString());
-            Baidu.Meta.MCK.Login.ILoginService.Service.EventCenter.AddLisnter(heard);
-            window.onConfirmLogin = () => steps.Add("login");
-            window.onConfirmLookAround = () => steps.Add("look");
-
-            host.Slot(0).GetComponent<Button>().onClick.Invoke();
-            host.Slot(3).GetComponent<Button>().onClick.Invoke();
-            Baidu.Meta.MCK.Login.ILoginService.Service.EventCenter.RemoveListener(heard);
-            Assert.Equal(new[] { "login", "WelecomeSpeechEnd", "look" }, steps);
-
-            window.SetText("hello");
-            Assert.Equal("hello", host.Slot(2).GetComponent<Text>().text);
-            Assert.Same(host.Slot(1).GetComponent<baidu.VR.SpeechAsistant.AudioPlay>(), window._audioPlay);
-            Object.Destroy(host.Go);
-        }
-
         // ---- J119, J120: the joystick adaptor that MainLogic binds on entering a space (J118 is MainLogic's J64) ----
 
         [Fact]

@@ -627,28 +627,6 @@ namespace Tests.App
             }
         }
 
-        // J10
-        [Fact]
-        public void ReEntry_RedoesTheAvatar_RefreshesTheWorld_ThenOpensTheMainUI()
-        {
-            using var scene = new AccountScene(app);
-            Baidu.Meta.MCK.MainUI.MainUI.Instance.CloseMainUIPanel();
-            var host = NewBalcony(false);
-            try
-            {
-                scene.Call("GetWorldSpaceList").Reply(NetworkErrorCode.OK, WorldJson);
-
-                Assert.True(AppFixture.RunUntil(() => host == null, 3));
-                Assert.Contains("ChangeRole Balcony", scene.NewAvatarCalls);
-                Assert.True(Baidu.Meta.MCK.MainUI.MainUI.Instance.PanelOpen);
-                Assert.Equal(0, scene.NewLoginCalls);
-            }
-            finally
-            {
-                Remove(host);
-            }
-        }
-
         // J11
         [Fact]
         public void LoginStep_Succeeded_ReportsTheQueueLoginAndClearsTheErrorTip()

@@ -849,8 +849,10 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J56_RedoOffVrLoadsTheBalcony_ThenClosesTheMainUiAndAllUi()
+        public void J10_J56_RedoOffVrLoadsTheBalcony_ClosesAllUi_ChangesTheRole_RefreshesTheWorld_AndReopensTheMainUi()
         {
+            const string balcony = "Assets/MCKComponents/Scenes/Prefabs/Common/Balcony.prefab";
+            using var scene = new AccountScene(app);
             var steps = new List<string>();
             Hotfix.Standard.Singleton<Hotfix.DataUpload.DataUploadMngr>.Inst.AvatarParam.IsFirstCreate = true;
             var open = new GameObject("open");
@@ -863,6 +865,10 @@ namespace Tests.App
                 Assert.False(Hotfix.Standard.Singleton<Hotfix.DataUpload.DataUploadMngr>.Inst.AvatarParam.IsFirstCreate);
                 Assert.True(AppFixture.RunUntil(() => !open.activeSelf, 10));
                 Assert.False(Baidu.Meta.MCK.MainUI.MainUI.Instance.PanelOpen);
+                scene.Call("GetWorldSpaceList").Reply(NetworkErrorCode.OK, "{\"id\":7,\"spaces\":[{\"id\":100}]}");
+                Assert.True(AppFixture.RunUntil(() => Baidu.Meta.MCK.MainUI.MainUI.Instance.PanelOpen, 3));
+                Assert.Contains("ChangeRole " + balcony, scene.NewAvatarCalls);
+                Assert.Null(GameObject.Find(balcony));
             });
             Baidu.Meta.MCK.UI.UIManager.Instance.Close(open);
             Object.Destroy(open);

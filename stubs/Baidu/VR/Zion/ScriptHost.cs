@@ -92,6 +92,7 @@ namespace Baidu.VR.Zion
             ["UI/InteractPhotoFrame.prefab"] = "Hotfix.Standard.UI.Interactive.WallFrameInteractionPanel",
             ["UI/HotEventsDisplayBoard.prefab"] = "Hotfix.Standard.BigWorld.ActivityDisplayBoard.HotEventsBoard",
             ["UI/PopularRecommendationDisplayBoard.prefab"] = "Hotfix.Standard.BigWorld.ActivityDisplayBoard.PopularRecommendationBoard",
+            ["Assets/MCKComponents/Scenes/Prefabs/Common/Balcony.prefab"] = "Hotfix.Standard.Balcony",
             ["UI/WelcomeSpeech.prefab"] = "Hotfix.Custom.UI.WelcomeSpeech.WelcomeSpeechWindow",
             ["UI/NPCTransPanel.prefab"] = "Hotfix.Standard.UI.NPCTrans.NPCUITranSpacePanel",
             ["Hotfix.Standard.UI.NPCTrans.NPCUITranSpacePanel/0"] = "Hotfix.Standard.UI.NPCTrans.NPCUITranSpaceItemUI",

@@ -1654,14 +1654,13 @@ namespace Tests.App
             public readonly UiSubfoldersKit.ServerCalls Server = new UiSubfoldersKit.ServerCalls();
             private readonly Func<string, string, (int, string)> reply;
             private readonly AppFixture app;
+            public string List = "{\"data\":[{\"project_name\":\"North Hall\",\"defaultSpaceId\":\"88\"},{\"project_name\":\"South Hall\",\"defaultSpaceId\":\"89\"}]}";
 
             public Portal(AppFixture app, string type)
             {
                 this.app = app;
                 reply = app.Server.Reply;
-                app.Server.Reply = (path, body) => path.EndsWith("/isv_list")
-                    ? (200, "{\"data\":[{\"project_name\":\"North Hall\",\"defaultSpaceId\":\"88\"},{\"project_name\":\"South Hall\",\"defaultSpaceId\":\"89\"}]}")
-                    : reply(path, body);
+                app.Server.Reply = (path, body) => path.EndsWith("/isv_list") ? (200, List) : reply(path, body);
                 Player.AddComponent<CapsuleCollider>();
                 Go.AddComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>().scriptClassName = typeof(TransMansionNpc).FullName;
                 Go.AddComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>().scriptClassName = typeof(MansionEntrance).FullName;
@@ -1690,7 +1689,7 @@ namespace Tests.App
 
         // M1, M2
         [Fact]
-        public void IsvPortal_ListsTheSpacesOnce_AndAPickedSpaceTransfersThere()
+        public void IsvPortal_ListsTheSpacesEachVisit_AndAPickedSpaceTransfersThere()
         {
             using var portal = new Portal(app, "trans_isv");
 
@@ -1705,9 +1704,12 @@ namespace Tests.App
             Assert.Equal("#TransNpc mansion 89", portal.Server.Command("#TransNpc").Args[1]);
             Assert.False(window.activeSelf);
 
+            portal.List = "{\"data\":[{\"project_name\":\"East Hall\",\"defaultSpaceId\":\"90\"}]}";
             portal.Enter();
-            Assert.True(AppFixture.RunUntil(() => window.activeSelf, 100));
+            Assert.True(AppFixture.RunUntil(() => window.activeSelf && Rows(panel).Length == 1 && UiSubfoldersKit.Text(Rows(panel)[0], 1) == "East Hall", 100));
             Assert.Same(window, UIManager.Instance.Opened.Single(w => w != null && w.name.StartsWith(Panel)));
+            panel.OnUIEventListener("EnterSpace", Rows(panel)[0].gameObject);
+            Assert.Equal("#TransNpc mansion 90", portal.Server.Commands("#TransNpc").Last().Args[1]);
         }
 
         // M1: a space set by the app is entered once without a list; a copy portal transfers at once.

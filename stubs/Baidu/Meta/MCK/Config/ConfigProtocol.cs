@@ -53,10 +53,11 @@ namespace Baidu.Meta.MCK.Config.Protocol
         }
     }
 
-    /// <summary>A list control filled from configuration rows: a copy of its row template (the child "Item") per row, handed its row.</summary>
+    /// <summary>A list control filled from configuration rows: a copy of its row template (the child "Item") per row, handed its row once the row's class exists.</summary>
     public class ListDataRender : MonoBehaviour
     {
         private readonly List<GameObject> rows = new List<GameObject>();
+        private readonly List<(GameObject row, ZData data)> waiting = new List<(GameObject, ZData)>();
         public ZData Data { get; private set; }
         public GameObject SelectedItem { get; private set; }
 
@@ -65,6 +66,7 @@ namespace Baidu.Meta.MCK.Config.Protocol
             Data = data;
             rows.ForEach(Destroy);
             rows.Clear();
+            waiting.Clear();
             GameObject item = transform.Find("Item").gameObject;
             item.SetActive(false);
             foreach (ZData row in data.GetList())
@@ -72,10 +74,18 @@ namespace Baidu.Meta.MCK.Config.Protocol
                 GameObject copy = Instantiate(item, transform);
                 copy.SetActive(true);
                 rows.Add(copy);
-                object script = copy.GetComponent<IScriptHost>()?.Script;
-                script?.GetType().GetProperty("data")?.SetValue(script, row);
+                waiting.Add((copy, row));
             }
+            Update();
         }
+
+        // A row's class is made when the row is first active (the list shown): it takes its data then.
+        void Update() => waiting.RemoveAll(w =>
+        {
+            object script = w.row.GetComponent<IScriptHost>()?.Script;
+            script?.GetType().GetProperty("data")?.SetValue(script, w.data);
+            return script != null;
+        });
 
         public void SetSelectedItem(GameObject item) => SelectedItem = item;
     }

@@ -210,9 +210,10 @@ namespace Tests.App
         }
 
         // J14, a collectible's model from the game's server: placed, a glTF file shows its nodes under the cabinet's item root; a file
-        // that cannot be read (a model of another kind, a zip holding none) shows the load failure
+        // that cannot be fetched or read (a model of another kind, a zip holding none) shows the load failure
         [Theory]
         [InlineData("/ding.glb", true)]
+        [InlineData("/gone.glb", false)]
         [InlineData("/ding.fbx", false)]
         [InlineData("/ding.zip", false)]
         public void Editor_PlacesACollectibleWhoseModelIsAServedGltf_ElseShowsTheLoadFailure(string file, bool shown)
@@ -226,7 +227,7 @@ namespace Tests.App
             nfts.Add(nft);
             var cabinet = Cabinet("obj-15");
             var saved = app.Server.Reply;
-            app.Server.Reply = (path, body) => path == "/ding.glb" ? (200, glb) : saved(path, body);
+            app.Server.Reply = (path, body) => path == "/ding.glb" ? (200, glb) : path == "/gone.glb" ? (404, "") : saved(path, body);
             try
             {
                 var before = Baidu.Meta.MCK.UI.UIManager.Instance.Opened.ToList();

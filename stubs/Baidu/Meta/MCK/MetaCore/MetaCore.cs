@@ -173,7 +173,25 @@ namespace Baidu.Meta.MCK.MetaCore
             callback?.Invoke(0, sprite);
         });
         public void LoadTexture2D(string url, Action<int, Texture2D> callback) => EngineLoop.Post(() => callback?.Invoke(0, new Texture2D(2, 2)));
-        public void LoadFilePath(string url, Action<int, string> callback) => EngineLoop.Post(() => callback?.Invoke(0, url));
+
+        /// <summary>Downloads the file into the local cache and calls back 0 with its path, or the request's failure code.</summary>
+        public void LoadFilePath(string url, Action<int, string> callback)
+        {
+            var request = UnityEngine.Networking.UnityWebRequest.Get(url);
+            request.SendWebRequest().completed += _ =>
+            {
+                if (request.error != null)
+                {
+                    callback?.Invoke(Math.Max(1, (int)request.responseCode), null);
+                    return;
+                }
+                string name = Convert.ToHexString(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(url)));
+                string path = System.IO.Path.Combine(Application.persistentDataPath, "LocalCache", name + System.IO.Path.GetExtension(url.Split('?')[0]));
+                System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
+                System.IO.File.WriteAllBytes(path, request.downloadHandler.data);
+                callback?.Invoke(0, path);
+            };
+        }
         public void ReleaseSprite(string url) { }
     }
 

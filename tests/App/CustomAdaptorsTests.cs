@@ -869,6 +869,7 @@ namespace Tests.App
                 Assert.True(AppFixture.RunUntil(() => Baidu.Meta.MCK.MainUI.MainUI.Instance.PanelOpen, 3));
                 Assert.Contains("ChangeRole " + balcony, scene.NewAvatarCalls);
                 Assert.Null(GameObject.Find(balcony));
+                Assert.Equal(0, scene.NewLoginCalls);
             });
             Baidu.Meta.MCK.UI.UIManager.Instance.Close(open);
             Object.Destroy(open);

@@ -865,10 +865,11 @@ namespace Tests.App
                 Assert.False(Hotfix.Standard.Singleton<Hotfix.DataUpload.DataUploadMngr>.Inst.AvatarParam.IsFirstCreate);
                 Assert.True(AppFixture.RunUntil(() => !open.activeSelf, 10));
                 Assert.False(Baidu.Meta.MCK.MainUI.MainUI.Instance.PanelOpen);
+                GameObject made = Object.FindObjectsOfType<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>().Single(h => h.DllClass?.GetType().FullName == "Hotfix.Standard.Balcony").gameObject;
                 scene.Call("GetWorldSpaceList").Reply(NetworkErrorCode.OK, "{\"id\":7,\"spaces\":[{\"id\":100}]}");
                 Assert.True(AppFixture.RunUntil(() => Baidu.Meta.MCK.MainUI.MainUI.Instance.PanelOpen, 3));
                 Assert.Contains("ChangeRole " + balcony, scene.NewAvatarCalls);
-                Assert.Null(GameObject.Find(balcony));
+                Assert.True(made == null);
                 Assert.Equal(0, scene.NewLoginCalls);
             });
             Baidu.Meta.MCK.UI.UIManager.Instance.Close(open);

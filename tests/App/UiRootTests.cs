@@ -713,10 +713,10 @@ namespace Tests.App
                 skin.Unity.DllClass.OnUIEventListener("HoverEnter", skin.Go);
                 Assert.True(skin.Slot(2).gameObject.activeSelf);
 
-                var parts = new Baidu.Meta.MCK.Config.Protocol.ZData();
+                var parts = new TwoParts();
                 ((PartsList)list.Unity.DllClass).SetData(parts);
                 var render = list.Go.GetComponent<Baidu.Meta.MCK.Config.Protocol.ListDataRender>();
-                Assert.Equal((parts, list.Go.transform.GetChild(0).gameObject), (render.Data, render.SelectedItem));
+                Assert.Equal((parts, "Item(Clone)", true), (render.Data, render.SelectedItem.name, render.SelectedItem.activeSelf));
             }
             finally
             {
@@ -724,6 +724,12 @@ namespace Tests.App
                 Object.Destroy(skin.Go);
                 Object.Destroy(list.Go);
             }
+        }
+
+        private class TwoParts : Baidu.Meta.MCK.Config.Protocol.ZData
+        {
+            public override List<Baidu.Meta.MCK.Config.Protocol.ZData> GetList() =>
+                new List<Baidu.Meta.MCK.Config.Protocol.ZData> { new Baidu.Meta.MCK.Config.Define.Avatar.CharacterPartData(), new Baidu.Meta.MCK.Config.Define.Avatar.CharacterPartData() };
         }
 
         // J38: the notice's agreement and privacy links open the web view, whose close closes it

@@ -53,7 +53,7 @@ namespace Baidu.Meta.MCK.Config.Protocol
         }
     }
 
-    /// <summary>A list control filled from configuration rows: a copy of its row template (the child "Item") per row, handed its row once the row's class exists.</summary>
+    /// <summary>A list control filled from configuration rows: a copy of its row template (the child "Item") per row, placed first in row order, handed its row once the row's class exists.</summary>
     public class ListDataRender : MonoBehaviour
     {
         private readonly List<GameObject> rows = new List<GameObject>();
@@ -72,6 +72,7 @@ namespace Baidu.Meta.MCK.Config.Protocol
             foreach (ZData row in data.GetList())
             {
                 GameObject copy = Instantiate(item, transform);
+                copy.transform.SetSiblingIndex(rows.Count);
                 copy.SetActive(true);
                 rows.Add(copy);
                 waiting.Add((copy, row));

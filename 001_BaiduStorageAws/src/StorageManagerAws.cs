@@ -40,7 +40,7 @@ namespace Baidu.StorageAws
 
         /// <summary>
         /// Fire-and-forget: async void returns to the caller at the first await, so results arrive
-        /// only through the callbacks. Unlike the file path variant, ContentType is not set on the
+        /// only through the callbacks. As in the file path variant, ContentType is set on the
         /// request here.
         /// </summary>
         private async void UploadObjectByStreamAsync(string bucketName, string keyName, Stream stream, string ContentType, string metaDataName, string metaDataValue, Action<float> onProgress, Action<string> onSuccess, Action<string> onFail)
@@ -52,6 +52,7 @@ namespace Baidu.StorageAws
                     BucketName = bucketName,
                     Key = keyName,
                     InputStream = stream,
+                    ContentType = ContentType,
                 };
                 request.StreamTransferProgress = (sender, args) =>
                  {

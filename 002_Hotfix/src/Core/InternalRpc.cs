@@ -65,10 +65,18 @@ namespace Hotfix.Core
             
             InternalRpc.Send(InternalRpc.Type.Http, data.ToJson(), (errorCode, response) =>
             {
-                // The response must be JSON with a string "message" field; that field alone is
-                // passed on.
-                var responseData = JsonMapper.ToObject(response);
-                string message = (string)responseData["message"];
+                // When the response is JSON with a string "message" field, that field alone is
+                // passed on; otherwise the raw response is passed on.
+                string message;
+                try
+                {
+                    var responseData = JsonMapper.ToObject(response);
+                    message = (string)responseData["message"];
+                }
+                catch (Exception)
+                {
+                    message = response;
+                }
                 callback?.Invoke(errorCode, message);
             });
         }

@@ -151,9 +151,9 @@ namespace Hotfix.Custom.Adaptor
         {
             get
             {
-                // Unlike RoleCnt this reads roles.Length directly, so it expects a non-null array;
+                // Like RoleCnt a null array counts as zero roles;
                 // with zero roles it returns empty and a set is ignored.
-                if (DllMain.roles.Length!=0)
+                if (DllMain.roles != null && DllMain.roles.Length!=0)
                 {
                     return DllMain.roles[0].name;
                 }
@@ -161,7 +161,7 @@ namespace Hotfix.Custom.Adaptor
             }
             set
             {
-                if (DllMain.roles.Length!=0)
+                if (DllMain.roles != null && DllMain.roles.Length!=0)
                 {
                     DllMain.roles[0].name = value;
                 }

@@ -201,8 +201,13 @@ namespace Hotfix.Standard.BigWorld.ActivityDisplayBoard
 
         private void LoadImage(int index)
         {
+            Sprite[] target = sprites;
             LocalCacheTools.Instance.LoadSprite(datas[index].thumbnailUrl, delegate (int code, Sprite sprite)
             {
+                // A callback from a list that has since been dropped, and released, is ignored.
+                if (target != sprites)
+                    return;
+
                 if (code == 0)
                 {
                     // The callback writes into the slot of its own index, so the sprites keep list

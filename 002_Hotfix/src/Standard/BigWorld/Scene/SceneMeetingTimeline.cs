@@ -166,6 +166,7 @@ namespace Hotfix.Standard.BigWorld.Scene
     public class SceneMeetingTransfer
     {
         SceneMeetingTimeline transfer;
+        private bool enterCompleteRequested = false;
         private static SceneMeetingTransfer instance;
 
         private SceneMeetingTransfer()
@@ -184,7 +185,16 @@ namespace Hotfix.Standard.BigWorld.Scene
 
         public void PrepareEnter()
         {
-            CreateTransfer(() => { transfer.PrepareEnter(); });
+            enterCompleteRequested = false;
+            CreateTransfer(() =>
+            {
+                transfer.PrepareEnter();
+                if (enterCompleteRequested)
+                {
+                    enterCompleteRequested = false;
+                    CompleteEnter();
+                }
+            });
         }
 
         public void CompleteEnter()
@@ -193,6 +203,10 @@ namespace Hotfix.Standard.BigWorld.Scene
             {
                 transfer.CompleteEnter();
                 transfer = null;
+            }
+            else
+            {
+                enterCompleteRequested = true;
             }
         }
 

@@ -507,9 +507,12 @@ namespace Tests.App
             WithReply("/notice", 200, "{\"nodata\":1}", () =>
             {
                 var (step, panel) = OpenWaitPanel();
-                EngineLoop.RunFrames(10);
                 panel.continueBtn.onClick.Invoke();
                 Assert.False(step.IsDone());
+                // A reply with no data field ends the check all the same.
+                EngineLoop.RunFrames(10);
+                panel.continueBtn.onClick.Invoke();
+                Assert.True(step.IsDone());
                 UIManager.Instance.Close(panel.gameObject);
             });
         }

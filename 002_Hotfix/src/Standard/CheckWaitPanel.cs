@@ -132,10 +132,21 @@ namespace Hotfix.Standard
         private void OnSuccess(string message)
         {
             LoggerUtils.Log("公告信息拉取成功  "+ message);
-            JsonData jsonMsg = JsonMapper.ToObject(message);
+            JsonData jsonMsg;
+            try
+            {
+                jsonMsg = JsonMapper.ToObject(message);
+            }
+            catch (Exception e)
+            {
+                LoggerUtils.LogError("公告信息解析失败  " + e.Message);
+                waitNotice = false;
+                return;
+            }
             JsonData jsonData = jsonMsg.GetValue("data");
-            // With no "data" field, waitNotice stays true and Continue never completes the step.
+            // With no "data" field, Continue is released without showing a notice.
             if(jsonData == null){
+                waitNotice = false;
                 return;
             }
 

@@ -329,12 +329,12 @@ namespace Tests.App
 
         // C50: the activity list of the space (and area)
         [Theory]
-        [InlineData(200, "{\"code\":0,\"message\":\"ok\",\"data\":{\"activities\":[]}}", 0)]
+        [InlineData(200, "{\"code\":0,\"data\":{\"activities\":[]}}", 0)]
         [InlineData(500, "down", -1)]
         public void GetActivityList_AsksBySpaceAndArea_AndAnswersTheData(int status, string reply, int code)
         {
             var got = Answer("/activity/list", reply, r => ("GetActivityList", new Messages.GetActivityList { useSpaceId = true, spaceId = 50, useAreaId = true, areaId = 2, response = r }), status);
-            Assert.Equal(code, got.Code);
+            Assert.Equal((code, code == 0), (got.Code, got.Data is not string));
             Assert.Equal("?space_id=50&area_id=2", app.Server.Last("/activity/list").Query);
         }
 

@@ -98,9 +98,9 @@ namespace Hotfix.Standard.Event
                 Debug.Log("[Zion] GetActivityList Response:" + message);
                 try{
                     UserActivityList response = JsonConvert.DeserializeObject<UserActivityList>(message);
-                    // Data is passed only when the server sent a message. If message is null, an
+                    // Data is passed only when the server sent data. If data is null, an
                     // empty string goes back in place of data.
-                    msg.response?.Invoke(response.code, response.message == null?"":(object)response.data);
+                    msg.response?.Invoke(response.code, response.data == null?"":(object)response.data);
                 } catch (Exception e) {
                     Debug.LogError("[Zion] GetActivityList Response Exception:" + e);
                     // Parse failures and transport failures both report code -1, so callers cannot

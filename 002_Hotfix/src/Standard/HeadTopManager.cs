@@ -55,8 +55,8 @@ namespace Hotfix.Standard
             NameRoot = CanvasObj.transform.Find("NameRoot").gameObject;
             // Labels are placed at 3D positions, so the canvas has to render in world space.
             CanvasObj.GetComponent<Canvas>().renderMode = RenderMode.WorldSpace;
-            // PlayerThird is only set on Windows. On other platforms Update will fail once any
-            // label is registered, because distance and view checks read the camera.
+            // PlayerThird is only set on Windows. On other platforms Update skips the per-frame
+            // pass, because distance and view checks read the camera.
             if (DllMain.curPlatform == PlatformPath.WINDOWS)
             {
                 PlayerThird = Singleton<Player>.Instance.hmdTransform.GetComponent<Camera>();
@@ -160,8 +160,8 @@ namespace Hotfix.Standard
         public override void Update()
         {
             base.Update();
-            // Skips the per-frame pass while no labels are registered.
-            if(NameDic.Count > 0)
+            // Skips the per-frame pass while no labels are registered or no camera is set.
+            if(NameDic.Count > 0 && PlayerThird != null)
                 CaculateAllUserPosition();
         }
 

@@ -36,6 +36,7 @@ namespace Hotfix.Standard
         IEnumerator StartStep()
         {
             
+            yield return new CheckAnimStateEnd(_animator).PlayAnimState(Anim1Name);
             yield return new CheckAnimStateEnd(_animator).PlayAnimState(Anim2_1Name);
             yield return new CheckProtocol();
             yield return new CheckAnimStateEnd(_animator).PlayAnimState(Anim2_2Name);

@@ -244,6 +244,7 @@ namespace Tests.App
         [InlineData(500, "{\"data\":{\"whitelist\":[11]}}")]
         [InlineData(200, "{\"data\":{}}")]
         [InlineData(200, "{\"nodata\":1}")]
+        [InlineData(200, "not json")]
         public void Whitelist_AFailedOrIncompleteReplyFinishesWithNothingAdded(int status, string body)
         {
             var list = new List<long>();

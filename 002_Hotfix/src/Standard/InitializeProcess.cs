@@ -183,6 +183,8 @@ namespace Hotfix.Standard
 		
 		private void OnSuccess(string message)
 		{
+			try
+			{
 			var v = JsonMapper.ToObject(message);
 			JsonData data;
 			if (v.TryGetValue("data", out data))
@@ -213,6 +215,11 @@ namespace Hotfix.Standard
 			else
 			{
 				LoggerUtils.LogError("白名单data参数配置有误");
+			}
+			}
+			catch (Exception e)
+			{
+				LoggerUtils.LogError($"白名单数据解析异常 {e}");
 			}
 
 			// Set whether the config was valid or not, so an empty whitelist never stalls startup.

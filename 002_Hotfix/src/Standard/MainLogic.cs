@@ -88,8 +88,9 @@ namespace Hotfix.Standard
         }
 
         /// <summary>
-        /// Moving to any layer other than the original records each child's current layer in fresh
-        /// dictionaries, so they hold the layers as they were just before this call. Returning to
+        /// Moving to any layer other than the original records each child's layer the first time it
+        /// moves, so the dictionaries keep the layers as they were before the first move away from
+        /// the original. Returning to
         /// the original restores from them and drops them. Repeating the current layer does
         /// nothing.
         /// </summary>
@@ -102,8 +103,11 @@ namespace Hotfix.Standard
             var rightHand = VRRightHand;
             if (layer != oriHandLayer)
             {
-                oriVRLeftHandLayers = new Dictionary<GameObject, int>();
-                oriVRRightHandLayers = new Dictionary<GameObject, int>();
+                if (oriVRLeftHandLayers == null || oriVRRightHandLayers == null)
+                {
+                    oriVRLeftHandLayers = new Dictionary<GameObject, int>();
+                    oriVRRightHandLayers = new Dictionary<GameObject, int>();
+                }
                 if (leftHand != null) Utils.SetGameObjectLayer(leftHand.gameObject, layer, oriVRLeftHandLayers);
                 if (rightHand != null) Utils.SetGameObjectLayer(rightHand.gameObject, layer, oriVRRightHandLayers);
             }

@@ -1836,7 +1836,7 @@ namespace Hotfix.Standard
 
         public static void SetGameObjectLayer(GameObject go, int layer, Dictionary<GameObject, int> oldLayers = null)
         {
-            oldLayers?.Add(go, go.layer);
+            oldLayers?.TryAdd(go, go.layer);
             go.gameObject.layer = layer;
             foreach (Transform tran in go.transform)
             {

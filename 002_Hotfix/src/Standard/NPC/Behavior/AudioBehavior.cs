@@ -207,6 +207,12 @@ namespace Hotfix.Standard.NPC.Behavior
 
         public void StopAudio()
         {
+            ttsData = null;
+            if (_ttsDataCoroutine != null)
+            {
+                CoroutineZion.Instance.StopCoroutine(_ttsDataCoroutine);
+                _ttsDataCoroutine = null;
+            }
             if (audioSource)
             {
                 audioSource.Stop();

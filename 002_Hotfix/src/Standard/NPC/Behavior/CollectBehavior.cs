@@ -92,10 +92,12 @@ namespace Hotfix.Standard.NPC.Behavior
                         }
                         else
                         {
+                            children_available = -1;
                             Baidu.APPFramework.Utility.LoggerUtils.LogError("clientFunction strActionParam to str[] str[1] parse to int fail!!!!!");
                         }
                     }
                 }
+                IsGetFirstFunctionData = true;
                 if (DllMain.IsInPersonSpace && npc.Info.ai_type == "follow")
                 {
                     npc.SendInteractionRequestWithoutInValidInteractArea(npc.cmdDic["interaction_request"].Split(',')[1]);
@@ -149,6 +151,10 @@ namespace Hotfix.Standard.NPC.Behavior
         IEnumerator WaitGetFirstFunctionData(int cnt)
         {
             while (!IsGetFirstFunctionData) yield return null;
+            if (children_available == -1)
+            {
+                children_available = cnt + 1;
+            }
             ChangeChildrenCount(cnt);
         }
 

@@ -398,7 +398,17 @@ namespace Hotfix.Standard.NPC.Behavior
                         delegate (int errorCode, string msg)
                         {
                             Debug.LogErrorFormat("errorCode ={0}  msg={1}", errorCode, msg);
-                            JsonData data = JsonMapper.ToObject(msg);
+                            JsonData data;
+                            try
+                            {
+                                data = JsonMapper.ToObject(msg);
+                            }
+                            catch (Exception)
+                            {
+                                // A failed request whose reply is not JSON reports a failed save.
+                                result?.Invoke("保存失败");
+                                return;
+                            }
                             string error_code = data.GetValue<string>("error_code", "");
                             if (error_code == "suc0000")
                             {

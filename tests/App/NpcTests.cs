@@ -167,9 +167,10 @@ namespace Tests.App
                 Assert.Empty(CheckNpcInfo.spaceNPCConf["9103"]);
 
                 app.Server.Reply = (p, b) => (200, @"{""code"":0,""data"":[{""id"":""1""},{""id"":""2"",""audio_effects"":""a,b,c,d,e""},{""id"":""3""}]}");
-                var dropped = new CheckNpcInfo("9104");
-                Assert.True(AppFixture.RunUntil(dropped.IsDone));
-                Assert.Equal(new[] { "1" }, CheckNpcInfo.spaceNPCConf["9104"].Keys);
+                var fifthSound = new CheckNpcInfo("9104");
+                Assert.True(AppFixture.RunUntil(fifthSound.IsDone));
+                Assert.Equal(new[] { "1", "2", "3" }, CheckNpcInfo.spaceNPCConf["9104"].Keys);
+                Assert.Equal(new[] { "a", "b", "c", "d" }, CheckNpcInfo.spaceNPCConf["9104"]["2"].audio_effects);
             }
             finally
             {

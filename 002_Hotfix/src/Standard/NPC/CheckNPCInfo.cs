@@ -104,8 +104,7 @@ namespace Hotfix.Standard.NPC
             // rebuilt.
             Info info = spaceNPCConf.ContainsKey(spaceid) && spaceNPCConf[spaceid].ContainsKey(id) ? spaceNPCConf[spaceid][id] : new Info();
 			info.id = id;
-			// There are four sound slots. More than four comma-separated values would index past
-			// the end and throw, and ProcConfig would log that and drop the whole batch.
+			// There are four sound slots. Comma-separated values beyond the fourth are ignored.
 			info.audio_effects = new List<string>() { "", "", "", "" };
 			
             foreach (var key in item.Keys)
@@ -161,7 +160,7 @@ namespace Hotfix.Standard.NPC
 					case "audio_effects":
 						string type = item.GetValue(key, "");
 						string[] array = type.Split(',');
-						for (int i = 0; i < array.Length; i++)
+						for (int i = 0; i < Math.Min(array.Length, info.audio_effects.Count); i++)
 						{
 							info.audio_effects[i] = array[i];
 						}

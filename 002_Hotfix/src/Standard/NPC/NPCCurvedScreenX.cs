@@ -28,6 +28,7 @@ namespace Hotfix.Standard.NPC
         long curMediaStartTimeStamp = 0;
         long curMediaStartPos = 0;
         Texture2D curLoadedTexture = null;
+        bool curTextureOwned = false;
         Coroutine curLoadImageCoroutine = null;
         Coroutine curPlayMediaCoroutine = null;
         WaitForSeconds waitTime = new WaitForSeconds(5f);
@@ -83,8 +84,8 @@ namespace Hotfix.Standard.NPC
         {
             foreach (KeyValuePair<string, VarObj> allVar in varPool.AllVars)
             {
-                // Throws if any value's Var is null.
-                LoggerUtils.Log($"{gameObject.name} id:{GetComponent<NetworkObject>()?.StaticId} syncData: {allVar.Key}, value:{allVar.Value.Var.ToString()}", "NPCCurvedScreenX");
+                // Null values are logged as empty.
+                LoggerUtils.Log($"{gameObject.name} id:{GetComponent<NetworkObject>()?.StaticId} syncData: {allVar.Key}, value:{allVar.Value?.Var?.ToString()}", "NPCCurvedScreenX");
             }
             var updateMedia = false;
 
@@ -161,9 +162,17 @@ namespace Hotfix.Standard.NPC
             }
             if (curLoadedTexture != null)
             {
-                // The texture is released under the last successful URL. It is not destroyed,
-                // because the cache may share it.
-                WebTextureCache.Instance.Release(imageUrl);
+                // A cached texture is released under the last successful URL. It is not destroyed,
+                // because the cache may share it. A texture created here is destroyed.
+                if (curTextureOwned)
+                {
+                    UnityEngine.Object.Destroy(curLoadedTexture);
+                    curTextureOwned = false;
+                }
+                else
+                {
+                    WebTextureCache.Instance.Release(imageUrl);
+                }
                 curLoadedTexture = null;
             }
             mpc.url = "";
@@ -270,6 +279,7 @@ namespace Hotfix.Standard.NPC
                         texture.LoadImage(textureBytes);
                         texture.Apply();
                         curLoadedTexture = texture;
+                        curTextureOwned = true;
                     }
                     else
                     {

@@ -146,9 +146,8 @@ namespace Hotfix.Standard.NPC
                 {
                     //处于交互状态的过程接受碰撞为false
                     if (!Singleton<NPCManager>.Inst.IsWorking) return; // while working
-                    // Self player entries skip the angle test; other colliders must also face the
-                    // NPC.
-                    if (!col.CompareTag("SelfPlayer") && !IsValidDirection)
+                    // Only self player entries are handled, and they skip the angle test.
+                    if (!col.CompareTag("SelfPlayer"))
                     {
                         return;
                     }
@@ -161,8 +160,7 @@ namespace Hotfix.Standard.NPC
                 {
                     //处于交互状态的过程接受碰撞为false
                     if (!Singleton<NPCManager>.Inst.IsWorking) return; // while working
-                    // Only the self player's exit clears the state, while entries of other
-                    // colliders can set it.
+                    // Only the self player's exit clears the state, as only its entry sets it.
                     if (!col.CompareTag("SelfPlayer")) return;
                     isInTrigger = false;
                     npcBehavior.OnExit();

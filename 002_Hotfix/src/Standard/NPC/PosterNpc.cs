@@ -17,9 +17,9 @@ namespace Hotfix.Standard.NPC
     public class PosterNpc : XRBehaviour
     {
         /// <summary>
-        /// Static, so every poster in the scene shares the id of the one that woke last.
+        /// Id of this poster's network object, set in Awake.
         /// </summary>
-        private static int npcId;
+        private int npcId;
         private int initialLikeNum;
         private NetworkObject _obj;
         private TeleportEventListener teleportEventListenerLike;

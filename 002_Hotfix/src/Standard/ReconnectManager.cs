@@ -112,6 +112,7 @@ namespace Hotfix.Standard
                 // window that nothing would close.
                 if (networkStatus != NetworkStatus.Reconnecting)
                     return;
+                HideReconnectingTips();
                 reconnectWindow = UnityEngine.Object.Instantiate(obj.Result);
                 UIManager.Instance.Open(reconnectWindow);
             };

@@ -132,15 +132,15 @@ namespace Hotfix.Standard
         }
 
         /// <summary>
-        /// The epoch is converted to local time, so the difference with local Now gives Unix
+        /// The epoch is kept in UTC, so the difference with UTC Now gives Unix
         /// milliseconds.
         /// </summary>
-        private static System.DateTime timeStart = new System.DateTime(1970, 1, 1, 0, 0, 0).ToLocalTime();
+        private static System.DateTime timeStart = new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc);
         public static long currentTime
         {
             get
             {
-                return Convert.ToInt64((System.DateTime.Now - timeStart).TotalMilliseconds);
+                return Convert.ToInt64((System.DateTime.UtcNow - timeStart).TotalMilliseconds);
             }
         }
     }

@@ -84,7 +84,6 @@ namespace Hotfix.Standard.UI
         private Image nextImage;
         private Vector3 targetPos;
         private bool dataInited;
-        private bool dotsInited;
 
         public override void Awake()
         {
@@ -374,19 +373,19 @@ namespace Hotfix.Standard.UI
 
         private void InitDots()
         {
-            // Dots are built once for the first data set; a later call with a different count
-            // makes no new dots.
-            if (!dotsInited)
+            // Dots are added when a data set has more items than existing dots, and extra dots
+            // are hidden.
+            for (int i = this.dotsGroup.transform.childCount; i < this.activityCount; i++)
             {
-                for (int i = 0; i < this.activityCount; i++)
-                {
-                    GameObject obj = UnityEngine.Object.Instantiate(dotObj);
-                    obj.transform.parent = this.dotsGroup.transform;
-                    obj.transform.localPosition = Vector3.zero;
-                    obj.transform.localRotation = Quaternion.identity;
-                    obj.SetActive(true);
-                }
-                dotsInited = true;
+                GameObject obj = UnityEngine.Object.Instantiate(dotObj);
+                obj.transform.parent = this.dotsGroup.transform;
+                obj.transform.localPosition = Vector3.zero;
+                obj.transform.localRotation = Quaternion.identity;
+                obj.SetActive(true);
+            }
+            for (int i = 0; i < this.dotsGroup.transform.childCount; i++)
+            {
+                this.dotsGroup.transform.GetChild(i).gameObject.SetActive(i < this.activityCount);
             }
         }
 

@@ -369,10 +369,11 @@ namespace Hotfix.Standard.BigWorld.ActivityDisplayBoard
 
             if (loadFinished && datas != null && datas.Count > 0)
             {
-                // The VR panel is created once and then only shown again and moved to the current
-                // image.
+                // The VR panel is created once and then only shown again with the current list,
+                // at the current image.
                 if (detailPanelObj != null)
                 {
+                    detailPanel.InitPanelData(datas, Type, index);
                     detailPanelObj.SetActive(true);
                     detailPanel.CurActivityIndex = index;
                     detailPanel.RefreshPanel(index);

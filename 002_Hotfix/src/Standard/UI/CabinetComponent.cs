@@ -153,8 +153,8 @@ namespace Hotfix.Standard.UI
 
         /// <summary>
         /// Any existing panel is destroyed before the async instantiate. The callback runs later,
-        /// so a close that arrives in between finds no panel, and the new one still opens
-        /// afterwards.
+        /// so a close that arrives in between finds no panel, and the callback then discards the
+        /// new one.
         /// </summary>
         public void OpenInteractionUI(GameObject go)
         {
@@ -163,8 +163,14 @@ namespace Hotfix.Standard.UI
                 UnityEngine.Object.Destroy(interactivePanel);
                 interactivePanel = null;
             }
+            int request = ++interactionRequest;
             Utils.InstantiateAsyncCommon(@"UI/CabinetComponentInteractionPanel.prefab", obj =>
             {
+                if (request != interactionRequest)
+                {
+                    UnityEngine.Object.Destroy(obj.Result);
+                    return;
+                }
                 interactivePanel = obj.Result;
                 interactivePanel.GetComponent<BaseInteractionPanel>().OnInit(this);
                 Singleton2<UIManager>.Instance.interactiveTrans.localScale = Vector3.one;
@@ -172,8 +178,11 @@ namespace Hotfix.Standard.UI
             });
         }
 
+        private int interactionRequest;
+
         public void CloseInteractionUI()
         {
+            interactionRequest++;
             if (interactivePanel != null)
             {
                 Singleton2<UIManager>.Instance.Close(interactivePanel);
@@ -291,6 +300,7 @@ namespace Hotfix.Standard.UI
                 {
                     // The old model is removed only when the new load completes, so the previous
                     // item stays visible until then.
+                    StopGltfLoad();
                     UnloadModel();
                     GameObject box = obj.Result;
                     if (box == null)
@@ -340,6 +350,7 @@ namespace Hotfix.Standard.UI
                         var onProgress = new System.Action<AssetLoaderContext, float>((AssetLoaderContext obj, float progress) => {
                         });
                         AssetLoaderZip.LoadModelFromZipFile(filePath, null/*onLoad*/, (AssetLoaderContext obj) => {
+                            StopGltfLoad();
                             UnloadModel();
                             GameObject rootObj = obj.RootGameObject;
                             // When RootGameObject is null, neither onFinish nor onFail is called.
@@ -374,9 +385,9 @@ namespace Hotfix.Standard.UI
                 {
                     if (code == 0)
                     {
-                        // While a glTF coroutine is still running, a second glTF request is
-                        // dropped, and none of its callbacks fire.
-                        if (null == cLoadGltf)
+                        // A glTF coroutine that is still running is stopped, and a new one
+                        // starts for this request.
+                        StopGltfLoad();
                         {
                             cLoadGltf = LoadGltf(path, onFinish);
                             CoroutineZion.Instance.StartCoroutine(cLoadGltf);
@@ -406,6 +417,7 @@ namespace Hotfix.Standard.UI
                             LoggerUtils.Log("LoadModelFromUrl progress " + progress, "CabinetComponent");
                         });
                         AssetLoader.LoadModelFromFile(filePath, null/*onLoad*/, (AssetLoaderContext obj) => {
+                            StopGltfLoad();
                             UnloadModel();
                             GameObject rootObj = obj.RootGameObject;
                             // This returns without calling onFail, so the caller sees neither
@@ -448,7 +460,7 @@ namespace Hotfix.Standard.UI
             gltf.url = url;
             // itemRoot is pushed 10000 units along local z while loading, so the model's first
             // frames are off-screen. Line 420 moves it back. If the coroutine is stopped between
-            // the two, the offset remains.
+            // the two, StopGltfLoad moves it back.
             itemRoot.transform.localPosition -= new Vector3(0, 0, 10000);
             yield return null;
             while (itemRoot.transform.childCount == 0)
@@ -505,6 +517,15 @@ namespace Hotfix.Standard.UI
             var gltf = itemRoot.GetComponent<GltfAsset>();
             if (gltf != null)
                 GameObject.Destroy(gltf);
+        }
+
+        private void StopGltfLoad()
+        {
+            if (cLoadGltf == null)
+                return;
+            CoroutineZion.Instance.StopCoroutine(cLoadGltf);
+            cLoadGltf = null;
+            itemRoot.transform.localPosition += new Vector3(0, 0, 10000);
         }
 
         private string UrlExtension(string url)

@@ -432,13 +432,15 @@ namespace Hotfix.Standard.UI.Collection
             Utils.SetActive(rewardUnavaliableBtn, true);
             
             var tabId = collectionTabDatas[selectedSecondaryTabIndex].tabId;
+            var claimedTabIndex = selectedSecondaryTabIndex;
+            var claimedRewardIndex = rewardIndex;
             // The tier is identified to the server by its required count, not by its index.
             Singleton<CollectionManager>.Inst.SendGetRewardReq(tabId, minTargetCollectCount, (code, msg) =>
             {
                 if (code == NetworkErrorCode.Success)
                 {
                     // 刷新本地状态，Panel刷新
-                    collectionTabDatas[selectedSecondaryTabIndex].rewardDatas[rewardIndex].isReceived = true;
+                    collectionTabDatas[claimedTabIndex].rewardDatas[claimedRewardIndex].isReceived = true;
                     RefreshRewardTab();
                 }
                 else

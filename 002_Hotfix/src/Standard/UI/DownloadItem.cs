@@ -267,12 +267,13 @@ namespace Hotfix.Standard.UI
             {
                 case DownLoadStatus.PAUSE:
                     // While downloads cannot continue, a paused row shows a fixed text and a
-                    // disabled pause button, and no button is moved to the last slot.
+                    // disabled pause button in the last slot.
                     if (!Singleton<ZoneDownload_UIManager>.Inst.CanGoOnDownLoad)
                     {
                         _status.text = "暂停中...";
                         _slider.fillRect = _fillYellow;
                         SetPauseBtnEnable(false);
+                        _btnPause.transform.SetSiblingIndex(_normal_btn_area.transform.childCount - 1);
                         break;
                     }
 
@@ -361,8 +362,8 @@ namespace Hotfix.Standard.UI
             _slider.gameObject.SetActive(true);
             _totalSize.gameObject.SetActive(false);
             SetItemDeleteStatus(false);
-            // This moves the download button's parent, not the button, to the last slot.
-            _btnDownload.transform.parent.SetSiblingIndex(_normal_btn_area.transform.childCount - 1);
+            // This moves the download button to the last slot.
+            _btnDownload.transform.SetSiblingIndex(_normal_btn_area.transform.childCount - 1);
             _status.text = Utils.GetText("ZoneDownload_Status_Download");
             _slider.fillRect = _fillGreen;
             _slider.value = 0;

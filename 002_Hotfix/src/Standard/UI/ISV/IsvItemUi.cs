@@ -103,10 +103,11 @@ namespace Hotfix.Standard.UI.ISV
                     // failed load leaves the placeholder.
                     nullIcon.SetActive(true);
                     showImage.gameObject.SetActive(false);
-                    // Cells are recycled, so a late callback can set the sprite on a cell now
-                    // showing a different item.
+                    // Cells are recycled, so a late callback is ignored when the cell now shows a
+                    // different item.
                     LocalCacheTools.Instance.LoadSprite(info.background_png_url, (i, s) =>
                     {
+                        if (this.info == null || this.info.background_png_url != info.background_png_url) return;
                         if (i == 0)
                         {
                             showImage.sprite = s;

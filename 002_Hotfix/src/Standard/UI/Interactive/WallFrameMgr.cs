@@ -417,10 +417,10 @@ namespace Hotfix.Standard.UI.Interactive
                                     {
                                         if (!canContinueCall())
                                             return;
-                                        if (!PersonalPhotoFrameTextureCache.ContainsKey(nftItemId.ToString()))
-                                            PersonalPhotoFrameTextureCache[nftItemId.ToString()] = tex;
-                                        if (err == 0)
+                                        if (err == 0 && tex != null)
                                         {
+                                            if (!PersonalPhotoFrameTextureCache.ContainsKey(nftItemId.ToString()))
+                                                PersonalPhotoFrameTextureCache[nftItemId.ToString()] = tex;
                                             SetPhotoMat(photoMat, tex);
                                         }
                                     });
@@ -473,7 +473,7 @@ namespace Hotfix.Standard.UI.Interactive
             LoggerUtils.Log("OnMaterailDetail detail_img_url:" + url, "WallFrameMgr");
             CoroutineTaskQueue.Instance.Add(PhotoDefine.DownLoadThumbMaterial(url, photoFileCache, (t) =>
             {
-                if (!canContinueCall())
+                if (!canContinueCall() || t == null)
                     return;
                 if (!PersonalPhotoFrameTextureCache.ContainsKey(materialId))
                     PersonalPhotoFrameTextureCache[materialId] = t;
@@ -687,6 +687,7 @@ namespace Hotfix.Standard.UI.Interactive
         public void Clear()
         {
             PersonalPhotoFrameTextureCache.Clear();
+            isInitSpaceParams = false;
         }
     }
 }

@@ -556,9 +556,9 @@ namespace Hotfix.Standard.UI.NPC
         /// </summary>
         void ShowWaitingTxt(bool bshow)
         {
-            // The waiting text is shown only while an answer is pending. Hiding it while idle is
-            // skipped too, which leaves any running sequences alive.
-            if (IsCanOperation(false))
+            // The waiting text is shown only while an answer is pending. Hiding it always runs, so
+            // any running sequences are stopped.
+            if (bshow && IsCanOperation(false))
             {
                 return;
             }
@@ -590,6 +590,7 @@ namespace Hotfix.Standard.UI.NPC
                 if (waitStrSeq != null)
                 {
                     waitStrSeq.Kill();
+                    waitStrSeq = null;
                 }
                 if (waitAnswerSeq != null)
                 {

@@ -163,6 +163,7 @@ namespace Hotfix.Standard.UI.NPC
             // The fitters stay disabled for one frame so the new text is measured before the
             // bubble resizes; forcing the layout at once makes it flicker.
             yield return null;
+            if (nowNPC == null) yield break;
             fitter.enabled = true;
             fitter.SetLayoutHorizontal();
             fitter.SetLayoutVertical();
@@ -218,6 +219,16 @@ namespace Hotfix.Standard.UI.NPC
         public override void ShowOrHideGameobject(bool bshow)
         {
             ShowOrHideByTween(bshow);
+        }
+
+        public override void ResetObj()
+        {
+            base.ResetObj();
+            if (seq != null)
+            {
+                seq.Kill(false);
+                seq = null;
+            }
         }
 
 

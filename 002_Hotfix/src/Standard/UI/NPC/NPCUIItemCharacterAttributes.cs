@@ -118,10 +118,10 @@ namespace Hotfix.Standard.UI.NPC
             {
                 // With no player transform the area counts as valid, while an inactive or missing
                 // NPC is never valid.
+                if (nowNPC == null || !nowNPC.isActiveAndEnabled) return false;
                 if (Player != null)
                 {
                     Vector3 pos = Player.position;
-                    if (nowNPC == null || !nowNPC.isActiveAndEnabled) return false;
                     if (Vector3.Distance(pos, nowNPC.transform.position) > nowNPC.Distance)
                     {
                         return false;
@@ -149,7 +149,7 @@ namespace Hotfix.Standard.UI.NPC
                 // Within 5 units of the edge of the interaction range only the rank icon shows;
                 // closer in, the full details show. E.g. with Distance 10, at 7 units only the
                 // icon shows, at 4 the details.
-                bool bshowIcon = Vector3.Distance(Player.position, nowNPC.transform.position) > nowNPC.Distance - 5f;
+                bool bshowIcon = Player != null && Vector3.Distance(Player.position, nowNPC.transform.position) > nowNPC.Distance - 5f;
                 detaiObj.SetActive(!bshowIcon);
                 Utils.SetActive(hightIcon, bshowIcon);
             }

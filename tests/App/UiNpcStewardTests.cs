@@ -142,7 +142,7 @@ namespace Tests.App
             Button(popup, 6).onClick.Invoke();
             Assert.Null(AppFixture.Window("UI/AssistSteward/AssistReward.prefab"));
             Assert.Equal("#explore_coll_trans 0", ((Baidu.Meta.MCK.MetaCore.Message.SyncObject)sync.Messages[0].Data).cmd);
-            UnityEngine.Object.Destroy(popup); // its buttons gain listeners at each opening: the next test gets a new one
+            UnityEngine.Object.Destroy(popup); // the next test gets a new one
         }
     }
 }

@@ -61,6 +61,7 @@ namespace Hotfix.Standard.UI.NPCSteward
         {
             currPropIndex = 0;
             currCardIndex = 0;
+            currentCardList.Clear();
         }
         /// <summary>
         /// 初始化事件标题
@@ -81,6 +82,7 @@ namespace Hotfix.Standard.UI.NPCSteward
         private void InitCloseBtn()
         {
             Button closeBtn = Utils.Get(1, this).GetComponent<Button>();
+            closeBtn.onClick.RemoveAllListeners();
             closeBtn.onClick.AddListener(() =>
             {
                 OnCloseBtnCallback?.Invoke();
@@ -101,7 +103,7 @@ namespace Hotfix.Standard.UI.NPCSteward
             {
                 AssistStewardActionItem config = Singleton<NpcStewardManager>.Inst.NpcExploreConfig.GetActionItem(info.id);
                 // Actions with an empty summary add no line. Each summary ends with "\r\n".
-                if (!Baidu.APPFramework.Utility.Utils.IsNullOrEmpty(config.Summary))
+                if (config != null && !Baidu.APPFramework.Utility.Utils.IsNullOrEmpty(config.Summary))
                     summary += (config.Summary + "\r\n");
             }
             actionSummary.text = summary;
@@ -289,6 +291,7 @@ namespace Hotfix.Standard.UI.NPCSteward
             Button addToCollectionBtn = Utils.Get(7, this).GetComponent<Button>();
             Button openCollectionBtn = Utils.Get(8, this).GetComponent<Button>();
 
+            exitBtn.onClick.RemoveAllListeners();
             exitBtn.onClick.AddListener(() =>
             {
                 // The close callback runs first. The trans request goes out after it, and its
@@ -299,7 +302,9 @@ namespace Hotfix.Standard.UI.NPCSteward
                 });
 
             });
+            addToCollectionBtn.onClick.RemoveAllListeners();
             addToCollectionBtn.onClick.AddListener(OnClickOpenCollection);
+            openCollectionBtn.onClick.RemoveAllListeners();
             openCollectionBtn.onClick.AddListener(OnClickOpenCollection);
             Singleton<CollectionManager>.Inst.CheckIsInPack(collectionItemId, (isCollected) =>
             {

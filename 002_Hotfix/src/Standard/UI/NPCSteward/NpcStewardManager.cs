@@ -43,6 +43,10 @@ namespace Hotfix.Standard.UI.NPCSteward
         /// </summary>
         private bool isLoadAssistFunctionPage = false;
         /// <summary>
+        /// 功能页面加载批次，重置时递增
+        /// </summary>
+        private int assistPageLoadVersion = 0;
+        /// <summary>
         /// 是否处于个性装扮页面
         /// </summary>
         private bool isInAvatarPage = false;
@@ -117,9 +121,9 @@ namespace Hotfix.Standard.UI.NPCSteward
 
         private void ExitAvatarPageHandler(IMessage rmessage)
         {
-            // Nothing is redrawn here; items reappear on the next coroutine tick or the next state
-            // message.
+            // Redraws the entry items for the current state, as on entering the area.
             isInAvatarPage = false;
+            HandleAssistFunctionPageVisable();
         }
 
         private void RestartLogicHandler(IMessage rmessage)
@@ -159,6 +163,7 @@ namespace Hotfix.Standard.UI.NPCSteward
             // Cleared so that a prefab load started before the reset cannot block the next
             // OpenAssistFunctionPage call.
             isLoadAssistFunctionPage = false;
+            assistPageLoadVersion++;
         }
 
         private void AssistCmdFailedHandler(IMessage rmessage)
@@ -205,7 +210,13 @@ namespace Hotfix.Standard.UI.NPCSteward
                     this.StewardStateInfo.cd_finish = info.cd_finish;
                 }
                 else
+                {
+                    if (!string.Equals(info?.state, StewardState.Explore.ToString(), StringComparison.OrdinalIgnoreCase))
+                        ResetExploreStateUpdateCoroutine();
+                    if (!string.Equals(info?.state, StewardState.Cd.ToString(), StringComparison.OrdinalIgnoreCase))
+                        ResetCdStateUpdateCoroutine();
                     this.StewardStateInfo = info;
+                }
             }
             else
                 this.StewardStateInfo = info;
@@ -333,8 +344,11 @@ namespace Hotfix.Standard.UI.NPCSteward
                 var path = "UI/AssistSteward/AssistFunctionPage.prefab";
                 path = AssetsCenter.Instance.GetAssetsPath(path);
                 var aoh = Addressables.LoadAssetAsync<GameObject>(path);
+                int loadVersion = assistPageLoadVersion;
                 aoh.Completed += obj =>
                 {
+                    if (loadVersion != assistPageLoadVersion)
+                        return;
                     isLoadAssistFunctionPage = false;
                     var page = UnityEngine.Object.Instantiate(obj.Result);
                     assistFunctionPage = page.GetComponent<AssistFunctionPage>();

@@ -153,10 +153,15 @@ namespace Hotfix.Standard.UI.NPCTrans
             detailImage.sprite = defaultSprite;
             if (!string.IsNullOrEmpty(nowTransData.iconUrl))
             {
-                // The callback may run after the row has been reused; it writes whatever sprite
-                // arrives into the current image.
+                // The callback may run after the row has been reused; it only writes the sprite
+                // if the row still shows the space it was requested for.
+                TransItemData requestedData = nowTransData;
                 LocalCacheTools.Instance.LoadSprite(nowTransData.iconUrl, (int code, Sprite sp) =>
                 {
+                    if (requestedData != nowTransData)
+                    {
+                        return;
+                    }
                     if (code == 0)
                     {
                         detailImage.sprite = sp;

@@ -878,6 +878,10 @@ namespace Tests.App
                 EngineLoop.RunFrame();
                 uploads = Report.Instance.Uploads.Count;
                 ButtonIn(edit, 9).onClick.Invoke();
+                ((Baidu.Meta.MCK.MetaCore.Message.SyncObject)sync.Messages.Last().Data).response(NetworkErrorCode.ERROR_PROHIBITED, "");
+                EngineLoop.RunFrame();
+                Assert.Equal(("保存失败", uploads), (Tips.Shown.Last(), Report.Instance.Uploads.Count));
+                ButtonIn(edit, 9).onClick.Invoke();
                 var save = (Baidu.Meta.MCK.MetaCore.Message.SyncObject)sync.Messages.Last().Data;
                 Assert.StartsWith("#personal_copy_pic_frame_set 1 {\"style\":\"907\",\"pic\":[{\"index\":1", save.cmd);
                 save.response(NetworkErrorCode.SUCCESS, "");

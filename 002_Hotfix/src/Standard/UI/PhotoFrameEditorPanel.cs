@@ -230,9 +230,13 @@ namespace Hotfix.Standard.UI
             WallFrameMgr.Inst.ReqSetPhoto(saveInfo,
                 (error, s) =>
                 {
-                    // The callback does not check its error argument. It always shows the success
-                    // tip and updates the local copy.
+                    // The success tip and the local copy update happen only when no error is reported.
                     asyncCnt--;
+                    if (error != NetworkErrorCode.SUCCESS)
+                    {
+                        Baidu.Meta.MCK.UI.Utils.ShowTips("保存失败");
+                        return;
+                    }
                     Baidu.Meta.MCK.UI.Utils.ShowTips("保存成功");
                     WallFrameMgr.Inst.UpdatePersonalPhotoFrameInfo(data);
                     WallFrameDataReport.Report(WallFrameDataReport.Action_Save);
@@ -618,6 +622,11 @@ namespace Hotfix.Standard.UI
                 }
                 photoCollectionSlots.Add(dragmable);
             }
+
+            // Collection data may arrive after the frame has loaded, so saved collection slots are
+            // applied again here.
+            SetPhotoCollectionSelected();
+            SetCurrentSelectedNum();
         }
         
         private void OnNFTCollectionDataLoaded()

@@ -39,6 +39,7 @@ namespace Hotfix.Standard.UI
                     item.SetUISelected(false);
                     item.OnSelectItemEvent = null;
                 }
+                this.lastSelectedItem = null;
             }
             else
             {

@@ -27,7 +27,7 @@ namespace Hotfix.Standard.UI
             else
             {
                 this.OnSelectItemEvent(this.selectedItem, true);
-                this.selectedItem.OnSelectItemEvent = this.OnSelectItemEvent;
+                this.selectedItem.OnSelectItemEvent = (item, selected) => this.OnSelectItemEvent(item, true);
             }
         }
 

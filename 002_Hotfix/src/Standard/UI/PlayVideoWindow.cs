@@ -170,11 +170,18 @@ namespace Hotfix.Standard.UI
         {
             if (mediaPlayerXOwner != null)
             {
+                mediaPlayerXOwner.OnEnd -= OnVideoEnd;
+                mediaPlayerXOwner.OnVideoFirstFrameReady -= OnVideoReady;
                 mediaPlayerXOwner.targets = mediaPlayerXOwnerTargets;
                 // The owner is always resumed looping, whatever loop value it had before it was
                 // borrowed.
                 mediaPlayerXOwner.loop = true;
                 mediaPlayerXOwner.Play();
+                mediaPlayerX = Utils.Get(1, this).GetComponent<MediaPlayerCtrlX>();
+                mediaPlayerX.OnVideoFirstFrameReady += OnVideoReady;
+                mediaPlayerX.OnEnd += OnVideoEnd;
+                mediaPlayerXOwner = null;
+                mediaPlayerXOwnerTargets = null;
             }
         }
 

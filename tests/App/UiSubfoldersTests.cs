@@ -1376,6 +1376,16 @@ namespace Tests.App
             Assert.Equal("昵称修改成功", Tips.Shown.Last());
         }
 
+        [Fact]
+        public void Next_ARefusedRoleChange_KeepsTheName()
+        {
+            using var scene = new Scene();
+            scene.Next("Ann2");
+            scene.Answer(0, "");
+            scene.Server.Since.Single(c => c.Name == "ChangeRole").Reply(NetworkErrorCode.ERROR_PROHIBITED, "");
+            Assert.Equal(("Old", "CREATE_NAME_ERROR1"), (Hotfix.DllMain.roles[0].name, Tips.Shown.Last()));
+        }
+
         // R1: a refused name marks its sensitive characters red.
         [Fact]
         public void Next_SensitiveName_MarksItsCharactersRed()

@@ -493,9 +493,14 @@ namespace Hotfix.Standard.UI.Role
                 change.role.strSurfaceEx,
                 (code, data) =>
                 {
-                    // The callback ignores code, so the local name is updated and the success tip
-                    // shows even if the server rejected the rename.
+                    // The local name is updated and the success tip shown only when the server
+                    // accepts the rename.
                     GlobalData.SendCoreEvent("ChangeRole", code.ToString());
+                    if (Convert.ToInt32(code) != (int)NetworkErrorCode.QOS_CODE_NONE)
+                    {
+                        Baidu.Meta.MCK.UI.Utils.ShowTips("CREATE_NAME_ERROR1");
+                        return;
+                    }
                     if (DllMain.roles.Length > 0)
                     {
                         DllMain.roles[0].name = change.role.name;

@@ -296,6 +296,11 @@ public class UICanvas : XRBehaviour {
                 }
                 Addressables.InstantiateAsync(path).Completed += (obj) => {
                     GameObject instance = obj.Result;
+                    if (!_winDict.ContainsKey(winPath))
+                    {
+                        UnityEngine.Object.Destroy(instance);
+                        return;
+                    }
                     // The dictionary stays keyed by the requested path even when absolutePath is
                     // false.
                     _winDict[winPath] = instance.GetComponent<BaseUI>();
@@ -328,10 +333,10 @@ public class UICanvas : XRBehaviour {
     {
         if (_winDict.ContainsKey(path))
         {
-            // Close is passed a null BaseUI while the window is still loading.
-            Close(_winDict[path]);
+            // A window still loading has a null entry and is only removed here.
             if (_winDict[path] != null)
             {
+                Close(_winDict[path]);
                 UnityEngine.Object.Destroy(_winDict[path].gameObject);
             }
 

@@ -217,9 +217,12 @@ namespace Tests.App
             {
                 MessageDispatcher.SendMessageData("Type_MainUIDIY", new Args2 { arg1 = "{\"Type\":\"DeveloperDIY_Button\",\"Index\":0,\"UserDefinedUI\":" + (int)UserDefinedUI.UserDefinedUI_RightTop + "}", arg2 = button });
                 bar.AddObj(new UserDefinedBtnData { type = UserDefinedUI.UserDefinedUI_LeftTop, obj = unsupported });
+                var untyped = new GameObject("no place given");
+                MessageDispatcher.SendMessageData("Type_MainUIDIY", new Args2 { arg1 = "{\"Type\":\"DeveloperDIY_Button\",\"Index\":0}", arg2 = untyped });
                 Assert.Null(button.transform.parent);
                 MainUI.UserDefinedBarMngr_Init(corners[0], corners[1], corners[2], corners[3], corners[4], corners[5]);
                 Assert.Same(corners[3].transform, button.transform.parent);
+                Assert.Same(corners[2].transform, untyped.transform.parent);
                 Assert.Equal(0, button.transform.GetSiblingIndex());
                 Assert.Null(unsupported.transform.parent);
 

@@ -117,7 +117,10 @@ namespace Hotfix.Standard.UI
                     case UserDefinedUI.UserDefinedUI_RightMiddle:
                         _setParentIndex(obj, _rightMiddle, index);
                         break;
-                    // LeftTop and LeftBottom have no placement here and are logged as unsupported.
+                    case UserDefinedUI.UserDefinedUI_LeftBottom:
+                        _setParentIndex(obj, _leftBottom, index);
+                        break;
+                    // LeftTop has no placement here and is logged as unsupported.
                     case UserDefinedUI.UserDefinedUI_LeftTop:
                     default:
                         LoggerUtils.LogError($"@UserDefinedBar AddObj Error, type: {type}" +

@@ -22,10 +22,15 @@ namespace Hotfix.Standard.UI
         {
             Debug.Log("regiestListener");
 
-            // Listeners are added in Awake and never removed.
+            // Listeners are added in Awake and removed in OnDestroy.
             MessageDispatcher.AddListener("openWindow", OpenWindow, true);
             MessageDispatcher.AddListener("openCheckPemission", OpenCheckPemission, true);
             voiceInterationWindow = this.gameObject.GetComponent<VoiceInterationWindow>();
+        }
+        public override void OnDestroy()
+        {
+            MessageDispatcher.RemoveListener("openWindow", OpenWindow, true);
+            MessageDispatcher.RemoveListener("openCheckPemission", OpenCheckPemission, true);
         }
         public override void OnEnable()
         {

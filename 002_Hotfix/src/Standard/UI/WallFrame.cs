@@ -35,6 +35,8 @@ namespace Hotfix.Standard.UI
 
         private IEnumerator cOnPlayerTriggerEnter;
 
+        private int interactionUIRequest;
+
         /// <summary>
         /// Each wall registers itself as the manager's current board; the last one to wake wins.
         /// </summary>
@@ -142,8 +144,14 @@ namespace Hotfix.Standard.UI
                 interactivePanel = null;
             }
 
+            int request = ++interactionUIRequest;
             Utils.InstantiateAsyncCommon("UI/InteractPhotoFrame.prefab", (AsyncOperationHandle<GameObject> obj) =>
             {
+                if (request != interactionUIRequest)
+                {
+                    UnityEngine.Object.Destroy(obj.Result);
+                    return;
+                }
                 interactivePanel = obj.Result;
                 interactivePanel.GetComponent<BaseInteractionPanel>().OnInit(this);
                 // Resets the scale of the shared interactive UI root before opening, because the
@@ -164,6 +172,7 @@ namespace Hotfix.Standard.UI
                 CoroutineZion.Instance.StopCoroutine(this.cOnPlayerTriggerEnter);
                 this.cOnPlayerTriggerEnter = null;
             }
+            interactionUIRequest++;
             if (this.interactivePanel != null)
             {
                 Singleton2<UIManager>.Instance.Close(this.interactivePanel);

@@ -44,6 +44,7 @@ namespace Hotfix.Standard.UI.ZiWU
             // Half the panel height down. For example, a height of 600 gives (0, -300). This value
             // is set only here and reused by OnEnable.
             initialPosition = new Vector2(0,-showPanel.sizeDelta.y/2f);
+            showRect.localPosition = initialPosition;
         }
 
         public override void OnEnable()

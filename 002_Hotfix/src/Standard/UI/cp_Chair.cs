@@ -22,6 +22,7 @@ namespace Hotfix.Standard.UI
         private const string _standState = "#player_basic_state PLAYER_STAND";
 
         public GameObject interactivePanel = null;
+        private int _panelRequest = 0;
 
 
         public override void OnIni() {}
@@ -67,8 +68,14 @@ namespace Hotfix.Standard.UI
                 UnityEngine.Object.Destroy(interactivePanel);
                 interactivePanel = null;
             }
+            int request = ++_panelRequest;
             Utils.InstantiateAsyncCommon(@"UI/InteractionPanel.prefab", obj =>
             {
+                if (request != _panelRequest)
+                {
+                    UnityEngine.Object.Destroy(obj.Result);
+                    return;
+                }
                 interactivePanel = obj.Result;
                 interactivePanel.GetComponent<BaseInteractionPanel>().OnInit(this);
                 Singleton2<UIManager>.Instance.interactiveTrans.localScale = Vector3.one;
@@ -78,6 +85,7 @@ namespace Hotfix.Standard.UI
 
         public void CloseInteractionUI()
         {
+            _panelRequest++;
             if (interactivePanel != null)
             {
                 Singleton2<UIManager>.Instance.Close(interactivePanel);

@@ -219,7 +219,7 @@ namespace Hotfix.Standard.NPC
             
             foreach (var item in varPool.AllVars)
             {
-                LoggerUtils.Log("dbg: " + gameObject.name + " id:" + GetComponent<NetworkObject>()?.StaticId + " syncData: " + item.Key + ", value:" + item.Value.Var.ToString());
+                LoggerUtils.Log("dbg: " + gameObject.name + " id:" + GetComponent<NetworkObject>()?.StaticId + " syncData: " + item.Key + ", value:" + item.Value?.Var?.ToString());
             }
             
             // A deleted URI var wins over any values in the same pool: the stored URLs are dropped

@@ -298,8 +298,14 @@ namespace Hotfix.Standard.BigWorld.ActivityDisplayBoard
                 interactivePanel = null;
             }
 
+            int request = ++interactionRequest;
             Utils.InstantiateAsyncCommon("UI/ActivityBoardInteractionPanel.prefab", delegate (AsyncOperationHandle<GameObject> obj) 
             {
+                if (request != interactionRequest)
+                {
+                    UnityEngine.Object.Destroy(obj.Result);
+                    return;
+                }
                 interactivePanel = obj.Result;
                 interactivePanel.GetComponent<BaseInteractionPanel>().OnInit(this);
                 UIManager.Instance.interactiveTrans.localScale = Vector3.one;
@@ -321,6 +327,7 @@ namespace Hotfix.Standard.BigWorld.ActivityDisplayBoard
 
         public void CloseInteractionUI()
         {
+            interactionRequest++;
             if (interactivePanel != null)
             {
                 UIManager.Instance.Close(interactivePanel);
@@ -427,6 +434,7 @@ namespace Hotfix.Standard.BigWorld.ActivityDisplayBoard
         protected bool isVrDetailPanelLoading;
         IEnumerator switchImagesCor;
         public static GameObject interactivePanel;
+        private static int interactionRequest;
         public GameObject detailPanelObj;
 
         protected bool triggerStay;

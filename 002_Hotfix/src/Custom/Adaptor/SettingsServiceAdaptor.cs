@@ -20,10 +20,10 @@ namespace Hotfix.Custom.Adaptor
     {
         public string RoleName
         {
-            // Reads and writes only the first role, so it assumes DllMain.roles is non-null and
-            // holds at least one entry; RoleCnt is the guarded check.
-            get => DllMain.roles[0].name;
-            set => DllMain.roles[0].name = value;
+            // Reads and writes only the first role; like RoleCnt a null array counts as zero roles,
+            // and with zero roles it returns empty and a set is ignored.
+            get => DllMain.roles != null && DllMain.roles.Length != 0 ? DllMain.roles[0].name : string.Empty;
+            set { if (DllMain.roles != null && DllMain.roles.Length != 0) DllMain.roles[0].name = value; }
         }
 
         public int RoleCnt => DllMain.roles != null ? DllMain.roles.Length : 0;

@@ -166,9 +166,8 @@ namespace Hotfix.Custom.Adaptor
 
         public string Role0Name
         {
-            // Unlike IsGetRoleInfo, this indexes roles[0] directly and throws when the list is
-            // null or empty.
-            get => DllMain.roles[0]?.name ?? "";
+            // Like IsGetRoleInfo, a null or empty list counts as no role.
+            get => DllMain.roles != null && DllMain.roles.Length > 0 ? DllMain.roles[0]?.name ?? "" : "";
         }
 
         public void OpenClothingPropPanel()

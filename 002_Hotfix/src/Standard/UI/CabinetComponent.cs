@@ -388,10 +388,8 @@ namespace Hotfix.Standard.UI
                         // A glTF coroutine that is still running is stopped, and a new one
                         // starts for this request.
                         StopGltfLoad();
-                        {
-                            cLoadGltf = LoadGltf(path, onFinish);
-                            CoroutineZion.Instance.StartCoroutine(cLoadGltf);
-                        }
+                        cLoadGltf = LoadGltf(path, onFinish);
+                        CoroutineZion.Instance.StartCoroutine(cLoadGltf);
                     }
                     else
                     {

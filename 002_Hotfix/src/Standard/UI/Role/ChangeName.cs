@@ -496,7 +496,7 @@ namespace Hotfix.Standard.UI.Role
                     // The local name is updated and the success tip shown only when the server
                     // accepts the rename.
                     GlobalData.SendCoreEvent("ChangeRole", code.ToString());
-                    if (Convert.ToInt32(code) != (int)NetworkErrorCode.QOS_CODE_NONE)
+                    if (code != NetworkErrorCode.QOS_CODE_NONE)
                     {
                         Baidu.Meta.MCK.UI.Utils.ShowTips("CREATE_NAME_ERROR1");
                         return;

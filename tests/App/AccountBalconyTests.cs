@@ -96,7 +96,7 @@ namespace Tests.App
         }
     }
 
-    /// <summary>AppAccountMgr (J1–J6): the login service's events and the account messages, as AppAccountMgr.Init (DllMain.Main) listens to them.</summary>
+    /// <summary>AppAccountMgr: the login service's events and the account messages, as AppAccountMgr.Init (DllMain.Main) listens to them.</summary>
     [Collection("App")]
     public class AccountTests
     {
@@ -107,7 +107,6 @@ namespace Tests.App
             this.app = app;
         }
 
-        // J1
         [Fact]
         public void GuestLogin_PostsAnAnonymousRestLogin_ThenStoresTheAccountAndChecksTheGameServer()
         {
@@ -125,7 +124,7 @@ namespace Tests.App
             Assert.Equal(cookies + 1, WebView.CookieClears);
         }
 
-        // J1, J3: a refused REST login comes back as the LoginFail event and ends as the core event LoginFailed.
+        // A refused REST login comes back as the LoginFail event and ends as the core event LoginFailed.
         [Fact]
         public void GuestLogin_RefusedByTheServer_SendsLoginFailedWithTheReply()
         {
@@ -140,7 +139,6 @@ namespace Tests.App
             Assert.Equal("", GlobalData.Instance.vr_account_id);
         }
 
-        // J2
         [Fact]
         public void Logout_OnPC_ClearsLoginBdussAndCookies_ThenLogsOutOfTheApp()
         {
@@ -157,7 +155,7 @@ namespace Tests.App
             Assert.Equal(new[] { "OnLogout" }, scene.NewSteps);
         }
 
-        // J2: which platforms hand the logout to the app, and whether a logged-in account keeps its bduss.
+        // Which platforms hand the logout to the app, and whether a logged-in account keeps its bduss.
         [Theory]
         [InlineData(LoggerUtilsPlatform.VR, false, false, true, false, "")]
         [InlineData(LoggerUtilsPlatform.Android, false, false, false, false, "")]
@@ -181,7 +179,6 @@ namespace Tests.App
             Assert.Equal(platform != LoggerUtilsPlatform.VR, Login.isWebViewLogin);
         }
 
-        // J3
         [Fact]
         public void LoginSucceed_CopiesTheVerifiedAccount_ThenChecksTheGameServerBeforeTellingTheStatus()
         {
@@ -208,7 +205,7 @@ namespace Tests.App
             new object[] { EventType.WebviewLoginFail, null, false, "OnLoginFail -1 ", "" },
         };
 
-        // J3: what a failed login carries, by the data's type and MetaStack.
+        // What a failed login carries, by the data's type and MetaStack.
         [Theory]
         [MemberData(nameof(LoginFailures))]
         public void LoginFail_ByData(EventType type, object data, bool metaStack, string step, string failedEvent)
@@ -224,7 +221,6 @@ namespace Tests.App
             Assert.Equal(!metaStack, GlobalData.Instance.IsLogin);
         }
 
-        // J4
         [Fact]
         public void GetAccountInfo_LoggedIn_RebuildsTheAccount_BroadcastsIt_ThenPostsTheRestLoginWithTheBduss()
         {
@@ -241,7 +237,7 @@ namespace Tests.App
             Assert.Equal("{\"anonymous\":false,\"bduss\":\"bd-4\"}", scene.Request("/login").Body);
         }
 
-        // J4, J1: the login state rules of OnGetAccountInfo and whether the REST login follows.
+        // The login state rules of OnGetAccountInfo and whether the REST login follows.
         [Theory]
         // service logged in, verified bduss, cloud phone, guest, MetaStack, stored bduss → logged in, REST login posted
         [InlineData(true, "", false, false, false, "", false, false)]
@@ -271,7 +267,6 @@ namespace Tests.App
             }
         }
 
-        // J5
         [Fact]
         public void InviteCodeBind_PostsTheCode_AndOnCodeZeroLogsInToTheGameServer()
         {
@@ -286,7 +281,7 @@ namespace Tests.App
             Assert.Contains("LoginGameServer", scene.NewSteps);
         }
 
-        // J5: a refused code, a failed reply and a reply that is not JSON all end in InviteCodeBindFailed.
+        // A refused code, a failed reply and a reply that is not JSON all end in InviteCodeBindFailed.
         [Theory]
         [InlineData(200, "{\"code\":40012,\"message\":\"code used\"}", "code used")]
         [InlineData(502, "bad gateway", "bad gateway")]
@@ -304,7 +299,6 @@ namespace Tests.App
             Assert.DoesNotContain("LoginGameServer", scene.NewSteps);
         }
 
-        // J6
         [Fact]
         public void DevelopCompanyChoosed_SetsTheDirectServer_ThenLogsInDirectly()
         {
@@ -333,7 +327,7 @@ namespace Tests.App
         public const int Win = Baidu.APPFramework.Utility.LoggerUtils.RuntimePlatform.Win;
     }
 
-    /// <summary>AvatarPiplineMngr (J7, J8) through the adaptors the app calls, and the debounce of CalriTo (J15).</summary>
+    /// <summary>AvatarPiplineMngr through the adaptors the app calls, and the debounce of CalriTo.</summary>
     [Collection("App")]
     public class PipelineAndDebounceTests
     {
@@ -366,7 +360,6 @@ namespace Tests.App
             }
         }
 
-        // J7
         [Fact]
         public void ChangePipline_ToAvatar_ShowsTheWaitingWindow_SwitchesBehindIt_AndClosesItTwoSecondsLater()
         {
@@ -387,7 +380,7 @@ namespace Tests.App
             });
         }
 
-        // J7: on the target already, the callback runs at once and no window opens.
+        // On the target already, the callback runs at once and no window opens.
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
@@ -405,7 +398,7 @@ namespace Tests.App
             });
         }
 
-        // J7: a second switch while the first close is pending keeps the window two seconds after the second.
+        // A second switch while the first close is pending keeps the window two seconds after the second.
         [Fact]
         public void ChangePipline_SwitchedBackWithinTwoSeconds_ClosesTwoSecondsAfterTheLastSwitch()
         {
@@ -422,7 +415,6 @@ namespace Tests.App
             });
         }
 
-        // J8
         [Fact]
         public void SaveLastPipline_ThenLeavingTheAvatar_RestoresTheSavedScenePipeline()
         {
@@ -450,7 +442,6 @@ namespace Tests.App
             return host;
         }
 
-        // J15
         [Fact]
         public void OpenPanelButton_ClickedTwiceWithinADebounce_OpensThePanelOnce()
         {
@@ -478,7 +469,7 @@ namespace Tests.App
             }
         }
 
-        // J15: the rules of CanTrigger: a repeat within 0.3 s is refused, another name passes, and each call restarts the window.
+        // The rules of CanTrigger: a repeat within 0.3 s is refused, another name passes, and each call restarts the window.
         [Theory]
         [InlineData(new[] { 0, 10 }, new[] { "a", "a" }, new[] { true, false })]
         [InlineData(new[] { 0, 20 }, new[] { "a", "a" }, new[] { true, true })]
@@ -498,7 +489,7 @@ namespace Tests.App
         }
     }
 
-    /// <summary>Balcony (J9–J14), created by class name on a scene object as the app's first scene holds it.</summary>
+    /// <summary>Balcony, created by class name on a scene object as the app's first scene holds it.</summary>
     [Collection("App")]
     public class BalconyTests
     {
@@ -544,7 +535,6 @@ namespace Tests.App
             ILoadingService.Service.Close();
         }
 
-        // J9
         [Fact]
         public void FirstEntry_WithoutRoles_LogsIn_CreatesTheAvatar_EntersTheWorld_ThenLeaves()
         {
@@ -575,7 +565,7 @@ namespace Tests.App
             }
         }
 
-        // J9: with a role the world is entered at once.
+        // With a role the world is entered at once.
         [Fact]
         public void FirstEntry_WithARole_EntersTheWorldWithoutCreatingOne()
         {
@@ -599,7 +589,7 @@ namespace Tests.App
             }
         }
 
-        // J9: a role list that keeps failing ends the entry after five checks, one second apart.
+        // A role list that keeps failing ends the entry after five checks, one second apart.
         [Fact]
         public void FirstEntry_RoleListFailing_GivesUpAfterFiveChecks()
         {
@@ -627,7 +617,6 @@ namespace Tests.App
             }
         }
 
-        // J11
         [Fact]
         public void LoginStep_Succeeded_ReportsTheQueueLoginAndClearsTheErrorTip()
         {
@@ -651,7 +640,7 @@ namespace Tests.App
             }
         }
 
-        // J11: a refused login is reported with the app's error tip, and the login is asked for again.
+        // A refused login is reported with the app's error tip, and the login is asked for again.
         [Fact]
         public void LoginStep_Failed_ReportsTheErrorAndLogsInAgain()
         {
@@ -676,7 +665,6 @@ namespace Tests.App
             }
         }
 
-        // J12
         [Fact]
         public void FirstEntry_OnVR_WithoutRoles_EntersTheWorld_RunsTheGuides_ThenSendsAllGuideComplete()
         {
@@ -716,7 +704,6 @@ namespace Tests.App
             }
         }
 
-        // J13
         [Fact]
         public void DestroyBalconyWindow_SwitchesBackToTheScenePipeline_AndStopsTheEntry()
         {
@@ -743,7 +730,7 @@ namespace Tests.App
             }
         }
 
-        // J14: the avatar UI closes on the settings' message while the balcony lives, and no longer once it is gone.
+        // The avatar UI closes on the settings' message while the balcony lives, and no longer once it is gone.
         [Fact]
         public void SettingWindowCreateNameClose_ClosesTheAvatarUI_WhileTheBalconyLives()
         {

@@ -21,7 +21,7 @@ namespace Tests.App
 {
     /// <summary>
     /// The InternalRpc requests answered by InternalRpcEvent (jobs B24–B34) and the event listeners that DllMain's start
-    /// registers (C35–C59), each reached by the message the app sends, answering through the app's stand-ins.
+    /// registers, each reached by the message the app sends, answering through the app's stand-ins.
     /// </summary>
     [Collection("App")]
     public class CoreEventsListenersTests
@@ -161,7 +161,7 @@ namespace Tests.App
             }
         }
 
-        // C35–C38: coins, "new" flags, user lookup and intimacy go to the game server and its answer back to the sender
+        // Coins, "new" flags, user lookup and intimacy go to the game server and its answer back to the sender
         [Fact]
         public void PlayerRequests_GoToTheServer_AndItsAnswerReachesTheSender()
         {
@@ -185,7 +185,6 @@ namespace Tests.App
             Assert.Equal(new[] { "one OK a", "many OK b", "query OK 2", "hug ERROR_PROHIBITED no" }, answers);
         }
 
-        // C39, C40
         [Fact]
         public void MoveAndPose_AreSentToTheServer()
         {
@@ -197,7 +196,7 @@ namespace Tests.App
             Assert.Equal(new object[] { 3UL, 2, Vector3.one, Vector3.forward }, SentAfter(before, "SendPoseChange").Args);
         }
 
-        // C41, C42: the player riding a deleted NPC is set free; riding another one it stays
+        // The player riding a deleted NPC is set free; riding another one it stays
         [Fact]
         public void DeleteNpcFromServer_FreesThePlayerRidingIt()
         {
@@ -222,7 +221,7 @@ namespace Tests.App
             }
         }
 
-        // C43: the role list fills the app's role cache and the expiry flag, then tells the core
+        // The role list fills the app's role cache and the expiry flag, then tells the core
         [Theory]
         [InlineData(NetworkErrorCode.OK, "GetRoleListSuccessed")]
         [InlineData(NetworkErrorCode.Timeout, "GetRoleListFailed")]
@@ -244,7 +243,7 @@ namespace Tests.App
             }
         }
 
-        // C44–C46: name check, creation and change of a role answer the core with the server's code
+        // Name check, creation and change of a role answer the core with the server's code
         [Fact]
         public void RoleCalls_AnswerTheCoreWithTheServersCode()
         {
@@ -266,7 +265,7 @@ namespace Tests.App
             Assert.Equal(new[] { "CheckUserName=OK|free", "CreateRole=OK|{\"x\":1}", "ChangeRole=Timeout" }, CoreEvents(events).Where(t => t.StartsWith("C")));
         }
 
-        // C47–C49: networked objects are created, destroyed and interacted with through the server
+        // Networked objects are created, destroyed and interacted with through the server
         [Fact]
         public void NetworkObjects_AreCreatedDestroyedAndSynced()
         {
@@ -327,7 +326,7 @@ namespace Tests.App
             }
         }
 
-        // C50: the activity list of the space (and area)
+        // The activity list of the space (and area)
         [Theory]
         [InlineData(200, "{\"code\":0,\"data\":{\"activities\":[]}}", 0)]
         [InlineData(500, "down", -1)]
@@ -338,7 +337,7 @@ namespace Tests.App
             Assert.Equal("?space_id=50&area_id=2", app.Server.Last("/activity/list").Query);
         }
 
-        // C51: the indoor route comes back as map-space points from start to end
+        // The indoor route comes back as map-space points from start to end
         [Fact]
         public void GetMapNaviData_PostsTheIndoorRoute_AndAnswersMapPoints()
         {
@@ -355,7 +354,7 @@ namespace Tests.App
             Assert.Equal((2, 0), (got.Code, ((List<Vector3>)got.Data).Count));
         }
 
-        // C52: radio_config comes parsed, other configs as text
+        // radio_config comes parsed, other configs as text
         [Theory]
         [InlineData("radio_config", true)]
         [InlineData("other_config", false)]
@@ -368,7 +367,7 @@ namespace Tests.App
             Assert.Equal("?config_name=" + name, app.Server.Last("/config/get").Query);
         }
 
-        // C53, C57: with Flutter the gift centre and web pages go to Flutter; without, mobile opens the in-app web view, desktop the browser
+        // With Flutter the gift centre and web pages go to Flutter; without, mobile opens the in-app web view, desktop the browser
         [Theory]
         [InlineData(true, Baidu.APPFramework.Utility.LoggerUtils.RuntimePlatform.Andorid)]
         [InlineData(false, Baidu.APPFramework.Utility.LoggerUtils.RuntimePlatform.IOS)]
@@ -409,7 +408,7 @@ namespace Tests.App
             }
         }
 
-        // C57: on mobile without Flutter the sign-in cookies go only to the portal's domain and its subdomains
+        // On mobile without Flutter the sign-in cookies go only to the portal's domain and its subdomains
         [Theory]
         [InlineData("a.portal.example:443/x", 3)]
         [InlineData("https://PORTAL.example/p", 3)]
@@ -435,7 +434,7 @@ namespace Tests.App
 
         private static string HttpProtocolGiftCenter => Baidu.Meta.MCK.RestApi.Protocol.HttpProtocol.GIFT_CENTER_URL;
 
-        // C54, C58, C59: space info, plain HTTP and the analytics upload
+        // Space info, plain HTTP and the analytics upload
         [Fact]
         public void SpaceInfoHttpAndAnalytics_AnswerTheirSenders()
         {
@@ -456,7 +455,7 @@ namespace Tests.App
             Assert.Same(table, Report.Instance.Uploads.Last());
         }
 
-        // C55, C56: speech goes to a new AI session each time and its result to the sender
+        // Speech goes to a new AI session each time and its result to the sender
         [Fact]
         public void SpeechToTextAndBack_AnswerTheSessionsResult()
         {

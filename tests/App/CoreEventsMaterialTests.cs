@@ -14,7 +14,7 @@ using Catch = Tests.App.UtilsMngrTests.Catch;
 namespace Tests.App
 {
     /// <summary>
-    /// MaterialEvent's handlers (jobs C60–C71), reached by the app's messages: the material server at the tests'
+    /// MaterialEvent's handlers, reached by the app's messages: the material server at the tests'
     /// listener, the uploads through the storage module into the S3 replacement at S3_ENDPOINT.
     /// </summary>
     [Collection("App")]
@@ -65,7 +65,6 @@ namespace Tests.App
             }
         }
 
-        // C60
         [Theory]
         [InlineData(200, "UploadPhotoSuccessed")]
         [InlineData(500, "UploadPhotoFailed")]
@@ -87,7 +86,7 @@ namespace Tests.App
             Assert.Contains("\"img\":\"aW1n\"", app.Server.Last("/material/upload/photo").Body);
         }
 
-        // C61: the keys come from the key request, the file lands in the bucket, then the material server records it
+        // The keys come from the key request, the file lands in the bucket, then the material server records it
         [Fact]
         public void MaterialUpload_PutsTheFileInStorage_ThenRecordsTheMaterial()
         {
@@ -103,7 +102,7 @@ namespace Tests.App
             Assert.Contains("\"material_url\":\"https://bj.bcebos.com/v1/sample-media-bucket/materials/dev7/upload.png\"", app.Server.Last("/material/upload").Body);
         }
 
-        // C61, C62: without keys nothing is uploaded and the sender gets the failure
+        // Without keys nothing is uploaded and the sender gets the failure
         [Theory]
         [InlineData("{\"code\":3}")]
         [InlineData("not json")]
@@ -117,7 +116,6 @@ namespace Tests.App
             Assert.Equal((-1, (object)""), got);
         }
 
-        // C62
         [Fact]
         public void SceneConfig_IsPutInStorage_AndItsUrlAnswered()
         {
@@ -128,7 +126,6 @@ namespace Tests.App
             Assert.Equal("{\"scene\":62}", Stored(s3, "materials/dev7/scene_config.json"));
         }
 
-        // C63
         [Theory]
         [InlineData(5UL, true)]
         [InlineData(6UL, false)]
@@ -145,7 +142,7 @@ namespace Tests.App
             Assert.Equal((5UL, inMine), (copy, isMine.Value));
         }
 
-        // C64–C66: share and the two deletes post their ids and answer the server's code and message
+        // Share and the two deletes post their ids and answer the server's code and message
         [Theory]
         [InlineData(MetaCoreEvent.MaterialShare, "/material/share", "\"role_ids\":[\"8\"],\"material_ids\":[\"m1\"]")]
         [InlineData(MetaCoreEvent.MaterialDelete, "/material/delete", "{\"material_id\":\"m1\"}")]
@@ -158,7 +155,7 @@ namespace Tests.App
             Assert.Contains(sent, app.Server.Last(path).Body);
         }
 
-        // C67–C69, C71: the lists and the detail ask with their query and answer the parsed reply
+        // The lists and the detail ask with their query and answer the parsed reply
         [Theory]
         [InlineData(MetaCoreEvent.GetMaterialList, "/material/list", "?material_type=2&per_page=10&from=20")]
         [InlineData(MetaCoreEvent.GetMaterialDetail, "/material/share/detail", "?material_id=m9")]

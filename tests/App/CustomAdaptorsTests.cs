@@ -203,7 +203,7 @@ namespace Tests.App
             this.app = app;
         }
 
-        // ---- J4–J9: the start registers every adaptor once ----
+        // ---- The start registers every adaptor once ----
 
         [Theory]
         [InlineData(typeof(ITinyMapManagerAdaptor), typeof(TinyMapManagerAdaptor))]
@@ -222,13 +222,13 @@ namespace Tests.App
         [InlineData(typeof(Baidu.Meta.MCK.Avatar.Create.Adaptor.IAvatarCreateServiceAdaptor), typeof(AvatarCreateServiceAdaptor))]
         [InlineData(typeof(Baidu.Meta.MCK.AvatarCustomizationLogic.Adaptor.IAvatarCustomizationLogicAdaptor), typeof(AvatarCustomizationLogicAdaptor))]
         [InlineData(typeof(Baidu.Meta.MCK.MainUI.Adaptor.IMainUIServiceAdaptor), typeof(MainUIServiceAdaptor))]
-        public void J4_J9_TheStartRegistersEachAdaptorUnderItsInterface(Type face, Type adaptor)
+        public void TheStartRegistersEachAdaptorUnderItsInterface(Type face, Type adaptor)
         {
             Assert.IsType(adaptor, Baidu.Meta.MCK.MetaCore.Singleton<AdaptorMgr>.Inst.Get(face));
         }
 
         [Fact]
-        public void J5_ASecondInitRegistersNothingAgain()
+        public void ASecondInitRegistersNothingAgain()
         {
             var registry = Baidu.Meta.MCK.MetaCore.Singleton<AdaptorMgr>.Inst;
             var face = typeof(Baidu.Meta.MCK.Loading.Adaptor.ILoadingServiceAdaptor);
@@ -239,10 +239,10 @@ namespace Tests.App
             registry.Register(face, registered);
         }
 
-        // ---- J11–J13: map sharing follows the activity and navigation pages ----
+        // ---- Map sharing follows the activity and navigation pages ----
 
         [Fact]
-        public void J11_J13_ActivityPageTurnsSharingOff_NavigationPageCloseTurnsItOn()
+        public void ActivityPageTurnsSharingOff_NavigationPageCloseTurnsItOn()
         {
             var activity = CustomAdaptorsKit.Adaptor<IActivityPageAdaptor, ActivityPageAdaptor>();
             activity.OnLoadPage(null);
@@ -251,10 +251,10 @@ namespace Tests.App
             Assert.True(activity.MapShareAvaliable);
         }
 
-        // ---- J14, J15: taxi reports ----
+        // ---- Taxi reports ----
 
         [Fact]
-        public void J14_ACancelledTaxiReportsCodeOneWithEmptyTripFields()
+        public void ACancelledTaxiReportsCodeOneWithEmptyTripFields()
         {
             CustomAdaptorsKit.Adaptor<ITaxiOnWindowAdaptor, TaxiOnWindowAdaptor>().OnClickCencel();
             var table = CustomAdaptorsKit.LastUpload();
@@ -263,7 +263,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J15_AnArrivedTaxiSetsItsEndTimeAndReportsTheTrip()
+        public void AnArrivedTaxiSetsItsEndTimeAndReportsTheTrip()
         {
             var taxi = new GameObject("taxi").AddComponent<Baidu.Meta.MCK.NavMap.Taxi.TaxiController>();
             taxi.startTime = "100";
@@ -277,12 +277,12 @@ namespace Tests.App
             Object.Destroy(taxi.gameObject);
         }
 
-        // ---- J16, J17: the wrist trigger is closed during a ride, on VR only ----
+        // ---- The wrist trigger is closed during a ride, on VR only ----
 
         [Theory]
         [InlineData(LoggerUtils.RuntimePlatform.VR, false)]
         [InlineData(LoggerUtils.RuntimePlatform.Win, true)]
-        public void J16_J17_GettingOnATaxiOrMetroClosesTheWristTriggerOnVr_GettingOffOpensIt(int platform, bool openWhileRiding)
+        public void GettingOnATaxiOrMetroClosesTheWristTriggerOnVr_GettingOffOpensIt(int platform, bool openWhileRiding)
         {
             var bracelet = BraceletModel.Instance;
             bool wasOpen = bracelet.TriggerOpen;
@@ -303,10 +303,10 @@ namespace Tests.App
             if (!wasOpen) bracelet.CloseTrigger();
         }
 
-        // ---- J18: auto-walk checks the area's download ----
+        // ---- Auto-walk checks the area's download ----
 
         [Fact]
-        public void J18_AutoWalkToAnAreaWithACopyChecksThatCopysUpdate()
+        public void AutoWalkToAnAreaWithACopyChecksThatCopysUpdate()
         {
             var saved = NavigationBase.area;
             NavigationBase.area = new NavigationArea { areaId = 3, name = "hall", transCopyId = 4242 };
@@ -317,7 +317,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J18_AutoWalkWithoutAreaOrCopyAsksForNothing()
+        public void AutoWalkWithoutAreaOrCopyAsksForNothing()
         {
             var saved = NavigationBase.area;
             var adaptor = CustomAdaptorsKit.Adaptor<INavigationBaseAdaptor, NavigationBaseAdaptor>();
@@ -330,10 +330,10 @@ namespace Tests.App
             Assert.Empty(zero);
         }
 
-        // ---- J19–J22, J25: map shortcut keys and the main UI ----
+        // ---- Map shortcut keys and the main UI ----
 
         [Fact]
-        public void J19_J22_MapShortcutKeysReachThePanelAndMap_WhileTheyLive()
+        public void MapShortcutKeysReachThePanelAndMap_WhileTheyLive()
         {
             var panelAdaptor = CustomAdaptorsKit.Adaptor<ITinyMapPanelAdaptor, TinyMapPanelAdaptor>();
             var mapAdaptor = CustomAdaptorsKit.Adaptor<IMiniMapAdaptor, MiniMapAdaptor>();
@@ -361,7 +361,7 @@ namespace Tests.App
         [Theory]
         [InlineData(LoggerUtils.RuntimePlatform.Win, true)]
         [InlineData(LoggerUtils.RuntimePlatform.VR, false)]
-        public void J20_TheTinyMapHidesTheMainUiWhileShown_ExceptOnVr(int platform, bool handled)
+        public void TheTinyMapHidesTheMainUiWhileShown_ExceptOnVr(int platform, bool handled)
         {
             var adaptor = CustomAdaptorsKit.Adaptor<ITinyMapPanelAdaptor, TinyMapPanelAdaptor>();
             var mainUI = Baidu.Meta.MCK.MainUI.MainUI.Instance;
@@ -377,7 +377,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J21_J25_TheMiniMapButtonTracksTheMapWindow_AClickOnTheTinyMapReleasesIt()
+        public void TheMiniMapButtonTracksTheMapWindow_AClickOnTheTinyMapReleasesIt()
         {
             bool working = ShortcutKeysManager.IsWorking;
             ShortcutKeysManager.SetIsWorking(true);
@@ -391,7 +391,7 @@ namespace Tests.App
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
-        public void J23_TheSpaceMapIsEnabledAsTheSpaceConfigSays(bool enabled)
+        public void TheSpaceMapIsEnabledAsTheSpaceConfigSays(bool enabled)
         {
             var saved = Hotfix.Standard.CheckSpaceConfig.curInfo;
             Hotfix.Standard.CheckSpaceConfig.curInfo = new Hotfix.Standard.SpaceConfig();
@@ -401,12 +401,12 @@ namespace Tests.App
             Assert.Equal(enabled, result);
         }
 
-        // ---- J24, J26: task markers on the mini map and on the full map ----
+        // ---- Task markers on the mini map and on the full map ----
 
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
-        public void J24_J26_OneMarkerPerNavigableTask_AtItsFlatMapPosition_TemplateHidden(bool mini)
+        public void OneMarkerPerNavigableTask_AtItsFlatMapPosition_TemplateHidden(bool mini)
         {
             CustomAdaptorsKit.WithTasks(() =>
             {
@@ -442,7 +442,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J24_J26_OnVrNoMarkersAreMade()
+        public void OnVrNoMarkersAreMade()
         {
             CustomAdaptorsKit.WithTasks(() => CustomAdaptorsKit.OnPlatform(LoggerUtils.RuntimePlatform.VR, () =>
             {
@@ -455,7 +455,7 @@ namespace Tests.App
             }));
         }
 
-        // ---- J27–J39: the tiny map's task icons, navigation marks, sharing and HTTP ----
+        // ---- The tiny map's task icons, navigation marks, sharing and HTTP ----
 
         private static bool tinyMapBound;
 
@@ -488,7 +488,7 @@ namespace Tests.App
         private static GameObject Icon(TinyMapManager module, ulong id) => module.taskButtonObjs.Single(i => i.GetComponent<TaskButton>().tId == id);
 
         [Fact]
-        public void J27_J30_J32_IconsPerTask_ThenNavigationStartMarksOne_AreaReachedTurnsItIntoTheAreaMarker_EndClears()
+        public void IconsPerTask_ThenNavigationStartMarksOne_AreaReachedTurnsItIntoTheAreaMarker_EndClears()
         {
             var adaptor = TinyMap(out var module);
             CustomAdaptorsKit.WithTasks(() =>
@@ -529,7 +529,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J29_NavigationToATaskWithoutIconMarksNone()
+        public void NavigationToATaskWithoutIconMarksNone()
         {
             TinyMap(out var module);
             module.ShowNavigatingTask();
@@ -540,7 +540,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J33_ATaskIconClickOpensItsDetail_NotWhileTheNavigationPageIsOpen()
+        public void ATaskIconClickOpensItsDetail_NotWhileTheNavigationPageIsOpen()
         {
             var adaptor = TinyMap(out var module);
             CustomAdaptorsKit.WithTasks(() =>
@@ -567,7 +567,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J34_APoiOfTheTaskDetailOpensIt_OtherPoisAreLeftToTheApp()
+        public void APoiOfTheTaskDetailOpensIt_OtherPoisAreLeftToTheApp()
         {
             var adaptor = TinyMap(out var module);
             CustomAdaptorsKit.WithTasks(() =>
@@ -588,7 +588,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J31_J36_SharingIsOnWhileTheMapIsLoaded_AndMapClicksCountOnlyThen()
+        public void SharingIsOnWhileTheMapIsLoaded_AndMapClicksCountOnlyThen()
         {
             var adaptor = TinyMap(out var module);
             adaptor.OnLoaded();
@@ -604,7 +604,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J35_TheModulesHttpGoesOutThroughTheNativeSide_AndItsMessageComesBack()
+        public void TheModulesHttpGoesOutThroughTheNativeSide_AndItsMessageComesBack()
         {
             var adaptor = TinyMap(out var module);
             (int, string)? reply = null;
@@ -618,7 +618,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J37_J39_SharesRestoreTheMapOrMainUiWhenTheSharePanelCloses()
+        public void SharesRestoreTheMapOrMainUiWhenTheSharePanelCloses()
         {
             var adaptor = TinyMap(out var module);
             var share = ShareManager.Inst;
@@ -647,10 +647,10 @@ namespace Tests.App
             ResetTinyMap(module);
         }
 
-        // ---- J10: a hotfix taxi hands itself over to the app's taxi controller ----
+        // ---- A hotfix taxi hands itself over to the app's taxi controller ----
 
         [Fact]
-        public void J10_TheHostedHotfixTaxiSwapsInTheAppsTaxiController_WithCopiesOfItsData()
+        public void TheHostedHotfixTaxiSwapsInTheAppsTaxiController_WithCopiesOfItsData()
         {
             var host = Layer.Host("Hotfix.Standard.Taxi.TaxiController");
             var meta = host.Go.GetComponent<Baidu.Meta.MCK.NavMap.Taxi.TaxiController>();
@@ -661,7 +661,7 @@ namespace Tests.App
             Object.Destroy(host.Go);
         }
 
-        // ---- J40–J44: the loading screen ----
+        // ---- The loading screen ----
 
         private static LoadingServiceAdaptor Loading => CustomAdaptorsKit.Adaptor<Baidu.Meta.MCK.Loading.Adaptor.ILoadingServiceAdaptor, LoadingServiceAdaptor>();
 
@@ -674,7 +674,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J40_J41_LoadingMutesEffectsStopsShortcutsAndNamesTheMeeting_ClosingPutsThemBack()
+        public void LoadingMutesEffectsStopsShortcutsAndNamesTheMeeting_ClosingPutsThemBack()
         {
             var panel = NewLoadingPanel();
             CustomAdaptorsKit.WithShortcuts(() => CustomAdaptorsKit.WithEntrances(2, () =>
@@ -698,7 +698,7 @@ namespace Tests.App
         [InlineData(0, LoggerUtils.RuntimePlatform.Win, null)]
         [InlineData(3, LoggerUtils.RuntimePlatform.Win, null)]
         [InlineData(1, LoggerUtils.RuntimePlatform.VR, null)]
-        public void J42_TheLabelIsRefreshedOnlyForAMeetingOfTheList_OffVr(int meetId, int platform, string label)
+        public void TheLabelIsRefreshedOnlyForAMeetingOfTheList_OffVr(int meetId, int platform, string label)
         {
             var panel = NewLoadingPanel();
             bool refreshed = false;
@@ -709,7 +709,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J43_ConfigsComeFromTheLayersMainConfig()
+        public void ConfigsComeFromTheLayersMainConfig()
         {
             Assert.Same(Hotfix.Standard.Zion.Instance.MainConfig.GetConfig<Baidu.Meta.MCK.Config.Define.RandomNameData>(),
                 Loading.GetConfig<Baidu.Meta.MCK.Config.Define.RandomNameData>());
@@ -719,7 +719,7 @@ namespace Tests.App
         [InlineData(false, Hotfix.Standard.LoadingType.QUADRATIC, false, false, false)]
         [InlineData(true, Hotfix.Standard.LoadingType.QUADRATIC, false, false, false)]
         [InlineData(true, Hotfix.Standard.LoadingType.Normal, true, true, true)]
-        public void J44_LerpAndAutoCloseBansFollowTheSpaceConfig(bool config, Hotfix.Standard.LoadingType type, bool manualClose, bool banLerp, bool banAutoClose)
+        public void LerpAndAutoCloseBansFollowTheSpaceConfig(bool config, Hotfix.Standard.LoadingType type, bool manualClose, bool banLerp, bool banAutoClose)
         {
             var saved = Hotfix.Standard.CheckSpaceConfig.curInfo;
             Hotfix.Standard.CheckSpaceConfig.curInfo = config ? new Hotfix.Standard.SpaceConfig() : null;
@@ -733,12 +733,12 @@ namespace Tests.App
             Assert.Equal((banLerp, banAutoClose), result);
         }
 
-        // ---- J45–J56: the settings window ----
+        // ---- The settings window ----
 
         private static SettingsServiceAdaptor Settings => CustomAdaptorsKit.Adaptor<Baidu.Meta.MCK.Settings.Adaptor.ISettingsServiceAdaptor, SettingsServiceAdaptor>();
 
         [Fact]
-        public void J45_TheRoleNameIsTheFirstRoles_AndCanBeRenamed()
+        public void TheRoleNameIsTheFirstRoles_AndCanBeRenamed()
         {
             CustomAdaptorsKit.WithRoles("ann", () =>
             {
@@ -750,7 +750,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J46_J50_J51_J54_SettingSubWindowsAreTrackedAsTheSettingShortcut_UntilClosedOrDestroyed()
+        public void SettingSubWindowsAreTrackedAsTheSettingShortcut_UntilClosedOrDestroyed()
         {
             var window = new GameObject("sub");
             var loaded = new Action<GameObject>[] { Settings.OnExitLoginLoadComplete, Settings.OnCancelAccountLoadComplete, Settings.OnAboutUsLoadComplete, Settings.OnKeyboardTipsLoadComplete, Settings.OnExitApplicationLoadComplete };
@@ -780,7 +780,7 @@ namespace Tests.App
         [Theory]
         [InlineData(5UL, 5UL, false)]
         [InlineData(6UL, 5UL, true)]
-        public void J47_TheEffectButtonIsOffInTheBigWorldOnly(ulong space, ulong bigWorld, bool enabled)
+        public void TheEffectButtonIsOffInTheBigWorldOnly(ulong space, ulong bigWorld, bool enabled)
         {
             var data = GlobalData.Instance;
             ulong savedSpace = data.CurSpace.id, savedBig = data.CurWorld.bigWorldSpaceId;
@@ -793,7 +793,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J49_J80_TheDownloadPanelOpensFromSettingsAndFromTheMainUi()
+        public void TheDownloadPanelOpensFromSettingsAndFromTheMainUi()
         {
             const string path = "UI/ZoneDownload/ZoneDownloadPanel.prefab";
             Settings.OpenDownloadPanel();
@@ -808,7 +808,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J52_J55_ConfirmingExitMutesBackgroundAndEffects_OpeningSettingsOpensTheVoiceCheck()
+        public void ConfirmingExitMutesBackgroundAndEffects_OpeningSettingsOpensTheVoiceCheck()
         {
             Settings.OnExitLoginComfirm();
             Assert.Equal((0f, 0f), (CustomAdaptorsKit.Audio.VolumeBG, CustomAdaptorsKit.Audio.VolumeEffect));
@@ -822,7 +822,7 @@ namespace Tests.App
         [InlineData(false, false, false, false, "UI/ServiceRetaining.prefab")]
         [InlineData(false, true, false, true, null)]
         [InlineData(false, false, true, true, null)]
-        public void J53_J136_AvatarRedoIsRefusedOnAVehicleOrOutsideThePersonalSpace(bool onVehicle, bool personal, bool metaStack, bool allowed, string shown)
+        public void AvatarRedoIsRefusedOnAVehicleOrOutsideThePersonalSpace(bool onVehicle, bool personal, bool metaStack, bool allowed, string shown)
         {
             var data = GlobalData.Instance;
             var saved = (data.Me.IsOnVehicle, data.CurSpace.isPersonal, data.MetaStack);
@@ -849,7 +849,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J10_J56_RedoOffVrLoadsTheBalcony_ClosesAllUi_ChangesTheRole_RefreshesTheWorld_AndReopensTheMainUi()
+        public void RedoOffVrLoadsTheBalcony_ClosesAllUi_ChangesTheRole_RefreshesTheWorld_AndReopensTheMainUi()
         {
             const string balcony = "Assets/MCKComponents/Scenes/Prefabs/Common/Balcony.prefab";
             using var scene = new AccountScene(app);
@@ -877,7 +877,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J56_RedoOnPlatformOneWaitsForTheNameWindow()
+        public void RedoOnPlatformOneWaitsForTheNameWindow()
         {
             var steps = new List<string>();
             CustomAdaptorsKit.OnPlatform(LoggerUtils.RuntimePlatform.VR, () =>
@@ -887,12 +887,12 @@ namespace Tests.App
             Assert.Equal(new[] { "begin", "loaded CreateName", "end" }, steps);
         }
 
-        // ---- J57–J85: the main UI ----
+        // ---- The main UI ----
 
         private static MainUIServiceAdaptor MainUI => CustomAdaptorsKit.Adaptor<Baidu.Meta.MCK.MainUI.Adaptor.IMainUIServiceAdaptor, MainUIServiceAdaptor>();
 
         [Fact]
-        public void J57_J58_XiaoduStartsAndStopsListening_AndTheVoiceWindowOpens()
+        public void XiaoduStartsAndStopsListening_AndTheVoiceWindowOpens()
         {
             var voice = Baidu.VR.Singleton2<VoiceCheck>.Instance;
             MainUI.StartXiaodu();
@@ -904,7 +904,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J59_J63_J64_J81_J82_J83_MainUiLookupsReadTheRolesSpaceMeetingFlagClothesAndGesture()
+        public void MainUiLookupsReadTheRolesSpaceMeetingFlagClothesAndGesture()
         {
             CustomAdaptorsKit.WithRoles("ann", () => Assert.Equal((true, "ann"), (MainUI.IsGetRoleInfo, MainUI.Role0Name)));
             CustomAdaptorsKit.WithRoles(null, () => Assert.False(MainUI.IsGetRoleInfo));
@@ -932,7 +932,7 @@ namespace Tests.App
         [InlineData(LoggerUtils.RuntimePlatform.Win, 1, true)]
         [InlineData(LoggerUtils.RuntimePlatform.Win, 0, false)]
         [InlineData(LoggerUtils.RuntimePlatform.VR, 1, false)]
-        public void J61_TheOneTapMeetingButtonShowsOffVrForAnOpenFirstEntrance(int platform, int state, bool shown)
+        public void TheOneTapMeetingButtonShowsOffVrForAnOpenFirstEntrance(int platform, int state, bool shown)
         {
             var button = new GameObject("toMeeting");
             button.SetActive(false);
@@ -948,7 +948,7 @@ namespace Tests.App
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
-        public void J62_TheEntranceButtonShowsWithItsTitleOnceItsIconDownloads_StaysHiddenWhenItCannot(bool reachable)
+        public void TheEntranceButtonShowsWithItsTitleOnceItsIconDownloads_StaysHiddenWhenItCannot(bool reachable)
         {
             var button = Object.Instantiate(Resources.Load<GameObject>("ToMeeting"));
             bool? succeeded = null;
@@ -971,7 +971,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J65_J66_J67_ClothingIntroAndCollectionPanelsOpen()
+        public void ClothingIntroAndCollectionPanelsOpen()
         {
             var clothing = Baidu.Meta.MCK.MetaCore.Singleton<Baidu.Meta.MCK.AvatarLogic.ClothingPropsManager>.Inst.Calls;
             MainUI.OpenClothingPropPanel();
@@ -983,7 +983,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J68_J69_J101_TheAvatarPipelineSwitchesBehindTheWaitingWindowAndBack()
+        public void TheAvatarPipelineSwitchesBehindTheWaitingWindowAndBack()
         {
             var pipelines = Hotfix.Standard.Singleton<Hotfix.Standard.AvatarPiplineMngr>.Inst;
             var saved = (UnityEngine.Rendering.GraphicsSettings.defaultRenderPipeline, pipelines.LastScenePipline);
@@ -1003,7 +1003,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J70_TheMeetingButtonAsksFirst_ThenGoesToHallOne_OrGoesStraightWhenOpen()
+        public void TheMeetingButtonAsksFirst_ThenGoesToHallOne_OrGoesStraightWhenOpen()
         {
             var meetings = Baidu.Meta.MCK.MainUI.Meeting.MeetingManager.Inst.Requested;
             CustomAdaptorsKit.WithEntrances(0, () =>
@@ -1025,7 +1025,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J71_MicAndPersonalCentreReportsAreUploaded()
+        public void MicAndPersonalCentreReportsAreUploaded()
         {
             MainUI.ReportMic("on");
             Assert.Equal(("mic", "on"), ((string)CustomAdaptorsKit.LastUpload()["event"], (string)CustomAdaptorsKit.LastUpload()["value"]));
@@ -1034,7 +1034,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J73_ResettingAsksTheServerForTheStartAndMovesThePlayerThere()
+        public void ResettingAsksTheServerForTheStartAndMovesThePlayerThere()
         {
             var player = Baidu.VR.Player.Instance.trackingOriginTransform;
             Vector3 saved = player.position;
@@ -1051,7 +1051,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J74_J75_PersonalSpaceInfoAndViolationNoticeWindowsOpen_TheNoticeReplacesTheOldAndClosesItself()
+        public void PersonalSpaceInfoAndViolationNoticeWindowsOpen_TheNoticeReplacesTheOldAndClosesItself()
         {
             var me = GlobalData.Instance.Me;
             var avatar = me.Avatar;
@@ -1079,7 +1079,7 @@ namespace Tests.App
         [InlineData("settings")]
         [InlineData("mainUI")]
         [InlineData("avatarCreate")]
-        public void J48_J76_J99_HeadIconsAreAskedOfTheServerByUser_ThenLoaded(string from)
+        public void HeadIconsAreAskedOfTheServerByUser_ThenLoaded(string from)
         {
             var image = new GameObject("head").AddComponent<RawImage>();
             var before = app.Server.Reply;
@@ -1095,7 +1095,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J77_SideBarsTakeTheButtonsAddedToThem_UntilCleared()
+        public void SideBarsTakeTheButtonsAddedToThem_UntilCleared()
         {
             var bars = Hotfix.Standard.Singleton<UserDefinedBarMngr>.Inst;
             var roots = Enumerable.Range(0, 6).Select(i => new GameObject("bar" + i)).ToArray();
@@ -1111,7 +1111,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J78_ShortcutWindowsByName_EscClosesChat_TheMapKeyClosesTheMap()
+        public void ShortcutWindowsByName_EscClosesChat_TheMapKeyClosesTheMap()
         {
             CustomAdaptorsKit.WithShortcuts(() =>
             {
@@ -1132,7 +1132,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J79_TheStoreIsOpenedByTheNativeSide()
+        public void TheStoreIsOpenedByTheNativeSide()
         {
             using var rpc = new Heard("Rpc");
             MainUI.OpenXirangStore();
@@ -1141,7 +1141,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J84_TheFriendCallbackIsSetOnceTheFriendComponentAppearsAbove()
+        public void TheFriendCallbackIsSetOnceTheFriendComponentAppearsAbove()
         {
             var tf = new GameObject("tf").transform;
             var parent = new GameObject("parent").transform;
@@ -1159,7 +1159,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J85_TheShowAvatarPanelTakesBackItsModelRoots_AndOnOpenShowsThePlayersStandardAvatar()
+        public void TheShowAvatarPanelTakesBackItsModelRoots_AndOnOpenShowsThePlayersStandardAvatar()
         {
             var panel = Layer.Host("Hotfix.Standard.UI.IntegratedPanels.IntegratedPanel_ShowAvatar");
             var showAvatar = (Hotfix.Standard.UI.IntegratedPanels.IntegratedPanel_ShowAvatar)panel.Unity.DllClass;
@@ -1181,14 +1181,14 @@ namespace Tests.App
             Object.Destroy(panel.Go);
         }
 
-        // ---- J86–J104: avatar creation ----
+        // ---- Avatar creation ----
 
         private static AvatarCreateServiceAdaptor AvatarCreate => CustomAdaptorsKit.Adaptor<Baidu.Meta.MCK.Avatar.Create.Adaptor.IAvatarCreateServiceAdaptor, AvatarCreateServiceAdaptor>();
         private static AvatarCustomizationLogicAdaptor Customization => CustomAdaptorsKit.Adaptor<Baidu.Meta.MCK.AvatarCustomizationLogic.Adaptor.IAvatarCustomizationLogicAdaptor, AvatarCustomizationLogicAdaptor>();
         private static Hotfix.DataUpload.AvatarCreateUploadParam AvatarParam => Hotfix.Standard.Singleton<Hotfix.DataUpload.DataUploadMngr>.Inst.AvatarParam;
 
         [Fact]
-        public void J86_J106_RoleCountAndFirstRoleName_NoRolesCountAsNone()
+        public void RoleCountAndFirstRoleName_NoRolesCountAsNone()
         {
             CustomAdaptorsKit.WithRoles("ann", () =>
             {
@@ -1208,7 +1208,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J87_J89_J92_CreationHidesTheLogoWithoutRolesAndSwitchesPipeline_BackingOutOrNamingReopensTheMainUi()
+        public void CreationHidesTheLogoWithoutRolesAndSwitchesPipeline_BackingOutOrNamingReopensTheMainUi()
         {
             var pipelines = Hotfix.Standard.Singleton<Hotfix.Standard.AvatarPiplineMngr>.Inst;
             var saved = (UnityEngine.Rendering.GraphicsSettings.defaultRenderPipeline, pipelines.LastScenePipline);
@@ -1236,7 +1236,7 @@ namespace Tests.App
         [Theory]
         [InlineData(true, "1")]
         [InlineData(false, "2")]
-        public void J90_J93_TheGenderStepReportsWhetherThisIsTheFirstCreation(bool first, string reported)
+        public void TheGenderStepReportsWhetherThisIsTheFirstCreation(bool first, string reported)
         {
             AvatarParam.CreateType = Hotfix.DataUpload.AvatarCreateType.TYPE_PTA;
             AvatarCreate.OnCreateNameLoadComplete(first);
@@ -1247,7 +1247,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J91_J98_LoadedEditPanelsAreWiredToTheirAvatarAndPanels()
+        public void LoadedEditPanelsAreWiredToTheirAvatarAndPanels()
         {
             var panel = new GameObject("edit").AddComponent<WelcomeScene.CustomizationAvatarPanel>();
             var back = new GameObject("back");
@@ -1265,7 +1265,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J94_J95_RoleLoopsRestartTheLoginTimer_RoleEndsReportTheWorldEntryFromIt()
+        public void RoleLoopsRestartTheLoginTimer_RoleEndsReportTheWorldEntryFromIt()
         {
             long saved = DllMain.beginLoginTimeStamp;
             AvatarCreate.CreateRole_Loop();
@@ -1283,7 +1283,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J96_J113_OnVrTheModelSelectShowsTheBalconyScenery_CreationEndHidesIt()
+        public void OnVrTheModelSelectShowsTheBalconyScenery_CreationEndHidesIt()
         {
             XRBehaviourHost host = Layer.Host("Hotfix.Standard.Balcony", "Balcony"); // the balcony of the app's scene on VR
             var balcony = host.Go;
@@ -1310,14 +1310,14 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J96_OffVrTheModelSelectTouchesNoScenery()
+        public void OffVrTheModelSelectTouchesNoScenery()
         {
             AvatarCreate.CustomizationAvatarSelectModelPanel_Start();
             Assert.Null(Baidu.Meta.MCK.AvatarLogic.AvatarUtil.Balcony);
         }
 
         [Fact]
-        public void J97_J105_AvatarConfigsComeFromTheLayersMainConfig()
+        public void AvatarConfigsComeFromTheLayersMainConfig()
         {
             var config = Hotfix.Standard.Zion.Instance.MainConfig;
             config.GetConfig<Baidu.Meta.MCK.Config.Define.Avatar.CustomizationAvatarHandlerData>().count = 6;
@@ -1330,7 +1330,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J100_TheNameCheckGoesToTheGameServer_ItsAnswerComesBack()
+        public void TheNameCheckGoesToTheGameServer_ItsAnswerComesBack()
         {
             (int, string)? answer = null;
             var sent = NetworkManager.Instance.Sent;
@@ -1345,7 +1345,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J102_J103_J104_NameNextDestroysTheEditorAndUploadsTheAvatar_ClosingTheNameScreenShowsTheEditor()
+        public void NameNextDestroysTheEditorAndUploadsTheAvatar_ClosingTheNameScreenShowsTheEditor()
         {
             var panel = new GameObject("editor").AddComponent<WelcomeScene.CustomizationAvatarPanel>();
             panel.gameObject.SetActive(false);
@@ -1365,10 +1365,10 @@ namespace Tests.App
             AvatarParam.CreateType = Hotfix.DataUpload.AvatarCreateType.TYPE_NORMAL;
         }
 
-        // ---- J105–J113: avatar customization ----
+        // ---- Avatar customization ----
 
         [Fact]
-        public void J107_TheCloudPhonePhotoCallbackUrlAndRequestGoToTheAppsCloudPhone()
+        public void TheCloudPhonePhotoCallbackUrlAndRequestGoToTheAppsCloudPhone()
         {
             var phone = Baidu.VR.Singleton<Baidu.Meta.MCK.AvatarLogic.CloudPhoneManager>.Instance;
             int got = 0, requests = phone.Requests;
@@ -1384,7 +1384,7 @@ namespace Tests.App
         [InlineData("editorError", "UI/1ButtonPop.prefab", "错误提示")]
         [InlineData("twoButtons", "UI/2ButtonPop.prefab", "name")]
         [InlineData("oneButton", "UI/1ButtonPop.prefab", "name")]
-        public void J109_PopUpsOpenTheOneOrTwoButtonWindowWithTheirTexts(string kind, string window, string title)
+        public void PopUpsOpenTheOneOrTwoButtonWindowWithTheirTexts(string kind, string window, string title)
         {
             int confirmed = 0;
             if (kind == "editorError") Customization.ShowAvatarEditorError("hand", "hand_gen");
@@ -1402,7 +1402,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J110_AGalleryImageIsLoadedFromItsPath()
+        public void AGalleryImageIsLoadedFromItsPath()
         {
             string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "custom-adaptors-photo.png");
             System.IO.File.WriteAllBytes(path, new Texture2D(4, 3).EncodeToPNG());
@@ -1417,7 +1417,7 @@ namespace Tests.App
         [InlineData("editor_role")]
         [InlineData("create_role")]
         [InlineData("privacy_usage")]
-        public void J111_J112_CustomizationReportsAreUploaded_AndTheUploadParamsReset(string report)
+        public void CustomizationReportsAreUploaded_AndTheUploadParamsReset(string report)
         {
             AvatarParam.CreateType = Hotfix.DataUpload.AvatarCreateType.TPYE_TEMPLATE;
             Customization.AvatarParamReset();

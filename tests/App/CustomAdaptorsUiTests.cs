@@ -36,10 +36,10 @@ namespace Tests.App
             this.app = app;
         }
 
-        // ---- J119, J120: the joystick adaptor that MainLogic binds on entering a space (J118 is MainLogic's J64) ----
+        // ---- The joystick adaptor that MainLogic binds on entering a space ----
 
         [Fact]
-        public void J119_J120_InAnInternalSpaceTheControllerFollowsThePlayersFacingAndTheJoystick_InSoftModeItDoesNot()
+        public void InAnInternalSpaceTheControllerFollowsThePlayersFacingAndTheJoystick_InSoftModeItDoesNot()
         {
             var player = Baidu.VR.Player.Instance;
             Space space = GlobalData.Instance.CurSpace;
@@ -73,7 +73,7 @@ namespace Tests.App
             player.transform.rotation = Quaternion.identity;
         }
 
-        // ---- J121–J124: the window and overlay stacks of the UI canvas ----
+        // ---- The window and overlay stacks of the UI canvas ----
 
         private static UICanvas Canvas => Hotfix.Standard.Zion.Instance.uiCanvas;
 
@@ -86,7 +86,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J123_OnlyTheTopWindowShows_HidingItBringsBackTheOneBelow_TheBackdropFollowsTheTopsModel()
+        public void OnlyTheTopWindowShows_HidingItBringsBackTheOneBelow_TheBackdropFollowsTheTopsModel()
         {
             var a = NewUI("a", UIMode.WINDOW, true);
             var b = NewUI("b", UIMode.WINDOW);
@@ -112,7 +112,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J123_HidingAPopWindowPopsItsPopEntry_TheOneBelowIsRefreshedFromTheStack()
+        public void HidingAPopWindowPopsItsPopEntry_TheOneBelowIsRefreshedFromTheStack()
         {
             var below = Layer.Host("Hotfix.Standard.UI.OneButonPop");
             var top = Layer.Host("Hotfix.Standard.UI.TwoButonPop");
@@ -130,7 +130,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J121_OnlyTheTopOverlayShows_HidingItBringsBackTheOneBelow()
+        public void OnlyTheTopOverlayShows_HidingItBringsBackTheOneBelow()
         {
             var a = NewUI("a", UIMode.SUSPENSION);
             var b = NewUI("b", UIMode.SUSPENSION);
@@ -153,7 +153,7 @@ namespace Tests.App
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
-        public void J122_J124_AWindowOrOverlayOpensByPathThenCallsBack(bool window)
+        public void AWindowOrOverlayOpensByPathThenCallsBack(bool window)
         {
             var root = new GameObject("root").transform;
             GameObject opened = null;
@@ -182,10 +182,10 @@ namespace Tests.App
             Object.Destroy(handed.gameObject);
         }
 
-        // ---- J125–J127: the developer-tool helpers, kept as the library calls they are ----
+        // ---- The developer-tool helpers, kept as the library calls they are ----
 
         [Fact]
-        public void J125_J127_TheDeveloperToolBehaviourIsFoundByClassNameAndType_AndSetsThePlayersPose()
+        public void TheDeveloperToolBehaviourIsFoundByClassNameAndType_AndSetsThePlayersPose()
         {
             var go = new GameObject("developer");
             foreach (string name in new[] { "Hotfix.DeveloperTool.StandardXRBehaviour", "Hotfix.DeveloperTool.StandardXRBehaviour" })
@@ -217,7 +217,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J126_TheDeveloperToolPoolReusesReleasedObjects()
+        public void TheDeveloperToolPoolReusesReleasedObjects()
         {
             var type = typeof(StandardXRBehaviour).Assembly.GetType("Hotfix.DeveloperTool.Core.GameObjectPool", true);
             var template = new GameObject("template");
@@ -239,10 +239,10 @@ namespace Tests.App
             new[] { template, first, second }.ToList().ForEach(Object.Destroy);
         }
 
-        // ---- J128–J131: the inter-layer messages that DllMain's start listens to ----
+        // ---- The inter-layer messages that DllMain's start listens to ----
 
         [Fact]
-        public void J128_J131_InterLayerMessagesCloseTheRedDotAndHideFriendAndChat_AndTheFriendPanelIsPumpedEachFrame()
+        public void InterLayerMessagesCloseTheRedDotAndHideFriendAndChat_AndTheFriendPanelIsPumpedEachFrame()
         {
             var statusBar = Baidu.Meta.MCK.MainUI.StatusBar.Instance;
             MessageDispatcher.SendMessage("CloseRedDot");
@@ -268,7 +268,7 @@ namespace Tests.App
             Baidu.Meta.MCK.MainUI.StatusBar._friendPanel = saved;
         }
 
-        // ---- J132–J136: tips on the bracelet (VR) or as UI, some timed by Timer ----
+        // ---- Tips on the bracelet (VR) or as UI, some timed by Timer ----
 
         private static Baidu.Meta.MCK.MainUI.Bracelet.BraceletUI Bracelet => UIManager.Instance.braceletUI;
 
@@ -279,7 +279,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J133_J134_FriendRequestAndReplyTipsGoToTheBraceletOnVrOnly()
+        public void FriendRequestAndReplyTipsGoToTheBraceletOnVrOnly()
         {
             var friend = new Baidu.Meta.MCK.MetaCore.Friend();
             var answer = new Baidu.Meta.MCK.Friend.FriendApplyAnswer();
@@ -306,7 +306,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J72_J135_TheMarqueeShowsTitleAndMessageOnTheBracelet_OnVrOnly()
+        public void TheMarqueeShowsTitleAndMessageOnTheBracelet_OnVrOnly()
         {
             var mainUI = CustomAdaptorsKit.Adaptor<Baidu.Meta.MCK.MainUI.Adaptor.IMainUIServiceAdaptor, Hotfix.Custom.Adaptor.MainUIServiceAdaptor>();
             int before = Bracelet.Messages.Count;
@@ -319,7 +319,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J132_ADeveloperVrTipGoesToTheBraceletAndIsDestroyedAfterItsTime()
+        public void ADeveloperVrTipGoesToTheBraceletAndIsDestroyedAfterItsTime()
         {
             var tip = new GameObject("devTip");
             int before = Bracelet.Messages.Count;

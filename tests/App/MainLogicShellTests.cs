@@ -88,7 +88,7 @@ namespace Tests.App
         }
     }
 
-    /// <summary>MainLogic's world events (J61–J69).</summary>
+    /// <summary>MainLogic's world events.</summary>
     [Collection("App")]
     public class MainLogicTests
     {
@@ -126,7 +126,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J61_EnterWorld_AddsAFeetTriggerThatFollowsThePlayer_LeaveWorldRemovesIt()
+        public void EnterWorld_AddsAFeetTriggerThatFollowsThePlayer_LeaveWorldRemovesIt()
         {
             EnterWorld();
             Transform collider = PlayerCollider();
@@ -147,7 +147,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J62_MainUiPanel_SetsTheFlag_SendsMainUIPanelOpened_AndBindsTheJoystick()
+        public void MainUiPanel_SetsTheFlag_SendsMainUIPanelOpened_AndBindsTheJoystick()
         {
             DllMain.mainUIPanelOpened = false;
             using var opened = new Heard("MainUIPanelOpened");
@@ -171,7 +171,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J61_WhileTheGuideIsPending_EnterWorldOpensNoMainUi_TheGuideEndOpensIt()
+        public void WhileTheGuideIsPending_EnterWorldOpensNoMainUi_TheGuideEndOpensIt()
         {
             Layer.SetStatic(MainLogic, "allGuideCompleted", false);
             Layer.SetStatic(MainLogic, "waitInitMainUI", true);
@@ -191,7 +191,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J63_FirstBigWorldLoad_StandsInForTheGuideEnd_ThenMarksTheStartFinishedAfterOneSecond()
+        public void FirstBigWorldLoad_StandsInForTheGuideEnd_ThenMarksTheStartFinishedAfterOneSecond()
         {
             Layer.SetStatic(MainLogic, "allGuideCompleted", false);
             DllMain.applyActiveFinished = false;
@@ -208,7 +208,7 @@ namespace Tests.App
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
-        public void J64_EnterSpace_WaitsForTheLoading_ThenStartsVoiceMicOff_AndXiaoduOnlyWithAudioPermission(bool granted)
+        public void EnterSpace_WaitsForTheLoading_ThenStartsVoiceMicOff_AndXiaoduOnlyWithAudioPermission(bool granted)
         {
             var device = Singleton2<DeviceInterface>.Instance;
             var xiaodu = Singleton2<VoiceCheck>.Instance;
@@ -238,7 +238,7 @@ namespace Tests.App
         [Theory]
         [InlineData(true, Baidu.Meta.MCK.MetaEntrance.PlayerJoystickControllerAdaptor.MoveMode.Once)]
         [InlineData(false, Baidu.Meta.MCK.MetaEntrance.PlayerJoystickControllerAdaptor.MoveMode.Continuous)]
-        public void J64_EnterSpace_MovesStepwiseAlongWallsInInternalSpaces_ContinuouslyElsewhere(bool isInternal, Baidu.Meta.MCK.MetaEntrance.PlayerJoystickControllerAdaptor.MoveMode mode)
+        public void EnterSpace_MovesStepwiseAlongWallsInInternalSpaces_ContinuouslyElsewhere(bool isInternal, Baidu.Meta.MCK.MetaEntrance.PlayerJoystickControllerAdaptor.MoveMode mode)
         {
             var player = Baidu.VR.Player.Instance;
             Space space = GlobalData.Instance.CurSpace;
@@ -265,7 +265,7 @@ namespace Tests.App
         [InlineData(PermissionType.Audio, true, 1, true)]
         [InlineData(PermissionType.Audio, false, 1, false)]
         [InlineData(PermissionType.CAMERA, true, 0, false)]
-        public void J65_PermissionResult_StartsVoiceForAudio_AndXiaoduOnlyOnSuccess(PermissionType type, bool success, int voices, bool listening)
+        public void PermissionResult_StartsVoiceForAudio_AndXiaoduOnlyOnSuccess(PermissionType type, bool success, int voices, bool listening)
         {
             var xiaodu = Singleton2<VoiceCheck>.Instance;
             xiaodu.CloseXiaoDu();
@@ -277,7 +277,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J66_LeaveSpace_EndsVoice()
+        public void LeaveSpace_EndsVoice()
         {
             using var end = new Heard("EndVoice");
             GlobalData.SendCoreEvent("LeaveSpace");
@@ -285,7 +285,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J67_VoiceBan_MutesTheStatusBar_OrWaitsForTheMainUi()
+        public void VoiceBan_MutesTheStatusBar_OrWaitsForTheMainUi()
         {
             // Before the main UI: remembered, then handed to the status bar when the panel loads.
             MessageDispatcher.SendMessage("VoiceUserBan");
@@ -300,7 +300,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J67_VoiceForbid_ShowsTheViolationNotice_AndStartsTheCountdown()
+        public void VoiceForbid_ShowsTheViolationNotice_AndStartsTheCountdown()
         {
             GameObject ui = EnterWorld();
             var bar = ui.transform.Find("Self-adaption/StatusBar").GetComponent<Baidu.Meta.MCK.MainUI.StatusBar>();
@@ -325,7 +325,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J68_Switches_Microphone_PlayerCollider_AndShortcutKeysForNonVrHands()
+        public void Switches_Microphone_PlayerCollider_AndShortcutKeysForNonVrHands()
         {
             MessageDispatcher.SendMessageData(BDMessageType.SwitchMicrophone, true);
             Assert.Equal("SetMicrophoneEnable(True)", RtcClient.Instance.Calls.Last());
@@ -356,7 +356,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J61_J69_OnTheHeadset_EnterWorldLoadsHandsAndBracelet_ButtonsOpenTheMenuAndSwitchWalkRun()
+        public void OnTheHeadset_EnterWorldLoadsHandsAndBracelet_ButtonsOpenTheMenuAndSwitchWalkRun()
         {
             int was = DllMain.curPlatform;
             var player = Baidu.VR.Player.Instance;
@@ -401,7 +401,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J69_SceneLoaded_HidesTheTeleportLaser()
+        public void SceneLoaded_HidesTheTeleportLaser()
         {
             var laser = new GameObject("MoveTeleport").AddComponent<MoveTeleport>();
             MoveTeleport.instance = laser;
@@ -411,7 +411,7 @@ namespace Tests.App
             Object.Destroy(laser.gameObject);
         }
     }
-    /// <summary>Shell pick-ups and their windows (J70–J76).</summary>
+    /// <summary>Shell pick-ups and their windows.</summary>
     [Collection("App")]
     public class ShellTests
     {
@@ -426,7 +426,7 @@ namespace Tests.App
         private static Transform[] FlyingShells() =>
             Object.FindObjectsOfType<Transform>().Where(t => t != null && t.gameObject.activeInHierarchy && t.name == "Common/Baidu_Ani.prefab(Clone)").ToArray();
 
-        /// <summary>J70: the shell appears at the origin, arcs 0.8 high at half time, lands and goes back to the pool.</summary>
+        /// <summary>The shell appears at the origin, arcs 0.8 high at half time, lands and goes back to the pool.</summary>
         private static void AssertFlight(Transform origin, Transform target)
         {
             Transform shell = null;
@@ -452,7 +452,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J73_J70_ClickAShell_SendsThePickRequest_OnSuccessCountsAndFliesTheShellToTheHead()
+        public void ClickAShell_SendsThePickRequest_OnSuccessCountsAndFliesTheShellToTheHead()
         {
             var (host, _, click) = Shell();
             var shell = (Hotfix.Standard.Shell)host.Unity.DllClass;
@@ -485,7 +485,7 @@ namespace Tests.App
         [Theory]
         [InlineData(Hotfix.Standard.PlatformPath.WINDOWS, 1)]
         [InlineData(Hotfix.Standard.PlatformPath.VR, 0)]
-        public void J73_TheFirstPickTip_ShowsOffTheHeadsetOnly(int platform, int tips)
+        public void TheFirstPickTip_ShowsOffTheHeadsetOnly(int platform, int tips)
         {
             var (host, _, click) = Shell();
             PlayerPrefs.SetInt(((Hotfix.Standard.Shell)host.Unity.DllClass).FirstPickUp, 0);
@@ -508,7 +508,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J73_AShellPickedTwice_TellsPickOnce_AndCountsNothing()
+        public void AShellPickedTwice_TellsPickOnce_AndCountsNothing()
         {
             var (host, _, click) = Shell();
             using var count = new Heard("UpdateShellCount");
@@ -522,7 +522,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J73_WithoutClientFunctions_AClickSendsNothing_HoverTipsAtMostEveryThreeSeconds()
+        public void WithoutClientFunctions_AClickSendsNothing_HoverTipsAtMostEveryThreeSeconds()
         {
             XRBehaviourHost host = Layer.Host("Hotfix.Standard.Shell", "Shell");
             var listener = host.Slot(1).GetComponent<TeleportEventListener>();
@@ -543,7 +543,7 @@ namespace Tests.App
         [Theory]
         [InlineData("$pick_success 9001", 1)]
         [InlineData("$pick_fail 9001", 0)]
-        public void J71_AnotherPlayersPickup_FliesTheShellToThatAvatarsChest(string push, int flights)
+        public void AnotherPlayersPickup_FliesTheShellToThatAvatarsChest(string push, int flights)
         {
             var shellObject = new GameObject("NetShell").AddComponent<NetworkObject>();
             shellObject.transform.position = new Vector3(-5, 0, 2);
@@ -572,7 +572,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J74_ShellActivity_ShowsItsTexts_RulesOpenTheShellActivePage_CloseDestroysIt()
+        public void ShellActivity_ShowsItsTexts_RulesOpenTheShellActivePage_CloseDestroysIt()
         {
             XRBehaviourHost window = Layer.Host("Hotfix.Standard.ShellActive", "UI/ShellActive.prefab");
             Assert.Equal(Lang.Instance.FormatString("shell_active_title"), window.Slot(2).GetComponent<UnityEngine.UI.Text>().text);
@@ -593,7 +593,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J75_HandCounter_ShowsTheCoins_OnChange_AndHidesTenSecondsAfterTheLastChange()
+        public void HandCounter_ShowsTheCoins_OnChange_AndHidesTenSecondsAfterTheLastChange()
         {
             long coins = GlobalData.Instance.CoinXirang;
             GlobalData.Instance.CoinXirang = 120;
@@ -629,7 +629,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J76_CountdownEnd_CapturesTheView_SendsItAsJpeg_AndShowsIt()
+        public void CountdownEnd_CapturesTheView_SendsItAsJpeg_AndShowsIt()
         {
             XRBehaviourHost camera = Layer.Host("Hotfix.Standard.TakePhoto", "TakePhoto");
             Assert.False(camera.Slot(4).gameObject.activeSelf);
@@ -648,7 +648,7 @@ namespace Tests.App
             Object.Destroy(camera.Go);
         }
     }
-    /// <summary>ReconnectManager (J72), Welcome (J88) and Zion (J89, J90).</summary>
+    /// <summary>ReconnectManager, Welcome and Zion.</summary>
     [Collection("App")]
     public class ConnectionAndBootTests
     {
@@ -673,7 +673,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J72_Reconnecting_ShowsTheWindow_SuccessClosesItWithATip()
+        public void Reconnecting_ShowsTheWindow_SuccessClosesItWithATip()
         {
             Status("Connected");
             Status("Reconnecting");
@@ -688,7 +688,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J72_ReconnectedBeforeTheWindowLoads_OpensNoWindow()
+        public void ReconnectedBeforeTheWindowLoads_OpensNoWindow()
         {
             Status("Connected");
             Status("Reconnecting");
@@ -698,7 +698,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J72_Disconnected_ShowsOneRetryWindowThatBlocksTheJoystick_RetryRestartsTheApp()
+        public void Disconnected_ShowsOneRetryWindowThatBlocksTheJoystick_RetryRestartsTheApp()
         {
             var joystick = Baidu.VR.Player.Instance.GetComponent<PlayerJoystickController>();
             Status("Connected");
@@ -719,7 +719,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J72_LoginFailed_ShowsTheRetryWindowWithTheLoginMessage()
+        public void LoginFailed_ShowsTheRetryWindowWithTheLoginMessage()
         {
             int restarts = Baidu.APPFramework.Utility.App.Restarts.Count;
             CommonRemindWindow window;
@@ -733,7 +733,7 @@ namespace Tests.App
         [Theory]
         [InlineData(Baidu.APPFramework.Utility.LoggerUtils.RuntimePlatform.Win, RenderMode.WorldSpace)]
         [InlineData(Baidu.VR.Unity.staticPlatform.PC_WIN_EDITOR, RenderMode.ScreenSpaceOverlay)]
-        public void J88_Welcome_ResetsThePose_TurnsHandsOff_OverlaysTheCanvasOnEditors_ThenFinishesTheStep(int platform, RenderMode mode)
+        public void Welcome_ResetsThePose_TurnsHandsOff_OverlaysTheCanvasOnEditors_ThenFinishesTheStep(int platform, RenderMode mode)
         {
             int was = DllMain.curPlatform;
             var canvas = GameObject.Find("Canvas").GetComponent<Canvas>();
@@ -765,7 +765,7 @@ namespace Tests.App
         [InlineData("7", 7, 0, 10)]
         [InlineData("seven", 0, 1, 12)]
         [InlineData(null, 0, 0, 10)]
-        public void J89_J90_ZionInit_LoadsTheCanvasAndLabels_ReadsTheChannel_LoadsTheConfigsLessTheDeferred_ThenCallsBack(string channel, int id, int protocol, int deferred)
+        public void ZionInit_LoadsTheCanvasAndLabels_ReadsTheChannel_LoadsTheConfigsLessTheDeferred_ThenCallsBack(string channel, int id, int protocol, int deferred)
         {
             int wasProtocol = PlayerPrefs.GetInt("protocol", 0);
             PlayerPrefs.SetInt("protocol", protocol);
@@ -796,7 +796,7 @@ namespace Tests.App
             }
         }
     }
-    /// <summary>TemplateTool's common info and the Utils helpers that jobs use (J77–J87).</summary>
+    /// <summary>TemplateTool's common info and the Utils helpers that jobs use.</summary>
     [Collection("App")]
     public class UtilsHelperTests
     {
@@ -820,7 +820,7 @@ namespace Tests.App
         private static string Url(IMessage m) => (string)m.Data.GetType().GetField("url").GetValue(m.Data);
 
         [Fact]
-        public void J78_J77_OpenUrl_SendsTheWebPageStampedWithTheCurrentUnixMilliseconds()
+        public void OpenUrl_SendsTheWebPageStampedWithTheCurrentUnixMilliseconds()
         {
             using var web = new Heard("NewOpenWeb");
             long before = DateTimeOffset.Now.ToUnixTimeMilliseconds();
@@ -836,7 +836,7 @@ namespace Tests.App
         [InlineData("", false, false, 0)]
         [InlineData("https://example.test", true, false, 0)]
         [InlineData("https://example.test", true, true, 1)]
-        public void J78_OpenUrl_RefusesAnEmptyUrl_AndWhileNavigatingUnlessAllowed(string url, bool naving, bool allow, int sent)
+        public void OpenUrl_RefusesAnEmptyUrl_AndWhileNavigatingUnlessAllowed(string url, bool naving, bool allow, int sent)
         {
             var navi = Baidu.VR.Player.Instance.GetComponent<Baidu.Meta.MCK.NavMap.PlayerNaviController>();
             navi.Target = naving ? Vector3.one : (Vector3?)null;
@@ -847,7 +847,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J77_CurrentSpaceName_IsEmptyWithoutASpace()
+        public void CurrentSpaceName_IsEmptyWithoutASpace()
         {
             Space space = GlobalData.Instance.CurSpace;
             GlobalData.Instance.CurSpace = null;
@@ -856,7 +856,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J79_TransNPC_MovesThePlayersTrackingOrigin()
+        public void TransNPC_MovesThePlayersTrackingOrigin()
         {
             Transform origin = Baidu.VR.Player.Instance.trackingOriginTransform;
             Vector3 was = origin.position;
@@ -871,7 +871,7 @@ namespace Tests.App
         [InlineData(32L, 100L, 100L, 1L << 30, NetworkReachability.ReachableViaLocalAreaNetwork, null)]
         [InlineData(33L, 2048L, 2048L, 1L << 30, NetworkReachability.ReachableViaCarrierDataNetwork, "检测到该区域新资源")]
         [InlineData(34L, 10L, 2048L, 1L << 30, NetworkReachability.ReachableViaCarrierDataNetwork, null)]
-        public void J80_SpaceDownload_AsksOnlyWhenSpaceIsShortOrAFullDownloadGoesOverMobileData(long project, long update, long total, long freeKb, NetworkReachability net, string prompt)
+        public void SpaceDownload_AsksOnlyWhenSpaceIsShortOrAFullDownloadGoesOverMobileData(long project, long update, long total, long freeKb, NetworkReachability net, string prompt)
         {
             var device = Singleton2<DeviceInterface>.Instance;
             long free = device.FreeDiskSpace;
@@ -905,7 +905,7 @@ namespace Tests.App
         [InlineData(200, "{\"code\":0,\"data\":{\"avatar\":\"https://cdn.test/head.png\"}}", "https://cdn.test/head.png")]
         [InlineData(200, "{\"code\":0,\"data\":{}}", null)]
         [InlineData(500, "oops", "user_icon")]
-        public void J81_AvatarHeadIcon_AsksTheServerForTheUser_ThenLoadsTheImage_OrFallsBackToTheDefaultIcon(int status, string reply, string sprite)
+        public void AvatarHeadIcon_AsksTheServerForTheUser_ThenLoadsTheImage_OrFallsBackToTheDefaultIcon(int status, string reply, string sprite)
         {
             var head = new GameObject("Head").AddComponent<UnityEngine.UI.Image>();
             var saved = app.Server.Reply;
@@ -937,7 +937,7 @@ namespace Tests.App
         [Theory]
         [InlineData(Baidu.Meta.MCK.Config.Define.BackPack.PropConfigSrc.InnerCfg, "inner_icon")]
         [InlineData(Baidu.Meta.MCK.Config.Define.BackPack.PropConfigSrc.PdcCfg, "https://cdn.test/prop.png")]
-        public void J82_PropIcon_UsesTheAtlasForBuiltInProps_AndTheCacheForServerProps(Baidu.Meta.MCK.Config.Define.BackPack.PropConfigSrc src, string icon)
+        public void PropIcon_UsesTheAtlasForBuiltInProps_AndTheCacheForServerProps(Baidu.Meta.MCK.Config.Define.BackPack.PropConfigSrc src, string icon)
         {
             var cfg = new Baidu.Meta.MCK.Config.Define.BackPack.BackpackItemsDetailsConfig { CfgSrc = src, ItemIconBig = icon };
             var img = new GameObject("Prop").AddComponent<UnityEngine.UI.Image>();
@@ -950,7 +950,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J83_ModalPrompts_CallTheChosenActionAndClose()
+        public void ModalPrompts_CallTheChosenActionAndClose()
         {
             var chosen = new List<string>();
             Hotfix.Standard.Utils.ShowTwoChooseWindow("t", "two-choice", "no", () => chosen.Add("no"), "yes", () => chosen.Add("yes"));
@@ -972,7 +972,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J83_OnTheHeadsetDuringLoading_PromptsMoveTheHandsToTheLoadingLayer_AndPutThemBack()
+        public void OnTheHeadsetDuringLoading_PromptsMoveTheHandsToTheLoadingLayer_AndPutThemBack()
         {
             int was = DllMain.curPlatform;
             var motion = Baidu.APPFramework.InputSDK.MotionController.Instance;
@@ -1005,7 +1005,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J84_TimedTip_ShowsOnceWithinItsTime_ThenAgain_PropTipsJoinTheQueue()
+        public void TimedTip_ShowsOnceWithinItsTime_ThenAgain_PropTipsJoinTheQueue()
         {
             var shown = Baidu.Meta.MCK.UI.Utils.Shown;
             EngineLoop.RunFrames(60); // let an earlier timed tip's time run out
@@ -1031,7 +1031,7 @@ namespace Tests.App
         [InlineData(KeyCode.D, true, true)]
         [InlineData(KeyCode.None, true, false)]
         [InlineData(KeyCode.W, false, false)]
-        public void J85_JoystickInUse_OnPcWhenAMoveKeyIsHeldAndUiMoveIsOn(KeyCode key, bool moveEnabled, bool inUse)
+        public void JoystickInUse_OnPcWhenAMoveKeyIsHeldAndUiMoveIsOn(KeyCode key, bool moveEnabled, bool inUse)
         {
             var joystick = Baidu.VR.Player.Instance.GetComponent<PlayerJoystickController>();
             Hotfix.Standard.Utils.JoyCtrl = joystick;
@@ -1049,7 +1049,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J86_GetFixComponent_AttachesTheNamedBehaviourToTheHost()
+        public void GetFixComponent_AttachesTheNamedBehaviourToTheHost()
         {
             GameObject go = Object.Instantiate(Resources.Load<GameObject>("Npc"));
             var host = go.AddComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>();
@@ -1060,7 +1060,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J87_Helpers_Text_Md5_Layers_AndIntParsingWithADefault()
+        public void Helpers_Text_Md5_Layers_AndIntParsingWithADefault()
         {
             Assert.Equal("a 1 b", Hotfix.Standard.Utils.GetText("a {0} b", 1));
             Assert.Throws<ArgumentNullException>(() => Hotfix.Standard.Utils.GetText(null));

@@ -113,7 +113,7 @@ namespace Tests.App
         }
     }
 
-    /// <summary>Standard/NPC jobs (npc.md J1–J50), each reached from the start or the app's entry.</summary>
+    /// <summary>Standard/NPC jobs, each reached from the start or the app's entry.</summary>
     [Collection("App")]
     public class NpcTests
     {
@@ -129,7 +129,7 @@ namespace Tests.App
         private static NPCManager Manager => Hotfix.Standard.Singleton<NPCManager>.Inst;
         private static IEnumerable<NetworkCall> Requests(int skip) => NetworkManager.Instance.Sent.Skip(skip).Where(c => c.Name == "SendInteractionRequest");
 
-        // ---- J1 a space's NPC settings ----
+        // ---- A space's NPC settings ----
 
         [Fact]
         public void SpaceConfig_ParsesFieldsVarsAndCommandsFromTheServer()
@@ -178,7 +178,7 @@ namespace Tests.App
             }
         }
 
-        // ---- J2 spawn from the instantiate message ----
+        // ---- Spawn from the instantiate message ----
 
         [Fact]
         public void Spawn_BuildsTheNpcFromItsPrefabWithItsNetworkObjectAndVars()
@@ -207,7 +207,7 @@ namespace Tests.App
             Assert.Null(unknown.Go);
         }
 
-        // ---- J3 switching interaction on ----
+        // ---- Switching interaction on ----
 
         [Fact]
         public void Working_OnApplyActiveFinishedOutsideTheBigWorld_OrWhenAllLayersLoadedInIt()
@@ -232,7 +232,7 @@ namespace Tests.App
             Assert.Contains(Requests(sent), c => (string)c.Args[1] == "hello");
         }
 
-        // ---- J4 leaving a space, J5 the scene unloading ----
+        // ---- Leaving a space, the scene unloading ----
 
         [Fact]
         public void LeaveSpace_ReleasesPooledEffectsAndSkinFlags_DestroyedPoolRootResetsTheManager()
@@ -252,7 +252,7 @@ namespace Tests.App
             MessageDispatcher.SendMessage(RadioMsg.ApplyActiveFinished.ToString());
         }
 
-        // ---- J6 nearby NPC update, J7 skins reset on space info ----
+        // ---- Nearby NPC update, skins reset on space info ----
 
         [Fact]
         public void NpcInfoUpd_RefeedsVarsAndClientFunctions_SpaceinfoDropsTheSkins()
@@ -270,7 +270,7 @@ namespace Tests.App
             Assert.Equal(("Ada", "NPC/Ada.prefab", ""), (scene.Npc.Info.name, scene.Npc.Info.prefab, scene.Npc.Info.SkinID));
         }
 
-        // ---- J8 collect start and end pushed by the server ----
+        // ---- Collect start and end pushed by the server ----
 
         [Fact]
         public void CollectEnd_CapturedByOthersShowsTheTip_ShortPushesAreIgnored()
@@ -284,7 +284,7 @@ namespace Tests.App
             Assert.Equal("已被其他⽤户采集", Utils.Shown.Last());
         }
 
-        // ---- J9 skin-change effect on enable, J10 a local skin change ----
+        // ---- Skin-change effect on enable, a local skin change ----
 
         [Fact]
         public void EnableNet_WithAChangedSkinPlaysItsEffectAtTheNpc_TurnsToThePlayerAfterALocalChange_AndRechecksTheSkinOnReconnect()
@@ -318,7 +318,7 @@ namespace Tests.App
             Assert.False(Manager.IsLocalChangeSkin(7008));
         }
 
-        // ---- J11 engine transfer NPC ----
+        // ---- Engine transfer NPC ----
 
         [Fact]
         public void NetworkTransferNpc_PlayerEnteringSendsTheFirstFunction_OrTheHostsHook()
@@ -340,7 +340,7 @@ namespace Tests.App
             Object.Destroy(go);
         }
 
-        // ---- J12 clicking an NPC ----
+        // ---- Clicking an NPC ----
 
         [Fact]
         public void Click_OpensTheLongTextAndSendsTheRequest_OutOfRangeOnlyTips()
@@ -360,7 +360,7 @@ namespace Tests.App
             Assert.Equal(tips + 1, Utils.Shown.Count);
         }
 
-        // ---- J13 the trigger zone ----
+        // ---- The trigger zone ----
 
         [Fact]
         public void Trigger_EnterSendsItsCommandsAndOpensTheDialogPanel_ExitGoesIdle()
@@ -393,7 +393,7 @@ namespace Tests.App
             Assert.Equal(2, Requests(sent).Count());
         }
 
-        // ---- J14 var pool, J15 server movement ----
+        // ---- Var pool, server movement ----
 
         [Fact]
         public void VarPool_SetsSpeedMoveAnimationAndAngle_ThenMovesTowardTheServerPosition()
@@ -411,7 +411,7 @@ namespace Tests.App
             Assert.Equal(3f, scene.Net.LastTweenDuration);
         }
 
-        // ---- J16 client functions ----
+        // ---- Client functions ----
 
         [Fact]
         public void ClientFunctions_StoreNameAndCollectDuration_AndAFollowNpcAsksToFollowInPersonSpace()
@@ -436,7 +436,7 @@ namespace Tests.App
             Assert.Equal(first, scene.Npc.NPCServerName);
         }
 
-        // ---- J17 dialogs pushed by the server, J18 disconnect, J19 the name tag ----
+        // ---- Dialogs pushed by the server, disconnect, the name tag ----
 
         [Fact]
         public void InteractionUpd_BubbleShowsAndWaves_ConditionDialogOpensTheConversation()
@@ -466,7 +466,7 @@ namespace Tests.App
             Assert.True(AppFixture.RunUntil(() => ada.Shows(EnDialogType.CharacterAttributes), 10));
         }
 
-        // ---- J20 AI text chat, J21 a voice question ----
+        // ---- AI text chat, a voice question ----
 
         [Fact]
         public void AIChat_OpensASessionWithTheModel_AnswersAreSpokenAndReported()
@@ -518,7 +518,7 @@ namespace Tests.App
             scene.Npc.TalkingToNpc("ABORT");
         }
 
-        // ---- J22 chat history, J23 saving a drawn image ----
+        // ---- Chat history, saving a drawn image ----
 
         [Fact]
         public void History_AskedByPage_ParsedOrNull()
@@ -552,7 +552,7 @@ namespace Tests.App
             Assert.Equal(expected, result);
         }
 
-        // ---- J24 speaking a line, J25 collect life states ----
+        // ---- Speaking a line, collect life states ----
 
         [Fact]
         public void PlayAudio_StreamsTtsInTheNpcsTone_OrPlaysTheClip_AndReportsTheEnd()
@@ -588,7 +588,7 @@ namespace Tests.App
             Assert.Equal(new[] { false, true, false, false }, new[] { "Idle", "Using", "End", "Died" }.Select(n => scene.Go.transform.Find(n).gameObject.activeSelf));
         }
 
-        // ---- J26 facing the NPC for a conversation ----
+        // ---- Facing the NPC for a conversation ----
 
         [Fact]
         public void Conversation_ZoomsTheCameraOntoTheNpc_AndBack()
@@ -609,7 +609,7 @@ namespace Tests.App
             Assert.Equal(60f, camera.fieldOfView);
         }
 
-        // ---- J27 the UI root, J28 widgets, J29 closing them, J30 the AI talk window ----
+        // ---- The UI root, widgets, closing them, the AI talk window ----
 
         [Fact]
         public void Widgets_ShownFromThePreloadedPools_ClosedBackIntoThem_AiTalkReplacesTheNameTag()
@@ -633,7 +633,7 @@ namespace Tests.App
             Assert.False(scene.Shows(EnDialogType.CharacterAttributes));
         }
 
-        // ---- J31 the dialog panel's entry (and J8's countdown on it), J32 light-off and editor mode ----
+        // ---- The dialog panel's entry (and the collect countdown on it), light-off and editor mode ----
 
         [Fact]
         public void DialogPanelEntry_SendsTheCommandAsTheSkinRemapsIt_RunsTheCollectCountdown_OrOpensTheTransferPanel()
@@ -675,7 +675,7 @@ namespace Tests.App
             Assert.False(NPCUIManager.Inst.IsNeedCloseDialogPanel);
         }
 
-        // ---- J33–J35 the command-string BaseNpc ----
+        // ---- The command-string BaseNpc ----
 
         [Fact]
         public void BaseNpc_EnterCommandsRunOnTheFirstPoolAndOnEachEnable()
@@ -728,7 +728,7 @@ namespace Tests.App
             Assert.Equal(new[] { "in", "out" }, Requests(sent).Select(c => c.Args[1]));
         }
 
-        // ---- J36–J39 screens, hosted by class name as the app's scene objects host them ----
+        // ---- Screens, hosted by class name as the app's scene objects host them ----
 
         private static VarPool Media(params (string Key, object Value)[] vars)
         {
@@ -792,7 +792,7 @@ namespace Tests.App
             Object.Destroy(host.Go);
         }
 
-        // ---- J40–J45 transfer NPCs, hosted by class name ----
+        // ---- Transfer NPCs, hosted by class name ----
 
         private static (XRBehaviourHost Host, global::NetworkObject Net) Portal(string className, params ClientFunction[] functions)
         {
@@ -904,7 +904,7 @@ namespace Tests.App
             Object.Destroy(host.Go);
         }
 
-        // ---- J46–J50 other scene behaviours, hosted by class name with the prefab's OtherData ----
+        // ---- Other scene behaviours, hosted by class name with the prefab's OtherData ----
 
         private static XRBehaviourUnity Hosted(string className, string otherData)
         {

@@ -24,8 +24,8 @@ using Xunit;
 namespace Tests.App
 {
     /// <summary>
-    /// The start-up steps (J16–J29), the scene picker (J30), the meeting-hall stage (J31), the debug
-    /// console (J17, J32) and the developer interface (J33, J34), each built as the start or the app
+    /// The start-up steps, the scene picker, the meeting-hall stage, the debug
+    /// console and the developer interface, each built as the start or the app
     /// builds it, answered as the server or the user would answer.
     /// </summary>
     [Collection("App")]
@@ -77,7 +77,7 @@ namespace Tests.App
 
         private static int Uploads() => Baidu.VR.Singleton2<Report>.Instance.Records.Count(r => r.StartsWith("upload", StringComparison.Ordinal));
 
-        // ---- J16 smart programs, J21 web-domain whitelist: cloud-control switches ----
+        // ---- Smart programs, web-domain whitelist: cloud-control switches ----
 
         [Fact]
         public void SmartProgramSwitch_FromTheCloudControlPush()
@@ -135,7 +135,7 @@ namespace Tests.App
             Assert.Equal(new[] { "kept.com" }, GlobalData.Instance.PlayerWhiteDomains);
         }
 
-        // ---- J22 space config, J25 meeting entrances: per space entered ----
+        // ---- Space config, meeting entrances: per space entered ----
 
         [Fact]
         public void EnterSpace_FetchesTheSpaceConfigThenSubscribesToItsEntrances()
@@ -223,7 +223,7 @@ namespace Tests.App
             Assert.Equal(("n.png", true, new Vector3(1, 2, 3), false, Vector3.zero, 4.5f), (e.iconNormal, e.posIsSet, e.pos, e.dirIsSet, e.dir, e.radius));
         }
 
-        // ---- J26 whitelist ----
+        // ---- Whitelist ----
 
         [Fact]
         public void Whitelist_GetsTheConfigAndAddsTheUidsThatParse()
@@ -257,7 +257,7 @@ namespace Tests.App
             Assert.Empty(list);
         }
 
-        // ---- J27 bulletin board: the replies (the POST is StartUpTests') ----
+        // ---- Bulletin board: the replies (the POST is StartUpTests') ----
 
         private const string BoardPath = "/announcement/query";
 
@@ -323,7 +323,7 @@ namespace Tests.App
             });
         }
 
-        // ---- J28 privacy agreement, J29 permission refused ----
+        // ---- Privacy agreement, permission refused ----
 
         [Fact]
         public void Privacy_AgreeFinishesAndClosesTheWindow()
@@ -379,7 +379,7 @@ namespace Tests.App
             Assert.DoesNotContain(window, UIManager.Instance.Opened);
         }
 
-        // ---- J18, J19, J20 guides ----
+        // ---- Guides ----
 
         [Fact]
         public void Guide1Skipped_Guide2FinishesAtOnce()
@@ -470,7 +470,7 @@ namespace Tests.App
             }
         }
 
-        // ---- J23, J24 PC wait panel ----
+        // ---- PC wait panel ----
 
         private static (CheckMainProcess step, WaitPanel panel) OpenWaitPanel()
         {
@@ -570,7 +570,7 @@ namespace Tests.App
             UIManager.Instance.Close(panel.gameObject);
         }
 
-        // ---- J17, J32 debug console ----
+        // ---- Debug console ----
 
         private static (CheckDebugWindow step, XRBehaviour window, GameObject go) OpenDebugWindow()
         {
@@ -699,7 +699,7 @@ namespace Tests.App
             }
         }
 
-        // ---- J30 scene picker ----
+        // ---- Scene picker ----
 
         [Fact]
         public void ScenePicker_APlayerEnteringListsTheSpacesAndEntersTheChosenOne()
@@ -738,7 +738,7 @@ namespace Tests.App
             }
         }
 
-        // ---- J33, J34 developer interface ----
+        // ---- Developer interface ----
 
         private static Args2 Diy(string type, object arg2, string extra = "") =>
             new Args2 { arg1 = "{\"Type\":\"" + type + "\"" + extra + "}", arg2 = arg2 };
@@ -831,7 +831,7 @@ namespace Tests.App
             Assert.DoesNotContain(window, UIManager.Instance.Opened);
         }
 
-        // ---- J31 meeting-hall transfer stage ----
+        // ---- Meeting-hall transfer stage ----
 
         private static XRBehaviour Transfer() =>
             (XRBehaviour)Field(Hotfix.Standard.BigWorld.Scene.SceneMeetingTransfer.Get(), "transfer");

@@ -11,7 +11,7 @@ using Tips = Baidu.Meta.MCK.UI.Utils;
 
 namespace Tests.App
 {
-    /// <summary>The steward's entry (J36–J41): the app's state and area messages reach NpcStewardManager, which DllMain's start creates.</summary>
+    /// <summary>The steward's entry: the app's state and area messages reach NpcStewardManager, which DllMain's start creates.</summary>
     [Collection("App")]
     public class UiNpcStewardTests : IDisposable
     {
@@ -37,16 +37,16 @@ namespace Tests.App
 
         private static bool Shown(GameObject page, int slot) => UiNpcWorld.Slot(page, slot).gameObject.activeSelf;
 
-        // Leaving the space resets the steward (J41): the page goes.
+        // Leaving the space resets the steward: the page goes.
         public void Dispose()
         {
             MessageDispatcher.SendMessage(MetaCoreMsg.SwitchSpace.ToString());
             EngineLoop.RunFrames(2);
         }
 
-        // J36, J37: normal state shows the Explore button in the area; Explore asks the app to send the command; a failure shows its tip; out of the area it hides.
+        // Normal state shows the Explore button in the area; Explore asks the app to send the command; a failure shows its tip; out of the area it hides.
         [Fact]
-        public void J36_J37_NormalState_ShowsExplore_WhichSendsTheAssistCommand()
+        public void NormalState_ShowsExplore_WhichSendsTheAssistCommand()
         {
             using var normal = new Heard("ShowNormalStateMsg");
             using var command = new Heard("SendAssistCmd");
@@ -62,9 +62,9 @@ namespace Tests.App
             Assert.False(Shown(page, 1));
         }
 
-        // J36, J38: in cd the gray button explains why, then after cd_finish the Explore button is back.
+        // In cd the gray button explains why, then after cd_finish the Explore button is back.
         [Fact]
-        public void J36_J38_CdState_GrayButtonTellsWhy_ThenBackToNormal()
+        public void CdState_GrayButtonTellsWhy_ThenBackToNormal()
         {
             using var cd = new Heard("ShowCDStateMsg");
             GameObject page = State("{\"state\":\"cd\",\"cd_finish\":" + (Now + 4) + "}");
@@ -77,9 +77,9 @@ namespace Tests.App
             Assert.Equal((true, false), (Shown(page, 1), Shown(page, 3)));
         }
 
-        // J36, J38, J41: exploring shows each action's text; the gray button says so; the avatar page hides the items.
+        // Exploring shows each action's text; the gray button says so; the avatar page hides the items.
         [Fact]
-        public void J36_ExploreState_ShowsTheActionText_AvatarPageHidesTheItems()
+        public void ExploreState_ShowsTheActionText_AvatarPageHidesTheItems()
         {
             var config = Hotfix.Standard.Zion.Instance.MainConfig.GetConfig<Baidu.Meta.MCK.Config.Define.Npc.NPCExplore>();
             config.ActionItems["a1"] = new Baidu.Meta.MCK.Config.Define.Npc.AssistStewardActionItem { Desc = "Walking to the lake" };
@@ -117,9 +117,9 @@ namespace Tests.App
             return popup;
         }
 
-        // J39: a finished exploration shows Claim; Claim asks the app for the reward and opens the popup with the event and action summaries; close closes it.
+        // A finished exploration shows Claim; Claim asks the app for the reward and opens the popup with the event and action summaries; close closes it.
         [Fact]
-        public void J39_FinishedExploration_ClaimOpensTheReward_CloseClosesIt()
+        public void FinishedExploration_ClaimOpensTheReward_CloseClosesIt()
         {
             using var claim = new Heard("SendGetAssistRewardCmd");
             GameObject popup = Claim(claim);
@@ -129,9 +129,9 @@ namespace Tests.App
             UnityEngine.Object.Destroy(popup);
         }
 
-        // J40: exit closes the popup and asks the server to move the reward to the collection; add opens the collection.
+        // Exit closes the popup and asks the server to move the reward to the collection; add opens the collection.
         [Fact]
-        public void J40_Exit_SendsTheCollectionTransfer_AddOpensTheCollection()
+        public void Exit_SendsTheCollectionTransfer_AddOpensTheCollection()
         {
             using var claim = new Heard("SendGetAssistRewardCmd");
             GameObject popup = Claim(claim);

@@ -229,7 +229,7 @@ namespace Tests.App
             window.GetComponentsInChildren<UIEventListener>().Where(l => l.gameObject.activeSelf).ToList();
     }
 
-    /// <summary>The NPC's 2D windows (J1, J2, J22–J24): conversation, consent, AI chat entry.</summary>
+    /// <summary>The NPC's 2D windows: conversation, consent, AI chat entry.</summary>
     [Collection("App")]
     public class UiNpcTests
     {
@@ -242,9 +242,8 @@ namespace Tests.App
             UiNpcWorld.Spawn(app);
         }
 
-        // J22
         [Fact]
-        public void J22_ConditionDialogPush_ShowsPagedLines_ThenAChosenOptionIsSent_AndIdZeroCloses()
+        public void ConditionDialogPush_ShowsPagedLines_ThenAChosenOptionIsSent_AndIdZeroCloses()
         {
             using var disable = new Heard("ConferenceDisableAWSD");
             using var enable = new Heard("ConferenceEnableAWSD");
@@ -264,9 +263,9 @@ namespace Tests.App
             Assert.Single(enable.Messages);
         }
 
-        // J1, J23, J7, J13: without consent the AI option opens the consent window; agreeing stores it, opens the AI chat and sends the option.
+        // Without consent the AI option opens the consent window; agreeing stores it, opens the AI chat and sends the option.
         [Fact]
-        public void J1_J23_AiOptionWithoutConsent_AgreeStoresIt_OpensTheAiChatAndSendsTheOption_LeaveEndsTheSession()
+        public void AiOptionWithoutConsent_AgreeStoresIt_OpensTheAiChatAndSendsTheOption_LeaveEndsTheSession()
         {
             int sent = NetworkManager.Instance.Sent.Count;
             var (conversation, consent) = UiNpcWorld.OpenConsent();
@@ -280,7 +279,7 @@ namespace Tests.App
             GameObject talk = null;
             Assert.True(AppFixture.RunUntil(() => (talk = AppFixture.Window("UI/NPC_AITalk.prefab")) != null));
             EngineLoop.RunFrames(2);
-            // J7: the NPC's name, the AI greeting, its AI session started, the other AI lines as tip buttons.
+            // The NPC's name, the AI greeting, its AI session started, the other AI lines as tip buttons.
             Assert.Equal(("Ann", "Ask me anything"), (UiNpcWorld.Text(talk, 0), UiNpcWorld.Answer(talk).text));
             Assert.True(UiNpcWorld.Chat.Started);
             Assert.Contains(talk.GetComponentsInChildren<Text>(), t => t.text == "Why?");
@@ -292,11 +291,11 @@ namespace Tests.App
             Assert.NotEmpty(enable.Messages);
         }
 
-        // J1: disagree (3) or close (2) only closes the consent window.
+        // Disagree (3) or close (2) only closes the consent window.
         [Theory]
         [InlineData(3)]
         [InlineData(2)]
-        public void J1_DisagreeOrClose_OnlyClosesTheConsent(int button)
+        public void DisagreeOrClose_OnlyClosesTheConsent(int button)
         {
             int sent = NetworkManager.Instance.Sent.Count;
             var (conversation, consent) = UiNpcWorld.OpenConsent();
@@ -310,14 +309,14 @@ namespace Tests.App
             UiNpcWorld.CloseConversation(conversation);
         }
 
-        // J2: the agreement and privacy links: the Flutter page on phones (2, 3), a web-view window on PC (4), nothing elsewhere.
+        // The agreement and privacy links: the Flutter page on phones (2, 3), a web-view window on PC (4), nothing elsewhere.
         [Theory]
         [InlineData(2, 4, "/agreement/housekeeper", null)]
         [InlineData(3, 5, "/agreement/housekeeper/privacy", null)]
         [InlineData(4, 4, "/agreement/housekeeper", "Assets/Prefabs/PC/UI/HousekeeperPrivacyWebView.prefab")]
         [InlineData(4, 5, "/agreement/housekeeper/privacy", "Assets/Prefabs/PC/UI/HousekeeperWebView.prefab")]
         [InlineData(1, 4, null, null)]
-        public void J2_AgreementLinks_OpenByPlatform(int platform, int button, string page, string webView)
+        public void AgreementLinks_OpenByPlatform(int platform, int button, string page, string webView)
         {
             int before = DllMain.curPlatform;
             int flutter = WebView.Opened.Count;
@@ -344,9 +343,9 @@ namespace Tests.App
             UiNpcWorld.CloseConversation(conversation);
         }
     
-        // J24: a skin option marks the NPC's local skin change, sends the option and closes the panel at once.
+        // A skin option marks the NPC's local skin change, sends the option and closes the panel at once.
         [Fact]
-        public void J24_ChangeSkinOption_MarksTheSkinChange_SendsTheOption_AndCloses()
+        public void ChangeSkinOption_MarksTheSkinChange_SendsTheOption_AndCloses()
         {
             GameObject window = UiNpcWorld.Conversation("{\"option\":[{\"id\":\"14\",\"text_id\":\"uo3\"}]}");
             int sent = NetworkManager.Instance.Sent.Count;
@@ -357,9 +356,9 @@ namespace Tests.App
             NPCManager.Inst.SkinLocalChangeEnd(7001);
         }
 
-        // J8: a typed question goes to the chat session; the answer is typed out at 8 characters a second. J12: interrupt stops the typing.
+        // A typed question goes to the chat session; the answer is typed out at 8 characters a second. Interrupt stops the typing.
         [Fact]
-        public void J8_TypedQuestion_IsAsked_TheAnswerTypesOut()
+        public void TypedQuestion_IsAsked_TheAnswerTypesOut()
         {
             var (talk, conversation) = UiNpcWorld.EnterAiTalk();
             UiNpcWorld.Slot(talk, 12).GetComponent<InputField>().text = "hi there";
@@ -375,7 +374,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void J12_Interrupt_StopsTheTypingWhereItIs()
+        public void Interrupt_StopsTheTypingWhereItIs()
         {
             var (talk, conversation) = UiNpcWorld.EnterAiTalk();
             UiNpcWorld.Slot(talk, 12).GetComponent<InputField>().text = "hi";
@@ -388,9 +387,9 @@ namespace Tests.App
             UiNpcWorld.LeaveAiTalk(talk, conversation);
         }
 
-        // J9: a tip button asks its question; while the answer is awaited another ask is refused with a tip.
+        // A tip button asks its question; while the answer is awaited another ask is refused with a tip.
         [Fact]
-        public void J9_TipButton_AsksItsQuestion_RefusedWhileWaiting()
+        public void TipButton_AsksItsQuestion_RefusedWhileWaiting()
         {
             var (talk, conversation) = UiNpcWorld.EnterAiTalk();
             var tip = talk.GetComponentsInChildren<Text>().First(t => t.text == "Why?").GetComponentInParent<UIEventListener>();
@@ -404,9 +403,9 @@ namespace Tests.App
             UiNpcWorld.LeaveAiTalk(talk, conversation);
         }
 
-        // J19: a bubble push plays its '|' parts, each 2 s + 0.2 s a character, then hands the bubble back.
+        // A bubble push plays its '|' parts, each 2 s + 0.2 s a character, then hands the bubble back.
         [Fact]
-        public void J19_BubblePush_PlaysEachPart_ThenHidesTheBubble()
+        public void BubblePush_PlaysEachPart_ThenHidesTheBubble()
         {
             UiNpcWorld.Settle();
             UiNpcWorld.Net.ReceiveInteractionUpd("$bubble_dialog ub1");
@@ -419,9 +418,9 @@ namespace Tests.App
             Assert.True(AppFixture.RunUntil(() => bubble.nowNPC == null, 200));
         }
 
-        // J19: a bubble without text shows the face icon.
+        // A bubble without text shows the face icon.
         [Fact]
-        public void J19_BubbleWithoutText_ShowsTheFaceIcon()
+        public void BubbleWithoutText_ShowsTheFaceIcon()
         {
             UiNpcWorld.Settle();
             UiNpcWorld.Net.ReceiveInteractionUpd("$bubble_dialog ub2");
@@ -432,12 +431,12 @@ namespace Tests.App
             EngineLoop.RunFrames(3);
         }
 
-        // J20: the name badge shows name and title; by distance: all within Distance − 5, the rank icon only up to Distance, nothing beyond (the rest left as it was).
+        // The name badge shows name and title; by distance: all within Distance − 5, the rank icon only up to Distance, nothing beyond (the rest left as it was).
         [Theory]
         [InlineData(5f, true, false, true)]
         [InlineData(12f, false, true, true)]
         [InlineData(20f, true, false, false)]
-        public void J20_NameBadge_ShowsByDistance(float distance, bool detail, bool icon, bool shown)
+        public void NameBadge_ShowsByDistance(float distance, bool detail, bool icon, bool shown)
         {
             var badge = UiNpcWorld.Badge();
             Assert.Equal(("Ann", "Guide"), (UiNpcWorld.Slot(badge, 3).GetComponent<Text>().text, UiNpcWorld.Slot(badge, 1).GetComponent<Text>().text));
@@ -451,18 +450,18 @@ namespace Tests.App
             Assert.Equal((detail, icon, shown), seen);
         }
 
-        // J21: a click or gaze on the badge runs the NPC's click function.
+        // A click or gaze on the badge runs the NPC's click function.
         [Fact]
-        public void J21_BadgeClick_RunsTheNpcsClickFunction()
+        public void BadgeClick_RunsTheNpcsClickFunction()
         {
             int sent = NetworkManager.Instance.Sent.Count;
             UiNpcWorld.Slot(UiNpcWorld.Badge(), 4).GetComponent<TeleportEventListener>().onTriggerClick(Teleport.GazeType.GazeLeft);
             Assert.NotNull(UiNpcWorld.Request(sent, "#wave"));
         }
 
-        // J26: the long-text variable opens the long text with name, title and text; its close button closes it.
+        // The long-text variable opens the long text with name, title and text; its close button closes it.
         [Fact]
-        public void J26_LongTextVariable_OpensTheText_CloseButtonClosesIt()
+        public void LongTextVariable_OpensTheText_CloseButtonClosesIt()
         {
             UiNpcWorld.Settle();
             UiNpcWorld.SetVar("npc.long_dialog.text_id", "ul1");
@@ -474,9 +473,9 @@ namespace Tests.App
             UiNpcWorld.SetVar("npc.long_dialog.text_id", "");
         }
 
-        // J15: walking into the NPC's trigger lists it by name; a click sends its command; walking out empties and closes the list.
+        // Walking into the NPC's trigger lists it by name; a click sends its command; walking out empties and closes the list.
         [Fact]
-        public void J15_TriggerEnter_ListsTheNpc_ClickSendsItsCommand_ExitCloses()
+        public void TriggerEnter_ListsTheNpc_ClickSendsItsCommand_ExitCloses()
         {
             var (panel, button) = UiNpcWorld.DialogPanel();
             Assert.Equal("Ann", button.GetComponentInChildren<Text>().text);
@@ -487,9 +486,9 @@ namespace Tests.App
             Assert.False(panel.activeSelf);
         }
 
-        // J15: an NPC that leaves and comes back takes a free button, not that of another NPC still in range
+        // An NPC that leaves and comes back takes a free button, not that of another NPC still in range
         [Fact]
-        public void J15_AnNpcComingBack_KeepsTheOtherListed()
+        public void AnNpcComingBack_KeepsTheOtherListed()
         {
             var (panel, _) = UiNpcWorld.DialogPanel();
             UiNpcWorld.Trigger(true, UiNpcWorld.Gate);
@@ -501,9 +500,9 @@ namespace Tests.App
             UiNpcWorld.Trigger(false, UiNpcWorld.Gate);
         }
 
-        // J16: the server's collect start runs the countdown; a manual move sends the stop; the collect end hides the countdown.
+        // The server's collect start runs the countdown; a manual move sends the stop; the collect end hides the countdown.
         [Fact]
-        public void J16_CollectStart_CountsDown_ManualMoveSendsStop_CollectEndEnds()
+        public void CollectStart_CountsDown_ManualMoveSendsStop_CollectEndEnds()
         {
             var (panel, button) = UiNpcWorld.DialogPanel();
             UiNpcWorld.Click(button);
@@ -521,9 +520,9 @@ namespace Tests.App
             UiNpcWorld.Trigger(false);
         }
 
-        // J17: the 3D map hides the list and shows it again.
+        // The 3D map hides the list and shows it again.
         [Fact]
-        public void J17_TinyMap_HidesTheListAndShowsItAgain()
+        public void TinyMap_HidesTheListAndShowsItAgain()
         {
             var (panel, _) = UiNpcWorld.DialogPanel();
             Transform list = panel.transform.GetChild(0);
@@ -534,9 +533,9 @@ namespace Tests.App
             UiNpcWorld.Trigger(false);
         }
 
-        // J35: the app's reset-scene call asks the server for the space's start point and puts the player there.
+        // The app's reset-scene call asks the server for the space's start point and puts the player there.
         [Fact]
-        public void J35_ResetScene_PutsThePlayerAtTheSpacesStartPoint()
+        public void ResetScene_PutsThePlayerAtTheSpacesStartPoint()
         {
             Transform origin = Baidu.VR.Player.Instance.trackingOriginTransform;
             (Vector3 position, Vector3 angles) = (origin.position, origin.eulerAngles);
@@ -547,11 +546,11 @@ namespace Tests.App
             (origin.position, origin.eulerAngles) = (position, angles);
         }
 
-        // J3, J4: an AI drawing opens the drawing window with the picture; saving it to the bag posts the task; close returns to the chat.
+        // An AI drawing opens the drawing window with the picture; saving it to the bag posts the task; close returns to the chat.
         [Theory]
         [InlineData("suc0000", "MSG_DRAW_SAVEINBAG")]
         [InlineData("err1002", "ai1002")]
-        public void J3_J4_AiDrawing_ShowsThePicture_SaveInBagPostsTheTask(string code, string tip)
+        public void AiDrawing_ShowsThePicture_SaveInBagPostsTheTask(string code, string tip)
         {
             var reply = app.Server.Reply;
             app.Server.Reply = (path, body) => path.EndsWith("/ai/smart/prop/create") ? (200, "{\"error_code\":\"" + code + "\"}") : reply(path, body);
@@ -568,11 +567,11 @@ namespace Tests.App
             UiNpcWorld.LeaveAiTalk(talk, conversation);
         }
 
-        // J5, J6: saving and uploading, or downloading, writes the picture to the textures folder.
+        // Saving and uploading, or downloading, writes the picture to the textures folder.
         [Theory]
         [InlineData(2, "MSG_DRAW_SAVEINGRAY")]
         [InlineData(3, null)]
-        public void J5_J6_SaveAndUploadOrDownload_WriteThePicture(int button, string tip)
+        public void SaveAndUploadOrDownload_WriteThePicture(int button, string tip)
         {
             var (talk, conversation) = UiNpcWorld.EnterAiTalk();
             GameObject draw = UiNpcWorld.Drawing("t" + button);
@@ -587,9 +586,9 @@ namespace Tests.App
             UiNpcWorld.LeaveAiTalk(talk, conversation);
         }
 
-        // J14: the history button fetches the first page (5 rows) and lists question and answer, spaces kept from wrapping; close slides back to the chat.
+        // The history button fetches the first page (5 rows) and lists question and answer, spaces kept from wrapping; close slides back to the chat.
         [Fact]
-        public void J14_History_FetchesThePage_ListsQuestionAndAnswer_CloseReturnsToTheChat()
+        public void History_FetchesThePage_ListsQuestionAndAnswer_CloseReturnsToTheChat()
         {
             var reply = app.Server.Reply;
             app.Server.Reply = (path, body) => path.EndsWith("/ai/smart/chat/history") ? (200, "{\"error_code\":\"suc0000\",\"data\":{\"total_count\":1,\"page_count\":1,\"cur_page\":1,\"page_size\":5," +
@@ -644,12 +643,12 @@ namespace Tests.App
             UiNpcWorld.Trigger(false, UiNpcWorld.Gate);
         }
 
-        // J31, J34: the panel's detail button opens the download manager, whose go button in a personal space goes to the
+        // The panel's detail button opens the download manager, whose go button in a personal space goes to the
         // destination of that project, or tells that it cannot.
         [Theory]
         [InlineData(88, "#trans go 88", null)]
         [InlineData(99, null, "不能前往此副本")]
-        public void J31_J34_DownloadManager_GoesToTheTransferDestination(long project, string command, string tip)
+        public void DownloadManager_GoesToTheTransferDestination(long project, string command, string tip)
         {
             var (panel, _) = TransPanel();
             panel.Unity.DllClass.OnUIEventListener("LOOK_DETAIL", null);
@@ -665,10 +664,10 @@ namespace Tests.App
             Close(panel);
         }
 
-        // J28, J29, J32: the transfer NPC's functions become destinations (project info from the server); its panel shows the first
+        // The transfer NPC's functions become destinations (project info from the server); its panel shows the first
         // one's name, description and package size; travelling needs the package, then sends the function's command.
         [Fact]
-        public void J28_J29_J30_J32_TransferNpc_DestinationsFromItsFunctions_PanelShowsTheFirst_ProgressThenTravel()
+        public void TransferNpc_DestinationsFromItsFunctions_PanelShowsTheFirst_ProgressThenTravel()
         {
             var (panel, _) = TransPanel();
             Assert.Equal(("Lake", "A quiet lake"), (panel.Slot(11).GetComponent<Text>().text, panel.Slot(19).GetComponent<Text>().text));
@@ -678,7 +677,7 @@ namespace Tests.App
             panel.Unity.DllClass.OnUIEventListener("GOTO_SPACE", null);
             Assert.Null(UiNpcWorld.Request(sent, "#trans go 88"));
 
-            // J30: the download's progress reaches the panel; once downloaded, travel goes.
+            // The download's progress reaches the panel; once downloaded, travel goes.
             var project = new Hotfix.Standard.UI.ProjectData { projectId = 88, status = Hotfix.Standard.UI.DownLoadStatus.DOWNLOAD, totalSize = 3145728, curSize = 1572864 };
             Baidu.Meta.MCK.MetaCore.Utils.Send(Hotfix.Standard.UI.DownLoadMsg.ZONE_DOWNLOADING.ToString(), project);
             Assert.Equal("空间下载中：50%", panel.Slot(9).GetComponent<Text>().text);
@@ -689,12 +688,12 @@ namespace Tests.App
             Close(panel);
         }
 
-        // J33: the personal-space tab visits a space by its id; a refused visit, the space one is in, or no id each tells so.
+        // The personal-space tab visits a space by its id; a refused visit, the space one is in, or no id each tells so.
         [Theory]
         [InlineData("123", "#personal_copy_visit 123", "进入空间失败")]
         [InlineData("77", null, "您正在此空间")]
         [InlineData("", null, "请输入正确的空间ID")]
-        public void J33_PersonalSpaceTab_VisitsBySpaceId(string id, string command, string tip)
+        public void PersonalSpaceTab_VisitsBySpaceId(string id, string command, string tip)
         {
             var (panel, _) = TransPanel();
             ulong copy = NetworkManager.Instance.CurSpaceCopyId;
@@ -709,9 +708,9 @@ namespace Tests.App
             Close(panel);
         }
 
-        // J11: a click on the answer while it types shows it whole at once.
+        // A click on the answer while it types shows it whole at once.
         [Fact]
-        public void J11_ClickOnTheTypingAnswer_ShowsItWhole()
+        public void ClickOnTheTypingAnswer_ShowsItWhole()
         {
             var (talk, conversation) = UiNpcWorld.EnterAiTalk();
             UiNpcWorld.Slot(talk, 12).GetComponent<InputField>().text = "hi";
@@ -723,9 +722,9 @@ namespace Tests.App
             UiNpcWorld.LeaveAiTalk(talk, conversation);
         }
 
-        // J10: holding the record button starts the speech session; the partial and final transcripts show; release finishes; the final text is asked.
+        // Holding the record button starts the speech session; the partial and final transcripts show; release finishes; the final text is asked.
         [Fact]
-        public void J10_HoldToTalk_TranscriptShows_TheFinalTextIsAsked()
+        public void HoldToTalk_TranscriptShows_TheFinalTextIsAsked()
         {
             var device = Baidu.APPFramework.Native.DeviceInterface.Instance;
             bool granted = device.Granted.Contains(Baidu.APPFramework.Native.PermissionType.kAudio);
@@ -747,9 +746,9 @@ namespace Tests.App
             UiNpcWorld.LeaveAiTalk(talk, conversation);
         }
 
-        // J15, J29: a transfer NPC in the list opens the transfer panel instead of sending its command; a row click shows that space's detail.
+        // A transfer NPC in the list opens the transfer panel instead of sending its command; a row click shows that space's detail.
         [Fact]
-        public void J15_J29_TransferNpcInTheList_OpensTheTransferPanel_WhoseRowClickShowsThatSpace()
+        public void TransferNpcInTheList_OpensTheTransferPanel_WhoseRowClickShowsThatSpace()
         {
             var (panel, sent) = TransPanel();
             Assert.Null(UiNpcWorld.Request(sent, "#gate"));
@@ -763,11 +762,11 @@ namespace Tests.App
             Close(panel);
         }
 
-        // J13: the restart message, or the NPC's leaving (its items handed back), also leaves the AI chat and ends its session.
+        // The restart message, or the NPC's leaving (its items handed back), also leaves the AI chat and ends its session.
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
-        public void J13_RestartOrTheNpcLeaving_LeavesTheAiChat(bool restart)
+        public void RestartOrTheNpcLeaving_LeavesTheAiChat(bool restart)
         {
             var (talk, conversation) = UiNpcWorld.EnterAiTalk();
             if (restart) com.ootii.Messages.MessageDispatcher.SendMessage(Baidu.Meta.MCK.Friend.LogicMsg.NPCRESTART.ToString());
@@ -778,9 +777,9 @@ namespace Tests.App
             PlayerPrefs.SetString(UiNpcWorld.Consent, "false");
         }
 
-        // J22: with no options, Next after the last line asks for the next node once; a refused request keeps the panel on its line.
+        // With no options, Next after the last line asks for the next node once; a refused request keeps the panel on its line.
         [Fact]
-        public void J22_NextAfterTheLastLine_AsksForTheNextNodeOnce_ARefusalKeepsThePanel()
+        public void NextAfterTheLastLine_AsksForTheNextNodeOnce_ARefusalKeepsThePanel()
         {
             GameObject window = UiNpcWorld.Conversation("{\"dialog\":{\"text_list\":[\"ud1\"],\"next_id\":\"5\"}}");
             Button next = UiNpcWorld.Slot(window, 2).GetComponent<Button>();
@@ -796,11 +795,11 @@ namespace Tests.App
             UiNpcWorld.CloseConversation(window);
         }
 
-        // J8: an answer with neither text nor picture, or no answer within 30 s (the request is then cancelled), shows the apology.
+        // An answer with neither text nor picture, or no answer within 30 s (the request is then cancelled), shows the apology.
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
-        public void J8_AnEmptyAnswerOrNoneIn30Seconds_ShowsTheApology(bool timeout)
+        public void AnEmptyAnswerOrNoneIn30Seconds_ShowsTheApology(bool timeout)
         {
             var (talk, conversation) = UiNpcWorld.EnterAiTalk();
             UiNpcWorld.Slot(talk, 12).GetComponent<InputField>().text = "hi";

@@ -17,7 +17,7 @@ using Tips = Baidu.Meta.MCK.UI.Utils;
 
 namespace Tests.App
 {
-    /// <summary>The NPC's VR items (J18, J25, J27): the collect card, the conversation and the long text that the NPC UI root loads on VR.</summary>
+    /// <summary>The NPC's VR items: the collect card, the conversation and the long text that the NPC UI root loads on VR.</summary>
     [Collection("App")]
     public class UiNpcVrTests
     {
@@ -62,11 +62,11 @@ namespace Tests.App
         private static void Functions(NetworkObject npc, string name, string param) =>
             npc.ReceiveClientFunctions(new List<ClientFunction> { new ClientFunction { Name = name, Action = "collect", ActionParam = param } });
 
-        // J18: walking into an NPC whose collider-and-click function names a command (NpcScene's Ada: "c1") shows its card;
+        // Walking into an NPC whose collider-and-click function names a command (NpcScene's Ada: "c1") shows its card;
         // holding the button sends the command and counts the collect down; letting go, or moving, stops it; a gaze press
         // sends again and the server's end resets the card.
         [Fact]
-        public void J18_VrCard_HoldToCollect_ReleaseStops_GazePressEndsByTheServer()
+        public void VrCard_HoldToCollect_ReleaseStops_GazePressEndsByTheServer()
         {
             OnVr(() =>
             {
@@ -110,12 +110,12 @@ namespace Tests.App
             });
         }
 
-        // J25: the VR conversation pages the lines by Next, lists the options as buttons; a choice sends the client command,
+        // The VR conversation pages the lines by Next, lists the options as buttons; a choice sends the client command,
         // and "0" accepted closes it; leaving the area sends "0" unasked.
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
-        public void J25_VrConversation_PagesLines_AChoiceSendsTheClientCommand_LeavingSendsZero(bool leave)
+        public void VrConversation_PagesLines_AChoiceSendsTheClientCommand_LeavingSendsZero(bool leave)
         {
             OnVr(() =>
             {
@@ -147,10 +147,10 @@ namespace Tests.App
             });
         }
 
-        // J25: without options, Next after the last line asks for the next node; a refusal keeps the line, an accepted
+        // Without options, Next after the last line asks for the next node; a refusal keeps the line, an accepted
         // node other than "0" clears the panel without closing it.
         [Fact]
-        public void J25_VrConversation_NextAfterTheLastLine_AsksForTheNextNode()
+        public void VrConversation_NextAfterTheLastLine_AsksForTheNextNode()
         {
             OnVr(() =>
             {
@@ -173,11 +173,11 @@ namespace Tests.App
             });
         }
 
-        // J27: the long-text variable shows the VR long text collapsed; Next expands it; close, or leaving the area, hands it back collapsed.
+        // The long-text variable shows the VR long text collapsed; Next expands it; close, or leaving the area, hands it back collapsed.
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
-        public void J27_VrLongText_NextExpands_CloseOrLeavingHandsItBack(bool leave)
+        public void VrLongText_NextExpands_CloseOrLeavingHandsItBack(bool leave)
         {
             OnVr(() =>
             {

@@ -14,7 +14,7 @@ using Object = UnityEngine.Object;
 
 namespace Tests.App
 {
-    /// <summary>The display cabinet of the personal space (ui-root.md J12–J14): its prompt, its stored item and its editor's lists.</summary>
+    /// <summary>The display cabinet of the personal space: its prompt, its stored item and its editor's lists.</summary>
     [Collection("App")]
     public class UiRootCabinetTests
     {
@@ -48,7 +48,7 @@ namespace Tests.App
             return () => (network.CurSpaceCopyId, network.MySpaceCopyId) = (was, wasMine);
         }
 
-        // J12: the player's entry waits for the copy to be known; only the owner's cabinet offers the editor; leaving takes the offer away
+        // The player's entry waits for the copy to be known; only the owner's cabinet offers the editor; leaving takes the offer away
         [Theory]
         [InlineData(12UL, true)]
         [InlineData(13UL, false)]
@@ -80,7 +80,7 @@ namespace Tests.App
             }
         }
 
-        // J12: a cabinet taken away while the copy is not yet known offers nothing later, and its object is noted as removed
+        // A cabinet taken away while the copy is not yet known offers nothing later, and its object is noted as removed
         [Fact]
         public void CabinetRemovedWhileWaiting_OffersNothing_AndIsNotedAsRemoved()
         {
@@ -110,7 +110,7 @@ namespace Tests.App
             }
         }
 
-        // J13: after the scene loads, the owner's cabinet shows its item from the item's own config, a visitor's from the stored model
+        // After the scene loads, the owner's cabinet shows its item from the item's own config, a visitor's from the stored model
         // (an item the backpack tables do not know shows nothing, even with a stored model)
         [Theory]
         [InlineData(13UL, true, "Cabinet/Cup13.prefab")]
@@ -152,7 +152,7 @@ namespace Tests.App
             }
         }
 
-        // J14: with no collectible to show the editor asks for the collectible tables and lists them when they come; a cell shows its
+        // With no collectible to show the editor asks for the collectible tables and lists them when they come; a cell shows its
         // details and time left; a souvenir without a limit says so, and placing it puts its model in the cabinet
         [Fact]
         public void Editor_ListsCollectiblesWhenTheirTablesCome_ShowsTheChosenItem_AndPlacesItsModel()
@@ -209,7 +209,7 @@ namespace Tests.App
             }
         }
 
-        // J14, a collectible's model from the game's server: placed, a glTF file shows its nodes under the cabinet's item root; a file
+        // A collectible's model from the game's server: placed, a glTF file shows its nodes under the cabinet's item root; a file
         // that cannot be fetched or read (a model of another kind, a zip holding none) shows the load failure
         [Theory]
         [InlineData("/ding.glb", true)]
@@ -283,7 +283,7 @@ namespace Tests.App
 
         private static Transform Slot(DownloadItem row, int i) => row.BaseMono.ExtralDatas[i].parama;
 
-        // J20: a zone row's delete, confirmed, takes the zone off the list and resets it, forgets it and deletes its downloaded files; the next zone stays
+        // A zone row's delete, confirmed, takes the zone off the list and resets it, forgets it and deletes its downloaded files; the next zone stays
         [Fact]
         public void ZoneRow_ConfirmedDelete_TakesTheZoneOffTheList_ForgetsIt_AndDeletesItsFiles()
         {
@@ -320,7 +320,7 @@ namespace Tests.App
             }
         }
 
-        // J20: a zone row's status change, as the download messages bring it, redraws its button (download while paused, pause while downloading)
+        // A zone row's status change, as the download messages bring it, redraws its button (download while paused, pause while downloading)
         [Fact]
         public void ZoneRow_StatusChange_RedrawsItsButton()
         {

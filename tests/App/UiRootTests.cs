@@ -44,7 +44,6 @@ namespace Tests.App
 
         internal static Button ButtonIn(XRBehaviourHost host, int slot) => host.Slot(slot).GetComponent<Button>();
 
-        // J35
         [Fact]
         public void Pop_TwoButtonDialogShowsItsTexts_LeftRunsTheCallback_AndClosesIt()
         {
@@ -72,7 +71,6 @@ namespace Tests.App
             Assert.Null(AppFixture.Window("UI/2ButtonPop.prefab"));
         }
 
-        // J46
         [Fact]
         public void TipsQueue_ShowsTheFirstAtOnce_ThenOneEveryHalfSecond()
         {
@@ -93,7 +91,6 @@ namespace Tests.App
             Assert.Equal(new[] { "道具#0", "道具#1", "道具#2" }, Tips.Shown.Skip(before));
         }
 
-        // J28
         [Fact]
         public void FullScreenWaiting_ClosesItselfThreeSecondsAfterEachShowing()
         {
@@ -115,7 +112,6 @@ namespace Tests.App
             }
         }
 
-        // J52
         [Theory]
         [InlineData(1, 1)]
         [InlineData(2, 2)]
@@ -141,7 +137,6 @@ namespace Tests.App
             }
         }
 
-        // J54
         [Fact]
         public void VoiceAssistant_OpensOnTheHostMessage_AndItsCloseReportsTheTimes()
         {
@@ -173,7 +168,6 @@ namespace Tests.App
             }
         }
 
-        // J55
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
@@ -201,7 +195,6 @@ namespace Tests.App
             }
         }
 
-        // J50, J51
         [Fact]
         public void UserDefinedButtons_WaitForTheCorners_GoToTheirCornerAtTheirIndex_AndGoOnLeavingTheSpace()
         {
@@ -262,7 +255,7 @@ namespace Tests.App
             }
         }
 
-        // J43: a key opens its panel through the status bar when nothing is open (a window opened and closed before counts no more), and closes the panel it opened
+        // A key opens its panel through the status bar when nothing is open (a window opened and closed before counts no more), and closes the panel it opened
         [Theory]
         [InlineData("Bag", "OpenBackpack", "ShortcutKey_Bag")]
         [InlineData("Radio", "Open_RadioFeature", "ShortcutKey_Radio")]
@@ -289,7 +282,7 @@ namespace Tests.App
             Assert.Single(bar.Events.Skip(events));
         }
 
-        // J43: the map and the microphone; other open UI blocks keys, an open map is adopted so that M closes it
+        // The map and the microphone; other open UI blocks keys, an open map is adopted so that M closes it
         [Fact]
         public void ShortcutKey_MapShowsAndHides_MicrophoneToggles_AndOpenUiBlocks()
         {
@@ -328,7 +321,7 @@ namespace Tests.App
             }
         }
 
-        // J44, J45, J43 (panels closing tell it by "HidingWindow")
+        // Panels closing tell it by "HidingWindow".
         [Fact]
         public void Enter_OpensChat_EscClosesIt_AndInOnesOwnSpaceGoMySpaceConfirmReturnsToTheStart()
         {
@@ -361,7 +354,6 @@ namespace Tests.App
             }
         }
 
-        // J39, J40
         [Fact]
         public void PersonalSpaceInfo_ShowsTheIdOwnerAndName_CopiesTheId_AndCloses()
         {
@@ -397,7 +389,7 @@ namespace Tests.App
             }
         }
 
-        // J3, J4: the scene's objects announce themselves; the manager adds their behaviour or mounts the board's display
+        // The scene's objects announce themselves; the manager adds their behaviour or mounts the board's display
         [Fact]
         public void InteractiveObjects_GetTheirBehaviour_AndBoardsTheirDisplay()
         {
@@ -428,7 +420,7 @@ namespace Tests.App
             }
         }
 
-        // J6: the panel's button sits the player on the seat; moving the stick stands them up; a camera seat switches back to third person
+        // The panel's button sits the player on the seat; moving the stick stands them up; a camera seat switches back to third person
         [Fact]
         public void Chair_SitsThePlayer_AndMovingStandsThemUp()
         {
@@ -465,7 +457,7 @@ namespace Tests.App
             }
         }
 
-        // J5: the seat registers itself with the manager (Init), whose reset on leaving the space stands the player up
+        // The seat registers itself with the manager (Init), whose reset on leaving the space stands the player up
         [Fact]
         public void LeavingTheSpace_StandsUpFromTheSeatInUse()
         {
@@ -491,7 +483,7 @@ namespace Tests.App
             }
         }
 
-        // J15: the window posts the code; the reply's code decides the outcome
+        // The window posts the code; the reply's code decides the outcome
         [Theory]
         [InlineData("0", "Coupon_InputSuccess", false)]
         [InlineData("-58", "Coupon_RepeatTimeExceed", true)]
@@ -534,7 +526,6 @@ namespace Tests.App
             }
         }
 
-        // J29, J30
         [Fact]
         public void InviteCode_ConfirmSendsTheCodeToBind_AndBackLogsOutAndQuits()
         {
@@ -578,7 +569,6 @@ namespace Tests.App
             return new XRBehaviourHost(host);
         }
 
-        // J47
         [Fact]
         public void MultiSpaceTransfer_ListsTheNpcsSpaces_FirstChosen_ConfirmTransfers_CancelCloses()
         {
@@ -625,7 +615,7 @@ namespace Tests.App
             }
         }
 
-        // J41: the popup loads the URL into its own player after 0.1 s; its close runs the caller's close callback
+        // The popup loads the URL into its own player after 0.1 s; its close runs the caller's close callback
         [Fact]
         public void VideoPopup_PlaysTheUrl_AndItsCloseRunsTheCallback()
         {
@@ -643,7 +633,7 @@ namespace Tests.App
             Assert.False(window.activeSelf);
         }
 
-        // J48, J49: a button that opens the panel its prefab names; a label shown in the app's language
+        // A button that opens the panel its prefab names; a label shown in the app's language
         [Fact]
         public void PanelButton_OpensItsNamedPanel_AndALabelIsLocalised()
         {
@@ -666,7 +656,7 @@ namespace Tests.App
             }
         }
 
-        // J53: text and at least one picked picture enable the commit; a picture can be deleted
+        // Text and at least one picked picture enable the commit; a picture can be deleted
         [Fact]
         public void ViolationReport_NeedsTextAndAPicture_ThenCommitsWithThanks()
         {
@@ -695,7 +685,7 @@ namespace Tests.App
             }
         }
 
-        // J56: the host list hands each choice its data and selection
+        // The host list hands each choice its data and selection
         [Fact]
         public void AvatarChoices_ShowTheirPartSkinColourAndSelection()
         {
@@ -735,7 +725,7 @@ namespace Tests.App
                 new List<Baidu.Meta.MCK.Config.Protocol.ZData> { new Baidu.Meta.MCK.Config.Define.Avatar.CharacterPartData(), new Baidu.Meta.MCK.Config.Define.Avatar.CharacterPartData() };
         }
 
-        // J38: the notice's agreement and privacy links open the web view, whose close closes it
+        // The notice's agreement and privacy links open the web view, whose close closes it
         [Theory]
         [InlineData(2, "/agreement/user")]
         [InlineData(3, "/agreement/privacy")]
@@ -761,7 +751,7 @@ namespace Tests.App
             }
         }
 
-        // J36, J37: the layer's canvas (built by Zion at start) puts a UI on the layer of its mode; going back reopens the previous panel; on VR it follows the head
+        // The layer's canvas (built by Zion at start) puts a UI on the layer of its mode; going back reopens the previous panel; on VR it follows the head
         [Fact]
         public void Canvas_PutsUiOnItsLayer_GoesBackToThePreviousPanel_AndFollowsTheHeadOnVr()
         {
@@ -796,7 +786,7 @@ namespace Tests.App
             }
         }
 
-        // J1, J2: the board's interaction opens the detail of its activities; next turns the page; goto walks to the activity's place
+        // The board's interaction opens the detail of its activities; next turns the page; goto walks to the activity's place
         [Fact]
         public void ActivityDetail_ShowsTheBoardsActivities_TurnsPages_AndGoesToThePlace()
         {
@@ -838,7 +828,7 @@ namespace Tests.App
             }
         }
 
-        // J7, J8, J9: the wall's interaction opens the preview of the frame's style (and reports it); the editor button swaps it for the editor; close closes it
+        // The wall's interaction opens the preview of the frame's style (and reports it); the editor button swaps it for the editor; close closes it
         [Fact]
         public void PhotoWall_PreviewsTheFramesStyle_OpensTheEditor_AndCloses()
         {
@@ -871,7 +861,7 @@ namespace Tests.App
                 var edit = new XRBehaviourHost(editor.GetComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>());
                 Assert.Equal("木框", edit.Slot(3).GetComponent<Text>().text);
 
-                // J10: saving waits for the album and the collection, then sends the frame's style and pictures as the game server's command
+                // Saving waits for the album and the collection, then sends the frame's style and pictures as the game server's command
                 ButtonIn(edit, 9).onClick.Invoke();
                 Assert.Equal("请稍等，数据加载中", Tips.Shown.Last());
                 Baidu.Meta.MCK.CameraShoot.PhotoDefine.PendingMaterialLists.Last()(0, new Baidu.Meta.MCK.RestApi.Protocol.UserMaterialListResponse { data = new Baidu.Meta.MCK.RestApi.Protocol.UserMaterialList() });
@@ -891,7 +881,7 @@ namespace Tests.App
                 EngineLoop.RunFrame();
                 Assert.Equal(("保存成功", "2"), (Tips.Shown.Last(), Report.Instance.Uploads.Skip(uploads).Single()["action"]));
 
-                // J11: the help button shows the frame-editing tips, whose confirm closes them
+                // The help button shows the frame-editing tips, whose confirm closes them
                 ButtonIn(edit, 15).onClick.Invoke();
                 GameObject help = null;
                 Assert.True(AppFixture.RunUntil(() => (help = UIManager.Instance.Opened.LastOrDefault(w => w != null && w.name.StartsWith("UI/ServiceRetaining.prefab"))) != null && help.GetComponent<CommonRemindWindow>().titleText != null, 10));
@@ -914,7 +904,7 @@ namespace Tests.App
             }
         }
 
-        // J32, J33: the local-NPC debug window, as its check shows it: buttons send the NPC commands, the profiler shows FPS and device, hide and quit
+        // The local-NPC debug window, as its check shows it: buttons send the NPC commands, the profiler shows FPS and device, hide and quit
         [Fact]
         public void LocalNpcDebugWindow_SendsTheNpcCommands_ShowsTheProfiler_AndHides()
         {
@@ -954,7 +944,7 @@ namespace Tests.App
         }
     }
 
-    /// <summary>The zone-download manager and its panel, rows and banner (J16–J27), with two projects served by the local listener.</summary>
+    /// <summary>The zone-download manager and its panel, rows and banner, with two projects served by the local listener.</summary>
     [Collection("App")]
     public class UiRootZoneDownloadTests : IDisposable
     {
@@ -1018,7 +1008,6 @@ namespace Tests.App
         /// <summary>Downloads (and the stored state StartManager loads) mark these projects new; other tests' new count starts from none.</summary>
         public void Dispose() => Manager.projs.ForEach(p => p.isNew = false);
 
-        // J16
         [Fact]
         public void Start_LoadsTheProjectList_AndKeepsTheStoredProjectsWithTheirState()
         {
@@ -1039,7 +1028,6 @@ namespace Tests.App
             }
         }
     
-        // J17
         [Fact]
         public void DownloadList_OpensOverTheManagersProjects_AndItsCloseClosesIt()
         {
@@ -1076,7 +1064,6 @@ namespace Tests.App
 
         private static Hotfix.Standard.UI.DownloadTopPin PinOf(GameObject pin) => (DownloadTopPin)pin.GetComponent<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>().DllClass;
 
-        // J22, J23, J18, J21
         [Fact]
         public void Walking_ToAnUndownloadedArea_OffersIt_TheBannerDownloadsIt_ThenGoesThere()
         {
@@ -1126,7 +1113,7 @@ namespace Tests.App
             }
         }
 
-        // J23: a banner closes itself about ten seconds after it showed, unless its zone is still downloading
+        // A banner closes itself about ten seconds after it showed, unless its zone is still downloading
         [Theory]
         [InlineData(DownLoadStatus.FAIL, false)]
         [InlineData(DownLoadStatus.DOWNLOAD, true)]
@@ -1148,7 +1135,7 @@ namespace Tests.App
             }
         }
 
-        // J18: one zone downloads at a time; a second one waits, then starts when the first is done
+        // One zone downloads at a time; a second one waits, then starts when the first is done
         [Fact]
         public void Downloads_TakeOneSlot_TheNextWaitsAndFollows()
         {
@@ -1171,7 +1158,7 @@ namespace Tests.App
             }
         }
 
-        // J21: going to a zone from a personal space asks the transfer panel; from a copy it is refused
+        // Going to a zone from a personal space asks the transfer panel; from a copy it is refused
         [Theory]
         [InlineData(true, "不能前往此副本")]
         [InlineData(false, "副本内不支持导航")]
@@ -1191,7 +1178,7 @@ namespace Tests.App
             }
         }
 
-        // J19: entering a space pauses the running download and starts it again
+        // Entering a space pauses the running download and starts it again
         [Fact]
         public void EnteringASpace_PausesTheRunningDownload_AndStartsItAgain()
         {
@@ -1213,7 +1200,6 @@ namespace Tests.App
             }
         }
 
-        // J19, J24
         [Fact]
         public void StopAll_PausesTheRunningDownload_AndCallsBackWhenTheAppCancelled()
         {
@@ -1250,7 +1236,7 @@ namespace Tests.App
             }
         }
 
-        // J25, J26: a space's project comes from the cache unless its size is not known yet (then from the server)
+        // A space's project comes from the cache unless its size is not known yet (then from the server)
         [Theory]
         [InlineData(2000L, false)]
         [InlineData(0L, true)]
@@ -1288,7 +1274,6 @@ namespace Tests.App
             }
         }
 
-        // J27
         [Fact]
         public void TransferBadge_FollowsItsSpacesProject_AndShowsTheWaitingIcon()
         {

@@ -89,7 +89,7 @@ namespace Tests.App
         }
     }
 
-    /// <summary>The collection screen (C1–C14), opened through the main UI adaptor as the app's menu opens it.</summary>
+    /// <summary>The collection screen, opened through the main UI adaptor as the app's menu opens it.</summary>
     [Collection("App")]
     public class UiCollectionTests
     {
@@ -162,7 +162,6 @@ namespace Tests.App
             }
         }
 
-        // C1
         [Fact]
         public void OpenCollectionPanel_AsksTheServer_MarksCollectedItems_AndShowsTheNextRewardTier()
         {
@@ -184,7 +183,6 @@ namespace Tests.App
             Assert.True(UiSubfoldersKit.Slot(panel, 13).GetComponent<Button>().interactable);
         }
 
-        // C2
         [Fact]
         public void TabToggle_ShowsThatTabsGrid_RecoloursTheLabels_AndShowsItsRewardTier()
         {
@@ -202,7 +200,6 @@ namespace Tests.App
             Assert.Equal(new[] { false, true }, grids.Select(g => g.gameObject.activeSelf));
         }
 
-        // C3
         [Fact]
         public void OpenListButton_OpensTheRewardPanel_WithOneRowPerTier()
         {
@@ -219,7 +216,6 @@ namespace Tests.App
             Assert.Equal("5", UiSubfoldersKit.Slot(rows[1], 2).transform.Find("Bottom/Text_Count").GetComponent<Text>().text);
         }
 
-        // C4
         [Theory]
         [InlineData(NetworkErrorCode.Success, true, "2")]
         [InlineData(NetworkErrorCode.ERROR_PROHIBITED, false, "0")]
@@ -238,7 +234,6 @@ namespace Tests.App
             Assert.Equal("当前无法领取奖励", Tips.Shown.Last());
         }
 
-        // C5
         [Fact]
         public void HelpButton_OpensTheTipWindow_WhoseCloseButtonClosesIt()
         {
@@ -252,7 +247,6 @@ namespace Tests.App
             Assert.False(tip.activeSelf);
         }
 
-        // C6
         [Fact]
         public void NotObtainedTile_Clicked_IsHighlightedAlone_AndTellsItIsNotObtained()
         {
@@ -269,7 +263,6 @@ namespace Tests.App
             Assert.False(UiSubfoldersKit.Slot(scallop, 8).activeSelf);
         }
 
-        // C7
         [Fact]
         public void InPackTile_Confirmed_AddsItToTheCollection_AndBroadcastsIt()
         {
@@ -290,7 +283,7 @@ namespace Tests.App
             Assert.Equal(2, scene.Tabs.tabDatas[0].collectedCount);
         }
 
-        // C7: a refused add leaves the item in the pack and tells so.
+        // A refused add leaves the item in the pack and tells so.
         [Fact]
         public void InPackTile_AddRefused_TellsItFailed()
         {
@@ -313,7 +306,6 @@ namespace Tests.App
             return UiSubfoldersKit.Behaviour<CollectionDetailPanel>(UiSubfoldersKit.Opened("UI/Collection/CollectionDetailPanel.prefab"));
         }
 
-        // C8, C9
         [Fact]
         public void CollectedTile_OpensTheDetails_InPlaceOfTheList_AndTheZoomButtonsToggleTheBigPicture()
         {
@@ -332,7 +324,6 @@ namespace Tests.App
             Assert.Equal((false, true), (UiSubfoldersKit.Slot(details, 5).activeSelf, UiSubfoldersKit.Slot(details, 0).activeSelf));
         }
 
-        // C10
         [Fact]
         public void DetailsReturnButton_ClosesTheDetails_AndReopensTheList()
         {
@@ -346,7 +337,6 @@ namespace Tests.App
             Assert.Same(panel.gameObject, AppFixture.Window(Panel));
         }
 
-        // C11
         [Fact]
         public void DetailsGoToButton_ClosesTheDetails_AndAsksToTeleportToTheItem()
         {
@@ -359,7 +349,6 @@ namespace Tests.App
             scene.Server.Command("#explore_coll_trans 101");
         }
 
-        // C12, C14
         [Fact]
         public void CollectionIdAndResourcePath_AreLookedUpInTheConfig()
         {
@@ -386,7 +375,6 @@ namespace Tests.App
             Assert.True(scene.Tabs.tabDatas[1].rewardDatas[0].isReceived);
         }
 
-        // C13
         [Theory]
         [InlineData(101, true)]
         [InlineData(103, false)]
@@ -404,7 +392,7 @@ namespace Tests.App
             Assert.Equal(collected, got);
         }
 
-        // C13, C1: a failed refresh still calls back, with what was known before.
+        // A failed refresh still calls back, with what was known before.
         [Fact]
         public void CheckIsInPack_RefreshFailed_CallsBackWithTheKnownState()
         {
@@ -1307,7 +1295,7 @@ namespace Tests.App
     using Baidu.Meta.MCK.MetaCore.Message;
     using static MainLogicShellKit;
 
-    /// <summary>The nickname window (R1–R3), hosted on its prefab and opened by the app.</summary>
+    /// <summary>The nickname window, hosted on its prefab and opened by the app.</summary>
     [Collection("App")]
     public class UiRoleTests
     {
@@ -1354,7 +1342,6 @@ namespace Tests.App
             }
         }
 
-        // R1
         [Fact]
         public void Next_WithANewValidName_ChecksIt_ThenChangesTheRole()
         {
@@ -1386,7 +1373,7 @@ namespace Tests.App
             Assert.Equal(("Old", "CREATE_NAME_ERROR1"), (Hotfix.DllMain.roles[0].name, Tips.Shown.Last()));
         }
 
-        // R1: a refused name marks its sensitive characters red.
+        // A refused name marks its sensitive characters red.
         [Fact]
         public void Next_SensitiveName_MarksItsCharactersRed()
         {
@@ -1401,7 +1388,7 @@ namespace Tests.App
             Assert.Equal("CREATE_NAME_ERROR1", Tips.Shown.Last());
         }
 
-        // R1: the name rules before any check is asked.
+        // The name rules before any check is asked.
         [Theory]
         [InlineData("Old", "昵称未修改！", null, "Old", false)]
         [InlineData("A", null, "createname_nameLengthNotEnough", "A", true)]
@@ -1421,7 +1408,7 @@ namespace Tests.App
             Assert.Empty(scene.Server.Since.Where(c => c.Name == "CheckUserName"));
         }
 
-        // R1: no answer within 8 s closes the window and offers a retry that reopens it.
+        // No answer within 8 s closes the window and offers a retry that reopens it.
         [Fact]
         public void Next_WithoutAnAnswerIn8Seconds_OffersToRetry()
         {
@@ -1443,7 +1430,6 @@ namespace Tests.App
             Object.Destroy(retry);
         }
 
-        // R2, R3
         [Fact]
         public void RandomButtonFillsANameFromTheTable_AndClearEmptiesIt()
         {

@@ -28,7 +28,7 @@ using GlobalData = Baidu.Meta.MCK.MetaCore.GlobalData;
 
 namespace Tests.App
 {
-    /// <summary>HotfixUtilsMngr's handlers (J42–J58) as the app sends their messages to the layer started by DllMain.Main, and the URLs they and the app's RPCs build (J40).</summary>
+    /// <summary>HotfixUtilsMngr's handlers as the app sends their messages to the layer started by DllMain.Main, and the URLs they and the app's RPCs build.</summary>
     [Collection("App")]
     public class UtilsMngrTests
     {
@@ -74,7 +74,6 @@ namespace Tests.App
 
         private static TinyMapManager Map => Baidu.Meta.MCK.MetaCore.Singleton<TinyMapManager>.Inst;
 
-        // J42
         [Fact]
         public void ShowTip_ShowsTheLocalizedText_AndTheOnceTipIsShownOnlyOnceWithinItsTime()
         {
@@ -92,7 +91,6 @@ namespace Tests.App
             Assert.True(AppFixture.RunUntil(() => Tips.Shown.Count(t => t == key) == 2, 60));
         }
 
-        // J43
         [Theory]
         [InlineData("HidingWindowBag", ShortcutKeysManager.KeyType.Bag)]
         [InlineData("ShortkeyHidePhotoWindow", ShortcutKeysManager.KeyType.Photo)]
@@ -116,7 +114,6 @@ namespace Tests.App
             }
         }
 
-        // J44
         [Fact]
         public void GoToDestination_NavigatesToThePosition()
         {
@@ -124,7 +121,7 @@ namespace Tests.App
             Assert.Equal(new Vector3(4, 0, 9), Map.Destinations.Last());
         }
 
-        // J44, J40: the project's URL, its reply, and a failed reply
+        // The project's URL, its reply, and a failed reply
         [Theory]
         [InlineData(200, "{\"code\":0,\"data\":{\"project_id\":77,\"exitPositionInfo\":{\"start_x\":1.5,\"start_y\":2,\"start_z\":-3}}}", 1.5f, 2f, -3f)]
         [InlineData(200, "{\"code\":5,\"msg\":\"no such project\"}", 0f, 0f, 0f)]
@@ -148,7 +145,7 @@ namespace Tests.App
             }
         }
 
-        // J40: the share link's host switches on the run environment (the app's CopyShareLink RPC asks the key first)
+        // The share link's host switches on the run environment (the app's CopyShareLink RPC asks the key first)
         [Theory]
         [InlineData(Baidu.Meta.MCK.Environment.Protocol.RunEnvironment.TEST, "https://vrfe.example/xirang/app/share/vr?shareKey=k-1")]
         [InlineData(Baidu.Meta.MCK.Environment.Protocol.RunEnvironment.AUDIT, "https://vr.example/xirang/app/share/vr?shareKey=k-1")]
@@ -197,7 +194,6 @@ namespace Tests.App
             }
         }
 
-        // J45
         [Fact]
         public void TaskGoToDestination_Navigates_TipsAndSendsTheTaskWithItsFlagCleared()
         {
@@ -290,7 +286,7 @@ namespace Tests.App
             Assert.Empty(web.Data);
         }
 
-        // J46 (the PC window is left out: its GiftCenterPC posts to a fixed outside address, qrcode.example, on a thread)
+        // The PC window is left out: its GiftCenterPC posts to a fixed outside address, qrcode.example, on a thread.
         [Theory]
         [InlineData(Baidu.APPFramework.Utility.LoggerUtils.RuntimePlatform.VR, true, false)]
         [InlineData(Baidu.APPFramework.Utility.LoggerUtils.RuntimePlatform.Andorid, false, true)]
@@ -313,7 +309,6 @@ namespace Tests.App
             Assert.Equal(message, gift.Data.Count == 1);
         }
 
-        // J47
         [Fact]
         public void TransNPC_MovesThePlayer()
         {
@@ -324,7 +319,6 @@ namespace Tests.App
             origin.position = was;
         }
 
-        // J48
         [Theory]
         [InlineData(false, true)]
         [InlineData(true, false)]
@@ -350,7 +344,6 @@ namespace Tests.App
             }
         }
 
-        // J49
         [Theory]
         [InlineData(Baidu.APPFramework.Utility.LoggerUtils.RuntimePlatform.VR, true)]
         [InlineData(Baidu.APPFramework.Utility.LoggerUtils.RuntimePlatform.Win, false)]
@@ -371,7 +364,6 @@ namespace Tests.App
             Assert.Equal(shown, bracelet.MainActive);
         }
 
-        // J50
         [Fact]
         public void SCManagerUseProp_AddsThePropsComponentToTheScene()
         {
@@ -381,7 +373,6 @@ namespace Tests.App
             Assert.Equal(("AddComponent", "comp-42"), (service.Pending.Last().name, service.Pending.Last().componentId));
         }
 
-        // J51
         private static ActionEmojDataManager Emoji => Baidu.VR.Singleton<ActionEmojDataManager>.Instance;
 
         [Theory]
@@ -414,7 +405,6 @@ namespace Tests.App
             Assert.Equal(anchor, Emoji.Played.Last().anchor.name);
         }
 
-        // J52
         [Fact]
         public void MainUiState_EmojiPanelAndAlbumRead()
         {
@@ -426,7 +416,6 @@ namespace Tests.App
             Assert.Equal(0, Baidu.Meta.MCK.MainUI.StatusBar.PhotoRedDot);
         }
 
-        // J53
         [Fact]
         public void Reports_UploadTheirFields()
         {
@@ -447,7 +436,6 @@ namespace Tests.App
             Assert.Equal(("share", "photo", "r1", "img", "code9"), ((string)got[3]["event"], (string)got[3]["type"], (string)got[3]["res_id"], (string)got[3]["res_type"], (string)got[3]["share_code"]));
         }
 
-        // J54
         [Fact]
         public void CameraResetPlayerJoystick_RebindsTheMoveJoystickAfterAPause()
         {
@@ -472,7 +460,6 @@ namespace Tests.App
             Assert.Equal(inits + 1, ClientManager.JoystickInits);
         }
 
-        // J55
         [Fact]
         public void ShareImageToPlatform_SharesAndTipsWhenTheAppIsMissing()
         {
@@ -481,7 +468,6 @@ namespace Tests.App
             Assert.Equal("未安装此应用", Tips.Shown.Last());
         }
 
-        // J56
         [Fact]
         public void BeginnerGuide_HidesTheMainUiParts_AndShowsABubbleUnderTheStatusBar()
         {
@@ -516,7 +502,6 @@ namespace Tests.App
             }
         }
 
-        // J57
         [Fact]
         public void Xiaodu_StartsClosesAndOpensTheVoiceCheck()
         {
@@ -529,7 +514,6 @@ namespace Tests.App
             Assert.True(voice.WindowOpened);
         }
 
-        // J58
         [Fact]
         public void SetAvatarNameText_WritesTheFirstRolesName_OnlyWhenThereIsOne()
         {
@@ -561,7 +545,7 @@ namespace Tests.App
         }
     }
 
-    /// <summary>The scene behaviours of the slice (J36–J39, J59, J60) and the texts (J41).</summary>
+    /// <summary>The scene behaviours of the slice and the texts.</summary>
     [Collection("App")]
     public class UtilsMngrSceneTests
     {
@@ -583,7 +567,6 @@ namespace Tests.App
             return go;
         }
 
-        // J36
         [Fact]
         public void FlyingSaucer_FirstLogin_FliesToTheEndThenHides()
         {
@@ -611,7 +594,6 @@ namespace Tests.App
             Object.Destroy(ufo);
         }
 
-        // J37, J38
         [Theory]
         [InlineData(4, 0f, 1.3f)]
         [InlineData(100, 1.82f, 1.82f)]
@@ -656,7 +638,6 @@ namespace Tests.App
             Object.Destroy(avatar);
         }
 
-        // J39
         [Theory]
         [InlineData(HeadTopShowType.Firend, 0.63f, 1.51f, 1f)]
         [InlineData(HeadTopShowType.Name, 0f, 0f, 2f)]
@@ -745,7 +726,7 @@ namespace Tests.App
             Object.Destroy(pooled);
         }
 
-        // J38: on VR the bracelet (MainUIServiceAdaptor.TrySetCallBack) is told the height of a customised avatar
+        // On VR the bracelet (MainUIServiceAdaptor.TrySetCallBack) is told the height of a customised avatar
         [Fact]
         public void FriendMutual_OnVR_TellsTheBraceletTheAvatarsHeight()
         {
@@ -777,7 +758,7 @@ namespace Tests.App
             Assert.Equal(new[] { 1.82f }, told);
         }
 
-        // J41: the debug window's "create NPC" told the server's limit (code 1290) in the local text
+        // The debug window's "create NPC" told the server's limit (code 1290) in the local text
         [Theory]
         [InlineData(1290, true)]
         [InlineData(7, false)]
@@ -801,7 +782,6 @@ namespace Tests.App
             }
         }
 
-        // J41
         [Theory]
         [InlineData("LocalNpcCreatMaxNumErr", null, "创建NPC数量已达到上限")]
         [InlineData("NoSuchText", "confirm", "确定")]
@@ -811,7 +791,6 @@ namespace Tests.App
             Assert.Equal(text, HotfixLang.Instance.FormatErrorString(name, fallback));
         }
 
-        // J59
         [Fact]
         public void Initialize_PlaysTheIntro_ThroughPrivacyAndWelcome_ThenMarksItDone()
         {
@@ -826,7 +805,6 @@ namespace Tests.App
             Assert.True(AppFixture.RunUntil(() => PlayerPrefs.GetInt("Initalize") == 1, 200));
         }
 
-        // J60
         [Fact]
         public void Loading_OpensTheSceneSwitchScreenForTheCurrentSpace()
         {

@@ -340,7 +340,7 @@ namespace Hotfix.Standard
         {
             set
             {
-                if (DllMain.curPlatform == 1)
+                if (DllMain.curPlatform == PlatformPath.VR)
                 {
                     Baidu.VR.MoveTeleport moveTeleport = GameObject.FindObjectOfType<MoveTeleport>();
                     if (moveTeleport != null)

@@ -42,7 +42,7 @@ namespace Hotfix.Standard
         private void OnWindowLoadComplete(AsyncOperationHandle<GameObject> obj)
         {
             GameObject go = obj.Result;
-            if (DllMain.curPlatform == 1)
+            if (DllMain.curPlatform == PlatformPath.VR)
             {
                 BeginnerGuideVR script = go.GetComponent<BeginnerGuideVR>();
                 Singleton2<UIManager>.Instance.Open(go);
@@ -55,7 +55,7 @@ namespace Hotfix.Standard
                     InternalAddressable.ReleaseInstance(go);
                 };
             }
-            else if (DllMain.curPlatform == 2 || DllMain.curPlatform == 3)
+            else if (DllMain.curPlatform == PlatformPath.ANDROID || DllMain.curPlatform == PlatformPath.IOS)
             {
                 BeginnerGuideMobile script = go.GetComponent<BeginnerGuideMobile>();
                 Singleton2<UIManager>.Instance.Open(go);
@@ -67,7 +67,7 @@ namespace Hotfix.Standard
                     InternalAddressable.ReleaseInstance(go);
                 };
             }
-            else if (DllMain.curPlatform == 4 || DllMain.curPlatform == 5)
+            else if (DllMain.curPlatform == PlatformPath.WINDOWS || DllMain.curPlatform == PlatformPath.OSX)
             {
                 BeginnerGuidePC script = go.GetComponent<BeginnerGuidePC>();
                 Singleton2<UIManager>.Instance.Open(go);

@@ -785,7 +785,7 @@ namespace Hotfix.Standard
         ///VR手环展示相关
         public static void ShowVRMainPanel(bool isOpen) //判断是哪一个平台
         {
-            if (DllMain.curPlatform == 1)
+            if (DllMain.curPlatform == PlatformPath.VR)
             {
                 UIManager.Instance.braceletUI.SocketUITrans.SetBracelteMainActive(isOpen);
             }
@@ -962,11 +962,11 @@ namespace Hotfix.Standard
 
         public static void OpenGiftCenter()
         {
-            if (DllMain.curPlatform == 1)
+            if (DllMain.curPlatform == PlatformPath.VR)
             {
                 Baidu.Meta.MCK.UI.Utils.ShowTips("ShellGift_SafeTip");
             }
-            else if(DllMain.curPlatform == 2 || DllMain.curPlatform == 3)
+            else if(DllMain.curPlatform == PlatformPath.ANDROID || DllMain.curPlatform == PlatformPath.IOS)
             {
                 MessageDispatcher.SendMessage(SceneEvents.GotoGiftCenter.ToString());
             }

@@ -32,7 +32,7 @@ namespace Hotfix.Standard
                     {
                         JsonData userInfoListData = JsonMapper.ToObject(message);
                         // A missing "code" defaults to -1 and is treated as failure.
-                        int code = (int)userInfoListData.GetValue("code", -1);
+                        int code = userInfoListData.GetValue("code", -1);
                         if (code == 0)
                         {
                             if(userInfoListData.TryGetValue("data", out var jsonData)  && jsonData != null)

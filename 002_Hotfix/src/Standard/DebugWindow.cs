@@ -49,12 +49,12 @@ namespace Hotfix.Standard {
             Instance = this;
 
             // 使用UI_DebugWin的ExtralDatas中的obj字段初始化下面当前类的相应字段，避免使用gameobject.find、FindChild等查找UI组建
-            text = ((BaseMono.ExtralDatas[0].parama as Component).gameObject.GetComponent<Text>());
+            text = BaseMono.ExtralDatas[0].parama.gameObject.GetComponent<Text>();
             if (DllMain.curPlatform == Baidu.VR.Define.RuntimeMode.VRPlayer)
             {
-                vrInputField = ((BaseMono.ExtralDatas[1].parama as Component).gameObject.GetComponent<VrInputField>());
-                text_playerPos = ((BaseMono.ExtralDatas[2].parama as Component).gameObject.GetComponent<Text>());
-                versionInfo = ((BaseMono.ExtralDatas[3].parama as Component).gameObject.GetComponent<Text>());
+                vrInputField = BaseMono.ExtralDatas[1].parama.gameObject.GetComponent<VrInputField>();
+                text_playerPos = BaseMono.ExtralDatas[2].parama.gameObject.GetComponent<Text>();
+                versionInfo = BaseMono.ExtralDatas[3].parama.gameObject.GetComponent<Text>();
             }
             else if (DllMain.curPlatform == Baidu.VR.Define.RuntimeMode.Desktop ||
                 DllMain.curPlatform == Baidu.VR.Define.RuntimeMode.Vive ||
@@ -63,11 +63,11 @@ namespace Hotfix.Standard {
             {
                 // Desktop-style layout: 1 input, 2 target id, 3 position, 4 version. The VR layout
                 // has no target-id slot, so dstTest stays null there.
-                inputField = ((BaseMono.ExtralDatas[1].parama as Component).gameObject.GetComponent<InputField>());
+                inputField = BaseMono.ExtralDatas[1].parama.gameObject.GetComponent<InputField>();
                 inputField.caretBlinkRate = 1f; //插入光标闪烁率为秒的倒数
-                dstTest = ((BaseMono.ExtralDatas[2].parama as Component).gameObject.GetComponent<Text>());
-                text_playerPos = ((BaseMono.ExtralDatas[3].parama as Component).gameObject.GetComponent<Text>());
-                versionInfo = ((BaseMono.ExtralDatas[4].parama as Component).gameObject.GetComponent<Text>());
+                dstTest = BaseMono.ExtralDatas[2].parama.gameObject.GetComponent<Text>();
+                text_playerPos = BaseMono.ExtralDatas[3].parama.gameObject.GetComponent<Text>();
+                versionInfo = BaseMono.ExtralDatas[4].parama.gameObject.GetComponent<Text>();
 
                 dstTest.text = "";
                 dstobj = 0;

@@ -25,7 +25,7 @@ namespace Hotfix.Standard
         {
             // Expects the first extra data entry to hold a component on an object with an
             // Animator.
-            _animator = ((Component)BaseMono.ExtralDatas[0].parama).GetComponent<Animator>();
+            _animator = BaseMono.ExtralDatas[0].parama.GetComponent<Animator>();
 
             inputMode(true);
             //初始化状态下锁定玩家

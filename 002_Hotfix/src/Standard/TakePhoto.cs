@@ -83,7 +83,7 @@ namespace Hotfix.Standard
             long i = 1;
             // The product of the 16 bytes plus one overflows long without a check, so it wraps.
             foreach (byte b in Guid.NewGuid().ToByteArray())
-                i *= ((int)b + 1);
+                i *= (b + 1);
             return string.Format(@"{0:x}", i - DateTime.Now.Ticks);
         }
 

@@ -290,7 +290,7 @@ namespace Hotfix.Standard
                 return FormatTime(totalSeconds);
             }
 
-            int mm = (int)totalSeconds / 60;
+            int mm = totalSeconds / 60;
             string strMM = mm < 10 ? "0" + mm.ToString() : mm.ToString();
             int ss = totalSeconds - mm * 60;
             string strSS = ss < 10 ? "0" + ss.ToString() : ss.ToString();
@@ -299,9 +299,9 @@ namespace Hotfix.Standard
 
         public static string FormatTime(int totalSeconds)
         {
-            int hh = (int)totalSeconds / 3600;
+            int hh = totalSeconds / 3600;
             string strHH = hh < 10 ? "0" + hh.ToString() : hh.ToString();
-            int mm = (int)(totalSeconds - hh * 3600) / 60;
+            int mm = (totalSeconds - hh * 3600) / 60;
             string strMM = mm < 10 ? "0" + mm.ToString() : mm.ToString();
             int ss = totalSeconds - (hh * 3600) - mm * 60;
             string strSS = ss < 10 ? "0" + ss.ToString() : ss.ToString();
@@ -1389,7 +1389,7 @@ namespace Hotfix.Standard
             for (int px = 0; px < rpixels.Length; px++)
             {
                 rpixels[px] = source.GetPixelBilinear(incX * ((float)px % targetWidth),
-                    incY * ((float)Mathf.Floor(px / targetWidth)));
+                    incY * Mathf.Floor(px / targetWidth));
             }
             result.SetPixels(rpixels, 0);
             result.Apply();

@@ -59,7 +59,7 @@ namespace Hotfix.Standard.Event
                 // The network object comes back as a plain component. Its Zion NetworkObject
                 // component is fetched from the same GameObject and given to the caller (none on a
                 // failed create).
-                createObject.response?.Invoke(errorCode, message, ((Component)obj)?.GetComponent<Baidu.VR.Zion.NetworkObject>());
+                createObject.response?.Invoke(errorCode, message, obj?.GetComponent<Baidu.VR.Zion.NetworkObject>());
             });
         }
         private void OnDestroyObject(IMessage rMessage)

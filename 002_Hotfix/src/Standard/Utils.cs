@@ -1131,19 +1131,17 @@ namespace Hotfix.Standard
 		//客户端之间转发CMD
 		public static void C2sCmd(string cmd)
 		{
-			var newCmd = cmd;
 			List<ulong> instanceIds = new List<ulong>();
 			instanceIds.Add(GlobalData.Instance.Me.NetworkId);
-			SendSyncObjectCmd(newCmd, instanceIds);
+			SendSyncObjectCmd(cmd, instanceIds);
 		}
 
         //任务NPC SendCmd return
         public static void Transfer(string cmd)
         {
-            var newCmd = cmd;
             List<ulong> instanceIds = new List<ulong>();
             instanceIds.Add(GlobalData.Instance.Me.NetworkId);
-            SendSyncObjectCmd(newCmd, instanceIds);
+            SendSyncObjectCmd(cmd, instanceIds);
         }
 
         public static void TransNPC(Vector3 pos)
@@ -1199,10 +1197,9 @@ namespace Hotfix.Standard
             if (!string.IsNullOrEmpty(command))
             {
                 var xcmd = "#server_gm " + command;
-                var newCmd = xcmd;
                 List<ulong> instanceIds = new List<ulong>();
                 instanceIds.Add(GlobalData.Instance.Me.NetworkId);
-                SendSyncObjectCmd(newCmd, instanceIds);
+                SendSyncObjectCmd(xcmd, instanceIds);
             }
         }
 
@@ -1477,8 +1474,7 @@ namespace Hotfix.Standard
         public static long GetTimeStamp()
         {
             TimeSpan ts = DateTime.Now - new DateTime(1970, 1, 1, 0, 0, 0, 0).ToLocalTime();
-            long millis = Convert.ToInt64(ts.TotalSeconds);
-            return millis;
+            return Convert.ToInt64(ts.TotalSeconds);
         }
 
         public static bool SequenceEqual<TKey, TValue>(this IEnumerable<KeyValuePair<TKey, TValue>> first, IEnumerable<KeyValuePair<TKey, TValue>> second, IEqualityComparer<TValue> valueComparer)

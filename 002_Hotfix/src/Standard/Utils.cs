@@ -99,8 +99,8 @@ namespace Hotfix.Standard
 
         public static void ForEachChild<T>(this Transform target,Action<T,int> action) where T:MonoBehaviour
         {
-            int random = target.childCount;
-            for (int i = 0; i < random; i++)
+            int childCount = target.childCount;
+            for (int i = 0; i < childCount; i++)
             {
                 action?.Invoke(target.GetChild(i).GetComponent<T>(), i);
                 
@@ -109,8 +109,8 @@ namespace Hotfix.Standard
         
         public static void ForEachChildXR<T>(this Transform target,Action<T,int> action) where T : XRBehaviour
         {
-            int random = target.childCount;
-            for (int i = 0; i < random; i++)
+            int childCount = target.childCount;
+            for (int i = 0; i < childCount; i++)
             {
                 action?.Invoke(target.GetChild(i).GetComponent<T>(), i);
                 
@@ -370,10 +370,10 @@ namespace Hotfix.Standard
 
         public static int DataDiff(DateTime dateBegin, DateTime dateEnd)
         {
-            TimeSpan dateDiff = new TimeSpan(dateBegin.Ticks);
-            TimeSpan dateDiff1 = new TimeSpan(dateEnd.Ticks);
-            TimeSpan dateDiff2 = dateDiff.Subtract(dateDiff1).Duration();
-            return (int)dateDiff2.TotalMilliseconds / 1000;
+            TimeSpan beginSpan = new TimeSpan(dateBegin.Ticks);
+            TimeSpan endSpan = new TimeSpan(dateEnd.Ticks);
+            TimeSpan diff = beginSpan.Subtract(endSpan).Duration();
+            return (int)diff.TotalMilliseconds / 1000;
         }
 
         /// <summary>

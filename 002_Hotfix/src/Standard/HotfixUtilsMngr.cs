@@ -186,8 +186,8 @@ namespace Hotfix.Standard
             Args1 args = (Args1)rMessage.Data;
 
             // arg1 is unboxed as a Vector3 position and passed straight on.
-            var projId = (Vector3)args.arg1;
-            Utils.TransNPC(projId);
+            var pos = (Vector3)args.arg1;
+            Utils.TransNPC(pos);
         }
 
         public void TaskGoToDestination(IMessage rMessage)

@@ -72,10 +72,10 @@ namespace Hotfix.Standard
         private void SendPicture(Texture2D newTexture)
         {
             // The capture is sent as a Base64 string of the JPG bytes.
-            string tempString = Convert.ToBase64String(newTexture.EncodeToJPG());
-            Baidu.Meta.MCK.MetaCore.Message.UploadPhoto birthdayMessage = new Baidu.Meta.MCK.MetaCore.Message.UploadPhoto();
-            birthdayMessage.photo = tempString;
-            MessageDispatcher.SendMessageData("UploadPhoto", birthdayMessage);
+            string photoBase64 = Convert.ToBase64String(newTexture.EncodeToJPG());
+            Baidu.Meta.MCK.MetaCore.Message.UploadPhoto uploadPhoto = new Baidu.Meta.MCK.MetaCore.Message.UploadPhoto();
+            uploadPhoto.photo = photoBase64;
+            MessageDispatcher.SendMessageData("UploadPhoto", uploadPhoto);
         }
 
         public static string GuidTo16String()

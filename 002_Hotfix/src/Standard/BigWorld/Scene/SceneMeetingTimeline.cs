@@ -150,10 +150,10 @@ namespace Hotfix.Standard.BigWorld.Scene
             return clone.transform;
         }
 
-        void UseCamera(Transform anchor)
+        void UseCamera(Transform vcam)
         {
             // The brain takes the chosen camera's pose by becoming its child at zero offset.
-            brain.SetParent(anchor);
+            brain.SetParent(vcam);
             brain.localPosition = Vector3.zero;
             brain.localEulerAngles = Vector3.zero;
         }

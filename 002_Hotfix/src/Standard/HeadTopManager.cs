@@ -179,7 +179,7 @@ namespace Hotfix.Standard
                 // enumerator.
                 if(var.Value.worldPosition == null )
                 {
-                    desgame.Add(var.Key);
+                    staleLabels.Add(var.Key);
                     continue;
                 }
                 //计算距离 如果距离判断 > 最大显示距离 这隐藏掉自己
@@ -210,11 +210,11 @@ namespace Hotfix.Standard
                 }
             }
             // Entries queued during the pass are removed now that enumeration has finished.
-            if(desgame.Count > 0){
-                for(int i = 0;i < desgame.Count;i++){
-                    Close(desgame[i], HeadTopShowType.Name);
+            if(staleLabels.Count > 0){
+                for(int i = 0;i < staleLabels.Count;i++){
+                    Close(staleLabels[i], HeadTopShowType.Name);
                 }
-                desgame.Clear();
+                staleLabels.Clear();
             }
         }
 
@@ -235,7 +235,7 @@ namespace Hotfix.Standard
                 return false;
         }
 
-        List<GameObject> desgame = new List<GameObject>();
+        List<GameObject> staleLabels = new List<GameObject>();
     }
 
 }

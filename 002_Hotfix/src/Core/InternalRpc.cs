@@ -125,12 +125,12 @@ namespace Hotfix.Core
             JsonData data = JsonMapper.ToObject(message);
             // A missing id defaults to 0, which never matches a stored callback, so the reply is
             // ignored.
-            int id = (int)data.GetValue("id", 0);
-            int errorCode = (int)data.GetValue("errorCode", 0);
-            string param = (string)data.GetValue("param", string.Empty);
+            int id = data.GetValue("id", 0);
+            int errorCode = data.GetValue("errorCode", 0);
+            string param = data.GetValue("param", string.Empty);
             // When reserve is true the callback stays registered and can receive further replies
             // with the same id.
-            bool reserve = (bool)data.GetValue("reserve", false);
+            bool reserve = data.GetValue("reserve", false);
 
             if (mapCallback.ContainsKey(id))
             {

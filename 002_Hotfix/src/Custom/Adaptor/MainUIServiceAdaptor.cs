@@ -406,14 +406,12 @@ namespace Hotfix.Custom.Adaptor
         }
         public void ShowAvatarResetParent(GameObject comp)
         {
-            var temp = comp.transform.GetComponent<Standard.UI.IntegratedPanels.IntegratedPanel_ShowAvatar>();
-            temp?.ResetParent();
+            comp.transform.GetComponent<Standard.UI.IntegratedPanels.IntegratedPanel_ShowAvatar>()?.ResetParent();
         }
 
         public void ShowAvatarOnPanelOpen(GameObject comp)
         {
-            var temp = comp.transform.GetComponent<Standard.UI.IntegratedPanels.IntegratedPanel_ShowAvatar>();
-            temp?.OnPanelOpen();
+            comp.transform.GetComponent<Standard.UI.IntegratedPanels.IntegratedPanel_ShowAvatar>()?.OnPanelOpen();
         }
     }
 }

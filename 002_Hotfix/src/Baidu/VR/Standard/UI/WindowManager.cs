@@ -143,14 +143,12 @@ namespace Baidu.VR.Standard.UI
                     var popWindow = go.GetComponent<PopWindowBase>();
                     if (popWindow != null)
                     {
-                        var ui = popWindow;
-
                         var popObj = PopUIManager.Inst.GetTop();
                         // A top equal to a default PopObj counts as no pop entry. The window then
                         // stays hidden and an error is logged.
                         if (!popObj.Equals(new PopObj()))
                         {
-                            PopUIManager.Inst.ShowNextInStack(ui);
+                            PopUIManager.Inst.ShowNextInStack(popWindow);
                         }
                         else
                         {

@@ -134,7 +134,7 @@ namespace Hotfix.Custom.Adaptor
         private IEnumerator CreateRole(System.Action begin, System.Action<GameObject> loaded, System.Action end)
         {
             begin?.Invoke();
-            if (Baidu.APPFramework.Utility.App.Platform == 1)
+            if (Baidu.APPFramework.Utility.App.Platform == PlatformPath.VR)
             {
                 yield return new CheckCreateName(loaded);
             }

@@ -34,9 +34,9 @@ namespace Hotfix.Standard.NPC
         {
             base.Awake();
             // Awake throws if any of these slots is missing or is not a Component.
-            mpc = (BaseMono.ExtralDatas[1].parama as Component).GetComponent<MediaPlayerCtrl>();
-            videoImage = (BaseMono.ExtralDatas[2].parama as Component).gameObject;
-            imageImage = (BaseMono.ExtralDatas[3].parama as Component).gameObject;
+            mpc = BaseMono.ExtralDatas[1].parama.GetComponent<MediaPlayerCtrl>();
+            videoImage = BaseMono.ExtralDatas[2].parama.gameObject;
+            imageImage = BaseMono.ExtralDatas[3].parama.gameObject;
 
             mpc.OnVideoFirstFrameReady += OnVideoFirstFrameReady;
             mpc.m_eventOnEnd.AddListener(OnVideoEnd);

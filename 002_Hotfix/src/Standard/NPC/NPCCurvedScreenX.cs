@@ -35,10 +35,10 @@ namespace Hotfix.Standard.NPC
         public override void Awake()
         {
             base.Awake();
-            mpc = (BaseMono.ExtralDatas[1].parama as Component).GetComponent<MediaPlayerCtrlX>();
+            mpc = BaseMono.ExtralDatas[1].parama.GetComponent<MediaPlayerCtrlX>();
             mpc.OnVideoFirstFrameReady += OnVideoFirstFrameReady;
-            videoImage = (BaseMono.ExtralDatas[2].parama as Component).gameObject;
-            imageImage = (BaseMono.ExtralDatas[3].parama as Component).gameObject;
+            videoImage = BaseMono.ExtralDatas[2].parama.gameObject;
+            imageImage = BaseMono.ExtralDatas[3].parama.gameObject;
         }
 
         public override void OnDestroy()

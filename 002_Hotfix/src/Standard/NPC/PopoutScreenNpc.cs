@@ -21,8 +21,8 @@ namespace Hotfix.Standard.NPC
         {
             // ExtralDatas slot 0 must hold the networked object and slot 1 the trigger listener; a
             // different order or a missing slot throws here.
-            _obj = (BaseMono.ExtralDatas[0].parama as Component).GetComponent<NetworkObject>();
-            _eventListener = (BaseMono.ExtralDatas[1].parama as Component).GetComponent<TeleportEventListener>();
+            _obj = BaseMono.ExtralDatas[0].parama.GetComponent<NetworkObject>();
+            _eventListener = BaseMono.ExtralDatas[1].parama.GetComponent<TeleportEventListener>();
             _obj.OnReceiveVarPool += OnReceiveVarPool;
             _eventListener.onTriggerClick += PopoutWindow;
         }

@@ -37,7 +37,7 @@ namespace Hotfix.Standard.NPC
 
         public override void Awake()
         {
-            _obj = (BaseMono.ExtralDatas[0].parama as Component).GetComponent<NetworkObject>();
+            _obj = BaseMono.ExtralDatas[0].parama.GetComponent<NetworkObject>();
             npcId = (int)_obj.Id;
 
             // The lambda parameter shadows the field and is ignored; every like message calls Vote
@@ -73,7 +73,7 @@ namespace Hotfix.Standard.NPC
                 if (varObjUrl != null && varObjUrl.Var is string)
                 {
                     PosterUrl = (string)varObjUrl.Var;
-                    XRnpc.GetInstance().SetUrl((int)npcId, PosterUrl);
+                    XRnpc.GetInstance().SetUrl(npcId, PosterUrl);
                 }
             }
 
@@ -125,8 +125,8 @@ namespace Hotfix.Standard.NPC
                         // Count is bumped locally rather than refetched, so it drifts from the
                         // server if others vote meanwhile.
                         initialLikeNum += 1;
-                        XRnpc.GetInstance().SetLikeNumber((int)npcId, initialLikeNum);
-                        XRnpc.GetInstance().SetCanLike((int)npcId, true);
+                        XRnpc.GetInstance().SetLikeNumber(npcId, initialLikeNum);
+                        XRnpc.GetInstance().SetCanLike(npcId, true);
                         onVoteSuccess?.Invoke();
                     }
                     else
@@ -134,7 +134,7 @@ namespace Hotfix.Standard.NPC
                         onVoteFailed?.Invoke();
                     }
                     // Reported after the success or failure callbacks, for both outcomes.
-                    XRnpc.GetInstance().SetGiveALikeResult((int)npcId, isVoted);
+                    XRnpc.GetInstance().SetGiveALikeResult(npcId, isVoted);
                     
                 }
             };
@@ -167,15 +167,15 @@ namespace Hotfix.Standard.NPC
                         // Mirror of Vote: a successful cancel lowers the local count by one and
                         // clears the liked state.
                         initialLikeNum -= 1;
-                        XRnpc.GetInstance().SetLikeNumber((int)npcId, initialLikeNum);
-                        XRnpc.GetInstance().SetCanLike((int)npcId, false);
+                        XRnpc.GetInstance().SetLikeNumber(npcId, initialLikeNum);
+                        XRnpc.GetInstance().SetCanLike(npcId, false);
                         onCancelVoteSuccess?.Invoke();
                     }
                     else
                     {
                         onCancelFailed?.Invoke();
                     }
-                    XRnpc.GetInstance().SetGiveALikeResult((int)npcId, isVoteCanceled);
+                    XRnpc.GetInstance().SetGiveALikeResult(npcId, isVoteCanceled);
                 }
             };
             MessageDispatcher.SendMessageData("NewHTTP", vote);
@@ -202,8 +202,8 @@ namespace Hotfix.Standard.NPC
                             {
                                 // 投票数量获取成功
                                 initialLikeNum = (int)rsp.data.vote_num;
-                                XRnpc.GetInstance().SetCanLike((int)npcId, rsp.data.voted);
-                                XRnpc.GetInstance().SetLikeNumber((int)npcId, initialLikeNum);
+                                XRnpc.GetInstance().SetCanLike(npcId, rsp.data.voted);
+                                XRnpc.GetInstance().SetLikeNumber(npcId, initialLikeNum);
                             }
                             else
                             {

@@ -16,7 +16,7 @@ namespace Hotfix.Standard.NPC.Conference
         public override void Awake() {
             // ExtralDatas[0].parama must be a Component whose GameObject has a NetworkObject, or
             // this throws.
-            _networkObject = ((UnityEngine.Component)BaseMono.ExtralDatas[ 0 ].parama).gameObject.GetComponent<NetworkObject>();
+            _networkObject = BaseMono.ExtralDatas[ 0 ].parama.gameObject.GetComponent<NetworkObject>();
             _networkObject.OnReceiveVarPool += OnReceiveVarPool;
         }
 

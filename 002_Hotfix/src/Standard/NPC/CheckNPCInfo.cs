@@ -158,8 +158,8 @@ namespace Hotfix.Standard.NPC
 						}
 						break;
 					case "audio_effects":
-						string type = item.GetValue(key, "");
-						string[] array = type.Split(',');
+						string audioEffects = item.GetValue(key, "");
+						string[] array = audioEffects.Split(',');
 						for (int i = 0; i < Math.Min(array.Length, info.audio_effects.Count); i++)
 						{
 							info.audio_effects[i] = array[i];
@@ -451,17 +451,17 @@ namespace Hotfix.Standard.NPC
 			
 		public static Baidu.Meta.MCK.MetaCore.MapObjectInfo InitMapObjectInfo(Baidu.Meta.MCK.MetaCore.MapObjectInfo obj)
 		{
-			Baidu.Meta.MCK.MetaCore.MapObjectInfo txt = obj;
-			if (txt == null)
-				txt = new Baidu.Meta.MCK.MetaCore.MapObjectInfo();
+			Baidu.Meta.MCK.MetaCore.MapObjectInfo info = obj;
+			if (info == null)
+				info = new Baidu.Meta.MCK.MetaCore.MapObjectInfo();
 
-			if (txt.Object == null)
-				txt.Object = new Baidu.Meta.MCK.MetaCore.ObjectInfo();
+			if (info.Object == null)
+				info.Object = new Baidu.Meta.MCK.MetaCore.ObjectInfo();
 
-			if (txt.Object.Pool == null)
-				txt.Object.Pool = new Baidu.Meta.MCK.MetaCore.VarPool();
+			if (info.Object.Pool == null)
+				info.Object.Pool = new Baidu.Meta.MCK.MetaCore.VarPool();
 
-			return txt;
+			return info;
 		}
 		
 		/// <summary>

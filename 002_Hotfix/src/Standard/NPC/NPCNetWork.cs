@@ -199,17 +199,17 @@ namespace Hotfix.Standard.NPC
                 {
                     if (Singleton2<Player>.Instance != null)
                     {
-                        float dis = 0;
-                        float.TryParse(angle, out dis);
+                        float coneAngle = 0;
+                        float.TryParse(angle, out coneAngle);
                         // Zero, negative or unparsable angles switch the check off.
-                        if (dis > 0)
+                        if (coneAngle > 0)
                         {
                             Transform headTransform = Singleton2<Player>.Instance.trackingOriginTransform;
                             Vector3 playerdir = (BaseMono.transform.position - headTransform.position).normalized;
                             Vector3 local = headTransform.forward.normalized;
                             // The setting is the full cone width, so it is halved: 90 allows up to
                             // 45 degrees either side of the facing direction.
-                            return Mathf.Acos(Vector3.Dot(playerdir, local)) * Mathf.Rad2Deg < dis / 2;
+                            return Mathf.Acos(Vector3.Dot(playerdir, local)) * Mathf.Rad2Deg < coneAngle / 2;
                         }
                     }
                 }

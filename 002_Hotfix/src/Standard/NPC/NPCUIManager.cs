@@ -565,14 +565,14 @@ namespace Hotfix.Standard.NPC
             ConversationsData conversationsData = new ConversationsData();
             if (json.TryGetValue("dialog", out JsonData dialog))
             {
-                if (dialog.TryGetValue("text_list", out JsonData text_one))
+                if (dialog.TryGetValue("text_list", out JsonData textList))
                 {
-                    if (text_one.IsArray)
+                    if (textList.IsArray)
                     {
                         conversationsData.dialogs = new List<DialogueInfo>();
-                        for (int i = 0; i < text_one.Count; i++)
+                        for (int i = 0; i < textList.Count; i++)
                         {
-                            string txtId = text_one[i].ToString();
+                            string txtId = textList[i].ToString();
                             DialogueInfo info = Singleton<NPCManager>.Inst.GetDialogueByID(txtId);
                             if (info == null)
                                 continue;

@@ -80,13 +80,13 @@ namespace Hotfix.Standard.NPC
 
             // The id arrives as long and is cut to int; body must be rebuilt here because Vote and
             // CancelVote send it as is.
-            if (varPool.AllVars.TryGetValue("usr.url.develop_vote_id", out VarObj varObj12))
+            if (varPool.AllVars.TryGetValue("usr.url.develop_vote_id", out VarObj varObjVoteId))
             {
-                if (varObj12 != null && varObj12.Var is long)
+                if (varObjVoteId != null && varObjVoteId.Var is long)
                 {
                     // Values above int.MaxValue wrap, so the id sent differs from the one
                     // received.
-                    autoId = (int)(long)varObj12.Var;
+                    autoId = (int)(long)varObjVoteId.Var;
                     // 构建投票请求
                     var responseData = new JsonData();
                     responseData["auto_id"] = autoId;

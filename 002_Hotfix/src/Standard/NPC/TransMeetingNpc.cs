@@ -185,8 +185,8 @@ namespace Hotfix.Standard.NPC
             }
 #if UNITY_EDITOR || ZION_SHOW_LOG
 
-            foreach (var ssss in meetingItems)
-                LoggerUtils.Log("meetingItems:" + ssss.destination);
+            foreach (var item in meetingItems)
+                LoggerUtils.Log("meetingItems:" + item.destination);
 #endif
             // Sort the meetingItems list based on startTime
             // 排序

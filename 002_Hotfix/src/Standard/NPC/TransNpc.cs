@@ -316,8 +316,7 @@ namespace Hotfix.Standard.NPC
         /// The message data must be a boxed Int64 project id; any other type makes the cast throw.
         /// </summary>
         protected override void DownloadFinish( com.ootii.Messages.IMessage rMessage ) {
-            var data = rMessage.Data;
-            var projId = (Int64)data;
+            var projId = (Int64)rMessage.Data;
             if ( projectID == projId && playerEnter ) {
                 Singleton<Hotfix.Standard.UI.ZoneDownload_UIManager>.Inst.ClearNew( projId );
                 Transfer();

@@ -39,7 +39,7 @@ namespace Hotfix.Standard.NPC
         {
             // On platform 1 the distance is measured from the headset. On other platforms it is
             // measured from the third-person camera.
-            if (DllMain.curPlatform == 1)
+            if (DllMain.curPlatform == PlatformPath.VR)
             {
                 player = Singleton2<Player>.Instance.hmdTransform;
             }

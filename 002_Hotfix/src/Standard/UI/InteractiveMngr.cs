@@ -243,12 +243,12 @@ namespace Hotfix.Standard.UI
         {
             var data = (ArrayList)rMessage.Data;
             GameObject cabinetObj = (GameObject)data[0];
-            GameObject add1 = (GameObject)data[1];
-            GameObject add2 = (GameObject)data[2];
+            GameObject itemRoot = (GameObject)data[1];
+            GameObject cameraRoot = (GameObject)data[2];
             var comp = cabinetObj.AddComponent<CabinetComponent>();
             comp.cabinetObj= cabinetObj;
-            comp.itemRoot= add1;
-            comp.cameraRoot= add2;
+            comp.itemRoot= itemRoot;
+            comp.cameraRoot= cameraRoot;
         }
     }
 }

@@ -58,20 +58,20 @@ namespace Hotfix.Standard.UI.NPC
             // The show/hide logic in NameLook is paused until the rank icon has loaded, or at once
             // when there is none; if the load fails it stays paused.
             IsIgnoreTween = true;
-            var ss = npc.Info;
+            var info = npc.Info;
             Utils.SetActive(hightIcon, true);
             hightIcon.enabled = false;
             hightSmallIcon.enabled = false;
             // The rank icon is left disabled and inactive so the sprite of an earlier NPC cannot
             // show before the new one loads.
             Utils.SetActive(hightIcon, false);
-            if (!String.IsNullOrEmpty(ss.title_icon))
+            if (!String.IsNullOrEmpty(info.title_icon))
             {
-                InternalAddressable.LoadAssetAsync<Sprite>(ss.title_icon).Completed += (AsyncOperationHandle<Sprite> result) =>
+                InternalAddressable.LoadAssetAsync<Sprite>(info.title_icon).Completed += (AsyncOperationHandle<Sprite> result) =>
                 {
                     if (result.Status != AsyncOperationStatus.Succeeded)
                     {
-                        LoggerUtils.LogError("NPC NPCUIItemCharacterAttributes info.title_icon=" + ss.title_icon);
+                        LoggerUtils.LogError("NPC NPCUIItemCharacterAttributes info.title_icon=" + info.title_icon);
 
                     }
                     else
@@ -100,16 +100,16 @@ namespace Hotfix.Standard.UI.NPC
             {
                 IsIgnoreTween = false;
             }
-            if (String.IsNullOrEmpty(ss.title))
+            if (String.IsNullOrEmpty(info.title))
             {
                 typeOfWork.gameObject.SetActive(false);
             }
             else
             {
                 typeOfWork.gameObject.SetActive(true);
-                workName.text = ss.title;
+                workName.text = info.title;
             }
-            rolenName.text = ss.name;
+            rolenName.text = info.name;
         }
 
         private bool IsValidInteractArea

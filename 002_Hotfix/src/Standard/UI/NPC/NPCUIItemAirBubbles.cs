@@ -74,12 +74,12 @@ namespace Hotfix.Standard.UI.NPC
         public override void InitData(Standard.NPC.NPCObject npc, object obj)
         {
             base.InitData(npc, obj);
-            var tt= npc.Info;
-            var spe = obj as Standard.NPC.Data.DialogueInfo;
-            var txt = spe.text;
+            var info= npc.Info;
+            var dialogueInfo = obj as Standard.NPC.Data.DialogueInfo;
+            var txt = dialogueInfo.text;
             if (String.IsNullOrEmpty(txt))
             {
-                ShowExpressions(spe.face_icon);
+                ShowExpressions(dialogueInfo.face_icon);
             }
             else
             {
@@ -90,7 +90,7 @@ namespace Hotfix.Standard.UI.NPC
                 // Split never returns null or an empty array, so this guard does not stop an empty
                 // segment; a segment of "" is still shown for the base stay time.
                 if (diaTxts == null || diaTxts.Length == 0) return;
-                nowNPC.PlayAudio(spe,"");
+                nowNPC.PlayAudio(dialogueInfo,"");
                 if (seq != null)
                 {
                     // A running segment timer from the previous dialogue is finished first so it

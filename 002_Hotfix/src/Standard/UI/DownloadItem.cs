@@ -280,15 +280,13 @@ namespace Hotfix.Standard.UI
                     _status.text = Utils.GetText("ZoneDownload_Status_Pause");
                     _slider.fillRect = _fillYellow;
                     SetPauseBtnEnable(true);
-                    var lastSibIndex = _normal_btn_area.transform.childCount - 1;
-                    _btnDownload.transform.SetSiblingIndex(lastSibIndex);
+                    _btnDownload.transform.SetSiblingIndex(_normal_btn_area.transform.childCount - 1);
                     break;
                 case DownLoadStatus.DOWNLOAD:
                     _status.text = Utils.GetText("ZoneDownload_Status_Download");
                     _slider.fillRect = _fillGreen;
                     SetPauseBtnEnable(true);
-                    var lastSIdx = _normal_btn_area.transform.childCount - 1;
-                    _btnPause.transform.SetSiblingIndex(lastSIdx);
+                    _btnPause.transform.SetSiblingIndex(_normal_btn_area.transform.childCount - 1);
                     break;
                 // A waiting task always shows an empty grey bar, whatever curSize says.
                 case DownLoadStatus.WAIT:

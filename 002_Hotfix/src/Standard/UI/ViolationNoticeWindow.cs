@@ -27,8 +27,7 @@ namespace Hotfix.Standard.UI
             // Start; each call adds the close listener again.
             Start();
 
-            long judegViolationNum = ViolationNum;
-            switch (judegViolationNum)
+            switch (ViolationNum)
             {
                 // A count of 0 leaves all texts in their current state, and 1, 2 and anything
                 // above 2 (negatives included) each pick a single text.

@@ -42,8 +42,7 @@ namespace Hotfix.Standard.UI.NPC
             base.InitData(npc, obj);
             var info = npc.Info;
             DialogueInfo diaInfo = obj as DialogueInfo;
-            string txt = diaInfo.text;
-            _showTxt.text = txt;
+            _showTxt.text = diaInfo.text;
             _name.text = info.name;
             _workName.text = info.title;
             // Resets the scroll position so a new text starts at the top.

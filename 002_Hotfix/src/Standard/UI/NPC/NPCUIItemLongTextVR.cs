@@ -49,8 +49,7 @@ namespace Hotfix.Standard.UI.NPC
             nowNPC = npc;
             var info = npc.Info;
             DialogueInfo diaInfo = obj as DialogueInfo;
-            string txt = diaInfo.text;
-            _showTxt.text = txt;
+            _showTxt.text = diaInfo.text;
             ShowDetail(false);
         }
         public override Vector3 BubbleHightOffset { get; set; } = new Vector2(0, 0);

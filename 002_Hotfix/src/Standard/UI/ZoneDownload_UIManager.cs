@@ -352,7 +352,7 @@ namespace Hotfix.Standard.UI
 
                 // On platform 1 all UI is closed after a go-to, including when the navigation
                 // request is still pending.
-                if (DllMain.curPlatform == 1)
+                if (DllMain.curPlatform == PlatformPath.VR)
                 {
                     UIManager.Instance.CloseAllUI();
                 }
@@ -418,7 +418,7 @@ namespace Hotfix.Standard.UI
                 var g = obj.Result;
                 g.GetComponent<DownloadTopPin>().RefreshUI(data);
 
-                if (DllMain.curPlatform == 1)
+                if (DllMain.curPlatform == PlatformPath.VR)
                 {
                     UIManager.Instance.braceletUI.AddMessage(g);
                 }
@@ -473,7 +473,7 @@ namespace Hotfix.Standard.UI
 
                     if (needUpdate)
                     {
-                        if (DllMain.curPlatform == 1)
+                        if (DllMain.curPlatform == PlatformPath.VR)
                         {
                             Utils.SpaceDownload(projectId, updateSize, totalSize);
                         }

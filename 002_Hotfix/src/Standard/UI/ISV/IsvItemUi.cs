@@ -37,7 +37,7 @@ namespace Hotfix.Standard.UI.ISV
             nullIcon = BaseMono.ExtralDatas[4].parama.gameObject;
             // Slot 5 is read only on platform 1, so mengban stays null elsewhere and must only be
             // touched behind the same platform check.
-            if (DllMain.curPlatform == 1)
+            if (DllMain.curPlatform == PlatformPath.VR)
             {
                 mengban = BaseMono.ExtralDatas[5].parama.gameObject;
             }
@@ -130,7 +130,7 @@ namespace Hotfix.Standard.UI.ISV
         /// </summary>
         private void SetMengBan(IMessage m = null)
         {
-            if (DllMain.curPlatform != 1)
+            if (DllMain.curPlatform != PlatformPath.VR)
             {
             }
             else
@@ -153,7 +153,7 @@ namespace Hotfix.Standard.UI.ISV
             {
                 // In VR the click only marks the pick; moving happens after the confirm button.
                 // Elsewhere the click moves at once.
-                if (DllMain.curPlatform == 1)
+                if (DllMain.curPlatform == PlatformPath.VR)
                 {
                     IsvUIManager.Inst.vrClickData = info;
                     Baidu.Meta.MCK.MetaCore.Utils.Send(IsvMsg.ISV_MSG_VRCLICKSHOWIMGITEM.ToString(), info);

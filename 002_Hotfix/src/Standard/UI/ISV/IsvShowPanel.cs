@@ -26,7 +26,7 @@ namespace Hotfix.Standard.UI.ISV
             m_Item = Utils.Get(0, this);
             _downloadDynamicList = Utils.Get(1, this);
             _ScrollBar = Utils.Get(2, this);
-            if (DllMain.curPlatform == 1)
+            if (DllMain.curPlatform == PlatformPath.VR)
             {
                 // The confirm button exists only on platform 1; SetVrConfirmBtn checks for null
                 // for the other platforms.
@@ -35,7 +35,7 @@ namespace Hotfix.Standard.UI.ISV
             m_dataList = IsvUIManager.Inst.datas;
 
             var pulllUIListenr = _downloadDynamicList.GetComponent<DynamicInfinityListRenderer>();
-            if (DllMain.curPlatform == 1)
+            if (DllMain.curPlatform == PlatformPath.VR)
             {
                 // VR uses a smaller cell size, spacing and four columns; other platforms use five.
                 SetParam(pulllUIListenr, m_Item, false, 120f, 178f, 20f, 18f, 4);

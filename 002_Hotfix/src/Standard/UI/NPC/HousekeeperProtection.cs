@@ -62,9 +62,9 @@ namespace Hotfix.Standard.UI.NPC
                 var platform = DllMain.curPlatform;
                 // Platforms 2 and 3 use the Flutter web page and 4 uses an in-app web view; any
                 // other platform ignores the click.
-                if (platform == 2 || platform == 3)
+                if (platform == PlatformPath.ANDROID || platform == PlatformPath.IOS)
                     WebView.OpenFlutterWeb(MetaLogic.HOUSEKEEPERAGREEMENT_TEXT);
-                if (platform == 4)
+                if (platform == PlatformPath.WINDOWS)
                     OpenUseAgreementWebView();
             });
             
@@ -72,9 +72,9 @@ namespace Hotfix.Standard.UI.NPC
             {
                 _currentOpenUrl = MetaLogic.HOUSEKEEPERPRIVACYAGREEMENT_TEXT;
                 var platform = DllMain.curPlatform;
-                if (platform == 2 || platform == 3)
+                if (platform == PlatformPath.ANDROID || platform == PlatformPath.IOS)
                     WebView.OpenFlutterWeb(MetaLogic.HOUSEKEEPERPRIVACYAGREEMENT_TEXT);
-                if (platform == 4)
+                if (platform == PlatformPath.WINDOWS)
                     OpenPrivacyWebView();
             });
         }

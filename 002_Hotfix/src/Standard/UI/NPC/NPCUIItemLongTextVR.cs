@@ -39,7 +39,7 @@ namespace Hotfix.Standard.UI.NPC
             base.InitData(npc, obj);
             // On platform 1 the canvas must render through the main camera; if the object has no
             // Canvas, InitData stops here and the text is not set.
-            if (DllMain.curPlatform == 1)
+            if (DllMain.curPlatform == PlatformPath.VR)
             {
                 var canvas = this.GetComponent<Canvas>();
                 if (canvas == null) return;

@@ -89,7 +89,7 @@ namespace Hotfix.Standard.UI
                     {
                         // Only as many picked paths as there are free slots are taken; for
                         // example, with 7 images, picking 5 adds only the first 2.
-                        var count = paths.Length > 9 - imageCount ? 9 - imageCount : paths.Length;
+                        var count = paths.Length > MaxImageCount - imageCount ? MaxImageCount - imageCount : paths.Length;
                         for (int i = 0; i < count; i++)
                         {
                             SetImage(paths[i]);
@@ -121,7 +121,7 @@ namespace Hotfix.Standard.UI
         private void SetImage(string path)
         {
             // This repeats the limit of 9 as a guard against adding from anywhere else.
-            if (imageCount >= 9) return;
+            if (imageCount >= MaxImageCount) return;
 
             //从路径生成图片
             Texture2D m_Texture = NativeGallery.LoadImageAtPath(path, 512);

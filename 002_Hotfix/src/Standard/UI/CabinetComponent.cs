@@ -457,8 +457,8 @@ namespace Hotfix.Standard.UI
             var gltf = itemRoot.AddComponent<GltfAsset>();
             gltf.url = url;
             // itemRoot is pushed 10000 units along local z while loading, so the model's first
-            // frames are off-screen. Line 420 moves it back. If the coroutine is stopped between
-            // the two, StopGltfLoad moves it back.
+            // frames are off-screen. The end of the load moves it back. If the coroutine is stopped
+            // between the two, StopGltfLoad moves it back.
             itemRoot.transform.localPosition -= new Vector3(0, 0, 10000);
             yield return null;
             while (itemRoot.transform.childCount == 0)

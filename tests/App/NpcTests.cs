@@ -148,7 +148,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void SpaceConfig_TheLocalFileComesFirstAndTheServerWins_AFailedOrUnreadableAnswerStillFinishes()
+        public void SpaceConfig_TheLocalFileComesFirstAndTheServerWins_AFailedAnswerStillFinishes_AFifthSoundIsLeftOut()
         {
             Addressables.Provide("npc_9102.json", new TextAsset(@"[{""id"":""1"",""name"":""Local""},{""id"":""2"",""name"":""Kept""}]"));
             var before = app.Server.Reply;

@@ -90,9 +90,8 @@ namespace Hotfix.Standard
         /// <summary>
         /// Moving to any layer other than the original records each child's layer the first time it
         /// moves, so the dictionaries keep the layers as they were before the first move away from
-        /// the original. Returning to
-        /// the original restores from them and drops them. Repeating the current layer does
-        /// nothing.
+        /// the original. Returning to the original restores from them and drops them. Repeating the
+        /// current layer does nothing.
         /// </summary>
         void SetVRHandlayer(int layer)
         {

@@ -33,7 +33,7 @@ namespace Hotfix.Standard.NPC
         public override void Awake()
         {
             base.Awake();
-            // Awake throws if any of these slots is missing or is not a Component.
+            // Awake throws if any of these slots is missing.
             mpc = BaseMono.ExtralDatas[1].parama.GetComponent<MediaPlayerCtrl>();
             videoImage = BaseMono.ExtralDatas[2].parama.gameObject;
             imageImage = BaseMono.ExtralDatas[3].parama.gameObject;

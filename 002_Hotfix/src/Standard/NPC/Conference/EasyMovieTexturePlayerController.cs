@@ -14,8 +14,7 @@ namespace Hotfix.Standard.NPC.Conference
     {
         NetworkObject _networkObject;
         public override void Awake() {
-            // ExtralDatas[0].parama must be a Component whose GameObject has a NetworkObject, or
-            // this throws.
+            // ExtralDatas[0].parama's GameObject must have a NetworkObject, or this throws.
             _networkObject = BaseMono.ExtralDatas[ 0 ].parama.gameObject.GetComponent<NetworkObject>();
             _networkObject.OnReceiveVarPool += OnReceiveVarPool;
         }

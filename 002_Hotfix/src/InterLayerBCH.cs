@@ -7,7 +7,7 @@ namespace Hotfix
     public class InterLayerBCH
     {
         /// <summary>
-        /// Listeners are registered on construction; OnDestroy removes none of them.
+        /// Listeners are registered on construction and removed in OnDestroy.
         /// </summary>
         public InterLayerBCH()
         {
@@ -39,6 +39,9 @@ namespace Hotfix
 
         public void OnDestroy()
         {
+            MessageDispatcher.RemoveListener("CloseRedDot", new MessageHandler(CloseRedDot));
+            MessageDispatcher.RemoveListener("HidingWindowFriend", new MessageHandler(HidingWindow));
+            MessageDispatcher.RemoveListener("HidingWindowChat", new MessageHandler(HidingWindowChat));
         }
     }
 }

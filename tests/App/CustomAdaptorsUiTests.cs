@@ -268,6 +268,19 @@ namespace Tests.App
             Baidu.Meta.MCK.MainUI.StatusBar._friendPanel = saved;
         }
 
+        [Fact]
+        public void AfterTheHostUnloadsTheLayer_TheInterLayerMessagesAreNoLongerHeard()
+        {
+            var program = new FirstRunTests.NewProgram();
+            dynamic statusBar = program.Static("Baidu.Meta.MCK.MainUI.StatusBar", "Instance");
+            program.Call("com.ootii.Messages.MessageDispatcher", "SendMessage", "CloseRedDot", 0f);
+            int heard = statusBar.Events.Count;
+            Assert.True(heard > 0);
+            program.Call("Hotfix.DllMain", "DllUnLoaded");
+            program.Call("com.ootii.Messages.MessageDispatcher", "SendMessage", "CloseRedDot", 0f);
+            Assert.Equal(heard, (int)statusBar.Events.Count);
+        }
+
         // ---- Tips on the bracelet (VR) or as UI, some timed by Timer ----
 
         private static Baidu.Meta.MCK.MainUI.Bracelet.BraceletUI Bracelet => UIManager.Instance.braceletUI;

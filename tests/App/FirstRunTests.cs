@@ -19,7 +19,7 @@ namespace Tests.App
 
         public FirstRunTests(AppFixture app) => this.app = app;
 
-        private sealed class NewProgram : AssemblyLoadContext
+        internal sealed class NewProgram : AssemblyLoadContext
         {
             private static readonly string[] Own = { "Stubs", "Hotfix", "Host", "BaiduStorageAws" };
 

@@ -189,12 +189,11 @@ namespace Hotfix.Custom.Adaptor
         }
 
         /// <summary>
-        /// The size argument is ignored and 256 is always passed as the maximum size for the loaded
-        /// image.
+        /// The size argument is passed on as the maximum size for the loaded image.
         /// </summary>
         public Texture2D LoadImageAtPath(string path, int size, bool markTextureNonReadable)
         {
-            return NativeGallery.LoadImageAtPath(path, 256, markTextureNonReadable, true, false);
+            return NativeGallery.LoadImageAtPath(path, size, markTextureNonReadable, true, false);
         }
 
         public void CloudPhoneManagerRequestImageInfo()

@@ -212,12 +212,11 @@ namespace Hotfix.Custom.Adaptor
         }
 
         /// <summary>
-        /// The fileName and filter arguments are ignored; the dialog always opens with no name and
-        /// the all-files filter.
+        /// The dialog opens with the given fileName and filter.
         /// </summary>
         public void SelectFile(Action<string> fileExistsCallback, Action<string> fileNotExistsCallback, string fileName = "", string filter = "所有文件(*.*)\0*.*")
         {
-            FolderBrowserHelper.SelectFile(fileExistsCallback, fileNotExistsCallback, "", "所有文件(*.*)\0*.*");
+            FolderBrowserHelper.SelectFile(fileExistsCallback, fileNotExistsCallback, fileName, filter);
         }
 
         public void ReportEditorRole(string p1003, string p1004, string p1006)

@@ -946,19 +946,23 @@ namespace Tests.App
         }
 
         [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void TheEntranceButtonShowsWithItsTitleOnceItsIconDownloads_StaysHiddenWhenItCannot(bool reachable)
+        [InlineData(true, 200)]
+        [InlineData(false, 0)]
+        [InlineData(false, 404)]
+        public void TheEntranceButtonShowsWithItsTitleOnceItsIconDownloads_StaysHiddenWhenItCannot(bool reachable, int status)
         {
             var button = Object.Instantiate(Resources.Load<GameObject>("ToMeeting"));
             bool? succeeded = null;
-            string icon = reachable ? app.Server.Url + "/entrance/icon.png" : "http://127.0.0.1:1/icon.png";
+            string icon = status != 0 ? app.Server.Url + "/entrance/icon.png" : "http://127.0.0.1:1/icon.png";
+            var reply = app.Server.Reply;
+            app.Server.Reply = (path, body) => path == "/entrance/icon.png" ? (status, "") : reply(path, body);
             CustomAdaptorsKit.WithEntrances(0, () =>
             {
                 MainUI.LoadEntrance(button.transform, ok => succeeded = ok);
                 Assert.False(button.activeSelf);
                 Assert.True(AppFixture.RunUntil(() => succeeded != null, 300));
             }, icon);
+            app.Server.Reply = reply;
             Assert.Equal(reachable, succeeded);
             Assert.Equal(reachable, button.activeSelf);
             if (reachable)

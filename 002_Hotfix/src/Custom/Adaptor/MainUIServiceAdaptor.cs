@@ -132,8 +132,8 @@ namespace Hotfix.Custom.Adaptor
             }
         }
         /// <summary>
-        /// Only network errors count as failure; an HTTP error response still goes on to build a
-        /// sprite from whatever texture was returned.
+        /// Network errors and HTTP error responses count as failure; only a good answer builds a
+        /// sprite from the returned texture.
         /// </summary>
         IEnumerator DownloadSprite(Image image, string url, Action<bool> onFinished)
         {
@@ -141,7 +141,7 @@ namespace Hotfix.Custom.Adaptor
             DownloadHandlerTexture texD1 = new DownloadHandlerTexture();
             wr.downloadHandler = texD1;
             yield return wr.SendWebRequest();
-            if (!wr.isNetworkError)
+            if (!wr.isNetworkError && !wr.isHttpError)
             {
                 // Pivot (0.5, 0.5) centres the sprite; the rect covers the full texture, for
                 // example 0,0 to 128x128.

@@ -155,12 +155,12 @@ namespace Tests.App
             Assert.Equal(new[] { "OnLogout" }, scene.NewSteps);
         }
 
-        // Which platforms hand the logout to the app, and whether a logged-in account keeps its bduss.
+        // Which platforms hand the logout to the app; a logged-in account loses its bduss too.
         [Theory]
         [InlineData(LoggerUtilsPlatform.VR, false, false, true, false, "")]
         [InlineData(LoggerUtilsPlatform.Android, false, false, false, false, "")]
         [InlineData(LoggerUtilsPlatform.Android, true, false, true, false, "")]
-        [InlineData(LoggerUtilsPlatform.Win, false, true, true, true, "bd-old")]
+        [InlineData(LoggerUtilsPlatform.Win, false, true, true, true, "")]
         public void Logout_ByPlatform(int platform, bool metaStack, bool accountLoggedIn, bool logsOut, bool clearsCookies, string bdussAfter)
         {
             using var scene = new AccountScene(app);
@@ -176,6 +176,7 @@ namespace Tests.App
             Assert.Equal(logsOut, scene.NewSteps.Contains("OnLogout"));
             Assert.Equal(clearsCookies ? cookies + 1 : cookies, WebView.CookieClears);
             Assert.Equal(bdussAfter, Login.bduss);
+            Assert.False(GlobalData.Instance.AccountInfo.isLogin);
             Assert.Equal(platform != LoggerUtilsPlatform.VR, Login.isWebViewLogin);
         }
 

@@ -272,8 +272,9 @@ namespace Hotfix.Standard
         private static void Logout()
         {
             Singleton<GlobalData>.Instance.IsLogin = false;
+            Singleton<GlobalData>.Instance.AccountInfo.isLogin = false;
 
-            // Runs after IsLogin is cleared so ClearAllResources sees a logged-out state.
+            // Runs after both login flags are cleared so ClearAllResources sees a logged-out state.
             ClearAllResources();
 
             //重新开始元宇宙,注销和退出账号需要清理cookeie,

@@ -529,7 +529,7 @@ namespace Tests.App
         public void WaitPanel_NoticesOpenByThePushRuleThenContinueIsFree(int noticeOpen, int pushRate, int status, bool opens)
         {
             PlayerPrefs.SetInt("NOTICE_OPEN", noticeOpen);
-            long now = (long)(DateTime.Now - new DateTime(1970, 1, 1, 8, 0, 0)).TotalMilliseconds;
+            long now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
             string notices = "{\"data\":[{\"begin_time\":" + (now - 60000) + ",\"end_time\":" + (now + 60000) + ",\"push_rate\":" + pushRate + "}]}";
             WithReply("/notice", status, notices, () =>
             {

@@ -188,9 +188,8 @@ namespace Hotfix.Standard
 
         public long GetCurrentTimestamp()
         {
-            // The epoch is 1970-01-01 08:00 in local time, so the result matches Unix milliseconds
-            // only when the device is at UTC+8.
-            return Convert.ToInt64((DateTime.Now - new DateTime(1970, 1, 1, 8, 0, 0)).TotalMilliseconds);
+            // Unix milliseconds: UTC now less the UTC epoch, whatever the device's time zone.
+            return Convert.ToInt64((DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds);
         }
 
         private void OnError(string message)

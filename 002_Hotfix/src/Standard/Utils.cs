@@ -272,15 +272,15 @@ namespace Hotfix.Standard
         }
         public static DateTime ParseDateTime(this long target)
         {
-            DateTime time = System.TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc));
+            DateTime time = new System.DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             System.TimeSpan toNow = TimeSpan.FromMilliseconds(target);
-            return time + toNow;
+            return (time + toNow).ToLocalTime();
         }
         public static DateTime ParseDateTimeFromSecond(this long target)
         {
-            DateTime time = System.TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc));
+            DateTime time = new System.DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             System.TimeSpan toNow = TimeSpan.FromSeconds(target);
-            return time + toNow;
+            return (time + toNow).ToLocalTime();
         }
         public static string FormatTwoTime(int totalSeconds)
         {

@@ -373,7 +373,7 @@ namespace Hotfix.Standard
             TimeSpan beginSpan = new TimeSpan(dateBegin.Ticks);
             TimeSpan endSpan = new TimeSpan(dateEnd.Ticks);
             TimeSpan diff = beginSpan.Subtract(endSpan).Duration();
-            return (int)diff.TotalMilliseconds / 1000;
+            return (int)diff.TotalSeconds;
         }
 
         /// <summary>

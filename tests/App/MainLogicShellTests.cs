@@ -341,6 +341,7 @@ namespace Tests.App
             Hotfix.Standard.UI.ShortcutKeysManager.SetIsWorking(false);
             MessageDispatcher.SendMessageData("OnVRHandLayerChanged", false);
             Assert.True(Hotfix.Standard.UI.ShortcutKeysManager.IsWorking);
+            MessageDispatcher.SendMessageData("OnVRHandLayerChanged", false); // a second one keeps the state saved before the first
             MessageDispatcher.SendMessageData("OnVRHandLayerChanged", true);
             Assert.False(Hotfix.Standard.UI.ShortcutKeysManager.IsWorking);
             Hotfix.Standard.UI.ShortcutKeysManager.SetIsWorking(before);

@@ -54,10 +54,11 @@ namespace Hotfix.Standard
         private int oriHandLayer = -1;
         private int curHandLayer = -1;
         /// <summary>
-        /// Overwritten each time a non-VR-hand message arrives, so two such messages in a row leave
-        /// true saved here.
+        /// Saved on the move away from the VR hand only, so further non-VR-hand messages keep the
+        /// state from before the first one.
         /// </summary>
         private bool oriShotcutWorking = ShortcutKeysManager.IsWorking;
+        private bool onVRHand = true;
 
         Transform VRLeftHand => Singleton2<MotionController>.Instance.GetHand(Teleport.GazeType.LeftHand)?.transform;
         Transform VRRightHand => Singleton2<MotionController>.Instance.GetHand(Teleport.GazeType.RightHand)?.transform;
@@ -223,13 +224,14 @@ namespace Hotfix.Standard
             var isVRHand = (bool)rMessage.Data;
             if(!isVRHand)
             {
-                oriShotcutWorking = ShortcutKeysManager.IsWorking;
+                if (onVRHand) oriShotcutWorking = ShortcutKeysManager.IsWorking;
                 ShortcutKeysManager.SetIsWorking(true);
             }
             else
             {
                 ShortcutKeysManager.SetIsWorking(oriShotcutWorking);
             }
+            onVRHand = isVRHand;
         }
 
         /// <summary>

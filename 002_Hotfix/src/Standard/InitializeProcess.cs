@@ -554,8 +554,8 @@ namespace Hotfix.Standard
             permissions.onCancelClick.AddListener(() =>
             {
                 m_isDone = true;
-                // Unlike the confirm path, the window is only closed here and is not destroyed.
                 Singleton<UIManager>.Instance.Close(go);
+                UnityEngine.Object.Destroy(go);
             });
         }
     }

@@ -975,6 +975,9 @@ namespace Tests.App
             Assert.EndsWith("content_detail?auto_id=12", count.url);
             count.response(0, @"{""code"":0,""data"":{""vote_num"":5,""voted"":false}}");
             Assert.Equal((5, false), (npc.intLikeNumber, npc.canLike));
+            host.Slot(0).GetComponent<global::NetworkObject>().Id = 2;
+            var other = Object.Instantiate(host.Go); // a second poster, id 2, woken last
+            other.GetComponent<XRBehaviourUnity>().ExtralDatas[0].parama.GetComponent<global::NetworkObject>().ReceiveVarPool(Media(("usr.url.develop_vote_id", 34L)), 0);
 
             npc.SendLikeMessage(0);
             var vote = (Baidu.Meta.MCK.MetaCore.Message.HTTP)http.Messages.Last().Data;
@@ -985,6 +988,7 @@ namespace Tests.App
             npc.SendCancelLikeMessage(0);
             ((Baidu.Meta.MCK.MetaCore.Message.HTTP)http.Messages.Last().Data).response(0, @"{""code"":7}");
             Assert.Equal((6, false), (npc.intLikeNumber, npc.likeSuccess));
+            Object.Destroy(other);
             Object.Destroy(host.Go);
         }
     }

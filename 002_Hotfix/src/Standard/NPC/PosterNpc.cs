@@ -40,14 +40,13 @@ namespace Hotfix.Standard.NPC
             _obj = BaseMono.ExtralDatas[0].parama.GetComponent<NetworkObject>();
             npcId = (int)_obj.Id;
 
-            // The lambda parameter shadows the field and is ignored; every like message calls Vote
-            // on this poster.
-            XRnpc.GetInstance().SetLikeMessage(npcId =>
+            // Kept under this poster's id, so only a like message for this poster calls Vote on it.
+            XRnpc.GetInstance().SetLikeMessage(npcId, id =>
             {
                 Vote();
             });
 
-            XRnpc.GetInstance().SetCancleLikeMessage(npcId =>
+            XRnpc.GetInstance().SetCancleLikeMessage(npcId, id =>
             {
                 CancelVote();
             });

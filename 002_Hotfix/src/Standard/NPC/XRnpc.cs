@@ -4,6 +4,7 @@ namespace Hotfix.Standard.NPC
     using Baidu.Meta.MCK.Config.Define;
     using Baidu.Meta.MCK.Config.Define.Npc;
     using System;
+    using System.Collections.Generic;
     using UnityEngine;
 
     /// <summary>
@@ -19,8 +20,8 @@ namespace Hotfix.Standard.NPC
         public bool canLike;//能否点赞
         public String strUrlImagel;//url
         public bool likeSuccess;//点赞是否成功标志位
-        System.Action<int> sendLike;//发送消息，给服务器获取点赞数量
-        System.Action<int> sendCancelLike;//取消点赞发送消息
+        Dictionary<int, System.Action<int>> sendLike = new Dictionary<int, System.Action<int>>();//发送消息，给服务器获取点赞数量
+        Dictionary<int, System.Action<int>> sendCancelLike = new Dictionary<int, System.Action<int>>();//取消点赞发送消息
         System.Action<int> getUrl;//获取url的消息发送
 
         public static XRnpc GetInstance()//单例库
@@ -103,28 +104,28 @@ namespace Hotfix.Standard.NPC
         }
 
         /// <summary>
-        /// Each setter keeps a single callback and replaces the previous one; the Send methods do
-        /// nothing until one is set.
+        /// The like and cancel setters keep one callback per NPC id; the Send methods call the one
+        /// of the id they are given and do nothing for an id without one.
         /// </summary>
-        public void SetLikeMessage( System.Action<int> ac ) {
-            this.sendLike = ac;
+        public void SetLikeMessage( int id, System.Action<int> ac ) {
+            this.sendLike[ id ] = ac;
         }
 
         //发送给脚本自身点赞的消息
         public void SendLikeMessage( int id ) {
-            if ( sendLike != null ) {
-                sendLike( id );
+            if ( sendLike.TryGetValue( id, out var ac ) ) {
+                ac( id );
             }
         }
         //发送取消点赞消息
         public void SendCancelLikeMessage( int id ) {
-            if ( sendCancelLike != null ) {
-                sendCancelLike( id );
+            if ( sendCancelLike.TryGetValue( id, out var ac ) ) {
+                ac( id );
             }
         }
         //设置取消点赞消息
-        public void SetCancleLikeMessage( System.Action<int> ac ) {
-            this.sendCancelLike = ac;
+        public void SetCancleLikeMessage( int id, System.Action<int> ac ) {
+            this.sendCancelLike[ id ] = ac;
         }
         //设置获取url消息
         public void SetGetUrlMessage( System.Action<int> ac ) {

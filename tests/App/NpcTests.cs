@@ -854,6 +854,22 @@ namespace Tests.App
         }
 
         [Fact]
+        public void TransNpc_TheDeveloperSpacePortalRefusesAUserOffTheWhitelist()
+        {
+            var (host, net) = Portal("TransNpc", new ClientFunction { TriggerType = "trans", Name = "Dev" });
+            net.StaticId = 1042;
+            var open = UIManager.Instance.Opened.ToList();
+            int sent = NetworkManager.Instance.Sent.Count;
+            host.Go.GetComponent<TransBaseNpc>().OnTriggerEnter(NpcScene.Collider("SelfPlayer"));
+            GameObject refused = null;
+            Assert.True(AppFixture.RunUntil(() => (refused = UIManager.Instance.Opened.Except(open).FirstOrDefault(w => w != null && w.activeSelf && w.name.StartsWith("UI/ServiceRetaining.prefab"))) != null, 30));
+            Assert.Equal("您没有权限进入该开发者空间", refused.GetComponent<CommonRemindWindow>().content.text);
+            Assert.Empty(Requests(sent));
+            refused.GetComponent<CommonRemindWindow>().confirmBtn.onClick.Invoke();
+            Object.Destroy(host.Go);
+        }
+
+        [Fact]
         public void TransMultiNpc_OpensTheChooserOnEnter_ConfirmSendsTheChoiceOrRefusesTheClient()
         {
             var (host, net) = Portal("TransMultiNpc", new ClientFunction { TriggerType = "trans", Name = "A", TriggerParam = "x&trans_platform_available|0,0,0,1,0" });

@@ -109,14 +109,15 @@ namespace Hotfix.Standard.NPC
         }
 
         /// <summary>
-        /// canTransfer stays true once set, so the whitelist is checked only until the first
-        /// success; NPCs other than 1042 return canTransfer unchanged.
+        /// Where the platform allows the transfer, StaticId 1042 asks the whitelist on every call,
+        /// apart from canTransfer; NPCs other than 1042 return canTransfer unchanged.
         /// </summary>
         protected virtual bool CheckWhiteListTransfer() {
-            if ( !canTransfer ) {
+            bool allowed = canTransfer;
+            if ( allowed ) {
                 if ( StaticId == 1042 ) {
-                    canTransfer = IsOnWhitelist( whiteList );
-                    if ( !canTransfer ) {
+                    allowed = IsOnWhitelist( whiteList );
+                    if ( !allowed ) {
                         InternalAddressable.InstantiateAsync( AssetsCenter.Instance.GetAssetsPath( "UI/ServiceRetaining.prefab" ), null, false, true ).Completed += ( obj ) => {
                             GameObject go = obj.Result;
                             CommonRemindWindow window = go.GetComponent<CommonRemindWindow>();
@@ -130,7 +131,7 @@ namespace Hotfix.Standard.NPC
                     }
                 }
             }
-            return canTransfer;
+            return allowed;
         }
 
         protected override void OnReceiveVarPool( VarPool varPool, ulong timeStamp ) {

@@ -835,6 +835,7 @@ namespace Tests.App
             var before = app.Server.Reply;
             app.Server.Reply = (p, b) => (500, "");
             using var started = new Heard("OnStartTransNpc");
+            using var stopped = new Heard("OnStopTransNpc");
             int sent = NetworkManager.Instance.Sent.Count;
             host.Go.GetComponent<TransBaseNpc>().OnTriggerEnter(NpcScene.Collider("SelfPlayer"));
             Assert.True(AppFixture.RunUntil(() => Requests(sent).Any()));
@@ -847,6 +848,8 @@ namespace Tests.App
             int tips = Utils.Shown.Count;
             call.Reply(NetworkErrorCode.PerformanceRspRoleMax, "");
             Assert.Equal("会议已满员，进入失败", Utils.Shown.Last());
+            call.Reply(NetworkErrorCode.Timeout, "");
+            Assert.Equal(2, stopped.Messages.Count);
 
             var quad = host.Go.transform.Cast<Transform>().Single(t => t.name == "UI/ZoneDownload/DownloadQuad.prefab");
             Assert.Equal((1.5f, false), (quad.position.y - host.Go.transform.position.y, quad.gameObject.activeSelf));

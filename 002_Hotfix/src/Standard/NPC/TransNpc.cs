@@ -81,9 +81,7 @@ namespace Hotfix.Standard.NPC
                     Baidu.Meta.MCK.UI.Utils.ShowTips( Utils.GetText( NetworkErrorCode.RspError_30010129_SCTransModelURLIsEmpty.ToString() ) );
                     break;
                 default:
-                    // For unknown codes OnStopTransNpc is sent here and again after the switch, so
-                    // listeners get it twice.
-                    MessageDispatcher.SendMessage( MessageType.OnStopTransNpc.ToString() );//用于进场中圈计算等等
+                    // Unknown codes are only logged; OnStopTransNpc is sent once, after the switch.
                     LoggerUtils.LogError( $"TransferCallback 未知错误：{networkErrorCode}" );
                     break;
             }

@@ -808,11 +808,12 @@ namespace Tests.App
             var (host, net) = Portal("TransNpc");
             var portal = host.Go.GetComponent<TransBaseNpc>();
             using var entered = new Heard("OnEnterTransNpc");
-            net.ReceiveVarPool(Media(("trans_platform_available", "1,0,0,0,0")), 0);
+            net.ReceiveVarPool(Media(("trans_platform_available", "1,1,0,0,0")), 0);
             var open = UIManager.Instance.Opened.ToList();
             portal.OnTriggerEnter(NpcScene.Collider("SelfPlayer"));
             GameObject refused = null;
             Assert.True(AppFixture.RunUntil(() => (refused = UIManager.Instance.Opened.Except(open).FirstOrDefault(w => w != null && w.activeSelf && w.name.StartsWith("UI/ServiceRetaining.prefab"))) != null, 10));
+            Assert.StartsWith("检测到该开发者发布的空间当前仅支持[VR][ANDROID]，", refused.GetComponent<CommonRemindWindow>().content.text);
             refused.GetComponent<CommonRemindWindow>().confirmBtn.onClick.Invoke();
             net.ReceiveVarPool(Media(("trans_platform_available", "0,0,0,1,0")), 0);
             var player = Baidu.VR.Singleton2<Player>.Instance.gameObject;

@@ -42,7 +42,7 @@ namespace Hotfix.Standard.NPC
         protected string platforms = "";
         // 市面支持的平台
         static string[] supportedPlatforms = new string[5]{
-            "[VR]", "[ANDORID]", "[IOS]", "[WINDOWS]","[OSX]"
+            "[VR]", "[ANDROID]", "[IOS]", "[WINDOWS]","[OSX]"
         };
         #endregion
 

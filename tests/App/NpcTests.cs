@@ -886,6 +886,10 @@ namespace Tests.App
             Assert.Equal("#trans A", Requests(sent).Single().Args[1]);
             portal.OnTriggerExit(NpcScene.Collider("SelfPlayer"));
             Assert.Null(AppFixture.Window("UI/TransMultiSpaceWindow.prefab"));
+            portal.OnTriggerEnter(NpcScene.Collider("SelfPlayer"));
+            portal.OnTriggerExit(NpcScene.Collider("SelfPlayer")); // left before the chooser has loaded
+            EngineLoop.RunFrames(5);
+            Assert.Null(AppFixture.Window("UI/TransMultiSpaceWindow.prefab"));
             Object.Destroy(host.Go);
         }
 

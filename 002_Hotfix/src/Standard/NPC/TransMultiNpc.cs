@@ -18,6 +18,7 @@ namespace Hotfix.Standard.NPC
     public class TransMultiNpc : TransBaseNpc
     {
         private GameObject _currentWindow;
+        private int _windowRequest = 0;
 
         public void Transfer( ClientFunction func ) {
             if ( func == null ) return;
@@ -81,10 +82,15 @@ namespace Hotfix.Standard.NPC
 
         private void OpenUIWindow() {
             string path = AssetsCenter.Instance.GetAssetsPath( "UI/TransMultiSpaceWindow.prefab" );
-            InternalAddressable.LoadAssetAsync<GameObject>( path ).Completed += OnLoadMultWindowComplete;
+            int request = ++_windowRequest;
+            InternalAddressable.LoadAssetAsync<GameObject>( path ).Completed += ( obj ) => {
+                // A load that completes after the player has left opens nothing.
+                if ( request == _windowRequest ) OnLoadMultWindowComplete( obj );
+            };
         }
 
         private void CloseUIWindow() {
+            _windowRequest++;
             if ( _currentWindow != null ) {
                 UIManager.Instance.Close( _currentWindow );
                 Destroy( _currentWindow );

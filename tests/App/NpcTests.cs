@@ -321,7 +321,7 @@ namespace Tests.App
         // ---- Engine transfer NPC ----
 
         [Fact]
-        public void NetworkTransferNpc_PlayerEnteringSendsTheFirstFunction_OrTheHostsHook()
+        public void NetworkTransferNpc_PlayerEnteringSendsTheFirstFunction_OrTheHostsHook_OnlyThePlayerLeavingClosesTheFloorList()
         {
             using var scene = new NpcScene(app, 5, 7032);
             var go = new GameObject("portal");
@@ -336,6 +336,16 @@ namespace Tests.App
             go.GetComponent<HotFixNetworkTransNPC>().OnTriggerEnter(player);
             Assert.True(hooked);
             Assert.Single(Requests(sent));
+
+            portal.OnEnter = null;
+            portal.ReceiveClientFunctions(new List<ClientFunction> { new ClientFunction { Type = "trans_isv", TriggerType = "trans", Name = "isv" } });
+            app.Server.Reply = (p, b) => (200, @"{""data"":{""list"":[{""project_name"":""Moon"",""floor"":2,""spaceId"":7002,""defaultSpaceId"":""7002""}]}}");
+            go.GetComponent<HotFixNetworkTransNPC>().OnTriggerEnter(player);
+            go.GetComponent<HotFixNetworkTransNPC>().OnTriggerExit(NpcScene.Collider("Other")); // another avatar leaves the trigger
+            Assert.True(AppFixture.RunUntil(() => AppFixture.Window("UI/ISV/IsvPanel.prefab") != null, 100));
+            go.GetComponent<HotFixNetworkTransNPC>().OnTriggerExit(player);
+            Assert.Null(AppFixture.Window("UI/ISV/IsvPanel.prefab"));
+            Hotfix.Standard.UI.ISV.IsvUIManager.Inst.datas.Clear();
             Object.Destroy(player);
             Object.Destroy(go);
         }

@@ -55,7 +55,11 @@ namespace Hotfix.Standard.NPC
 
         public override void OnTriggerExit(Collider other)
         {
-            IsvUIManager.Inst.ClosePanel();
+            // As on enter, only a collider under a Player closes the panel.
+            if (other.GetComponentInParent<Player>() != null)
+            {
+                IsvUIManager.Inst.ClosePanel();
+            }
         }
 
         public void DoTransfer()

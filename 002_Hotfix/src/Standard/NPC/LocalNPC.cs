@@ -18,6 +18,8 @@ namespace Hotfix.Standard.NPC
         Transform baseTrans;
 
         GameObject baseGameobj;
+
+        DG.Tweening.Sequence checkShowSeq;
         
 
         public override void Init()
@@ -33,6 +35,13 @@ namespace Hotfix.Standard.NPC
             base.Awake();
 
             tranNPCHead = BaseMono.ExtralDatas[0].parama;
+        }
+
+        public override void OnDestroy()
+        {
+            base.OnDestroy();
+            // The distance check of InitData ends with the NPC.
+            checkShowSeq?.Kill();
         }
 
         private void InitData()
@@ -56,7 +65,7 @@ namespace Hotfix.Standard.NPC
             baseGameobj = BaseMono.gameObject;
 
             InitNPC();
-            Utils.InvokeRepeat(0.5f, CheckShow);
+            checkShowSeq = Utils.InvokeRepeat(0.5f, CheckShow);
         }
 
         private void InitNPC()

@@ -449,12 +449,16 @@ namespace Tests.App
         // ---- Dialogs pushed by the server, disconnect, the name tag ----
 
         [Fact]
-        public void InteractionUpd_BubbleShowsAndWaves_ConditionDialogOpensTheConversation()
+        public void InteractionUpd_BubbleShowsAndWaves_ReplayedWhenShownAgain_ConditionDialogOpensTheConversation()
         {
             using var scene = new NpcScene(app, 5, 7014);
             scene.Net.ReceiveInteractionUpd("$bubble_dialog d1");
             Assert.True(AppFixture.RunUntil(() => scene.Shows(EnDialogType.AirBubbles), 10));
             Assert.Equal("wave", scene.Animation);
+            EngineLoop.RunFrames(25);
+            scene.Go.SetActive(false);
+            scene.Go.SetActive(true); // shown again, it replays its last state from the start
+            Assert.Equal(("wave", 0f), (scene.Animation, scene.Go.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).normalizedTime));
             scene.Net.ReceiveInteractionUpd("$bubble_dialog nope $bubble_dialog");
             scene.Net.ReceiveInteractionUpd(@"$condition_dialog {""dialog"":{""text_list"":[""c1"",""q1""]}}");
             Assert.True(AppFixture.RunUntil(() => AppFixture.Window("UI/Conversations.prefab") != null, 10));

@@ -117,6 +117,8 @@ namespace Hotfix.Standard.NPC.Behavior
         public override void OnEnable()
         {
             base.OnEnable();
+            if (animationBehavior != null)
+                animationBehavior.OnEnable();
             if (dialogBehavior != null)
                 dialogBehavior.OnEnable();
         }

@@ -49,8 +49,10 @@ namespace Hotfix.Standard.UI.NPC
             mParent = (BaseMono.transform.GetChild(0)).gameObject;
             nowNPCScrollViewControl = scrollRect.GetComponent<NPCScrollViewControl>();
             
-            // The distance check runs every 0.2 seconds for the life of the object.
+            // The distance check runs every 0.2 seconds and the facing check every 0.1 seconds,
+            // each started once, for the life of the object.
             Utils.InvokeRepeat(0.2f, CalculateDistance);
+            Utils.InvokeRepeat(0.1f, CalculateAngles);
             MessageDispatcher.AddListener("UserManualMove", OnUserManualMove, true);
             MessageDispatcher.AddListener("Open3DTinyMap", Open3DTinyMap);
             MessageDispatcher.AddListener("Close3DTinyMap", Close3DTinyMap);
@@ -222,7 +224,6 @@ namespace Hotfix.Standard.UI.NPC
             useBtnDic[npc.Id] = item.gameObject;
             
             ChangeScrollRecetEnable();
-            Utils.InvokeRepeat(0.1f,CalculateAngles);
         }
 
         private bool IsFacedNpc(NPCObject npc)

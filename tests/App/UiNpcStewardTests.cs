@@ -66,6 +66,7 @@ namespace Tests.App
         [Fact]
         public void CdState_GrayButtonTellsWhy_ThenBackToNormal()
         {
+            State("{\"state\":\"cd\",\"cd_finish\":" + (Now - 5) + "}"); // a cd already over: normal at once, and the next cd counts down
             using var cd = new Heard("ShowCDStateMsg");
             GameObject page = State("{\"state\":\"cd\",\"cd_finish\":" + (Now + 4) + "}");
             Assert.Single(cd.Messages);
@@ -106,6 +107,9 @@ namespace Tests.App
             using var reward = new Heard("ExploreToRewardStateMsg");
             GameObject page = State("{\"state\":\"explore\",\"explore_info\":{\"event_id\":\"e1\",\"finish_time\":" + (Now - 5) + ",\"action\":[{\"id\":\"a1\",\"time\":" + (Now - 60) + "}]}}");
             Assert.Single(reward.Messages);
+            Assert.True(Shown(page, 2));
+            MessageDispatcher.SendMessageData("TriggerNPCMsg", false);
+            MessageDispatcher.SendMessageData("TriggerNPCMsg", true); // back in the area, Claim is drawn again
             Assert.True(Shown(page, 2));
             Button(page, 2).onClick.Invoke();
             EngineLoop.RunFrame();

@@ -66,11 +66,11 @@ namespace Hotfix.Standard.UI.NPCSteward
         /// <summary>
         /// 处理管家探索中状态的协程
         /// </summary>
-        private Coroutine exploreStateUpdateCoroutine;
+        private IEnumerator exploreStateUpdateCoroutine;
         /// <summary>
         /// 处理抽奖cd状态的协程
         /// </summary>
-        private Coroutine cdUpdateCoroutine;
+        private IEnumerator cdUpdateCoroutine;
         #endregion
 
         #region 实现
@@ -237,7 +237,10 @@ namespace Hotfix.Standard.UI.NPCSteward
         private IEnumerator ExploreStateUpdateCoroutineHandler()
         {
             if (this.StewardStateInfo == null || this.StewardStateInfo.explore_info == null)
+            {
+                ResetExploreStateUpdateCoroutine();
                 yield break;
+            }
 
             actionStateInfo = new ActionStateInfo();
             long timeStamp = GetCurrentTimestamp();
@@ -382,15 +385,21 @@ namespace Hotfix.Standard.UI.NPCSteward
             {
                 MessageDispatcher.SendMessageData("ShowCDStateMsg");
                 // Only one timer may run per state. A repeated cd or explore message does not
-                // restart a coroutine that is already running.
+                // restart a coroutine that is already running. The handle is set before the start,
+                // so a handler that ends at once clears it.
                 if (cdUpdateCoroutine == null)
-                    cdUpdateCoroutine = Baidu.VR.Singleton2<CoroutineZion>.Instance.StartCoroutine(CdUpdateCoroutineHandler());
+                {
+                    cdUpdateCoroutine = CdUpdateCoroutineHandler();
+                    Baidu.VR.Singleton2<CoroutineZion>.Instance.StartCoroutine(cdUpdateCoroutine);
+                }
             }
             else if (StewardStateInfo.state.Equals(StewardState.Explore.ToString(), StringComparison.OrdinalIgnoreCase))
             {
                 if (exploreStateUpdateCoroutine == null)
-                    exploreStateUpdateCoroutine =
-                        Baidu.VR.Singleton2<CoroutineZion>.Instance.StartCoroutine(ExploreStateUpdateCoroutineHandler());
+                {
+                    exploreStateUpdateCoroutine = ExploreStateUpdateCoroutineHandler();
+                    Baidu.VR.Singleton2<CoroutineZion>.Instance.StartCoroutine(exploreStateUpdateCoroutine);
+                }
             }
         }
         

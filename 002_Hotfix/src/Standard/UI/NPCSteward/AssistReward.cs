@@ -247,24 +247,28 @@ namespace Hotfix.Standard.UI.NPCSteward
         {
             GameObject itemGroup = Utils.Get(5, this);
             int itemCount = itemGroup.transform.childCount;
+            // The panel is reused: the toggles' listeners are added at its first fill only.
+            bool firstFill = toggleTransItems == null;
             toggleTransItems = new List<Transform>();
             for (int i = 1; i <= itemCount; i++)
             {
                 Transform item = itemGroup.transform.Find(string.Format("Card{0}", i));
                 Toggle toggle = item.GetComponent<Toggle>();
-                // currentToggle persists across calls, so only the first toggle ever built is
-                // highlighted here.
-                if (currentToggle == null)
+                // Each fill switches the first toggle on and highlights it again, greying the one
+                // picked last.
+                if (i == 1)
                 {
+                    toggle.isOn = true;
                     // This must run before currentToggle is reassigned, because it greys out the
                     // old toggle through the field.
                     UpdateToggleTextColor(toggle);
                     currentToggle = toggle;
                 }
-                toggle.onValueChanged.AddListener((isOn) =>
-                {
-                    ClickToggleItem(isOn, toggle);
-                });
+                if (firstFill)
+                    toggle.onValueChanged.AddListener((isOn) =>
+                    {
+                        ClickToggleItem(isOn, toggle);
+                    });
                 Utils.SetActive(item, false);
                 toggleTransItems.Add(item);
             }

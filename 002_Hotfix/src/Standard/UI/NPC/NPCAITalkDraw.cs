@@ -49,6 +49,7 @@ namespace Hotfix.Standard.UI.NPC
         private Action callBack;
         
         private Texture2D drawTexture;
+        private Texture2D blurTexture;
 
         #region 初始化相关
         public override void Awake()
@@ -210,7 +211,8 @@ namespace Hotfix.Standard.UI.NPC
 
         private void SetBlurBG()
         {
-            // Creates a new texture and render texture on every call; neither is released here.
+            // Creates a new texture and render texture on every call; the render texture is
+            // destroyed once read, and the texture replaces and destroys the last background made.
             var tex = new Texture2D(Screen.width, Screen.height, TextureFormat.RGBA32, false);
             var renderTexture = new RenderTexture(Screen.width, Screen.height, 24);
             tex.name = "SetBlurBG";
@@ -223,9 +225,12 @@ namespace Hotfix.Standard.UI.NPC
             RenderTexture.active = renderTexture;
             tex.ReadPixels(new Rect(0, 0, renderTexture.width, renderTexture.height), 0, 0);
             tex.Apply();
+            UnityEngine.Object.Destroy(blurTexture);
+            blurTexture = tex;
             bgImage.texture = tex;
             RenderTexture.active = null;
             camera.targetTexture = null;
+            UnityEngine.Object.Destroy(renderTexture);
         }
 
     }

@@ -792,8 +792,8 @@ namespace Tests.App
         {
             var saved = app.Server.Reply;
             app.Server.Reply = (path, body) => path.EndsWith("/activity_list/list") ? (200, "{\"code\":0,\"data\":["
-                + "{\"activity_name\":\"灯会\",\"activity_desc\":\"看灯\",\"position_name\":\"广场\"},"
-                + "{\"activity_name\":\"音乐节\",\"activity_desc\":\"听歌\",\"associated_place\":\"1,5,0,8\"}]}") : saved(path, body);
+                + "{\"activity_name\":\"灯会\",\"activity_desc\":\"看灯\",\"position_name\":\"广场\",\"thumbnail_url\":\"http://img/lamp.png\"},"
+                + "{\"activity_name\":\"音乐节\",\"activity_desc\":\"听歌\",\"associated_place\":\"1,5,0,8\",\"thumbnail_url\":\"http://img/music.png\"}]}") : saved(path, body);
             int asked = app.Server.Requests.Count(r => r.Query == "?type_desc=hot_events"); // other tests' boards asked before
             var spot = new GameObject("BoardSpot");
             Hotfix.Standard.Utils.Send(InteractiveObj.InteractiveObj_HotEventsBoard.ToString(), spot); // the manager places the board's display
@@ -812,9 +812,13 @@ namespace Tests.App
                 Assert.True(AppFixture.RunUntil(() => Text(3) == "灯会", 5));
                 Assert.Equal(("热门活动", "地点:广场", "活动介绍:看灯", "1/2", false), (Text(2), Text(5), Text(7), Text(6), detail.Slot(10).gameObject.activeSelf));
 
+                // The first page's picture, still loading when the page turns, never shows on the second page
+                string early = "none";
+                EngineLoop.Post(() => early = detail.Slot(1).GetComponent<Image>().sprite?.name);
                 ButtonIn(detail, 9).onClick.Invoke();
                 Assert.Equal(("音乐节", "", "2/2", true), (Text(3), Text(5), Text(6), detail.Slot(10).gameObject.activeSelf));
                 EngineLoop.RunFrames(26);
+                Assert.Equal((null, "http://img/music.png"), (early, detail.Slot(1).GetComponent<Image>().sprite.name));
                 int went = map.Destinations.Count;
                 ButtonIn(detail, 10).onClick.Invoke();
                 Assert.Equal(new Vector3(5, 0, 8), map.Destinations.Skip(went).Single());

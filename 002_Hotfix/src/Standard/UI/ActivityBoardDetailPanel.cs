@@ -252,10 +252,10 @@ namespace Hotfix.Standard.UI
             }
             LocalCacheTools.Instance.LoadSprite(data.thumbnailUrl, (int code, Sprite sprite) =>
             {
-                if (code == 0)
+                if (code == 0 && this.datas[this.CurActivityIndex].thumbnailUrl == data.thumbnailUrl)
                 {
-                    // The sprite is set on whichever image is current when the load finishes. If
-                    // the page turns first, a late sprite can land on the newer page.
+                    // The sprite is set on the current image only while the activity shown still
+                    // has this thumbnail, so a late sprite from an earlier page is dropped.
                     curImage.sprite = sprite;
                 }
             });

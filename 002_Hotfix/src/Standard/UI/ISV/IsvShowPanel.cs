@@ -75,7 +75,7 @@ namespace Hotfix.Standard.UI.ISV
         }
         /// <summary>
         /// Scrolls to the first item whose floor lies in the chosen group. With 20 per group, group
-        /// 2 covers floors 40 to 59.
+        /// 2 covers floors 41 to 60, as its label "041-060" reads.
         /// </summary>
         private void ReceiveClickFloor(IMessage rMessage)
         {
@@ -83,8 +83,8 @@ namespace Hotfix.Standard.UI.ISV
             //在此之前都是按每一层存储的数据，因为要实现一个层级下可以查看到多个,所以增加一层索引
             IsvItemData _temp = null;
             // The upper bound is exclusive, so b itself belongs to the next group.
-            int a = IsvUIManager.Inst.oneGroupNum * index;
-            int b = IsvUIManager.Inst.oneGroupNum * (index + 1);
+            int a = IsvUIManager.Inst.oneGroupNum * index + 1;
+            int b = IsvUIManager.Inst.oneGroupNum * (index + 1) + 1;
             for (int i = 0; i < m_dataList.Count; i++)
             {
                 for (int j = a; j < b; j++)

@@ -839,6 +839,8 @@ namespace Tests.App
             var walls = Hotfix.Standard.Singleton<Hotfix.Standard.UI.Interactive.WallFrameMgr>.Inst;
             var styles = Hotfix.Standard.Zion.Instance.MainConfig.GetConfig<Baidu.Meta.MCK.Config.Define.PhotoFrame.PhotoFrameConfig>().config;
             var style = new Baidu.Meta.MCK.Config.Define.PhotoFrame.PhotoFrameStyle { id = 907, name = "木框", pic_num = 1, ui_path = "UI/PhotoFrameStyleSingle.prefab", scale_display = 1 };
+            var first = new Baidu.Meta.MCK.Config.Define.PhotoFrame.PhotoFrameStyle { id = 906, name = "铁框", pic_num = 1, ui_path = "UI/PhotoFrameStyleSingle.prefab", scale_display = 1 };
+            styles.Add(first);
             styles.Add(style);
             var wall = new GameObject("photo wall");
             int frames = walls.PersonalPhotoFrameList.Count;
@@ -885,6 +887,10 @@ namespace Tests.App
                 EngineLoop.RunFrame();
                 Assert.Equal(("保存成功", "2"), (Tips.Shown.Last(), Report.Instance.Uploads.Skip(uploads).Single()["action"]));
 
+                // Next goes on from the frame's own style (the list's second), round to the first
+                ButtonIn(edit, 5).onClick.Invoke();
+                Assert.Equal("铁框", edit.Slot(3).GetComponent<Text>().text);
+
                 // The help button shows the frame-editing tips, whose confirm closes them
                 ButtonIn(edit, 15).onClick.Invoke();
                 GameObject help = null;
@@ -903,6 +909,7 @@ namespace Tests.App
             finally
             {
                 styles.Remove(style);
+                styles.Remove(first);
                 walls.PersonalPhotoFrameList.RemoveRange(frames, walls.PersonalPhotoFrameList.Count - frames);
                 Object.Destroy(wall);
             }

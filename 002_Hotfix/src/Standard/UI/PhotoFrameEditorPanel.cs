@@ -274,8 +274,9 @@ namespace Hotfix.Standard.UI
                 PhotoFrameConfig cfg =
                     Zion.Instance.MainConfig.GetConfig<PhotoFrameConfig>();
                 // This is the list of styles that Prev and Next cycle through. pageIndex starts at
-                // 0 whatever position the given style has in the list.
+                // the given style's position in the list.
                 typeStyleList = cfg.GetTypeStyles(style);
+                pageIndex = typeStyleList.IndexOf(style);
 
                 txtTitleNode.text = "/编辑画框";
                 UpdateModel();

@@ -1169,6 +1169,33 @@ namespace Tests.App
             }
         }
 
+        // A download whose resource download stops answering is offered again after seven seconds; the retry is watched too
+        [Fact]
+        public void AStalledDownload_OffersARetry_WhichIsWatchedAgain()
+        {
+            Baidu.APPFramework.AssetsServer.Folders["lake"] = (100000, 2048000, null);
+            var lake = Manager.GetProjectData(9101);
+            try
+            {
+                Manager.Download(9101L);
+                for (int stall = 0; stall < 2; stall++)
+                {
+                    Assert.True(AppFixture.RunUntil(() => lake.status == DownLoadStatus.DOWNLOAD && lake.curSize > 0, 20));
+                    Hotfix.Core.InternalRpc.Send(Hotfix.Core.InternalRpc.Type.StopDownload, "{\"projectId\":9101}");
+                    CommonRemindWindow ask = null;
+                    Assert.True(AppFixture.RunUntil(() => (ask = UIManager.Instance.Opened.LastOrDefault(w => w != null && w.activeSelf && w.GetComponent<CommonRemindWindow>()?.titleText?.text == "下载进度停滞")?.GetComponent<CommonRemindWindow>()) != null, 400));
+                    Assert.Equal(DownLoadStatus.FAIL, lake.status);
+                    (stall == 0 ? ask.confirmBtn : ask.cancelBtn).onClick.Invoke();
+                }
+            }
+            finally
+            {
+                Baidu.APPFramework.AssetsServer.Folders.TryRemove("lake", out _);
+                Manager.CanGoOnDownLoad = true;
+                Restore();
+            }
+        }
+
         // Going to a zone from a personal space asks the transfer panel; from a copy it is refused
         [Theory]
         [InlineData(true, "不能前往此副本")]

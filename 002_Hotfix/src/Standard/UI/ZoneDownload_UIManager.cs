@@ -944,7 +944,6 @@ namespace Hotfix.Standard.UI
                             Utils.ShowTwoChooseWindow("下载进度停滞",
                                 "重新开始下载"+info.name+"吗？", "取消", () =>
                                 {
-                                    Utils.TryStopZionCoroutine(ref _checkDownloadError);
                                 }, "重试", () =>
                                 {
                                     // Resetting the sampled size and time gives the retried
@@ -955,9 +954,8 @@ namespace Hotfix.Standard.UI
 
                                     // onRetry is Download(projectId), which for a FAIL project
                                     // goes through TogglePauseDownload and starts a new task and a
-                                    // new watchdog.
+                                    // new watchdog, which the dialog leaves running.
                                     onRetry(info);
-                                    Utils.TryStopZionCoroutine(ref _checkDownloadError);
                                 });
                         }
                     }

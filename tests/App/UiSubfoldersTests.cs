@@ -1747,6 +1747,14 @@ namespace Tests.App
             Assert.True(AppFixture.RunUntil(() => window.activeSelf, 100));
             portal.Leave();
             Assert.False(window.activeSelf);
+
+            // Walking through before the list comes: the late list stays closed
+            int asked = app.Server.Requests.Count;
+            portal.Enter();
+            portal.Leave();
+            Assert.True(AppFixture.RunUntil(() => app.Server.Requests.Count > asked, 100));
+            EngineLoop.RunFrames(10);
+            Assert.False(window.activeSelf);
         }
     }
 }

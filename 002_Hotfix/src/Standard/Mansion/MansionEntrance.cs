@@ -27,6 +27,7 @@ namespace Hotfix.Standard.Mansion
     {
         TransMansionNpc m_npc;
         MansionPanel m_MansionUI;
+        int m_listRequest;
 
         public override void Start()
         {
@@ -46,7 +47,12 @@ namespace Hotfix.Standard.Mansion
                     if (!DllMain.flutterSetSpaceId)
                     {
                         ip = HotfixHttpProtocol.GET_ISV_SPACE_LIST;
-                        InternalRpc.Http(ip, "GET", "", OnMansionListBack, true, false);
+                        // A reply that comes after the exit is dropped.
+                        int request = ++m_listRequest;
+                        InternalRpc.Http(ip, "GET", "", (errorCode, message) =>
+                        {
+                            if (request == m_listRequest) OnMansionListBack(errorCode, message);
+                        }, true, false);
                         break;
                     }
                     DllMain.flutterSetSpaceId = false;
@@ -103,6 +109,7 @@ namespace Hotfix.Standard.Mansion
 
         void MansionTriggerExit()
         {
+            m_listRequest++;
             if (m_MansionUI != null)
             {
                 UIManager.Instance.Close(m_MansionUI.BaseMono.gameObject);

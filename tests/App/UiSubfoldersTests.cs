@@ -1604,6 +1604,12 @@ namespace Tests.App
                 Assert.Same(model.GetModelCamera(), canvas.worldCamera);
                 Assert.Null(root.parent);
 
+                // A later preview of another style or gender makes and shows its own model
+                (me.transfiguration, me.AvatarStaticId) = ("{\"avatar_id\":100001}", 9);
+                UiSubfoldersKit.MainUI.ShowAvatarOnPanelOpen(panel.Go);
+                Assert.True(AppFixture.RunUntil(() => preview.standardModelRoot.gameObject.activeSelf, 20));
+                Assert.Contains(preview.standardModelRoot.GetComponentsInChildren<AvatarModelBase>(), m => m.name.StartsWith("Avatar_Generic_Female"));
+
                 UiSubfoldersKit.MainUI.ShowAvatarResetParent(panel.Go);
                 Assert.All(roots, r => Assert.Same(panel.Go.transform, r.parent));
                 panel.Go.SetActive(false);

@@ -170,10 +170,9 @@ namespace Hotfix.Standard.UI.IntegratedPanels
                 }
 
 
-                // The model is created only while none is cached. After that it is fetched again
-                // for the requested style and gender, so a first preview of another style relies
-                // on the manager already holding that model.
-                if (curAvatarModel == null)
+                // The model is created when the manager does not hold one for the requested style
+                // and gender yet, and is then fetched for them.
+                if (AvatarModelManager.Instance.GetHighAvatarModel(style, gender) == null)
                 {
 
                     AvatarModelManager.Instance.CreateHighAvatarModelAsync(style, gender, false);

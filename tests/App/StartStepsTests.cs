@@ -140,7 +140,7 @@ namespace Tests.App
         [Fact]
         public void EnterSpace_FetchesTheSpaceConfigThenSubscribesToItsEntrances()
         {
-            const string config = "{\"code\":0,\"data\":{\"trans\":{\"cloudControl\":\"meetingEntrance77\"}}}";
+            const string config = "{\"code\":0,\"data\":{\"trans\":{\"cloudControl\":\"meetingEntrance77\"},\"micphone\":{\"enable\":false},\"radio\":{\"enable\":true}}}";
             WithReply("/project/space_config", 200, config, () =>
             {
                 ulong before = GlobalData.Instance.CurSpace.id;
@@ -159,6 +159,7 @@ namespace Tests.App
             Assert.Equal("?space_id=77", app.Server.Last("/project/space_config").Query);
             Assert.Same(CheckSpaceConfig.curInfo, GlobalData.Instance.CurSpaceConfig);
             Assert.Equal("meetingEntrance77", CheckSpaceConfig.curInfo.trans.cloudControl);
+            Assert.Equal((false, true), (CheckSpaceConfig.curInfo.micphone.enable, CheckSpaceConfig.curInfo.radio.enable));
 
             int updates = 0;
             MessageHandler onUpdate = m => updates++;

@@ -46,8 +46,7 @@ namespace Hotfix.Standard {
         public CommonShow avatarMuteBtn = new CommonShow(true);
 
         /// <summary>
-        /// Any key missing at top level or nested keeps the constructor default. micphone and radio
-        /// have no reader here, so they always keep their defaults.
+        /// Any key missing at top level or nested keeps the constructor default.
         /// </summary>
         public void Init(JsonData data)
         {
@@ -60,6 +59,8 @@ namespace Hotfix.Standard {
             ReadCommonShow(data, download, nameof(download));
             ReadCommonShow(data, activity, nameof(activity));
             ReadCommonShow(data, nft, nameof(nft));
+            ReadCommonEnable(data, micphone, nameof(micphone));
+            ReadCommonEnable(data, radio, nameof(radio));
 
             // The key names come from nameof, so renaming a field changes the JSON key it reads.
             ReadCommonShow(data, radioShow, nameof(radioShow));

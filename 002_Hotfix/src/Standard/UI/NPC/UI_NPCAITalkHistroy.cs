@@ -523,7 +523,8 @@ namespace Hotfix.Standard.UI.NPC
                             List<GameObject>  childs = new List<GameObject>();
                             // Every frame child starts hidden. The callback then shows one child
                             // at a time and hides the one before it, wrapping from the last back
-                            // to the first.
+                            // to the first. The 0.3 s wait is an interval inside the sequence, so
+                            // every loop waits it.
                             foreach (Transform item in tweenObj.transform)
                             {
                                 item.gameObject.SetActive(true);
@@ -532,7 +533,7 @@ namespace Hotfix.Standard.UI.NPC
                             }
                             int icount      = tweenObj.transform.childCount;
                             int nowIndex    = -1;
-                            tweenSeq.AppendCallback(() => {
+                            tweenSeq.AppendInterval(0.3f).AppendCallback(() => {
                                 nowIndex++;
                                 if (nowIndex >= icount)
                                 {
@@ -548,7 +549,7 @@ namespace Hotfix.Standard.UI.NPC
                                     childs[nowIndex]?.SetActive(true);
                                     childs[nowIndex - 1]?.SetActive(false);
                                 }
-                            }).SetDelay(0.3f).SetLoops(-1);
+                            }).SetLoops(-1);
                         }
                         break;
                     case TweenType.ArrowTween:

@@ -854,7 +854,7 @@ namespace Hotfix.Standard
             });
         }
 
-        public static void GetAvartarHeadIcon(Sprite target, string userId)
+        public static void GetAvartarHeadIcon(Action<Sprite> target, string userId)
         {
             if (target == null || string.IsNullOrEmpty(userId))
             {
@@ -871,17 +871,17 @@ namespace Hotfix.Standard
                     }
                     else if (n == 0)
                     {
-                        target = image;
+                        target(image);
                     }
                     else
                     {
-                        target = AtlasManager.Instance.GetIconSprite(AtlasManager.IconSprite.user_icon);
+                        target(AtlasManager.Instance.GetIconSprite(AtlasManager.IconSprite.user_icon));
                     }
                 });
             });
         }
 
-        public static void GetAvartarHeadIcon(Texture2D target, string userId)
+        public static void GetAvartarHeadIcon(Action<Texture2D> target, string userId)
         {
             if (target == null || string.IsNullOrEmpty(userId))
             {
@@ -898,17 +898,17 @@ namespace Hotfix.Standard
                     }
                     else if (n == 0)
                     {
-                        target = image;
+                        target(image);
                     }
                     else
                     {
-                        target = AtlasManager.Instance.GetIconTexture(AtlasManager.IconSprite.user_icon);
+                        target(AtlasManager.Instance.GetIconTexture(AtlasManager.IconSprite.user_icon));
                     }
                 });
             });
         }
 
-        public static void GetAvartarHeadIcon(Texture target, string userId)
+        public static void GetAvartarHeadIcon(Action<Texture> target, string userId)
         {
             if (target == null || string.IsNullOrEmpty(userId))
             {
@@ -924,11 +924,11 @@ namespace Hotfix.Standard
                     }
                     else if (n == 0)
                     {
-                        target = image;
+                        target(image);
                     }
                     else
                     {
-                        target = AtlasManager.Instance.GetIconTexture(AtlasManager.IconSprite.user_icon);
+                        target(AtlasManager.Instance.GetIconTexture(AtlasManager.IconSprite.user_icon));
                     }
                 });
             });

@@ -1366,6 +1366,9 @@ namespace Hotfix.Standard
                 }
                 catch (Exception)
                 {
+                    output.Close();
+                    File.Delete(decryptedFileLocation);
+                    throw;
                 }
                 finally
                 {

@@ -1586,7 +1586,15 @@ namespace Hotfix.Standard
         public static T DeepCopy<T>(T obj)
         {
             //如果是字符串或值类型则直接返回
-            if (obj is string || obj.GetType().IsValueType) return obj;
+            if (obj == null || obj is string || obj.GetType().IsValueType) return obj;
+            //An array has no parameterless constructor: clone it, then copy each element
+            if (obj is Array)
+            {
+                Array copy = (Array)((Array)(object)obj).Clone();
+                for (int i = 0; copy.Rank == 1 && i < copy.Length; i++)
+                    copy.SetValue(DeepCopy(copy.GetValue(i)), i);
+                return (T)(object)copy;
+            }
             object retval = Activator.CreateInstance(obj.GetType());
             FieldInfo[] fields = obj.GetType().GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static);
             foreach (FieldInfo field in fields)

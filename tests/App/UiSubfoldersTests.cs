@@ -214,6 +214,15 @@ namespace Tests.App
             Assert.Equal(new[] { true, false }, rows.Select(r => UiSubfoldersKit.Slot(r, 1).GetComponent<Toggle>().isOn));
             Assert.Equal(new[] { true, true, false }, Enumerable.Range(2, 3).Select(i => UiSubfoldersKit.Slot(rows[1], i).activeSelf));
             Assert.Equal("5", UiSubfoldersKit.Slot(rows[1], 2).transform.Find("Bottom/Text_Count").GetComponent<Text>().text);
+
+            // Reopened with the row template inactive, as the prefab holds it: each row is filled all the same.
+            UiSubfoldersKit.Slot(rewards, 1).SetActive(false);
+            UiSubfoldersKit.Click(rewards, 0);
+            UiSubfoldersKit.Click(panel, 4);
+            EngineLoop.RunFrames(2);
+            rows = UiSubfoldersKit.Slot(rewards, 2).GetComponentsInChildren<Baidu.VR.Zion.Internal.ILRuntimeAddition.XRBehaviourUnity>(true)
+                .Select(h => h.DllClass).OfType<CollectionRewardItem>().ToArray();
+            Assert.Equal(new[] { true, false }, rows.Select(r => UiSubfoldersKit.Slot(r, 1).GetComponent<Toggle>().isOn));
         }
 
         [Theory]

@@ -42,8 +42,9 @@ namespace Hotfix.Standard.UI.Collection
                 // Setting parent directly keeps the world transform, which is why the scale is
                 // reset afterwards.
                 item.transform.parent = itemParent;
-                item.GetComponent<CollectionRewardItem>().InitRewardItem(datas[i]);
+                // Activated first, so the row's Awake has bound its fields before InitRewardItem.
                 item.SetActive(true);
+                item.GetComponent<CollectionRewardItem>().InitRewardItem(datas[i]);
                 item.transform.localScale = Vector3.one;
             }
         }

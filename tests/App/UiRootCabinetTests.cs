@@ -195,7 +195,16 @@ namespace Tests.App
                 Assert.True(AppFixture.RunUntil(() => cabinet.itemRoot.transform.childCount > 0, 10));
                 Assert.StartsWith("Cabinet/Cup14.prefab", cabinet.itemRoot.transform.GetChild(0).name);
                 Assert.False(window.Find("LoadStatus/Loading").gameObject.activeSelf);
+
+                // closed while the NFT's countdown runs, the countdown stops with it
+                window.Find("NFTContent").GetChild(0).GetComponent<Button>().onClick.Invoke();
+                string failed = null;
+                Application.LogCallback got = (text, trace, type) => failed ??= text.StartsWith("DOTween") ? text : null;
+                Application.logMessageReceived += got;
                 window.Find("CloseBtn").GetComponent<Button>().onClick.Invoke();
+                EngineLoop.RunFrames(30);
+                Application.logMessageReceived -= got;
+                Assert.Null(failed);
             }
             finally
             {

@@ -119,6 +119,8 @@ namespace Hotfix.Standard.UI
             // The cells were just destroyed, so the stale reference is dropped. Place must not be
             // used before a new selection, because OnClickSave dereferences selectedItem.
             selectedItem = null;
+            // The countdown reads selectedItem on each tick, so it stops with the selection.
+            StopCD();
         }
 
         public override void OnDestroy()

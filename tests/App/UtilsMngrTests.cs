@@ -676,6 +676,12 @@ namespace Tests.App
                 label.SetActive(true);
                 EngineLoop.RunFrame();
                 Assert.False(label.activeSelf);
+
+                target.position = new Vector3(0, 0, 5);
+                EngineLoop.RunFrame();
+                Assert.True(label.activeSelf);
+                heads.Close(label, HeadTopShowType.Name);
+                Assert.False(label.activeSelf);
             }
             finally
             {

@@ -123,9 +123,9 @@ namespace Hotfix.Standard
         /// type为显示类型（名字或特效）
         /// </summary>
         public void Close(GameObject go, HeadTopShowType type){
-            // Removing an entry stops the per-frame updates but leaves the object's active state
-            // as it was.
+            // Removing an entry stops the per-frame updates, so the label is hidden with it.
             if(type == HeadTopShowType.Name){
+                go.SetActive(false);
                 if(NameDic.ContainsKey(go))
                     NameDic.Remove(go);
             }else if(type == HeadTopShowType.Effect){

@@ -747,9 +747,15 @@ namespace Tests.App
         }
 
         // A transfer NPC in the list opens the transfer panel instead of sending its command; a row click shows that space's detail.
+        // Its functions pushed again after another transfer NPC's, the panel lists its own destinations.
         [Fact]
         public void TransferNpcInTheList_OpensTheTransferPanel_WhoseRowClickShowsThatSpace()
         {
+            Destinations();
+            using (var other = new NpcScene(app, 6, 7091))
+            {
+                other.Net.ReceiveClientFunctions(new List<Baidu.Meta.MCK.World.Protocol.Defines.ClientFunction> { new Baidu.Meta.MCK.World.Protocol.Defines.ClientFunction { Param = "x", TriggerType = "trans", Name = "go" } });
+            }
             var (panel, sent) = TransPanel();
             Assert.Null(UiNpcWorld.Request(sent, "#gate"));
             var rows = panel.Go.GetComponentsInChildren<XRBehaviourUnity>().Select(h => h.DllClass).Where(c => c.GetType().Name == "NPCUITranSpaceItemUI").ToArray();

@@ -184,13 +184,13 @@ namespace Hotfix.Standard.UI.NPCTrans
             {
                 yield return null;
             }
-            // Only the first SetData per NPC id takes effect. Repeat calls leave the cached list
-            // and nowTransNpc unchanged.
+            // Every SetData makes its NPC the current one; only the first per NPC id builds its
+            // list, repeat calls keep the cached one.
             if (null == npc || null == cfuntion || cfuntion.Count == 0) yield break;
             if (npc.Info.nowNPCType != NPCType.TransNpc) yield break;
+            nowTransNpc = npc;
             if (transITtemDic.ContainsKey(npc.Id)) yield break;
             
-            nowTransNpc = npc;
             // The list is registered before any callback runs, so entries arrive one by one and
             // TransItemDataLists can be read while it is still filling.
             transITtemDic[npc.Id] = new List<TransItemData>();

@@ -664,6 +664,25 @@ namespace Tests.App
             Close(panel);
         }
 
+        // A destination whose description is its name alone is kept: the download manager's go button in a personal space goes there.
+        [Fact]
+        public void TransferNpc_ADestinationDescribedByItsNameAlone_IsKept()
+        {
+            using var other = new NpcScene(app, 6, 7092);
+            var reply = app.Server.Reply;
+            app.Server.Reply = (path, body) => path.EndsWith("/project/get") ? (200, "{\"code\":0,\"data\":{\"project_id\":89,\"total_size\":3145728}}") : reply(path, body);
+            int asked = app.Server.Requests.Count;
+            other.Net.ReceiveClientFunctions(new List<Baidu.Meta.MCK.World.Protocol.Defines.ClientFunction> { new Baidu.Meta.MCK.World.Protocol.Defines.ClientFunction { Param = "89 x", Desc = "Sea", TriggerType = "trans", Name = "sea" } });
+            Assert.True(AppFixture.RunUntil(() => app.Server.Requests.Skip(asked).Any(r => r.Path.EndsWith("/project/get"))));
+            EngineLoop.RunFrames(5);
+            bool personal = GlobalData.Instance.CurSpace.isPersonal;
+            GlobalData.Instance.CurSpace.isPersonal = true;
+            int sent = NetworkManager.Instance.Sent.Count;
+            Baidu.Meta.MCK.MetaCore.Utils.Send(Hotfix.Standard.UI.DownLoadMsg.BTN_GOTO.ToString(), new Hotfix.Standard.UI.ProjectData { projectId = 89 });
+            GlobalData.Instance.CurSpace.isPersonal = personal;
+            Assert.NotNull(UiNpcWorld.Request(sent, "#trans sea 89"));
+        }
+
         // The transfer NPC's functions become destinations (project info from the server); its panel shows the first
         // one's name, description and package size; travelling needs the package, then sends the function's command.
         [Fact]

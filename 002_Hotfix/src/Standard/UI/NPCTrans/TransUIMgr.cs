@@ -210,11 +210,10 @@ namespace Hotfix.Standard.UI.NPCTrans
                     {
                         if (long.TryParse(strs[0], out long lo))
                         {
-                            // Desc holds "name|specialName|description". Only one empty field is
-                            // padded, so a Desc with fewer than two '|' parts makes sttemp[1] or
-                            // sttemp[2] fail inside the callback.
+                            // Desc holds "name|specialName|description". Missing fields are
+                            // padded empty, so the callback can read all three.
                             var sttemp = item.Desc.Split('|').ToList();
-                            if (sttemp.Count < 3)
+                            while (sttemp.Count < 3)
                             {
                                 sttemp.Add("");
                             }

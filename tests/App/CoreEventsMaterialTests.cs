@@ -102,6 +102,18 @@ namespace Tests.App
             Assert.Contains("\"material_url\":\"https://bj.bcebos.com/v1/sample-media-bucket/materials/dev7/upload.png\"", app.Server.Last("/material/upload").Body);
         }
 
+        // A record reply with an error code and no data, or one that is not JSON, still answers the sender
+        [Theory]
+        [InlineData("{\"code\":7}", 7)]
+        [InlineData("not json", -1)]
+        public void MaterialUpload_RecordFailure_AnswersTheCode(string record, int code)
+        {
+            Storage();
+            var got = Answer(path => path.EndsWith("/material/bostoken") ? (200, Keys) : path.EndsWith("/material/upload") ? (200, record) : (0, null),
+                r => (MetaCoreEvent.MaterialUpload, new MaterialUpload { type = MaterialType.IMAGE, bytes = Encoding.UTF8.GetBytes("png-7"), response = r }));
+            Assert.Equal(code, got.Code);
+        }
+
         // Without keys nothing is uploaded and the sender gets the failure
         [Theory]
         [InlineData("{\"code\":3}")]

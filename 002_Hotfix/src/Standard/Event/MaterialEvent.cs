@@ -144,18 +144,31 @@ namespace Hotfix.Standard.Event
                                 DoUploadMaterial(materialUpload, url,
                                     msg =>
                                     {
-                                        UserMaterialUploadResponse sr = JsonConvert.DeserializeObject<UserMaterialUploadResponse>(msg);
-                                        int errCode = sr.code;
-                                        sr.data.material_type = (int)materialUpload.type;
-                                        if (materialUpload.type == MaterialType.IMAGE)
+                                        try
                                         {
-                                            sr.data.list_img_url = url;
+                                            UserMaterialUploadResponse sr = JsonConvert.DeserializeObject<UserMaterialUploadResponse>(msg);
+                                            int errCode = sr.code;
+                                            if (sr.data == null)
+                                            {
+                                                materialUpload.response?.Invoke(errCode, "");
+                                                return;
+                                            }
+                                            sr.data.material_type = (int)materialUpload.type;
+                                            if (materialUpload.type == MaterialType.IMAGE)
+                                            {
+                                                sr.data.list_img_url = url;
+                                            }
+                                            else if (materialUpload.type == MaterialType.VIDEO || materialUpload.type == MaterialType.VOICE)
+                                            {
+                                                sr.data.play_url = url;
+                                            }
+                                            materialUpload.response?.Invoke(errCode, sr.data);
                                         }
-                                        else if (materialUpload.type == MaterialType.VIDEO || materialUpload.type == MaterialType.VOICE)
+                                        catch (Exception e)
                                         {
-                                            sr.data.play_url = url;
+                                            UnityEngine.Debug.LogError($"[Zion] MaterialUpload Response Exception:{e.ToString()}");
+                                            materialUpload.response?.Invoke(-1, e.ToString());
                                         }
-                                        materialUpload.response?.Invoke(errCode, sr.data);
                                     },
                                     msg =>
                                     {

@@ -464,6 +464,9 @@ namespace Tests.App
                 Assert.DoesNotContain(window, UIManager.Instance.Opened);
                 Assert.Equal(asked + (agree ? 1 : 0), Device.Requested.Count(p => p == PermissionType.RECORD_AUDIO));
                 Assert.Equal(agree && granted, voice.Listening);
+                // Agreeing without the permission starts the assistant when the device reports the grant.
+                MessageDispatcher.SendMessageData("NewPermissionResult", new PermissionResultData { permissionType = PermissionType.RECORD_AUDIO, success = true });
+                Assert.Equal(agree, voice.Listening);
             }
             finally
             {

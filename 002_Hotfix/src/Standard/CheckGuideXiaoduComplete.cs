@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using Baidu.APPFramework.Native;
+using com.ootii.Messages;
 
 namespace Hotfix.Standard
 {
@@ -43,8 +44,8 @@ namespace Hotfix.Standard
 
 
                 // The window is released before the microphone permission is requested. The
-                // assistant starts only if permission is already granted when this check runs
-                // right after the request.
+                // assistant starts at once if permission is already granted, otherwise when the
+                // device reports the grant in a NewPermissionResult message.
                 Singleton2<DeviceInterface>.Instance.RequestPemission(new PermissionType[] { PermissionType.RECORD_AUDIO });
                 if (Singleton2<DeviceInterface>.Instance.HasUserAuthorizedPermission(PermissionType.RECORD_AUDIO))
                 {
@@ -52,6 +53,10 @@ namespace Hotfix.Standard
                     {
                         Singleton2<VoiceCheck>.Instance.StartXiaodu();
                     }
+                }
+                else
+                {
+                    MessageDispatcher.AddListener($"{PermissionMessageType.NewPermissionResult}", OnPermissionResult, true);
                 }
 
             };
@@ -63,6 +68,19 @@ namespace Hotfix.Standard
                 Singleton2<UIManager>.Instance.Close(go);
                 InternalAddressable.ReleaseInstance(go);
             };
+        }
+
+        private void OnPermissionResult(IMessage rMessage)
+        {
+            PermissionResultData data = (PermissionResultData)rMessage.Data;
+            if (data.permissionType == PermissionType.RECORD_AUDIO)
+            {
+                MessageDispatcher.RemoveListener($"{PermissionMessageType.NewPermissionResult}", OnPermissionResult, true);
+                if (data.success && Singleton2<VoiceCheck>.Instance)
+                {
+                    Singleton2<VoiceCheck>.Instance.StartXiaodu();
+                }
+            }
         }
     }
 }
